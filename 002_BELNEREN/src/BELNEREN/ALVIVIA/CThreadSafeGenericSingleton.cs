@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace BELNEREN.ALVIVIA
+{
+    /// <summary>
+    /// Gives each thread its own T, keyed by the hash code of the current Thread object. The lock
+    /// makes the lookup-then-add on the shared dictionary atomic.
+    /// </summary>
+    public abstract class CThreadSafeGenericSingleton<T> where T : new()
+    {
+        private Dictionary<int, T> tsThreadHashToVariableCollection;
+        protected CThreadSafeGenericSingleton()
+        {
+            tsThreadHashToVariableCollection = new Dictionary<int, T>();
+        }
+
+        public T GetGeneric()
+        {
+            lock (tsThreadHashToVariableCollection)
+            {
+                int tnCurrentThreadHash = Thread.CurrentThread.GetHashCode();
+                T trGenericObject;
+                if (tsThreadHashToVariableCollection.ContainsKey(tnCurrentThreadHash))
+                {
+                    trGenericObject = tsThreadHashToVariableCollection[tnCurrentThreadHash];
+                }
+                else
+                {
+                    // For a value type default(T) is non-null and is stored as is. For a reference
+                    // type it is null, so a new instance is created.
+                    trGenericObject = default(T) != null ? default(T) : Activator.CreateInstance<T>();
+                    tsThreadHashToVariableCollection.Add(tnCurrentThreadHash, trGenericObject);
+                }
+                return trGenericObject;
+            }
+        }
+    }
+}

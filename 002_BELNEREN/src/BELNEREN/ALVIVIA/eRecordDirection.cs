@@ -1,0 +1,24 @@
+using System;
+using System.Xml.Serialization;
+using System.Resources;
+namespace BELNEREN.ALVIVIA
+{
+	/// <summary>
+	/// Remarks:
+	/// Use ENUMNAME.TOSTRING() to get the English Value.
+	/// Use ENUMNAME.VALUE__ to get the underlying integer data type.
+	/// Use CTYPE(INTVALUE, COLLATELABELENUM) to explicitely convert from an integer to ENUMNAMESpace.ENUMName value.
+	/// Use ENUNMNAME.PARSE(COLLATELABELENUM, STRINGVALUE, IGNORECASE) to initialize an enumeration from a string.
+	/// </remarks>
+	[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.42")]
+	[System.SerializableAttribute()]
+	public enum eRecordDirection
+	{
+
+		/// <remarks/>
+		Input,
+
+		/// <remarks/>
+		Output,
+	}
+}

@@ -1,0 +1,15 @@
+using System;
+using System.Windows.Forms;
+
+namespace NetworkReceiveServer
+{
+	internal class Program
+	{
+		[STAThread]
+		private static void Main()
+		{
+			Application.EnableVisualStyles();
+			Application.Run(new FrmServer(Environment.GetCommandLineArgs()));
+		}
+	}
+}
