@@ -9,6 +9,7 @@ using Microsoft.Win32;
 
 using System.Windows.Forms; 
 using EnvDTE; 
+using Process = System.Diagnostics.Process;
 using System.IO; 
 using System.Collections; 
 
