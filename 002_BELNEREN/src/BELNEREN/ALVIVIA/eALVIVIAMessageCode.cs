@@ -377,5 +377,308 @@ namespace BELNEREN.ALVIVIA
 
 		/// <remarks/>
 		SegmentNamesMustMatchInConcatenateFields,
+
+		/// <remarks/>
+		ALVIVIA_ERROR_MSG_CODE0,
+
+		/// <remarks/>
+		ALVIVIA_ERROR_MSG_CODE58,
+
+		/// <remarks/>
+		ALVIVIA_ERROR_MSG_CODE74,
+
+		/// <remarks/>
+		ALVIVIA_ERROR_MSG_CODE9,
+
+		/// <remarks/>
+		AckCodeMustBeAA_AE_AR,
+
+		/// <remarks/>
+		ArgsReadPathFromExceedsReadPathTo,
+
+		/// <remarks/>
+		AttemptedSegmentDuplication,
+
+		/// <remarks/>
+		BATCHGROUPER_FILENAME_NOT_SPECIFIED,
+
+		/// <remarks/>
+		BATCHGROUPER_PATHSARRAY_NOT_SPECIFIED,
+
+		/// <remarks/>
+		BGenInvalidNodePath,
+
+		/// <remarks/>
+		BGenInvalidRegenFile,
+
+		/// <remarks/>
+		BadMethodCall,
+
+		/// <remarks/>
+		BatchSortDiskSortInputFileEmpty,
+
+		/// <remarks/>
+		BatchSortMemorySortExceedMaxFileSize,
+
+		/// <remarks/>
+		CLIENTCODE_REQUESTED_FRAMEWORK_SHUTDOWN,
+
+		/// <remarks/>
+		ConfigEntryBad,
+
+		/// <remarks/>
+		CorruptedDataObject,
+
+		/// <remarks/>
+		DataPathDoesNotPointToAField,
+
+		/// <remarks/>
+		DataPathIsInvalid,
+
+		/// <remarks/>
+		DataPathMustBeIntegerAndGreaterThan0,
+
+		/// <remarks/>
+		EmptySegmentFound,
+
+		/// <remarks/>
+		EmptyVariableName,
+
+		/// <remarks/>
+		EmptyX12SegmentBlock,
+
+		/// <remarks/>
+		EncodingCharaterStringIsNotValid,
+
+		/// <remarks/>
+		FileDoesNotExist,
+
+		/// <remarks/>
+		FixedLengthFieldDoesNotExist,
+
+		/// <remarks/>
+		FunctionExecutionError,
+
+		/// <remarks/>
+		FunctionIsNotInTheRecordClass,
+
+		/// <remarks/>
+		FunctionParameterTypeMismatch,
+
+		/// <remarks/>
+		HL7SegmentDelimitersFound,
+
+		/// <remarks/>
+		IFLMESSAGE_052,
+
+		/// <remarks/>
+		IFLMSG_WATCHDOG_TIMER_EXPIRED,
+
+		/// <remarks/>
+		INIEntryNotFound,
+
+		/// <remarks/>
+		INIFileDoNOtExist,
+
+		/// <remarks/>
+		INISectionNotFound,
+
+		/// <remarks/>
+		InvalidAssemblyInConfigFiles,
+
+		/// <remarks/>
+		InvalidElementPath,
+
+		/// <remarks/>
+		InvalidEncoding,
+
+		/// <remarks/>
+		InvalidEncodingCharacterList,
+
+		/// <remarks/>
+		InvalidEncodingCharacters,
+
+		/// <remarks/>
+		InvalidFloatNumber,
+
+		/// <remarks/>
+		InvalidINISequenceValue,
+
+		/// <remarks/>
+		InvalidIncomingFixedLengthMessage,
+
+		/// <remarks/>
+		InvalidSegmentArrangement,
+
+		/// <remarks/>
+		InvalidSegmentName,
+
+		/// <remarks/>
+		InvalidSegmentPath,
+
+		/// <remarks/>
+		InvalidTimeUnitForHeartBeat,
+
+		/// <remarks/>
+		InvalidUseOfSegmentSeparatorToSet,
+
+		/// <remarks/>
+		InvalidUseOfSubElementInSegmentBlock,
+
+		/// <remarks/>
+		InvalidX12ISALength,
+
+		/// <remarks/>
+		InvalidX12MessageFormat,
+
+		/// <remarks/>
+		MethodNotImplemented,
+
+		/// <remarks/>
+		MethodNotSupported,
+
+		/// <remarks/>
+		MimeParseError,
+
+		/// <remarks/>
+		MissingOrWrongINIEntry,
+
+		/// <remarks/>
+		NewMandatoryKeys,
+
+		/// <remarks/>
+		NodePathNotFound,
+
+		/// <remarks/>
+		NodeStoppedDuringXMPTranslate,
+
+		/// <remarks/>
+		NonNumericOrEmptyFixedLengthDataPath,
+
+		/// <remarks/>
+		OperationNotApplicable,
+
+		/// <remarks/>
+		ParameterEmpty,
+
+		/// <remarks/>
+		ParameterIsNullorEmpty,
+
+		/// <remarks/>
+		PathIsNullOrNotExists,
+
+		/// <remarks/>
+		ProcessingStatusLevelUpdateFailed,
+
+		/// <remarks/>
+		RepeaterIsNotValidHere,
+
+		/// <remarks/>
+		RepeaterIsRequired,
+
+		/// <remarks/>
+		RepeatersNotAllowed,
+
+		/// <remarks/>
+		ReportConfigurationFileIsInvalid,
+
+		/// <remarks/>
+		ReportRecordHasMalformedKey,
+
+		/// <remarks/>
+		ScrubDBDoNotExist,
+
+		/// <remarks/>
+		ScrubDBRecordsEmpty,
+
+		/// <remarks/>
+		ScrubDBTableNotExist,
+
+		/// <remarks/>
+		SegmentDataPathIsRequired,
+
+		/// <remarks/>
+		SegmentIndexIsOutOfRange,
+
+		/// <remarks/>
+		SegmentIndexesOutOfRange,
+
+		/// <remarks/>
+		SegmentMultipleFoundAndSegmentNameIsRequired,
+
+		/// <remarks/>
+		SegmentNameIsNotValid,
+
+		/// <remarks/>
+		SetDataPathMustBeNonNegativeInteger,
+
+		/// <remarks/>
+		TimerCanceled,
+
+		/// <remarks/>
+		TokenNotInContext,
+
+		/// <remarks/>
+		TsdataValueCannotContainSeparator,
+
+		/// <remarks/>
+		UnknownOrMissingElement,
+
+		/// <remarks/>
+		UnrecognizedEncodingCharacters,
+
+		/// <remarks/>
+		UnsupportedBatchType,
+
+		/// <remarks/>
+		UnsupportedValidationType,
+
+		/// <remarks/>
+		ValueMapFileNotFound,
+
+		/// <remarks/>
+		VariableDoesNotExistInGlobalVariableList,
+
+		/// <remarks/>
+		WatchDogThreadReportedFailure,
+
+		/// <remarks/>
+		XMPFunctionEncodingCharactersDoNotMatch,
+
+		/// <remarks/>
+		XMPFunctionProcessorTypeDoNotMatch,
+
+		/// <remarks/>
+		XMPHL7TransformationNotDefined,
+
+		/// <remarks/>
+		XMPTranslateFailedDueToException,
+
+		/// <remarks/>
+		XMPTranslatorCanNotFindTheDesiredFunction,
+
+		/// <remarks/>
+		XMPTranslatorCannotFindFunction,
+
+		/// <remarks/>
+		XMPTranslatorInvalidDataProcessor,
+
+		/// <remarks/>
+		XMPTranslatorInvalidFormat,
+
+		/// <remarks/>
+		XMPTranslatorInvalidFunctionArgument,
+
+		/// <remarks/>
+		XMPTranslatorInvalidRecord,
+
+		/// <remarks/>
+		XMPTranslatorInvalidXMPVariable,
+
+		/// <remarks/>
+		XMPTranslatorXMPPathMissing,
+
+		/// <remarks/>
+		XPathInvalid,
 	}
 }
