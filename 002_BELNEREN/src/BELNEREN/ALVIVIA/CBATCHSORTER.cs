@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections;
 
-using BELNEREN.IFlib;
 
 namespace BELNEREN.ALVIVIA {
     /// <summary>

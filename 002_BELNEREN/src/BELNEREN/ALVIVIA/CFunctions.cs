@@ -12,8 +12,6 @@ using System.Data.SqlServerCe;
 
 using System.Collections;
 
-using VelriVia.Extensions;
-using VelriVia.Logging;
 
 using System.Data.SqlClient;
 using System.Data;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using MERGED_OC_ORD;
 using System.Collections;
 
 namespace BELNEREN.ALVIVIA

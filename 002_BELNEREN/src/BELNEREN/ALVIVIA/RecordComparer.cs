@@ -34,7 +34,7 @@ namespace BELNEREN.ALVIVIA{
 				int compareResult;
 				for (int i = 0; i < mySortByOrder.Length; i++)
 				{
-					if (mySortByOrder[i] == eSortOrder.ASCENDING)
+					if (mySortByOrder[i] == eSortOrder.Ascending)
 					{
 						compareResult = myComparer.Compare((string)((ArrayList)x)[i + 1], (string)((ArrayList)y)[i + 1]);
 					}

@@ -1,6 +1,5 @@
 namespace BELNEREN.ALVIVIA.Query
 {
-    using BELNEREN.CSI;
 
     using System;
     using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.IO;
-using BELNEREN.ALVIVIA.Service;
 
 namespace BELNEREN.ALVIVIA.Query
 {
