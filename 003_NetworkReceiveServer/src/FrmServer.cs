@@ -26,10 +26,13 @@ namespace NetworkReceiveServer
 			set { txtFileToSave.Text = value; txtFileToSave.SelectionStart = txtFileToSave.TextLength; }
 		}
 
+		// The model's events reach the members below on the receiving thread: each one then runs
+		// itself again on the window's thread, the only one allowed to touch its controls.
 		public string ReceiveDebugOutput
 		{
 			set
 			{
+				if (InvokeRequired) { Invoke(new Action(() => ReceiveDebugOutput = value)); return; }
 				// A message that begins with "bytes received" returns index 0 and is appended as a
 				// normal line.
 				if (value.IndexOf("bytes received") > 0)
@@ -60,32 +63,32 @@ namespace NetworkReceiveServer
 
 		public bool ReceiveStartEnabled
 		{
-			set { btnStartReceiving.Enabled = value; }
+			set { if (InvokeRequired) Invoke(new Action(() => ReceiveStartEnabled = value)); else btnStartReceiving.Enabled = value; }
 		}
 
 		public bool ReceiveStopEnabled
 		{
-			set { btnStopReceiving.Enabled = value; }
+			set { if (InvokeRequired) Invoke(new Action(() => ReceiveStopEnabled = value)); else btnStopReceiving.Enabled = value; }
 		}
 
 		public bool SaveFileEnabled
 		{
-			set { txtFileToSave.Enabled = value; }
+			set { if (InvokeRequired) Invoke(new Action(() => SaveFileEnabled = value)); else txtFileToSave.Enabled = value; }
 		}
 
 		public string ReceiveServerStatus
 		{
-			set { txtReceivingStatus.Text = value; }
+			set { if (InvokeRequired) Invoke(new Action(() => ReceiveServerStatus = value)); else txtReceivingStatus.Text = value; }
 		}
 		
 		public bool RemoveFileIfExists
 		{
-			get { return chbRemoveIfExists.Checked; }
+			get { return InvokeRequired ? (bool)Invoke(new Func<bool>(() => chbRemoveIfExists.Checked)) : chbRemoveIfExists.Checked; }
 			set { chbRemoveIfExists.Checked = value; }
 		}
 		public bool RemoveFileIfExistsEnabled
 		{
-			set { chbRemoveIfExists.Enabled = value; }
+			set { if (InvokeRequired) Invoke(new Action(() => RemoveFileIfExistsEnabled = value)); else chbRemoveIfExists.Enabled = value; }
 		}
 
 		#region WinForms events
@@ -109,7 +112,7 @@ namespace NetworkReceiveServer
 
 		void IServerView.Close()
 		{
-			Close();
+			if (InvokeRequired) Invoke(new Action(Close)); else Close();
 		}
 	}
 }
