@@ -13,6 +13,8 @@ using Process = System.Diagnostics.Process;
 using System.IO; 
 using System.Collections; 
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("BELNEREN.Tests")]
+
 namespace ToolboxInstaller
 {
 	//class to hook into the installation process 
