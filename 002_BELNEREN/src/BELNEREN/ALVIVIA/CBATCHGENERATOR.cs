@@ -204,7 +204,7 @@ namespace BELNEREN.ALVIVIA {
                     string fileName = Path.Combine(msNodePath, recordData);
                     // A file pointer outside the node path is reported as a missing file.
                     if (!IsInsideNodePath(fileName)) {
-                        throw new CIFLException(eALVIVIAMessageCode.FileDoesNotExist, fileName);
+                        throw new CIFLException(eALVIVIAMessageCode.FileNotFound, fileName);
                     }
                     AccumulateFile(tsBatchId, fileName);
                     break;

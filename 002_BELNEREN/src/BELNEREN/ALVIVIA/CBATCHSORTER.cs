@@ -233,7 +233,7 @@ namespace BELNEREN.ALVIVIA {
             // go through DiskSort instead.
             FileInfo fileInfo = new FileInfo(tsFileName);
             if (!fileInfo.Exists) {
-                throw new CIFLException(eALVIVIAMessageCode.FileDoesNotExist,tsFileName);
+                throw new CIFLException(eALVIVIAMessageCode.FileNotFound,tsFileName);
             }
             // ------ new 07122019 -------
             double m_fileLengthMB = (double)fileInfo.Length/1000000.0;
@@ -339,7 +339,7 @@ namespace BELNEREN.ALVIVIA {
             string sortedFile = tsFileName+".SEQ";
             
             if (!fileInfo.Exists) {
-                throw new CIFLException(eALVIVIAMessageCode.FileDoesNotExist,tsFileName);
+                throw new CIFLException(eALVIVIAMessageCode.FileNotFound,tsFileName);
             }
             
             // FIX 0630191139 ++

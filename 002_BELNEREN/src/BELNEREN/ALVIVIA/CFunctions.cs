@@ -336,7 +336,7 @@ namespace BELNEREN.ALVIVIA
                 }
                 else
                 {
-                    throw new CIFLException(eALVIVIAMessageCode.INIFileDoNOtExist, tsINIFilePath);
+                    throw new CIFLException(eALVIVIAMessageCode.INIFileDoesNotExist, tsINIFilePath);
                 }
             }
 

@@ -159,7 +159,7 @@ namespace BELNEREN.ALVIVIA
             // Checking for Segment index against existing data processor count
             if (lnSegmentIndex >= maSegments.Count)
             {
-                throw new CIFLException(eALVIVIAMessageCode.SegmentIndexIsOutOfRange,
+                throw new CIFLException(eALVIVIAMessageCode.SegmentIndexOutOfRange,
                     lnSegmentIndex.ToString(),
                     maSegments.Count.ToString());
             }
@@ -879,7 +879,7 @@ namespace BELNEREN.ALVIVIA
                 // 3. Segment must be 3 chars long
                 if (larrFields[0].Trim().Length != 3)
                 {
-                    throw new CIFLException(eALVIVIAMessageCode.SegmentNameIsNotValid,
+                    throw new CIFLException(eALVIVIAMessageCode.InvalidHL7SegmentName,
                         larrFields[0]);
                 }
 
@@ -1037,7 +1037,7 @@ namespace BELNEREN.ALVIVIA
                     }
                     else
                     {
-                        throw new CIFLException(eALVIVIAMessageCode.SegmentNameIsNotValid,
+                        throw new CIFLException(eALVIVIAMessageCode.InvalidHL7SegmentName,
                             lsSegmentName);
                     }
                 }
@@ -1682,7 +1682,7 @@ namespace BELNEREN.ALVIVIA
             // parsing.
             if (tsSegmentName.Length != 3)
             {
-                throw new CIFLException(eALVIVIAMessageCode.SegmentNameIsNotValid,
+                throw new CIFLException(eALVIVIAMessageCode.InvalidHL7SegmentName,
                     tsSegmentName);
             }
 

@@ -45,7 +45,7 @@ namespace BELNEREN.ALVIVIA
 			moINIAccessor = new CINIAccessor(System.IO.Path.Combine(tsNodePath, "node.ini"));
 			if (CFunctions.IsInList(tsSectionName, moINIAccessor.Sections) == "0")
 			{
-				throw(new CIFLException(eALVIVIAMessageCode.INISectionNotFound, tsSectionName));
+				throw(new CIFLException(eALVIVIAMessageCode.SectionNotFound, tsSectionName));
 			}
 
 			msNodePath = tsNodePath; 

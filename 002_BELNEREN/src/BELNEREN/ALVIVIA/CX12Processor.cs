@@ -969,7 +969,7 @@ namespace BELNEREN.ALVIVIA
 
             if (tsSegmentName.Length < 2 || tsSegmentName.Length > 3)
             {
-                throw new CIFLException(eALVIVIAMessageCode.InvalidSegmentName, tsSegmentName);
+                throw new CIFLException(eALVIVIAMessageCode.InvalidX12SegmentName, tsSegmentName);
             }
 
             for (int i = 0; i < maSegments.Count; ++i)
@@ -1108,7 +1108,7 @@ namespace BELNEREN.ALVIVIA
             if ((tsDataPath.Contains("[") && !tsDataPath.EndsWith("]")) ||
                 (!tsDataPath.Contains("[") && tsDataPath.EndsWith("]")))
             {
-                throw new CIFLException(eALVIVIAMessageCode.InvalidSegmentPath, tsDataPath);
+                throw new CIFLException(eALVIVIAMessageCode.InvalidX12SegmentPath, tsDataPath);
             }
             string lsSegmentName = tsDataPath;
             if (tsDataPath.Contains("["))
@@ -1117,14 +1117,14 @@ namespace BELNEREN.ALVIVIA
             }
             if (lsSegmentName.Length < 2 || lsSegmentName.Length > 3)
             {
-                throw new CIFLException(eALVIVIAMessageCode.InvalidSegmentName, lsSegmentName);
+                throw new CIFLException(eALVIVIAMessageCode.InvalidX12SegmentName, lsSegmentName);
             }
         }
         private void isValidElementPath(string lsDataPath)
         {
             if (!lsDataPath.Contains("."))
             {
-                throw new CIFLException(eALVIVIAMessageCode.InvalidElementPath, lsDataPath);
+                throw new CIFLException(eALVIVIAMessageCode.InvalidX12ElementPath, lsDataPath);
             }
             isValidSegmentPath(lsDataPath.Substring(0, lsDataPath.IndexOf(".")));
         }
@@ -1344,7 +1344,7 @@ namespace BELNEREN.ALVIVIA
                 // is not X12.
                 if (laData[0].Trim().Length != 2 && laData[0].Trim().Length != 3)
                 {
-                    throw new CIFLException(eALVIVIAMessageCode.InvalidSegmentName, laData[0]);
+                    throw new CIFLException(eALVIVIAMessageCode.InvalidX12SegmentName, laData[0]);
                 }
 
                 // Exists searches the segments already stored in maSegments, not the ones

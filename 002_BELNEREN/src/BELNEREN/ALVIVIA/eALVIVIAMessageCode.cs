@@ -451,9 +451,6 @@ namespace BELNEREN.ALVIVIA
 		EncodingCharaterStringIsNotValid,
 
 		/// <remarks/>
-		FileDoesNotExist,
-
-		/// <remarks/>
 		FixedLengthFieldDoesNotExist,
 
 		/// <remarks/>
@@ -478,16 +475,7 @@ namespace BELNEREN.ALVIVIA
 		INIEntryNotFound,
 
 		/// <remarks/>
-		INIFileDoNOtExist,
-
-		/// <remarks/>
-		INISectionNotFound,
-
-		/// <remarks/>
 		InvalidAssemblyInConfigFiles,
-
-		/// <remarks/>
-		InvalidElementPath,
 
 		/// <remarks/>
 		InvalidEncoding,
@@ -509,12 +497,6 @@ namespace BELNEREN.ALVIVIA
 
 		/// <remarks/>
 		InvalidSegmentArrangement,
-
-		/// <remarks/>
-		InvalidSegmentName,
-
-		/// <remarks/>
-		InvalidSegmentPath,
 
 		/// <remarks/>
 		InvalidTimeUnitForHeartBeat,
@@ -598,16 +580,10 @@ namespace BELNEREN.ALVIVIA
 		SegmentDataPathIsRequired,
 
 		/// <remarks/>
-		SegmentIndexIsOutOfRange,
-
-		/// <remarks/>
 		SegmentIndexesOutOfRange,
 
 		/// <remarks/>
 		SegmentMultipleFoundAndSegmentNameIsRequired,
-
-		/// <remarks/>
-		SegmentNameIsNotValid,
 
 		/// <remarks/>
 		SetDataPathMustBeNonNegativeInteger,
