@@ -1006,11 +1006,11 @@ namespace BELNEREN.ALVIVIA {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Segment name is required for token path, {0}, token name {1}..
+        ///   Looks up a localized string similar to Segment name is required for token path, {0}..
         /// </summary>
         internal static string SegmentNameIsRequired {
             get {
-                // {0} is the token path and {1} the token name.
+                // {0} is the token path.
                 return ResourceManager.GetString("SegmentNameIsRequired", resourceCulture);
             }
         }
@@ -1122,19 +1122,19 @@ namespace BELNEREN.ALVIVIA {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Message type: {0}, Message ID: {1}, Failed Pattern Name: {2}, Failed Field Location: {3}..
+        ///   Looks up a localized string similar to Failed Field Location: {0}..
         /// </summary>
         internal static string ValidationFailedMessage {
             get {
-                // Four arguments: message type, message ID, pattern name, field location.
-                // ValidationFailedMessageRegExpression takes the same four, but its last is a
-                // field name.
+                // One argument, the failed fields as " name/value" entries, at {0}.
+                // ValidationFailedMessageRegExpression takes the same, for the regular
+                // expression checks.
                 return ResourceManager.GetString("ValidationFailedMessage", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Message type: {0}, Message ID: {1}, Failed Pattern Name: {2}, Failed Field Name: {3}..
+        ///   Looks up a localized string similar to Failed Field Name: {0}..
         /// </summary>
         internal static string ValidationFailedMessageRegExpression {
             get {
