@@ -401,7 +401,10 @@ namespace BELNEREN.ALVIVIA
                                 (laAddressList[lnI].IndexOf(">") - laAddressList[lnI].IndexOf("<") - 1)).Trim();
                 }
                 else
+                {
+                    LsDispName = string.Empty;
                     LsAddress = laAddressList[lnI];
+                }
 				
                 // Every piece between semicolons adds a From address. Unlike recipients, empty
                 // pieces are not skipped here.
@@ -431,7 +434,10 @@ namespace BELNEREN.ALVIVIA
                                     (laAddressList[lnI].IndexOf(">") - laAddressList[lnI].IndexOf("<") - 1)).Trim();
                     }
                     else
+                    {
+                        LsDispName = string.Empty;
                         LsAddress = laAddressList[lnI];
+                    }
 
                     // A trailing separator leaves an empty piece, so "a@x;" yields one address,
                     // not two.
@@ -533,7 +539,7 @@ namespace BELNEREN.ALVIVIA
                     loRet = "text/plain";
                     break;
                 case MediaType.Text_html:
-                    loRet = "Test/html";
+                    loRet = "text/html";
                     break;
                 case MediaType.Audio:
                     loRet = "Audio";
@@ -580,7 +586,7 @@ namespace BELNEREN.ALVIVIA
                 case "text/plain":
                     loRet = MediaType.Text_plain;
                     break;
-                case "test/html":
+                case "text/html":
                     loRet = MediaType.Text_html;
                     break;
                 case "audio":
@@ -722,7 +728,7 @@ namespace BELNEREN.ALVIVIA
 
                 // For some reason the body is sometimes child number 1 ???
                 if (loMime.MimeEntities.Length > 1)
-                    for (int lnI = 1; lnI <= loMime.MimeEntities.Length; lnI++)
+                    for (int lnI = 1; lnI < loMime.MimeEntities.Length; lnI++)
                         if ((loMime.MimeEntities[lnI].ContentType & MediaType.Text) != 0)
                         {
                             msMessageTextEncoding = this.getEncoding(loMime.MimeEntities[lnI].ContentTransferEncoding);
