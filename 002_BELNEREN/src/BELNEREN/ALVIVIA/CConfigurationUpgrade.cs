@@ -6,6 +6,7 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Collections;
 using System.Reflection;
+using SpaDotNet.UI.Services.Core.Config;
 
 namespace BELNEREN.ALVIVIA
 {
