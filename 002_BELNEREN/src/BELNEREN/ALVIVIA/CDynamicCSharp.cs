@@ -159,25 +159,25 @@ namespace BELNEREN.ALVIVIA
             // The node name is the last path segment, and its length decides how many segments are
             // stripped below. For "C:\x\root\grp\ABCD" (length 4) the switch removes two, the line
             // after it a third, giving "C:\x\trans\bin".
-            msNodeName = msNodePath.Substring(msNodePath.LastIndexOf(@"\") + 1);
+            msNodeName = msNodePath.Substring(msNodePath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }) + 1);
 
             switch (msNodeName.Length)
             {
                 case 4:
-                    msTransBinPath = msTransBinPath.Substring(0, msTransBinPath.LastIndexOf(@"\"));
-                    msTransBinPath = msTransBinPath.Substring(0, msTransBinPath.LastIndexOf(@"\"));
+                    msTransBinPath = msTransBinPath.Substring(0, msTransBinPath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }));
+                    msTransBinPath = msTransBinPath.Substring(0, msTransBinPath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }));
                     break;
                 case 5:
-                    msTransBinPath = msTransBinPath.Substring(0, msTransBinPath.LastIndexOf(@"\"));
-                    msTransBinPath = msTransBinPath.Substring(0, msTransBinPath.LastIndexOf(@"\"));
-                    msTransBinPath = msTransBinPath.Substring(0, msTransBinPath.LastIndexOf(@"\"));
+                    msTransBinPath = msTransBinPath.Substring(0, msTransBinPath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }));
+                    msTransBinPath = msTransBinPath.Substring(0, msTransBinPath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }));
+                    msTransBinPath = msTransBinPath.Substring(0, msTransBinPath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }));
                     break;
                 default:
-                    msTransBinPath = msTransBinPath.Substring(0, msTransBinPath.LastIndexOf(@"\"));
+                    msTransBinPath = msTransBinPath.Substring(0, msTransBinPath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }));
                     break;
             }
 
-            msTransBinPath = msTransBinPath.Substring(0, msTransBinPath.LastIndexOf(@"\"));
+            msTransBinPath = msTransBinPath.Substring(0, msTransBinPath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }));
             msTransBinPath += @"\trans\bin";
             msTransBinDynamicCSharpPath = Path.Combine(Path.Combine(msTransBinPath, "DynamicCSharp"), msNodeName);
 
@@ -404,7 +404,7 @@ namespace BELNEREN.ALVIVIA
                 // case-insensitively. Without that segment the name stays bare.
                 if (Path.GetDirectoryName(dllFilePath) == "")
                 {
-                    int index = msNodePath.ToUpper().LastIndexOf(@"\ROOT\");
+                    int index = msNodePath.ToUpper().Replace(Path.DirectorySeparatorChar, '\\').LastIndexOf(@"\ROOT\");
 
                     if (index != -1)
                     {
