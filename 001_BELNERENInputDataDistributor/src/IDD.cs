@@ -532,13 +532,13 @@ namespace BELNEREN.InputDataDistributor
 							// record. For "F|in.ORD123.txt" it gives "ORD123". With fewer than two
 							// dots the length is negative and Substring throws.
 							string lsOutFileName = tsRecord.Substring(tsRecord.IndexOf(".") + 1, tsRecord.LastIndexOf(".") - tsRecord.IndexOf(".") - 1);
-							if (lbProduceDataBlock && !lbCheckRejectIgnore && moRecordTranslator == null)
+							if (lbProduceDataBlock && !lbCheckRejectIgnore && moRecordTranslator == null && loFirstRecordTranslator == null && loLastRecordTranslator == null)
 							{
 								taOutRecords = new string[] {"F|" + lsOutFileName};
 								// tsRecord.Substring(2) drops the two-character type prefix (such
-								// as "F|") to get the input file name. This fast path moves the
-								// file unchanged: the data blocker, the first/last translators and
-								// the SOB/EOB wrapping are all bypassed.
+								// as "F|") to get the input file name. This fast path, taken when
+								// no translator is set, moves the file unchanged: the data blocker
+								// and the SOB/EOB wrapping are bypassed.
 								File.Move(Path.Combine(tsNodePath, tsRecord.Substring(2)), Path.Combine(tsNodePath, lsOutFileName));
 								laLogMessages.Add(string.Format("C|Output file for '{0}' is generated.", lsBarerRecord));
 								break;
