@@ -92,10 +92,10 @@ namespace BELNEREN.ALVIVIA.Query
         private KickWatchDogtimer mdKickWatchDogtimerDelegate;
 
         /// <summary>
-        /// Folder part of the node ini path, cut at the last backslash; the process.ini file and
-        /// the table filler both live there.
+        /// Folder part of the node ini path, cut at the last backslash or separator of this
+        /// platform; the process.ini file and the table filler both live there.
         /// </summary>
-        private string msNodePath { get { return moNodeIniFile.FilePath.Substring(0, moNodeIniFile.FilePath.LastIndexOf("\\")); } }
+        private string msNodePath { get { return moNodeIniFile.FilePath.Substring(0, moNodeIniFile.FilePath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar })); } }
 
         private DateTime moLastWatchDogKick;
 

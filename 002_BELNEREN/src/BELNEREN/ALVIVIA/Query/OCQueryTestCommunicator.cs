@@ -16,10 +16,10 @@ namespace BELNEREN.ALVIVIA.Query
         CINIAccessor moIniFile;
         string msQuerySectionName;
         /// <summary>
-        /// Directory of the ini file, meaning everything before the last backslash:
-        /// "C:\node\app.ini" gives "C:\node". A path with no backslash makes Substring throw.
+        /// Directory of the ini file, meaning everything before the last backslash or separator of
+        /// this platform: "C:\node\app.ini" gives "C:\node". A path with neither makes Substring throw.
         /// </summary>
-        string msNodePath { get { return moIniFile.FilePath.Substring(0, moIniFile.FilePath.LastIndexOf("\\")); } }
+        string msNodePath { get { return moIniFile.FilePath.Substring(0, moIniFile.FilePath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar })); } }
 
         #endregion
 
