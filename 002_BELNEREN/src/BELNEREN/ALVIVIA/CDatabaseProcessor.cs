@@ -61,14 +61,14 @@ namespace BELNEREN.ALVIVIA
             }
             else
             {
-                if (maFields.Count > 0)
+                // The fields are copied one by one: only a Select message parses back from ToString,
+                // and even that form keeps only the column paths.
+                CDatabaseProcessor loCopy = new CDatabaseProcessor(msEncodingCharacters);
+                foreach (KeyValuePair<string, string> loItem in maFields)
                 {
-                    return new CDatabaseProcessor(msEncodingCharacters, ToString());
+                    loCopy.Set(loItem.Key, loItem.Value);
                 }
-                else
-                {
-                    return new CDatabaseProcessor(msEncodingCharacters);
-                }
+                return loCopy;
             }
         }
 

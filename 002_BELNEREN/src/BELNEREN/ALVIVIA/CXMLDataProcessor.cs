@@ -277,7 +277,6 @@ namespace BELNEREN.ALVIVIA
 			if (loOrdinalNode != null) //Insert specified "before" node
             {
                 xmlOwnedElement = toCurrent.OwnerDocument.CreateElement(taPathSteps[tnPosition]);
-                xmlOwnedElement.Value = tsValue;
                 toCurrent.InsertBefore(xmlOwnedElement, loOrdinalNode);
             }
             else //Count the ordinal number and make filler nodes as necessary
@@ -502,6 +501,10 @@ namespace BELNEREN.ALVIVIA
             return loStrings.ToArray();
         }
 
+        /// <summary>
+        /// Transforms the document with the given XSLT stylesheet text and returns the result.
+        /// </summary>
+        /// <param name="tsXslt">The XSLT stylesheet itself, not a path to it.</param>
         public string Transform(string tsXslt)
         {
             XslCompiledTransform loTransform = new XslCompiledTransform();
@@ -510,9 +513,10 @@ namespace BELNEREN.ALVIVIA
             XmlTextWriter loXMLWriter = new XmlTextWriter(loWriter);
             loXMLWriter.Formatting = Formatting.Indented;
 
+            loTransform.Load(XmlReader.Create(new StringReader(tsXslt)));
             loTransform.Transform((IXPathNavigable)mXmlStore, loXMLWriter);
 
-            return loXMLWriter.ToString();
+            return loWriter.ToString();
         }
 
         #region Constructor/Destructors
