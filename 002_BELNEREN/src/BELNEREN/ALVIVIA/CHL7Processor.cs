@@ -1258,6 +1258,16 @@ namespace BELNEREN.ALVIVIA
             // parseField returns nested lists: field repeats, then subfields, then subfield
             // repeats, then sub-subfields. The steps below pad and index into that shape.
             laRepeaters = parseField(lsCurrentField);
+            // A repeat named in the path splits the field on every repeat separator, as Get does,
+            // so "PID.3[2].1" of "123^^^MR~456^^^SS" writes into "456^^^SS".
+            if (lnFieldRepeaterIndex != Int32.MinValue)
+            {
+                laRepeaters = new ArrayList();
+                foreach (string lsRepeat in lsCurrentField.Split(mcRepeatSeparator))
+                {
+                    laRepeaters.Add(parseField(lsRepeat)[0]);
+                }
+            }
 
             // Repeat numbers in paths are 1-based. No bracket means the first repeat.
             int lnRepeaterIndex = lnFieldRepeaterIndex == Int32.MinValue ? 0 : lnFieldRepeaterIndex - 1;

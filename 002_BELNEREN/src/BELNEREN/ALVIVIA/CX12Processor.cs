@@ -314,7 +314,7 @@ namespace BELNEREN.ALVIVIA
                     return null;
                 }
                 // The segment separator is trimmed here, so a separator such as "~\r\n" comes back
-                // as "~". Passing this to DeepCopy's setter loses the line break.
+                // as "~".
                 return string.Format("{0}{1}{2}", mcElementSeparator, mcSubElementSeparator, msSegmentSeparator.Trim());
             }
             set
@@ -389,7 +389,11 @@ namespace BELNEREN.ALVIVIA
 
             if (this.EncodingCharacters != null && maSegments != null)
             {
-                loCopiedX12DataProcessor.EncodingCharacters = this.EncodingCharacters;
+                // The separators are copied as they are: the trimmed EncodingCharacters would lose a
+                // line break after the segment separator and leave it at the front of each name.
+                loCopiedX12DataProcessor.mcElementSeparator = mcElementSeparator;
+                loCopiedX12DataProcessor.mcSubElementSeparator = mcSubElementSeparator;
+                loCopiedX12DataProcessor.msSegmentSeparator = msSegmentSeparator;
                 // The copy is made by rendering to text and parsing again, so it shares no lists
                 // with this instance. It does not carry over the current segment position.
                 loCopiedX12DataProcessor.Parse(this.ToString());
