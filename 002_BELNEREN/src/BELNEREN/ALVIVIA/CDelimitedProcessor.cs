@@ -289,7 +289,9 @@ namespace BELNEREN.ALVIVIA
             }
 
             maFields.Clear();
-            string tsMessageTrimmed = tsMessage.Trim();
+            // A whitespace delimiter such as a tab would be trimmed away with the empty first or
+            // last fields, so then only the line break is cut off.
+            string tsMessageTrimmed = msEncodingCharacters.Trim() == "" ? tsMessage.TrimEnd('\r', '\n') : tsMessage.Trim();
 
             string[] loArray = tsMessageTrimmed.Split(new string[] { msEncodingCharacters }, StringSplitOptions.None);
             maFields = new ArrayList(loArray);

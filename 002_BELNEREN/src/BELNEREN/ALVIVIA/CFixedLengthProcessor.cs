@@ -191,7 +191,7 @@ namespace BELNEREN.ALVIVIA
 			{
 				throw new CIFLException(eALVIVIAMessageCode.NonNumericOrEmptyFixedLengthDataPath,tsDataPath);
 			}
-			if (nPath < 0 || nPath >= maFields.Count) 
+			if (nPath < 0) 
 			{
 				throw new CIFLException(eALVIVIAMessageCode.NonNumericOrEmptyFixedLengthDataPath,tsDataPath);
 			}
@@ -212,7 +212,7 @@ namespace BELNEREN.ALVIVIA
 			// a valid numeric index, probably
 			if (Exists(tsDataPath))
 			{
-				return maFields[int.Parse(tsDataPath)].ToString();
+				return (string)maFields[int.Parse(tsDataPath)];
 			}
 			else
 			{

@@ -164,14 +164,14 @@ namespace BELNEREN.ALVIVIA
             }
 
             // Check for format start, length
-            loXpathcRegex = new Regex(@"\d+\s*,\s*\d+");
+            loXpathcRegex = new Regex(@"^\d+\s*,\s*\d+$");
             if (loXpathcRegex.IsMatch(csXp))
             {
                 string[] values = csXp.Split(',');
                 return csValue.Substring(int.Parse(values[0]), int.Parse(values[1]));
             }
             // Check for format start-"text"
-            loXpathcRegex = new Regex(@"\d+\s*-\s*'.+'");
+            loXpathcRegex = new Regex(@"^\d+\s*-\s*'.+'");
             if (loXpathcRegex.IsMatch(csXp))
             {
                 string[] values = csXp.Split('-');
@@ -246,7 +246,7 @@ namespace BELNEREN.ALVIVIA
                     if (loXpathcRegex.IsMatch(csXp))
                     {
                         int indexQusto1 = cssString.IndexOf('\'');
-                        string s2 = cssString.Substring(indexQusto1 + 1, cssString.Length - indexQusto1 - 2);
+                        string s2 = cssString.Substring(indexQusto1 + 1, cssString.Length - indexQusto1 - 2).Replace("\\'", "'");
                         return CFunctions.ParseString(csValue, oTartgetString.ToString().Replace("\\'", "'"), s2);
                     }
                 }

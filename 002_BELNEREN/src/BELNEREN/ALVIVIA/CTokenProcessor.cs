@@ -653,9 +653,9 @@ namespace BELNEREN.ALVIVIA
 			System.Collections.IDictionaryEnumerator loDictEnum = maTokens.GetEnumerator();
 			while (loDictEnum.MoveNext())
 			{
-				// This skips forward to the start key. With an empty start it stops on the first
-				// entry; an unknown start runs off the end.
-				if (tsStart == string.Empty || loDictEnum.Key.ToString() == tsStart)
+				// This skips forward to the start key. With a null or empty start it stops on the
+				// first entry; an unknown start runs off the end.
+				if (string.IsNullOrEmpty(tsStart) || loDictEnum.Key.ToString() == tsStart)
 				{
 					break;
 				}
