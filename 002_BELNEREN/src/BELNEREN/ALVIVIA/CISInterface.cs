@@ -102,8 +102,8 @@ namespace BELNEREN.ALVIVIA
 
             // The interface name is the first three characters of the last path segment, e.g.
             // "...\\ABC01" gives "ABC". Substring throws if that segment is shorter than three
-            // characters, including when the path ends in a backslash.
-            msInterfaceName = msNodePath.Substring(msNodePath.LastIndexOf("\\") + 1, 3);
+            // characters, including when the path ends in a separator.
+            msInterfaceName = msNodePath.Substring(msNodePath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }) + 1, 3);
             mbTracingLevel = TracingType.Off;
 
             moConfigurationUpgrade = new CConfigurationUpgrade(msNodePath);
@@ -490,7 +490,7 @@ namespace BELNEREN.ALVIVIA
             string loLevel = (tnLevel == TracingType.Error ? "E" : "T");
             // The node name is padded to 5 characters and the batch id right-aligned in 16. Errors
             // are marked "E" and everything else "T". A null tsBatchId throws.
-            string lsStrOut = System.DateTime.Now.ToString("yyyyMMdd HH:mm:ss.fff") + " " + msNodePath.Substring(msNodePath.LastIndexOf("\\") + 1).PadRight(5, ' ') 
+            string lsStrOut = System.DateTime.Now.ToString("yyyyMMdd HH:mm:ss.fff") + " " + msNodePath.Substring(msNodePath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }) + 1).PadRight(5, ' ') 
                 + " " + tsNodeType + " " + loLevel + " " + tsRecordId + " " + tsBatchId.PadLeft(16, ' ') + " " + tsMsg;
             // escape string
             lsStrOut = EscapeString(lsStrOut);
