@@ -29,7 +29,7 @@ namespace BELNEREN.InputDataDistributor
 
 			CINIAccessor loINIAccessor = null;
 
-			IDDPatch loPatch = new IDDPatch(msNodePath);
+			CPatchInterface loPatch = new CPatchInterface(msNodePath);
 
 			Int32 k = 0;
 
