@@ -4,7 +4,10 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using BELNEREN.ALVIVIA;
+using BELNEREN.InputDataDistributor;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Xunit;
+using Assert = Xunit.Assert;
 
 namespace BELNEREN.Tests
 {
@@ -17,6 +20,22 @@ namespace BELNEREN.Tests
 		private class CSampleInterface : CISInterface
 		{
 			public CSampleInterface(string tsNodePath) : base(tsNodePath) {}
+		}
+
+		/// <summary>What MSTest hands a test method: here its deployment folder is the temp folder.</summary>
+		private class CTestContext : TestContext
+		{
+			private readonly Hashtable moProperties = new Hashtable();
+			public CTestContext(string tsDeploymentDir) { moProperties["TestDeploymentDir"] = tsDeploymentDir; }
+			public override IDictionary Properties { get { return moProperties; } }
+			public override System.Data.DataRow DataRow { get { return null; } }
+			public override System.Data.Common.DbConnection DataConnection { get { return null; } }
+			public override void AddResultFile(string tsFileName) {}
+			public override void Write(string tsMessage) {}
+			public override void Write(string tsFormat, params object[] taArgs) {}
+			public override void WriteLine(string tsMessage) {}
+			public override void WriteLine(string tsFormat, params object[] taArgs) {}
+			public override void DisplayMessage(MessageLevel teLevel, string tsMessage) {}
 		}
 
 		public InterfaceBaseTests()
@@ -100,16 +119,92 @@ namespace BELNEREN.Tests
 			Thread loWorker = (Thread)typeof(CHeartbeat).GetField("moWorkerThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(loHeartbeat);
 			for (int i = 0; i < 100 && !(File.Exists(lsBeats) && File.ReadAllLines(lsBeats).Length >= 2); i++)
 				Thread.Sleep(100);
-			string[] lasBeats = File.ReadAllLines(lsBeats);
-			Assert.Equal(2, lasBeats.Length);
-			Assert.StartsWith("HEARTBEAT |                |D|", lasBeats[0]);
-			Assert.Contains("HB", lasBeats[0]);
+			string lsBeat = "HEARTBEAT |                |D|" + new string(' ', 36) + "\\Type:HB";
+			Assert.Equal(new[] { lsBeat, lsBeat }, File.ReadAllLines(lsBeats));
 			Assert.False(File.Exists(Path.Combine(lsNode, "XBT1A", "qt2o.fl")));
 			Assert.True(loWorker.IsAlive);
 
 			File.WriteAllText(Path.Combine(lsLogs, "APP" + DateTime.Now.ToString("yyyyMMdd") + ".LOG"),
 				DateTime.Now.AddMilliseconds(1).ToString("yyyyMMdd HH:mm:ss.fff").PadRight(60) + "Stopped node: HBT1\n");
 			Assert.True(loWorker.Join(3000));
+		}
+
+		[Fact]
+		[DeploymentItem("IDA", "IDA")]
+		public void TheUnitTestHelperFeedsIDDAndComparesItsRecordsAndLogsWithTheExpectedFile()
+		{
+			string lsNode = MakeNode("IDA",
+				"[Format]\nInputDataProcessorName=CHL7Processor\n[ProcessRec]\nXMPFile=out.xmp\n" +
+				"[RejectCriteria]\nType=Reject\nDataPath1=PID.3\nRegExpression1=^[0-9]+$\n[IgnoreCriteria]\nType=Ignore\n");
+			File.WriteAllText(Path.Combine(lsNode, "out.xmp"),
+				"<CXMPConfiguration InputDataProcessorName=\"CHL7Processor\" OutputDataProcessorName=\"CTokenProcessor\">" +
+				"<Field Path=\"PatientId\" Value=\"PID.3\" /><Field Path=\"Name\" Value=\"PID.5\" /></CXMPConfiguration>");
+			File.WriteAllText(Path.Combine(lsNode, "in.txt"), String.Format(csMessage, "123") + "\n" + String.Format(csMessage, "12X") + "\n");
+			string lsEnd = "\r\n" + new string('-', 20) + "\r\n", lsLogs = "\r\n" + new string('+', 20) + "\r\n", lsEntry = "\r\n" + new string('*', 60) + "\r\n";
+			File.WriteAllText(Path.Combine(lsNode, "expected.txt"),
+				"D|" + new string(' ', 36) + "\\PatientId:123\\Name:DOE^JOHN" + lsEnd + lsLogs + lsEntry +
+				" " + lsLogs + "N|Record: " + String.Format(csMessage, "12X") + " is rejected. Validation failed: rejected, Failed Field Name:  PID.3/###." + lsEnd + lsEntry);
+
+			CInterfaceUnitTestHelper.ProcessRecRawRecord(new CTestContext(msDir), new IDD(lsNode), "in.txt", "", "10", "expected.txt");
+		}
+
+		[Fact]
+		public void AnInterfaceRefusesWhatItCannotParseOrValidate()
+		{
+			string lsNode = MakeNode("IFB01", "[RejectCriteria]\nType=Reject\nDataPath1=PID.3\nMap1=missing\n[IgnoreCriteria]\nType=Ignore\n");
+			File.WriteAllText(Path.Combine(msDir, "report.xml"),
+				"<CReportConfiguration><ReportColumn Name=\"PatientId\" DataType=\"String\" IsReported=\"true\" DataPath=\"PID.3\" RecordDirection=\"Input\" /></CReportConfiguration>");
+			CSampleInterface loInterface = new CSampleInterface(lsNode);
+
+			string lsAck, lsBatchId, lsLog;
+			Assert.False(loInterface.GetAck(lsNode, "D|PID|1||123\r", "1", out lsAck, out lsBatchId, out lsLog));
+			Assert.Equal("E|" + new CIFLException(eALVIVIAMessageCode.RequiresEncodingCharacters).Message, lsLog);
+
+			CReport loReport = new CReport(Path.Combine(msDir, "report.xml"));
+			ArrayList laLog = new ArrayList();
+			Assert.False(loInterface.IsValidRecord(lsNode, HL7("123"), loReport, ref laLog));
+			Assert.Equal("E|" + new CIFLException(eALVIVIAMessageCode.ValueMapFileNotFound, Path.Combine(lsNode, "missing.map")).Message, laLog[0]);
+			Assert.StartsWith("#|", (string)laLog[1]);
+			loReport.GenerateReport(7, Path.Combine(msDir, "report.txt"));
+			Assert.Equal(1, loReport.RejectedRecordCount);
+		}
+
+		[Theory]
+		[InlineData("IsEnabled=0\nTIME_UNITS=Seconds\n", null)]
+		[InlineData("IsEnabled=1\nTIME_DELAY=1\nTIME_UNITS=Days\n", eALVIVIAMessageCode.InvalidTimeUnitForHeartBeat)]
+		[InlineData("IsEnabled=1\nTIME_DELAY=1\n", eALVIVIAMessageCode.MissingOrWrongINIEntry)]
+		public void AHeartbeatRunsOnlyWhenEnabledAndRefusesBadTimeUnits(string tsSettings, eALVIVIAMessageCode? teError)
+		{
+			// The worker thread swallows what its settings throw, so they are read here as it reads
+			// them; a five-character folder starts no thread.
+			CHeartbeat loHeartbeat = new CHeartbeat(MakeNode("HBT1A", "[Heartbeat]\n" + tsSettings));
+			MethodInfo loGetSettings = typeof(CHeartbeat).GetMethod("GetINISettings", BindingFlags.NonPublic | BindingFlags.Instance);
+			if (teError == null)
+			{
+				Assert.False((bool)loGetSettings.Invoke(loHeartbeat, null));
+				return;
+			}
+			TargetInvocationException loError = Assert.Throws<TargetInvocationException>(() => loGetSettings.Invoke(loHeartbeat, null));
+			Assert.Equal(teError.ToString(), ((CIFLException)loError.InnerException).ErrorCode);
+		}
+
+		[Fact]
+		[DeploymentItem("IDA", "IDA")]
+		public void TheUnitTestHelperNeedsADeploymentItemAndTheExpectedFile()
+		{
+			MakeNode("IDA", "[Format]\nInputDataProcessorName=CHL7Processor\n");
+			TestContext loContext = new CTestContext(msDir);
+			Exception loError = Assert.ThrowsAny<Exception>(() => CInterfaceUnitTestHelper.ProcessRecRawRecord(loContext, null, "in.txt", "", "10", "expected.txt"));
+			Assert.Contains("needs to define the attribute 'DeploymentItem'", loError.Message);
+			File.WriteAllText(Path.Combine(msDir, "IDA", "in.txt"), "");
+			loError = Assert.Throws<AssertFailedException>(() => TheHelperRunsFromATestMethod(loContext));
+			Assert.Contains("expected.txt doesn't exist", loError.Message);
+		}
+
+		[DeploymentItem("IDA", "IDA")]
+		private static void TheHelperRunsFromATestMethod(TestContext toContext)
+		{
+			CInterfaceUnitTestHelper.ProcessRecRawRecord(toContext, null, "in.txt", "", "10", "expected.txt");
 		}
 	}
 }
