@@ -99,6 +99,9 @@ namespace BELNEREN.Tests
 			string[] lasTrace = File.ReadAllLines(Path.Combine(lsNode, "IFA" + DateTime.Now.ToString("yyyyMMdd") + ".log"));
 			Assert.Single(lasTrace);
 			Assert.EndsWith(" IFA01 OUT E 1               B1 line``two`CR`LF", lasTrace[0]);
+
+			loInterface.GenerateXlator("", lsNode, HL7("123"), new Func<bool>(() => true), null);
+			Assert.Equal("WatchDogThreadReportedFailure", Assert.Throws<CIFLException>(() => loInterface.kickWatchDogTimer()).ErrorCode);
 		}
 
 		[Fact]

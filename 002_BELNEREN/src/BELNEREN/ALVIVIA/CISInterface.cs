@@ -402,6 +402,8 @@ namespace BELNEREN.ALVIVIA
         {
             #region Transform record to desired out format
             CXMPTranslator loXlator = null;
+            // The host's delegate, handed in here, is the one kickWatchDogTimer asks.
+            mdUpdateTimestampDelegate = tdUpdateTimeStampDelegate;
             // Translators are cached by XMP name. The node path and delegate given on the first
             // call for a name are the ones kept.
             if (moXmpHash.ContainsKey( tsXmp ))
