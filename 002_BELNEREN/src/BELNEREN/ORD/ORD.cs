@@ -216,8 +216,8 @@ namespace BELNEREN.ORD
 		{
 			string lsFile = Path.Combine(tsNodePath, "process.ini");
 			// The file is seeded only when missing. In the X12 path the values seeded are the
-			// minimums read from node.ini only after this call, so on a first run they are still
-			// the field values.
+			// minimums of node.ini [X12], which the XMPs' GenerateSequenceNumber then counts up
+			// from for the ISA, GS and ST control numbers.
 			if(!File.Exists(lsFile))
 			{
 				using(File.Create(lsFile))
@@ -425,8 +425,9 @@ namespace BELNEREN.ORD
 					foreach(string lsFileName in loGroups.Values)
 					{
 						// Reset per group so the sub-header and the file name are built from this
-						// group's first valid record.
+						// group's first valid record, and a group with no valid line item is skipped.
 						loLineItemTopRecord = null;
+						loIFSLineItemGenericRecord = null;
 						string lsTesthjTest	= null;
 						using(StreamReader loReader = new StreamReader(lsFileName))
 						{
@@ -564,9 +565,6 @@ namespace BELNEREN.ORD
 						{
 							taLogMessages		= (string[])loLogMessages.ToArray(typeof(string));
 						}
-						// loIFSLineItemGenericRecord is not reset per group, so a group with no
-						// valid line items still passes this test once an earlier group produced
-						// one.
 						if(loIFSLineItemGenericRecord != null)
 						{
 							//------------------------------------------------------------------------
@@ -798,7 +796,6 @@ namespace BELNEREN.ORD
 				//--------------------------------------------------------
 				// After retreive the batch records, Process every record the batch has  
 				//--------------------------------------------------------
-				CreateProcessINIFile(tsNodePath);
 
 				if(moBatchGenerator == null)
 				{
@@ -811,6 +808,7 @@ namespace BELNEREN.ORD
 					mnISAControlNumberMin			= Convert.ToInt32(moINIAccessor.GetKeyValue("X12", "ISAControlNumberMin", "0"));
 					mnGSControlNumberMin			= Convert.ToInt32(moINIAccessor.GetKeyValue("X12", "GSControlNumberMin", "0"));
 					mnSTControlNumberMin			= Convert.ToInt32(moINIAccessor.GetKeyValue("X12", "STControlNumberMin", "0"));
+					CreateProcessINIFile(tsNodePath);
 
 					string lsOutputFileName			= moINIAccessor.GetKeyValue("GroupInBatch", "GroupBatchFileName", "{0}_{1}.DAT");
 
