@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using BELNEREN.InputDataDistributor;
 using Xunit;
+using static BELNEREN.Tests.HostCall;
 
 namespace BELNEREN.Tests
 {
@@ -41,26 +42,6 @@ namespace BELNEREN.Tests
 			for (int i = 0; i < taFiles.Length; i += 2)
 				File.WriteAllText(Path.Combine(lsNode, taFiles[i]), taFiles[i + 1]);
 			return lsNode;
-		}
-
-		private class Result
-		{
-			public bool Ack;
-			public string AckMessage, BatchId, AckLog;
-			public int Ret;
-			public string[] Out = new string[0], Log = new string[0];
-		}
-
-		private static Result Run(IDD toIdd, string tsNode, string tsRecord, string tsBatchId = null)
-		{
-			Result loResult = new Result();
-			loResult.Ack = toIdd.GetAck(tsNode, tsRecord, "1", out loResult.AckMessage, out loResult.BatchId, out loResult.AckLog);
-			Assert.True(toIdd.FilterRec(tsNode, tsRecord, "1", loResult.BatchId ?? tsBatchId));
-			string[] laOut, laLog;
-			loResult.Ret = toIdd.ProcessRec(tsNode, tsRecord, "1", loResult.BatchId ?? tsBatchId, out laOut, out laLog, new Func<bool>(() => false));
-			loResult.Out = laOut ?? loResult.Out;
-			loResult.Log = laLog ?? loResult.Log;
-			return loResult;
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Xunit;
+using static BELNEREN.Tests.HostCall;
 
 namespace BELNEREN.Tests
 {
@@ -53,33 +54,6 @@ namespace BELNEREN.Tests
 			for (int i = 0; i < taFiles.Length; i += 2)
 				File.WriteAllText(Path.Combine(lsNode, taFiles[i]), taFiles[i + 1]);
 			return lsNode;
-		}
-
-		private class Result
-		{
-			public bool Ack;
-			public string AckMessage, BatchId, AckLog;
-			public int Ret;
-			public string[] Out = new string[0], Log = new string[0];
-		}
-
-		// Each record as the host hands it over; "B|" ends the batch of the last batch id.
-		private static Result Run(ORD toOrd, string tsNode, params string[] taRecords)
-		{
-			Result loResult = null;
-			string lsBatchId = null;
-			foreach (string lsRecord in taRecords)
-			{
-				loResult = new Result();
-				loResult.Ack = toOrd.GetAck(tsNode, lsRecord, "1", out loResult.AckMessage, out loResult.BatchId, out loResult.AckLog);
-				lsBatchId = loResult.BatchId ?? lsBatchId;
-				Assert.True(toOrd.FilterRec(tsNode, lsRecord, "1", lsBatchId));
-				string[] laOut, laLog;
-				loResult.Ret = toOrd.ProcessRec(tsNode, lsRecord, "1", lsBatchId, out laOut, out laLog, new Func<bool>(() => false));
-				loResult.Out = laOut ?? loResult.Out;
-				loResult.Log = laLog ?? loResult.Log;
-			}
-			return loResult;
 		}
 
 		// The token records of an output file, each as its command and tokens without the blank header padding.
