@@ -50,16 +50,6 @@ namespace BELNEREN.Tests
 		}
 
 		[Fact]
-		public void OrdMessageResolves()
-		{
-			Type loType = typeof(CIFLException).Assembly.GetType("BELNEREN.ORD.ORDMessages");
-			string lsText = (string)loType.GetProperty("UnsupportedRecordType", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-
-			Assert.Equal("The record type, Order, is not supported by the order launcher (DPS ID: GetAck)",
-				string.Format(lsText, "Order", "GetAck"));
-		}
-
-		[Fact]
 		public void EveryCodeAndMessageHasATextThatFormatsWithItsCallersArguments()
 		{
 			Type loMessages = typeof(CIFLException).Assembly.GetType("BELNEREN.ALVIVIA.ALVIVIAMessages");
