@@ -109,6 +109,28 @@ namespace BELNEREN.Tests
 		}
 
 		[Fact]
+		public void AFileSentAgainAfterAFailedSplitGivesItsRecordsOnce()
+		{
+			string lsNode = Node(INI.Replace("XMPFile=", "XMPFile=rec.xmp\nOutputFile=1") + "[InputFile]\nSOB=11\nEOB=28,13\n[OutputFile]\nEOB=10\n", "rec.xmp", Xmp("MSH.10"),
+				"IN.X.HL7", "\v" + HL7 + "\x1c\r\v" + HL7.Replace("MSG0001", "MSG0002") + "\x1c\r\vnot HL7\x1c\r");
+			IDD loIdd = new IDD(lsNode);
+			Assert.Equal(2, Run(loIdd, lsNode, "F|IN.X.HL7").Ret);
+
+			File.WriteAllText(Path.Combine(lsNode, "IN.X.HL7"), "\v" + HL7 + "\x1c\r\v" + HL7.Replace("MSG0001", "MSG0002") + "\x1c\r\v" + HL7.Replace("MSG0001", "MSG0004") + "\x1c\r");
+			Assert.Equal(new[] { "F|X" }, Run(loIdd, lsNode, "F|IN.X.HL7").Out);
+			Assert.Equal("MSG0001\nMSG0002\nMSG0004\n", File.ReadAllText(Path.Combine(lsNode, "X")));
+		}
+
+		[Theory]
+		[InlineData("")]
+		[InlineData("\uFEFF")]
+		public void AUtf8FileWithOrWithoutAByteOrderMarkSplitsIntoItsRecords(string tsByteOrderMark)
+		{
+			string lsNode = Node(INI + "[InputFile]\nEOB=13,10\n", "IN.U.HL7", tsByteOrderMark + "a1,Müller\r\na2,Jürgen\r\na3,Müßer\r\n");
+			Assert.Equal(new[] { "D|a1,Müller", "D|a2,Jürgen", "D|a3,Müßer" }, Run(new IDD(lsNode), lsNode, "F|IN.U.HL7").Out);
+		}
+
+		[Fact]
 		public void BatchModeAccumulatesUntilEndOfBatchAndRegenerates()
 		{
 			string lsNode = Node(INI.Replace("XMPFile=", "XMPFile=rec.xmp"), "rec.xmp", Xmp("MSH.10"));
@@ -134,7 +156,8 @@ namespace BELNEREN.Tests
 		[InlineData("AckMessageXMP=\n", "", "D|", true, false)]
 		[InlineData("XMPFile=\n", "", "D|", false, true)]
 		[InlineData("\n", "\n", "F|IN_ADT001.HL7", false, true)]
-		public void UnknownProcessorMissingKeysAndAFileNameWithoutTwoDotsGiveELogLines(string tsIniFrom, string tsIniTo, string tsRecord, bool tbGetAckFails, bool tbProcessRecFails)
+		[InlineData("XMPFile=\n", "XMPFile=\nOutputFile=1\n", "F|IN.NONE.HL7", false, true)]
+		public void UnknownProcessorMissingKeysAFileNameWithoutTwoDotsAndAMissingFileGiveELogLines(string tsIniFrom, string tsIniTo, string tsRecord, bool tbGetAckFails, bool tbProcessRecFails)
 		{
 			string lsNode = Node(INI.Replace(tsIniFrom, tsIniTo), "IN_ADT001.HL7", "\v" + HL7 + "\x1c\r");
 			Result loResult = Run(new IDD(lsNode), lsNode, tsRecord == "D|" ? tsRecord + HL7 : tsRecord);

@@ -534,12 +534,12 @@ namespace BELNEREN.InputDataDistributor
 							string lsOutFileName = tsRecord.Substring(tsRecord.IndexOf(".") + 1, tsRecord.LastIndexOf(".") - tsRecord.IndexOf(".") - 1);
 							if (lbProduceDataBlock && !lbCheckRejectIgnore && moRecordTranslator == null && loFirstRecordTranslator == null && loLastRecordTranslator == null)
 							{
-								taOutRecords = new string[] {"F|" + lsOutFileName};
 								// tsRecord.Substring(2) drops the two-character type prefix (such
 								// as "F|") to get the input file name. This fast path, taken when
 								// no translator is set, moves the file unchanged: the data blocker
 								// and the SOB/EOB wrapping are bypassed.
 								File.Move(Path.Combine(tsNodePath, tsRecord.Substring(2)), Path.Combine(tsNodePath, lsOutFileName));
+								taOutRecords = new string[] {"F|" + lsOutFileName};
 								laLogMessages.Add(string.Format("C|Output file for '{0}' is generated.", lsBarerRecord));
 								break;
 							}
@@ -550,13 +550,13 @@ namespace BELNEREN.InputDataDistributor
 							string lsRow = null;
 							ArrayList laRecords = new ArrayList();
 							Int32 i = 0;
-							// The temp file is opened in append mode. A ".tmp" left over from an
-							// aborted run would have its contents carried into the next output.
+							// The temp file is overwritten, so a ".tmp" left over from an aborted
+							// run is not carried into the next output.
 							string lsTempFileName = Path.Combine(tsNodePath, lsOutFileName + ".tmp");
 
 							string lsFirstRecord = "";
 							string lsTempLastRecord = "";
-							using (StreamWriter loWriter = new StreamWriter(lsTempFileName, true, lxOutEncoding))
+							using (StreamWriter loWriter = new StreamWriter(lsTempFileName, false, lxOutEncoding))
 							{
 								while((lsRow = loDataBlocker.ReadNextRecord()) != null)
 								{

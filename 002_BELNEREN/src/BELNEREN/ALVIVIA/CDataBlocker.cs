@@ -344,11 +344,16 @@ namespace BELNEREN.ALVIVIA
                 using (StreamReader sr = new StreamReader(fs, moEncodingType))
                 {
                     char[] characters = null;
-                    // Seeking from Current on a fresh stream equals seeking from the start. The
-                    // pointer counts decoded characters, not bytes, so it matches a byte offset
-                    // only for single-byte encodings. The seek happens before the reader's first
-                    // buffered read.
-                    sr.BaseStream.Seek(mnNextRecordPointer, SeekOrigin.Current);
+                    // The pointer counts bytes of the encoding. At the start of the file it is
+                    // moved past a byte-order mark, so the mark does not become data. The seek
+                    // happens before the reader's first buffered read.
+                    byte[] laPreamble = moEncodingType.GetPreamble();
+                    byte[] laStart = new byte[laPreamble.Length];
+                    if (mnNextRecordPointer == 0 && laPreamble.Length > 0 && fs.Read(laStart, 0, laStart.Length) == laStart.Length && BitConverter.ToString(laStart) == BitConverter.ToString(laPreamble))
+                    {
+                        mnNextRecordPointer = laPreamble.Length;
+                    }
+                    sr.BaseStream.Seek(mnNextRecordPointer, SeekOrigin.Begin);
 
                     int ctr = 1;
                     while (sr.Peek() >= 0)
@@ -370,7 +375,7 @@ namespace BELNEREN.ALVIVIA
                             // pointer then moves to its end, so a later call returns null until
                             // ResetFilePointer is called.
                             outs += readstring;
-                            mnNextRecordPointer += readstring.Length;
+                            mnNextRecordPointer += moEncodingType.GetByteCount(readstring);
                         }
                         else
                         {
@@ -389,15 +394,15 @@ namespace BELNEREN.ALVIVIA
                                 if (records.Length > 0)
                                 {
                                     outs = records[0];
-                                    // The pointer moves by the record length plus its offset in
-                                    // the combined chunk. Example: chunk "xx<ab>", trim off,
+                                    // The pointer moves by the bytes of the record plus its offset
+                                    // in the combined chunk. Example: chunk "xx<ab>", trim off,
                                     // record "<ab>" at index 2 gives 4+2=6. With trim on, the
                                     // record "ab" is found at 3, giving 2+3, and the EOB length is
                                     // added below, so the leading SOB stays uncounted.
-                                    mnNextRecordPointer += outs.Length + readstring.IndexOf(outs);
+                                    mnNextRecordPointer += moEncodingType.GetByteCount(outs) + moEncodingType.GetByteCount(readstring.Substring(0, readstring.IndexOf(outs)));
                                     if (mbTrimBlockingCharacters)
                                     {
-                                        mnNextRecordPointer += msEOB.Length;
+                                        mnNextRecordPointer += moEncodingType.GetByteCount(msEOB);
                                     }
                                     break;
                                 }
