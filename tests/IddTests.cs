@@ -119,6 +119,8 @@ namespace BELNEREN.Tests
 			File.WriteAllText(Path.Combine(lsNode, "IN.X.HL7"), "\v" + HL7 + "\x1c\r\v" + HL7.Replace("MSG0001", "MSG0002") + "\x1c\r\v" + HL7.Replace("MSG0001", "MSG0004") + "\x1c\r");
 			Assert.Equal(new[] { "F|X" }, Run(loIdd, lsNode, "F|IN.X.HL7").Out);
 			Assert.Equal("MSG0001\nMSG0002\nMSG0004\n", File.ReadAllText(Path.Combine(lsNode, "X")));
+			// Sent once more while X is still there: the move fails, and the host is not pointed at the old X.
+			Assert.Empty(Run(loIdd, lsNode, "F|IN.X.HL7").Out);
 		}
 
 		[Theory]

@@ -757,8 +757,8 @@ namespace BELNEREN.InputDataDistributor
 
 							if (lbProduceDataBlock)
 							{
-								taOutRecords = new string[] {"F|" + lsOutFileName};
 								File.Move(lsTempFileName, Path.Combine(tsNodePath, lsOutFileName));
+								taOutRecords = new string[] {"F|" + lsOutFileName};
 								laLogMessages.Add(string.Format("C|Output file for '{0}' is generated.", lsBarerRecord));
 							}
 							else
