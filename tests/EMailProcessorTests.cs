@@ -50,6 +50,15 @@ namespace BELNEREN.Tests
 			Assert.Null(loParsed.Get("MessageTextEncoding"));
 		}
 
+		[Theory]
+		[InlineData("X-Priority: 1 (Highest)\r\n", "1")]
+		[InlineData("", "3")]
+		public void PriorityIsTheHeadersFirstDigitOrNormalWithoutIt(string tsHeader, string tsExpected)
+		{
+			IDataProcessor loParsed = new CEMailProcessor("From: a@example.com\r\n" + tsHeader + "Content-Type: text/plain\r\n\r\nHi\r\n");
+			Assert.Equal(tsExpected, loParsed.Get("Priority"));
+		}
+
 		[Fact]
 		public void UnknownPathsAndEditsAreRefused()
 		{

@@ -62,7 +62,7 @@ namespace MIME
 			loMain.Bcc = loHeaders.Contains(MimeKit.HeaderId.Bcc) ? AddressList.FromMimeKit(toMessage.Bcc) : null;
 			loMain.Date = loHeaders.Contains(MimeKit.HeaderId.Date) ? toMessage.Date.LocalDateTime : DateTime.MinValue;
 			loMain.MimeVersion = loHeaders["MIME-Version"];
-			loMain.Priority = loHeaders["X-Priority"];
+			loMain.Priority = loHeaders.Contains("X-Priority") ? loHeaders["X-Priority"] : "3";
 			loMain.Subject = toMessage.Subject;
 
 			return loMime;
@@ -338,7 +338,7 @@ namespace MIME
 		public string MimeVersion { get; set; }
 
 		/// <summary>
-		/// Gets or sets the X-Priority (message header).
+		/// Gets or sets the X-Priority (message header); "3" for a parsed message without one.
 		/// </summary>
 		public string Priority { get; set; }
 
