@@ -87,8 +87,8 @@ namespace BELNEREN.Tests
 		{
 			const string lsDump = "INVOICE No: 4711 Date: 2024-05-01\r\nCustomer: ACME Corp's shop\r\nTotal: 1,250.50 EUR\r\n";
 			IDataProcessor loDump = Make(eDataProcessorType.CPrinterDumpProcessor, lsDump, null);
-			Assert.Equal(new[] { "INVOICE", "4711 Date: 2024-05-01", "4711", "No: 4711", "05", "ACME Corp", "ACME Corp's shop", ".50", "", null },
-				Array.ConvertAll(new[] { "0 [0,7]", "0 [12]", "0 ['No: ',4]", "0 [8-' Date']", "0 ['Date: 2024-'-'-01']",
+			Assert.Equal(new[] { "INVOICE", "4711 Date: 2024-05-01", "4711", "No: 4711", "05", "4711", "ACME Corp", "ACME Corp's shop", ".50", "", null },
+				Array.ConvertAll(new[] { "0 [0,7]", "0 [12]", "0 ['No: ',4]", "0 [8-' Date']", "0 ['Date: 2024-'-'-01']", "0 ['No: '-' ']",
 					"1 ['Customer: '-'\\'s']", "1 ['Customer: ']", "2 ['Total: 1,250',3]", "3 [0]", "4 [0,1]" }, loDump.Get));
 			Assert.False(loDump.Exists("4 [0]"));
 			Assert.Equal(lsDump, loDump.DeepCopy().ToString());

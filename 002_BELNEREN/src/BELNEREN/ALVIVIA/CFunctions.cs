@@ -1113,20 +1113,18 @@ namespace BELNEREN.ALVIVIA
             if (tsString == null || tsString == "") return tsString;
 
             int lnStartIdx = (tsStartString == null) ? 0 : tsString.IndexOf(tsStartString);
-            // The end token is searched from one character past the start token's position, before
-            // that position is moved past the start token. For example, "a[bc]d" with "[" and "]"
-            // gives a start of 1, finds "]" at 4, and returns "bc".
-            int lnEndIdx = (tsEndString == null) ? tsString.Length : tsString.IndexOf(tsEndString, lnStartIdx + 1);
 
             // A start token that is given but not found returns null.
             if (lnStartIdx < 0) return null;
 
             lnStartIdx = (tsStartString == null) ? 0 : lnStartIdx + tsStartString.Length;
 
+            // The end token is searched after the start token (from the second character when
+            // there is none). For example, "No: 4711 Date" with "No: " and " " returns "4711".
+            int lnEndIdx = (tsEndString == null) ? tsString.Length : tsString.IndexOf(tsEndString, (tsStartString == null) ? 1 : lnStartIdx);
+
             if (lnEndIdx < 0) return null;
 
-            // If the end token lies inside the start token, the span is negative, and null is
-            // returned.
             if (lnEndIdx >= lnStartIdx)
             {
                 return tsString.Substring(lnStartIdx, lnEndIdx - lnStartIdx);
