@@ -29,6 +29,13 @@ namespace BELNEREN.Tests
 			Assert.Equal("7", loCopy.Get("Key.Id"));
 		}
 
+		[Fact]
+		public void SelectReadsASelfClosingColumnAsEmptyAndTheNextAsUsual()
+		{
+			IDataProcessor loDb = Make("<Record><City/><Note>x</Note></Record>", "Select");
+			Assert.Equal(new[] { "", "x" }, Array.ConvertAll(new[] { "City", "Note" }, loDb.Get));
+		}
+
 		[Theory]
 		[InlineData("Update,P", msUpdate)]
 		[InlineData("Insert,P", msInsert)]

@@ -204,8 +204,7 @@ namespace BELNEREN.ALVIVIA
                                 break;
                             default:
                                 string loEName = loReader.Name;
-                                loReader.Read();
-                                string loValue = loReader.Value;
+                                string loValue = loReader.ReadString();
                                 this.maFields.Add(loEName, loValue);
                                 break;
                         }
