@@ -6,6 +6,11 @@ using Xunit;
 
 namespace BELNEREN.Tests
 {
+	/// <summary>BELNEREN.upg beside BELNEREN.dll is read by every interface that starts, so these tests run alone.</summary>
+	[CollectionDefinition("upg", DisableParallelization = true)]
+	public class UpgradeCollection {}
+
+	[Collection("upg")]
 	public class ConfigurationUpgradeTests : IDisposable
 	{
 		// CConfigurationUpgrade reads <calling assembly>.upg beside the calling assembly: this one.
@@ -72,6 +77,36 @@ namespace BELNEREN.Tests
 			Assert.Null(new CConfigurationUpgrade(lsNode).UpgradeNow());
 			Assert.Equal(lsIni, File.ReadAllText(Path.Combine(lsNode, "NODE.INI")));
 			Assert.Equal(lsConfig, File.ReadAllText(Path.Combine(lsNode, "node.ini.config")));
+		}
+
+		/// <summary>A library user's interface: it upgrades its node when it starts.</summary>
+		private class CUpgradedInterface : CISInterface
+		{
+			public CUpgradedInterface(string tsNodePath) : base(tsNodePath) {}
+			public string Upgrade { get { return msConfiguration; } }
+		}
+
+		[Fact]
+		public void AnInterfaceUpgradesItsNodeToTheLibrarysVersionOnce()
+		{
+			// CISInterface calls the upgrade, so BELNEREN.upg beside BELNEREN.dll is read; a node without [VersionInfo] is at the library's version.
+			AssemblyName loLibrary = typeof(CISInterface).Assembly.GetName();
+			string lsUpgPath = Path.Combine(Path.GetDirectoryName(typeof(CISInterface).Assembly.Location), loLibrary.Name + ".upg");
+			File.WriteAllText(lsUpgPath, File.ReadAllText(msUpgPath).Replace(moCaller.Name, loLibrary.Name).Replace("'" + moCaller.Version + "'", "'" + loLibrary.Version + "'")
+				.Replace("FirstAssemblyVersion='0.9.0.0'", "FirstAssemblyVersion='" + loLibrary.Version + "'"));
+			try
+			{
+				string lsNode = Node("IFU01", "node.ini", "[VersionInfo]\r\nAssemblyName=BELNEREN\r\nAssemblyVersion=0.9.0.0\r\n[Format]\r\nHost=abc\r\n",
+					"<ConfigurationDefinition AssemblyName='BELNEREN' AssemblyVersion='0.9.0.0'><Sections><Section Name='Format'><Keys><Key Name='Host' Value='abc'/></Keys></Section></Sections></ConfigurationDefinition>");
+				Assert.Equal("Node.ini and node.ini.config files for BELNEREN dll has been upgraded from 0.9.0.0 to " + loLibrary.Version, new CUpgradedInterface(lsNode).Upgrade);
+				Assert.Equal("abc", new CINIAccessor(Path.Combine(lsNode, "node.ini")).GetKeyValue("Format", "HostName", null));
+				Assert.Contains("<Key Name=\"HostName\" Value=\"abc\"", File.ReadAllText(Path.Combine(lsNode, "node.ini.config")));
+				Assert.Null(new CUpgradedInterface(lsNode).Upgrade);
+			}
+			finally
+			{
+				File.Delete(lsUpgPath);
+			}
 		}
 
 		[Fact]

@@ -105,6 +105,18 @@ namespace BELNEREN.Tests
 		}
 
 		[Fact]
+		public void AnInterfaceBuildsTheAckOfItsAckXmpForTheRecordId()
+		{
+			string lsNode = MakeNode("IFC01", "[AckMessage]\nAckMessageXMPFile=ack.xmp\n");
+			File.WriteAllText(Path.Combine(lsNode, "ack.xmp"),
+				"<CXMPConfiguration InputDataProcessorName=\"CHL7Processor\" OutputDataProcessorName=\"CHL7Processor\" OutputDataEncodingCharacters=\"|^~\\&amp;&#13;\">" +
+				"<Field Path=\"MSH.3\" Value=\"MSH.5\" /><Field Path=\"MSH.9\" Value=\"&quot;ACK&quot;\" /><Field Path=\"MSH.10\" Value='StringFormat(\"A{0}\", GetRecordId())' /></CXMPConfiguration>");
+			string lsAck, lsBatchId, lsLog;
+			Assert.True(new CSampleInterface(lsNode).GetAck(lsNode, "D|" + String.Format(csMessage, "123"), "M100", out lsAck, out lsBatchId, out lsLog));
+			Assert.Equal("MSH|^~\\&|RCV||||||ACK|AM100\r", lsAck);
+		}
+
+		[Fact]
 		public void AHeartbeatBeatsIntoItsOutputNodesUntilTheLogSaysTheNodeStopped()
 		{
 			string lsNode = MakeNode(Path.Combine("a", "b", "c", "HBT1"),
@@ -149,6 +161,12 @@ namespace BELNEREN.Tests
 				" " + lsLogs + "N|Record: " + String.Format(csMessage, "12X") + " is rejected. Validation failed: rejected, Failed Field Name:  PID.3/###." + lsEnd + lsEntry);
 
 			CInterfaceUnitTestHelper.ProcessRecRawRecord(new CTestContext(msDir), new IDD(lsNode), "in.txt", "", "10", "expected.txt");
+
+			// ProcessRecBatch writes the log messages one a line and reads them back as the expected ones.
+			File.WriteAllText(Path.Combine(lsNode, "batch.txt"), String.Format(csMessage, "A12") + "\n" + String.Format(csMessage, "B34") + "\n" + String.Format(csMessage, "C56") + "\n");
+			string lsRejected = "N|Record: " + String.Format(csMessage, "###") + " is rejected. Validation failed: rejected, Failed Field Name:  PID.3/###.\r\n";
+			File.WriteAllText(Path.Combine(lsNode, "log.txt"), lsRejected + lsRejected + lsRejected);
+			CInterfaceUnitTestHelper.ProcessRecBatch(new CTestContext(msDir), new IDD(lsNode), "batch.txt", "", "10", "", "", "", "log.txt", false);
 		}
 
 		[Fact]

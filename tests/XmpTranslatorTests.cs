@@ -82,6 +82,14 @@ namespace BELNEREN.Tests
 		}
 
 		[Fact]
+		public void SimulateOnStartLeavesTheTranslationAsItIs()
+		{
+			Write("node.ini", "[CXMPTranslator]\nSimulateOnStart=1\n[Site]\nName=North\n");
+			Xmp("s.xmp", msHL7In, "MRN", "PID.3", "Site", "GetNodeIniSetting(\"Site\", \"Name\")");
+			Assert.EndsWith("\\MRN:12345\\Site:North", new CXMPTranslator("s.xmp", msDir).Translate("R1", "B1", msHL7).ToString());
+		}
+
+		[Fact]
 		public void SequenceNumbersCountInTheIniFileAndWrapAtTheMaximum()
 		{
 			Xmp("seq.xmp", msHL7In,

@@ -69,8 +69,8 @@ namespace BELNEREN.ALVIVIA
            msAssemblyName + ".upg");
 
             // Either settings file may be absent. A missing file leaves its field null, and
-            // UpgradeNow then skips it.
-            if (File.Exists(Path.Combine(msNodePath, "NODE.INI")))
+            // UpgradeNow then skips it. NODE.INI is matched ignoring case, as CINIAccessor opens it.
+            if (Array.Exists(Directory.GetFiles(msNodePath), lsFile => string.Equals(Path.GetFileName(lsFile), "NODE.INI", StringComparison.OrdinalIgnoreCase)))
             {
                 moINIFile = new CINIAccessor(Path.Combine(msNodePath, "NODE.INI"));
             }

@@ -191,7 +191,7 @@ namespace BELNEREN.ALVIVIA
                         }
                         // tsBatchId is still empty at this point.
                         tsAckMessage
-                            = moAckTranslator.Translate(tsRecord, tsBatchId, msMessageType).DataProcessor.ToString();
+                            = moAckTranslator.Translate(tsRecordId, tsBatchId, msMessageType).DataProcessor.ToString();
                     }
                 }
             }

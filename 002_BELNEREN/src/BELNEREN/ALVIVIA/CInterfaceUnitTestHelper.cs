@@ -707,6 +707,8 @@ namespace BELNEREN.ALVIVIA
                 {
                     using (StreamWriter swMsgFile = new StreamWriter(ls_OutputMsgFile, false))
                     {
+                        // Lines end with carriage return plus line feed on every platform, as split below.
+                        swMsgFile.NewLine = "\r\n";
                         foreach (string inRec in laInputRecord)
                         {
                             string fileString = "D|" + inRec;

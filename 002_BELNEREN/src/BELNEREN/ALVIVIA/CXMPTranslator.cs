@@ -79,17 +79,17 @@ namespace BELNEREN.ALVIVIA
                 // before the node path was filled in from the file's folder, so it skipped the
                 // read.
                 this.LoadDebugConfiguration();
-                
-                // SimulateOnStart runs one translation with an empty input record during
-                // construction.
-                if (this.mbSimulateOnStart)
-                {
-                    this.SimulateTranslate();
-                }
             }
             
             // Created even without a file, so instance helpers have a target.
             this.moFunctions = new CFunctions(this.msNodePath);
+
+            // SimulateOnStart runs one translation with an empty input record during
+            // construction, once moFunctions is there for the instance functions.
+            if (this.mbSimulateOnStart)
+            {
+                this.SimulateTranslate();
+            }
         }
 
         /// <summary>
