@@ -95,6 +95,11 @@ namespace BELNEREN.Tests
 			loResult = Run(new ORD(lsNode), lsNode, Rec("1002", "B", "X2", "3"), Rec("1002", "A", "X1", "5"), Rec("1002", "B", "X1", "1"), "B|");
 			Assert.Equal(new[] { "F|" + Path.Combine(lsNode, "PO_1002_A.DAT"), "F|" + Path.Combine(lsNode, "PO_1002_B.DAT") }, loResult.Out);
 			Assert.Equal(new[] { "HDR\\pon:1002", "PO\\pon:1002\\osi:B", "LINE\\item:X1\\qty:1", "LINE\\item:X2\\qty:3" }, Tokens(Path.Combine(lsNode, "PO_1002_B.DAT")));
+
+			// One file with no SubHeaderXMP: the name comes from the order's valid records, also when its last site has only rejected lines.
+			lsNode = Node(INI.Replace("po.xmp", ""));
+			loResult = Run(new ORD(lsNode), lsNode, Rec("7101", "A", "X1", "5"), Rec("7101", "B", "X2", "x"), "B|");
+			Assert.Equal(new[] { "F|" + Path.Combine(lsNode, "PO_7101.DAT") }, loResult.Out);
 		}
 
 		[Fact]
@@ -105,7 +110,7 @@ namespace BELNEREN.Tests
 				"GS", "StringFormat(\"GS*PO*SHOP*ORD*20260101*1200*{0}*X*004010\", GenerateSequenceNumber(\"process.ini\", \"ORDX12\", \"GSControlNumber\"))",
 				"ST", "StringFormat(\"ST*850*{0}\", StringPadLeft(GenerateSequenceNumber(\"process.ini\", \"ORDX12\", \"STControlNumber\"), 4, \"0\"))",
 				"BEG", "StringFormat(\"BEG*00*SA*{0}**20260101\", pon)");
-			string lsNode = Node(INI.Replace("=CTokenProcessor\n[", "=CX12Processor\n[").Replace("hdr.xmp", "").Replace("po.xmp", "head.xmp").Replace("line.xmp", "po1.xmp")
+			string lsNode = Node(INI.Replace("=CTokenProcessor\n[", "=CX12Processor\n[").Replace("hdr.xmp", "").Replace("po.xmp", "head.xmp").Replace("line.xmp", "po1.xmp").Replace("[0-9]", "[0-9.]")
 				.Replace("\"PO_{0}.DAT\", pon", "\"850_{0}.X12\", ST.2") + "[X12]\nISAControlNumberMin=100\nGSControlNumberMin=200\nSTControlNumberMin=300\n",
 				"head.xmp", lsHead, "po1.xmp", Xmp("CX12Processor", "PO1.1", "item", "PO1.2", "qty", "PO1.3", "\"EA\""));
 			Result loResult = Run(new ORD(lsNode), lsNode, Rec("1001", "A", "X1", "5"), Rec("1001", "B", "X2", "3"), Rec("1001", "B", "X3", "4"), "B|");
@@ -114,6 +119,12 @@ namespace BELNEREN.Tests
 			Assert.EndsWith("*000000102*0*P*:", laSegments[0]);
 			Assert.Equal(new[] { "GS*PO*SHOP*ORD*20260101*1200*202*X*004010", "ST*850*0302", "BEG*00*SA*1001**20260101", "PO1*X2*3*EA", "PO1*X3*4*EA",
 				"CTT*2*7", "SE*6*0302", "GE*1*202", "IEA*1*000000102" }, new ArraySegment<string>(laSegments, 1, laSegments.Length - 1));
+
+			// CTT02, the hash total of the PO1 quantities, holds a sum above 32767 and a decimal sum.
+			loResult = Run(new ORD(lsNode), lsNode, Rec("1002", "A", "X1", "40000"), Rec("1002", "A", "X2", "3"), Rec("1002", "B", "X3", "2.5"), Rec("1002", "B", "X4", "4"), "B|");
+			Assert.Equal(new[] { "F|" + Path.Combine(lsNode, "850_0303.X12"), "F|" + Path.Combine(lsNode, "850_0304.X12") }, loResult.Out);
+			Assert.Contains("~CTT*2*40003~", File.ReadAllText(Path.Combine(lsNode, "850_0303.X12")));
+			Assert.Contains("~CTT*2*6.5~", File.ReadAllText(Path.Combine(lsNode, "850_0304.X12")));
 		}
 
 		[Fact]
@@ -129,6 +140,21 @@ namespace BELNEREN.Tests
 			Assert.Contains("\nX1    LINE  \n", lsReport.Replace("\r\n", "\n"));
 			Assert.Contains("\nX2          \n\t***Rejected: Validation failed: rejected", lsErrors.Replace("\r\n", "\n"));
 			Assert.Contains("Valid records\t:\t1", lsReport);
+		}
+
+		[Fact]
+		public void AFailedBatchLeavesNoEntriesForTheNextReport()
+		{
+			// Batch 3101 fails in its SubHeaderXMP (site A is too short for the substring); its line a1 must not reach the
+			// report of 3102, in both paths. 3102's one line is rejected, so the X12 path needs no envelope.
+			foreach (string lsIni in new[] { INI, INI.Replace("=CTokenProcessor\n[", "=CX12Processor\n[") })
+			{
+				string lsNode = Node(lsIni.Replace("[BatchGroup]", "ReportDefinitionFile=report.xml\n[BatchGroup]"), "po.xmp", Xmp("CTokenProcessor", "osi", "StringSubstring(osi, 0, 2)"),
+					"report.xml", "<CReportConfiguration ReportTitle=\"Orders\"><ReportColumn Name=\"Item\" DataType=\"String\" DataPath=\"item\"/></CReportConfiguration>");
+				Run(new ORD(lsNode), lsNode, Rec("3101", "A", "a1", "1"), "B|", Rec("3102", "B", "b1", "x"), "B|");
+				Assert.False(File.Exists(Path.Combine(lsNode, "ORD.3101.rpt")));
+				Assert.DoesNotContain("a1", File.ReadAllText(Path.Combine(lsNode, "ORD.3102.rpt")));
+			}
 		}
 
 		[Fact]

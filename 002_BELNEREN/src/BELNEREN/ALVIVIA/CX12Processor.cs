@@ -95,7 +95,8 @@ namespace BELNEREN.ALVIVIA
                 throw new CIFLException(eALVIVIAMessageCode.RequiresEncodingCharacters, null);
             }
 
-            int lncount1 = 0, lncount2 = 0;
+            int lncount1 = 0;
+            decimal lncount2 = 0;
 
             if (tsSTSegmentPath != null)
             {
@@ -114,9 +115,9 @@ namespace BELNEREN.ALVIVIA
                     maSegments[i][0] == "PO1")
                 {
                     lncount1 += 1;
-                    // Element 2 of PO1 is read as Int16, so a quantity above 32767, a decimal or a
-                    // blank fails, and a PO1 with fewer than three elements throws.
-                    lncount2 += Convert.ToInt16(maSegments[i][2]);
+                    // Element 2 of PO1 is read as a decimal in the current culture, so a blank
+                    // fails, and a PO1 with fewer than three elements throws.
+                    lncount2 += Convert.ToDecimal(maSegments[i][2]);
                 }
             }
             string lsCount1 = Convert.ToString(lncount1);

@@ -322,6 +322,7 @@ namespace BELNEREN.ORD
 			CRecord loIFSLineItemGenericRecord	= null;
 			CRecord loX12FooterRecord = null;
 			CRecord loLineItemTopRecord = null;
+			CRecord lo204HeaderRecord = null;
 			try
 			{
 				string lsRecord;
@@ -418,13 +419,12 @@ namespace BELNEREN.ORD
 					moRejectRecordValidator	= new CValidateRecord(tsNodePath, "RejectCriteria", leInputDataProcessorType, lsInputDataEncodingCharacters);
 					moIgnoreRecordValidator	= new CValidateRecord(tsNodePath, "IgnoreCriteria", leInputDataProcessorType, lsInputDataEncodingCharacters);
 
-					CRecord lo204HeaderRecord = null;
 					CRecord lo204RecordLastItem	= null;
 					int lnStart = 0;
 
 					foreach(string lsFileName in loGroups.Values)
 					{
-						// Reset per group so the sub-header and the file name are built from this
+						// Reset per group so the sub-header and a per-group file name are built from this
 						// group's first valid record, and a group with no valid line item is skipped.
 						loLineItemTopRecord = null;
 						loIFSLineItemGenericRecord = null;
@@ -696,7 +696,7 @@ namespace BELNEREN.ORD
 					}
 					else
 					{
-						loFileNameParser.InputRecord = loLineItemTopRecord;
+						loFileNameParser.InputRecord = lo204HeaderRecord;
 					}
 
 					//------------------------------------------------------
@@ -726,6 +726,8 @@ namespace BELNEREN.ORD
 			catch(Exception loEx)
 			{
 				taOutRecords				= null;
+				if(moReport != null)
+					moReport.ClearEntries();
 				//--------------------------------------------------------
 				// In case a CInterfaceException, the message is outside exception  
 				//--------------------------------------------------------
@@ -1091,6 +1093,8 @@ namespace BELNEREN.ORD
 			catch(Exception loEx)
 			{
 				taOutRecords				= null;
+				if(moReport != null)
+					moReport.ClearEntries();
 				//--------------------------------------------------------
 				// In case a CInterfaceException, the message is outside exception  
 				//--------------------------------------------------------
