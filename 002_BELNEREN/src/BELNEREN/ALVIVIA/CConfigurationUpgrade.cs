@@ -69,8 +69,8 @@ namespace BELNEREN.ALVIVIA
            msAssemblyName + ".upg");
 
             // Either settings file may be absent. A missing file leaves its field null, and
-            // UpgradeNow then skips it. NODE.INI is matched ignoring case, as CINIAccessor opens it.
-            if (Array.Exists(Directory.GetFiles(msNodePath), lsFile => string.Equals(Path.GetFileName(lsFile), "NODE.INI", StringComparison.OrdinalIgnoreCase)))
+            // UpgradeNow then skips it. CINIAccessor finds NODE.INI ignoring case.
+            if (File.Exists(new CINIAccessor(Path.Combine(msNodePath, "NODE.INI")).ResolvePath()))
             {
                 moINIFile = new CINIAccessor(Path.Combine(msNodePath, "NODE.INI"));
             }

@@ -238,7 +238,7 @@ namespace BELNEREN.ALVIVIA
 		/// Returns the path of the file: the path as given, or, when no file has that name, the
 		/// file in the same folder whose name matches ignoring case, as on Windows.
 		/// </summary>
-		private string ResolvePath()
+		internal string ResolvePath()
 		{
 			if (File.Exists(msFilePath))
 				return msFilePath;
