@@ -42,5 +42,33 @@ namespace BELNEREN.Tests
 				Directory.Delete(lsFolder, true);
 			}
 		}
+
+		[Fact]
+		public void AFailedSchemaLeavesNoFileSoTheNextCallCreatesItAgain()
+		{
+			string lsFolder = Path.Combine(Path.GetTempPath(), "sqldb-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(lsFolder);
+			string lsFile = Path.Combine(lsFolder, "store.sdf");
+			try
+			{
+				Assert.Throws<InvalidOperationException>(() => CSQLDBConnectionFactory.GetInstance.GetOpenSqlCeConnection(lsFile,
+					toConn => { throw new InvalidOperationException("schema"); }));
+				Assert.False(File.Exists(lsFile));
+				SqlCeConnection loConn = CSQLDBConnectionFactory.GetInstance.GetOpenSqlCeConnection(lsFile, toConn =>
+				{
+					SqlCeCommand loCreate = toConn.CreateCommand();
+					loCreate.CommandText = "CREATE TABLE Store (Name nvarchar(100))";
+					loCreate.ExecuteNonQuery();
+				});
+				SqlCeCommand loInsert = loConn.CreateCommand();
+				loInsert.CommandText = "INSERT INTO Store (Name) VALUES ('a')";
+				Assert.Equal(1, loInsert.ExecuteNonQuery());
+				loConn.Close();
+			}
+			finally
+			{
+				Directory.Delete(lsFolder, true);
+			}
+		}
 	}
 }

@@ -56,11 +56,22 @@ namespace BELNEREN.ALVIVIA.DatabaseStore
                         using (SqlCeEngine engine = new SqlCeEngine("Data Source = \"" + tsDBFilePath + " \""))
                         {
                             engine.CreateDatabase();
-                            loSqlCeConnection = new SqlCeConnection("Data Source = \"" + tsDBFilePath + " \"");
-                            loSqlCeConnection.Open();
-                            // The schema delegate runs only when this call created the file. An
-                            // existing file is opened as it is.
-                            if (toCreateStatementDelgate != null) toCreateStatementDelgate(loSqlCeConnection);
+                            try
+                            {
+                                loSqlCeConnection = new SqlCeConnection("Data Source = \"" + tsDBFilePath + " \"");
+                                loSqlCeConnection.Open();
+                                // The schema delegate runs only when this call created the file. An
+                                // existing file is opened as it is.
+                                if (toCreateStatementDelgate != null) toCreateStatementDelgate(loSqlCeConnection);
+                            }
+                            catch
+                            {
+                                // The connection is not cached, and the file goes with it, so the next call
+                                // creates it again and runs the schema delegate once more.
+                                if (loSqlCeConnection != null) loSqlCeConnection.Dispose();
+                                File.Delete(tsDBFilePath);
+                                throw;
+                            }
                         }
                     }
                     else
