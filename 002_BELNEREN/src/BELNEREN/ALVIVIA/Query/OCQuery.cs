@@ -233,11 +233,14 @@ namespace BELNEREN.ALVIVIA.Query
         private void kickWatchDogTimer()
         {
             if (mdUpdateTimestampDelegate != null && DateTime.Now > moLastWatchDogKick + new TimeSpan(0, 0, this.mnSecondsBetweenWatchDogKicks))
+            {
+                moLastWatchDogKick = DateTime.Now;
                 if (Convert.ToBoolean(mdUpdateTimestampDelegate.DynamicInvoke((object[])null)))
                 {
                     //IF THE WATCH DOG WAS NOT KICKED THEN THROW AN EXCEPTION WE ARE RUNNING TO LONG
                     throw new CIFLException(eALVIVIAMessageCode.IFLMSG_WATCHDOG_TIMER_EXPIRED, new string[] { "OCQuery" });
                 }
+            }
         }
         /// <summary>
         /// Refresh the data from the original source
