@@ -49,6 +49,39 @@ namespace BELNEREN.Tests
 		}
 
 		[Fact]
+		public void SetsAndRemovesByElementOfTheCurrentSegment()
+		{
+			CX12Processor loX12 = Make(msMessage);
+			Assert.True(loX12.SetCurrentSegment("N1[2]"));
+			loX12.Set("2", "Store");
+			loX12.Remove("4");
+			Assert.True(loX12.SetCurrentSegment("ISA"));
+			loX12.Set("6", "ME");
+			Assert.Equal(msMessage.Replace("SENDER         *ZZ", "ME             *ZZ").Replace("Shop*92*S12", "Store*92*"), loX12.ToString());
+		}
+
+		[Fact]
+		public void SetsASubElementBeyondTheEndOfASegment()
+		{
+			CX12Processor loX12 = Make(msMessage);
+			loX12.Set("BEG.7.2", "A");
+			Assert.Equal("", loX12.Get("BEG.6.1"));
+			Assert.Equal(msMessage.Replace("**20240501~", "**20240501**>A~"), loX12.ToString());
+		}
+
+		[Fact]
+		public void MovesToEverySegmentUpToTheLast()
+		{
+			CX12Processor loX12 = Make(msMessage);
+			loX12.ResetCurrentSegment();
+			int lnMoves = 0;
+			while (loX12.MoveToNextSegment())
+				lnMoves++;
+			Assert.Equal(loX12.GetSegmentCount(), lnMoves);
+			Assert.Equal("PO1[2]", loX12.CurrentSegmentDataPath);
+		}
+
+		[Fact]
 		public void GeneratesTheTrailersOfAn850()
 		{
 			CX12Processor loX12 = Make(msMessage);

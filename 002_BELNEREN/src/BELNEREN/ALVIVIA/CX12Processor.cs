@@ -472,8 +472,8 @@ namespace BELNEREN.ALVIVIA
                     }
                     else
                     {
-                        // sub-element value is returned
-                        return loCurrentSegment[lnElementIndex].Split(mcSubElementSeparator)[lnSubElementIndex - 1];
+                        // sub-element value is returned; an element added empty by Set is null
+                        return (loCurrentSegment[lnElementIndex] ?? string.Empty).Split(mcSubElementSeparator)[lnSubElementIndex - 1];
                     }
                 }
                 else
@@ -771,7 +771,8 @@ namespace BELNEREN.ALVIVIA
             }
 
             // A missing segment is appended at the end, not placed where X12 order would put it.
-            if (!Exists(lsSegmentName))
+            // A path starting with a digit names no segment and writes into the current one.
+            if (!lbSegmentNameNotNeeded && !Exists(lsSegmentName))
             {
                 // the segment does not exist yet
                 // thus, need to call Append first
@@ -833,7 +834,7 @@ namespace BELNEREN.ALVIVIA
                         if (lnSubElementIndex < 2)
                         {                            
                             // insert data into the right element
-                            if (lsSegmentName == "ISA")
+                            if (laSegment[0] == "ISA")
                             {
                                 // ISA elements are right-padded with spaces to their fixed width
                                 // before validation. For example, "ZZ" set into ISA.5 stays "ZZ"
@@ -850,7 +851,8 @@ namespace BELNEREN.ALVIVIA
                         else
                         {
                             string[] laTempSubElements = laTemp[lnI].Split(mcSubElementSeparator);
-                            List<string> laSubElements = new List<string>(laSegment[lnI + lnElementIndex].Split(mcSubElementSeparator));
+                            // An element added above is null and is split as an empty one.
+                            List<string> laSubElements = new List<string>((laSegment[lnI + lnElementIndex] ?? string.Empty).Split(mcSubElementSeparator));
                             // Sub-element positions are 1-based, so index n maps to list slot n-1.
                             // For example, writing sub-element 3 into "A:B" pads the list to
                             // ["A","B",null], and the result is "A:B:".
@@ -869,7 +871,7 @@ namespace BELNEREN.ALVIVIA
                             laSegment[lnI + lnElementIndex] = string.Join(Convert.ToString(mcSubElementSeparator), laSubElements.ToArray());
                         }
                     }
-                    if (lsSegmentName == "ISA")
+                    if (laSegment[0] == "ISA")
                     {
                         // better to do this one time at the end than halting in the middle of the for loop which
                         // will then leave the segment in an invalid state. don't leave the segment in an invalid
@@ -1008,9 +1010,9 @@ namespace BELNEREN.ALVIVIA
                 throw new CIFLException(eALVIVIAMessageCode.EmptyX12DataProcessor);
             }
 
-            // This stops one short of the last segment, so it returns false when moving onto the
-            // last segment, and the last segment becomes current without a true result.
-            if (mnCurrentSegment + 1 < (maSegments.Count - 1))
+            // Moving onto the last segment returns true; only a move past it returns false and
+            // leaves the last segment current.
+            if (mnCurrentSegment + 1 < maSegments.Count)
             {
                 ++mnCurrentSegment;
                 return true;
