@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using BELNEREN.ALVIVIA;
 using Xunit;
 
@@ -91,6 +92,29 @@ namespace BELNEREN.Tests
 			loX12.Append(loX12.GenerateIEASegment("00000"));
 			Assert.EndsWith("SKU2>X~CTT*2*7~SE*8*0001~GE*1*17~IEA*00001*000000001~", loX12.ToString());
 			Assert.True(loX12.validateX12Record());
+		}
+
+		[Fact]
+		public void TrailersOfATransactionFollowedByAnotherCountOnlyItsOwnSegments()
+		{
+			CX12Processor loX12 = Make(msMessage + "ST*850*0002~BEG*00*SA*PO-2**20240501~PO1*1*5*EA*2**VP*SKU3~");
+			Assert.Equal("CTT*2*7~", loX12.GenerateCTTSegment("ST[1]", null, null));
+			Assert.Equal("SE*7*0001~", loX12.GenerateSESegment("ST[1]", null));
+		}
+
+		[Fact]
+		public void TheCttHashTotalReadsAndWritesADecimalPointInAnyCulture()
+		{
+			CultureInfo loCulture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal("CTT*2*3.75~", Make(msMessage.Replace("PO1*1*3*", "PO1*1*2.5*").Replace("PO1*2*4*", "PO1*2*1.25*")).GenerateCTTSegment("ST", null, null));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = loCulture;
+			}
 		}
 
 		[Fact]

@@ -107,17 +107,25 @@ namespace BELNEREN.ALVIVIA
                 mnCurrentSegment = 0;
             }
 
-            // The scan starts at the given ST and runs to the end of the data, not to the matching
-            // SE, so with several transactions the PO1 lines of later ones are counted too.
+            int lnSTCount = 0;
+
+            // The scan starts at the given ST and stops at the next ST, so with several
+            // transactions only the PO1 lines of the first one from the start point are counted.
             for (int i = mnCurrentSegment; i < maSegments.Count; i++)
             {
+                if (maSegments[i] != null &&
+                    maSegments[i][0] == "ST" && ++lnSTCount > 1)
+                {
+                    break;
+                }
+
                 if (maSegments[i] != null &&
                     maSegments[i][0] == "PO1")
                 {
                     lncount1 += 1;
-                    // Element 2 of PO1 is read as a decimal in the current culture, so a blank
-                    // fails, and a PO1 with fewer than three elements throws.
-                    lncount2 += Convert.ToDecimal(maSegments[i][2]);
+                    // Element 2 of PO1 is read as a decimal with X12's '.' whatever the current
+                    // culture, so a blank fails, and a PO1 with fewer than three elements throws.
+                    lncount2 += Convert.ToDecimal(maSegments[i][2], System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             string lsCount1 = Convert.ToString(lncount1);
@@ -136,7 +144,7 @@ namespace BELNEREN.ALVIVIA
                 }
             }
 
-            string lsCount2 = Convert.ToString(lncount2);
+            string lsCount2 = Convert.ToString(lncount2, System.Globalization.CultureInfo.InvariantCulture);
             if (tsFormat2 != null && tsFormat2.Length > 0)
             {
                 if (tsFormat2.Contains("0"))
@@ -203,9 +211,11 @@ namespace BELNEREN.ALVIVIA
                     {
                         lnSTCount++;
                         // Counting stops at the next ST, so only the segments of the first
-                        // transaction from the start point are counted.
+                        // transaction from the start point are counted; that ST, counted above,
+                        // is taken off again.
                         if (lnSTCount > 1)
                         {
+                            lnSegmentCount -= 1;
                             break;
                         }
                         // Element 2 of ST is copied into SE so the two control numbers match,
