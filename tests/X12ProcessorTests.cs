@@ -130,6 +130,12 @@ namespace BELNEREN.Tests
 			Assert.Equal("InvalidX12ISALength", Code(() => Make(msMessage.Replace("*SENDER         *ZZ*RECEIVER       *", "*SENDER*ZZ*RECEIVER                      *"))));
 			Assert.Equal("InvalidEncodingCharacters", Code(() => Make(null, "*~")));
 			Assert.Equal("EmptyX12DataProcessor", Code(() => Make(null, "*>~").Get("ST")));
+
+			// Insert before a segment that is not there changes nothing, also after an earlier lookup.
+			loX12 = Make(msMessage);
+			loX12.Get("BEG.3");
+			Assert.Equal("EmptyX12SegmentBlock", Code(() => loX12.Insert("REF", "DTM*002*20240510")));
+			Assert.Equal(msMessage, loX12.ToString());
 		}
 	}
 }

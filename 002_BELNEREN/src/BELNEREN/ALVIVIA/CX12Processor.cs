@@ -610,7 +610,10 @@ namespace BELNEREN.ALVIVIA
             isValidDataValue(tsDataValue);
 
             // if valid, then set the current segment
-            SetCurrentSegment(tsDataPath);
+            if (!SetCurrentSegment(tsDataPath))
+            {
+                throw new CIFLException(eALVIVIAMessageCode.EmptyX12SegmentBlock, tsDataPath);
+            }
 
             // call helper method to parse input data
             maSegments.InsertRange(mnCurrentSegment, parseHelper(tsDataValue));
