@@ -100,6 +100,10 @@ namespace BELNEREN.Tests
 			CX12Processor loX12 = Make(msMessage + "ST*850*0002~BEG*00*SA*PO-2**20240501~PO1*1*5*EA*2**VP*SKU3~");
 			Assert.Equal("CTT*2*7~", loX12.GenerateCTTSegment("ST[1]", null, null));
 			Assert.Equal("SE*7*0001~", loX12.GenerateSESegment("ST[1]", null));
+			// An ST that is not there is refused, not counted from the segment looked up last.
+			loX12.Get("PO1[3].2");
+			Assert.Equal("EmptyX12SegmentBlock", Code(() => loX12.GenerateCTTSegment("ST[3]", null, null)));
+			Assert.Equal("EmptyX12SegmentBlock", Code(() => loX12.GenerateSESegment("ST[3]", null)));
 		}
 
 		[Fact]

@@ -100,7 +100,10 @@ namespace BELNEREN.ALVIVIA
 
             if (tsSTSegmentPath != null)
             {
-                SetCurrentSegment(tsSTSegmentPath);
+                if (!SetCurrentSegment(tsSTSegmentPath))
+                {
+                    throw new CIFLException(eALVIVIAMessageCode.EmptyX12SegmentBlock, tsSTSegmentPath);
+                }
             }
             else
             {
@@ -189,7 +192,10 @@ namespace BELNEREN.ALVIVIA
 
             if (tsSTSegmentPath != null)
             {
-                SetCurrentSegment(tsSTSegmentPath);
+                if (!SetCurrentSegment(tsSTSegmentPath))
+                {
+                    throw new CIFLException(eALVIVIAMessageCode.EmptyX12SegmentBlock, tsSTSegmentPath);
+                }
             }
             else
             {
