@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using BELNEREN.ALVIVIA;
 using Xunit;
 
@@ -49,6 +50,39 @@ namespace BELNEREN.Tests
 		}
 
 		[Fact]
+		public void SetsAndRemovesByElementOfTheCurrentSegment()
+		{
+			CX12Processor loX12 = Make(msMessage);
+			Assert.True(loX12.SetCurrentSegment("N1[2]"));
+			loX12.Set("2", "Store");
+			loX12.Remove("4");
+			Assert.True(loX12.SetCurrentSegment("ISA"));
+			loX12.Set("6", "ME");
+			Assert.Equal(msMessage.Replace("SENDER         *ZZ", "ME             *ZZ").Replace("Shop*92*S12", "Store*92*"), loX12.ToString());
+		}
+
+		[Fact]
+		public void SetsASubElementBeyondTheEndOfASegment()
+		{
+			CX12Processor loX12 = Make(msMessage);
+			loX12.Set("BEG.7.2", "A");
+			Assert.Equal("", loX12.Get("BEG.6.1"));
+			Assert.Equal(msMessage.Replace("**20240501~", "**20240501**>A~"), loX12.ToString());
+		}
+
+		[Fact]
+		public void MovesToEverySegmentUpToTheLast()
+		{
+			CX12Processor loX12 = Make(msMessage);
+			loX12.ResetCurrentSegment();
+			int lnMoves = 0;
+			while (loX12.MoveToNextSegment())
+				lnMoves++;
+			Assert.Equal(loX12.GetSegmentCount(), lnMoves);
+			Assert.Equal("PO1[2]", loX12.CurrentSegmentDataPath);
+		}
+
+		[Fact]
 		public void GeneratesTheTrailersOfAn850()
 		{
 			CX12Processor loX12 = Make(msMessage);
@@ -58,6 +92,33 @@ namespace BELNEREN.Tests
 			loX12.Append(loX12.GenerateIEASegment("00000"));
 			Assert.EndsWith("SKU2>X~CTT*2*7~SE*8*0001~GE*1*17~IEA*00001*000000001~", loX12.ToString());
 			Assert.True(loX12.validateX12Record());
+		}
+
+		[Fact]
+		public void TrailersOfATransactionFollowedByAnotherCountOnlyItsOwnSegments()
+		{
+			CX12Processor loX12 = Make(msMessage + "ST*850*0002~BEG*00*SA*PO-2**20240501~PO1*1*5*EA*2**VP*SKU3~");
+			Assert.Equal("CTT*2*7~", loX12.GenerateCTTSegment("ST[1]", null, null));
+			Assert.Equal("SE*7*0001~", loX12.GenerateSESegment("ST[1]", null));
+			// An ST that is not there is refused, not counted from the segment looked up last.
+			loX12.Get("PO1[3].2");
+			Assert.Equal("EmptyX12SegmentBlock", Code(() => loX12.GenerateCTTSegment("ST[3]", null, null)));
+			Assert.Equal("EmptyX12SegmentBlock", Code(() => loX12.GenerateSESegment("ST[3]", null)));
+		}
+
+		[Fact]
+		public void TheCttHashTotalReadsAndWritesADecimalPointInAnyCulture()
+		{
+			CultureInfo loCulture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal("CTT*2*3.75~", Make(msMessage.Replace("PO1*1*3*", "PO1*1*2.5*").Replace("PO1*2*4*", "PO1*2*1.25*")).GenerateCTTSegment("ST", null, null));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = loCulture;
+			}
 		}
 
 		[Fact]
@@ -73,6 +134,12 @@ namespace BELNEREN.Tests
 			Assert.Equal("InvalidX12ISALength", Code(() => Make(msMessage.Replace("*SENDER         *ZZ*RECEIVER       *", "*SENDER*ZZ*RECEIVER                      *"))));
 			Assert.Equal("InvalidEncodingCharacters", Code(() => Make(null, "*~")));
 			Assert.Equal("EmptyX12DataProcessor", Code(() => Make(null, "*>~").Get("ST")));
+
+			// Insert before a segment that is not there changes nothing, also after an earlier lookup.
+			loX12 = Make(msMessage);
+			loX12.Get("BEG.3");
+			Assert.Equal("EmptyX12SegmentBlock", Code(() => loX12.Insert("REF", "DTM*002*20240510")));
+			Assert.Equal(msMessage, loX12.ToString());
 		}
 	}
 }

@@ -100,24 +100,35 @@ namespace BELNEREN.ALVIVIA
 
             if (tsSTSegmentPath != null)
             {
-                SetCurrentSegment(tsSTSegmentPath);
+                if (!SetCurrentSegment(tsSTSegmentPath))
+                {
+                    throw new CIFLException(eALVIVIAMessageCode.EmptyX12SegmentBlock, tsSTSegmentPath);
+                }
             }
             else
             {
                 mnCurrentSegment = 0;
             }
 
-            // The scan starts at the given ST and runs to the end of the data, not to the matching
-            // SE, so with several transactions the PO1 lines of later ones are counted too.
+            int lnSTCount = 0;
+
+            // The scan starts at the given ST and stops at the next ST, so with several
+            // transactions only the PO1 lines of the first one from the start point are counted.
             for (int i = mnCurrentSegment; i < maSegments.Count; i++)
             {
+                if (maSegments[i] != null &&
+                    maSegments[i][0] == "ST" && ++lnSTCount > 1)
+                {
+                    break;
+                }
+
                 if (maSegments[i] != null &&
                     maSegments[i][0] == "PO1")
                 {
                     lncount1 += 1;
-                    // Element 2 of PO1 is read as a decimal in the current culture, so a blank
-                    // fails, and a PO1 with fewer than three elements throws.
-                    lncount2 += Convert.ToDecimal(maSegments[i][2]);
+                    // Element 2 of PO1 is read as a decimal with X12's '.' whatever the current
+                    // culture, so a blank fails, and a PO1 with fewer than three elements throws.
+                    lncount2 += Convert.ToDecimal(maSegments[i][2], System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             string lsCount1 = Convert.ToString(lncount1);
@@ -136,7 +147,7 @@ namespace BELNEREN.ALVIVIA
                 }
             }
 
-            string lsCount2 = Convert.ToString(lncount2);
+            string lsCount2 = Convert.ToString(lncount2, System.Globalization.CultureInfo.InvariantCulture);
             if (tsFormat2 != null && tsFormat2.Length > 0)
             {
                 if (tsFormat2.Contains("0"))
@@ -181,7 +192,10 @@ namespace BELNEREN.ALVIVIA
 
             if (tsSTSegmentPath != null)
             {
-                SetCurrentSegment(tsSTSegmentPath);
+                if (!SetCurrentSegment(tsSTSegmentPath))
+                {
+                    throw new CIFLException(eALVIVIAMessageCode.EmptyX12SegmentBlock, tsSTSegmentPath);
+                }
             }
             else
             {
@@ -203,9 +217,11 @@ namespace BELNEREN.ALVIVIA
                     {
                         lnSTCount++;
                         // Counting stops at the next ST, so only the segments of the first
-                        // transaction from the start point are counted.
+                        // transaction from the start point are counted; that ST, counted above,
+                        // is taken off again.
                         if (lnSTCount > 1)
                         {
+                            lnSegmentCount -= 1;
                             break;
                         }
                         // Element 2 of ST is copied into SE so the two control numbers match,
@@ -472,8 +488,8 @@ namespace BELNEREN.ALVIVIA
                     }
                     else
                     {
-                        // sub-element value is returned
-                        return loCurrentSegment[lnElementIndex].Split(mcSubElementSeparator)[lnSubElementIndex - 1];
+                        // sub-element value is returned; an element added empty by Set is null
+                        return (loCurrentSegment[lnElementIndex] ?? string.Empty).Split(mcSubElementSeparator)[lnSubElementIndex - 1];
                     }
                 }
                 else
@@ -600,7 +616,10 @@ namespace BELNEREN.ALVIVIA
             isValidDataValue(tsDataValue);
 
             // if valid, then set the current segment
-            SetCurrentSegment(tsDataPath);
+            if (!SetCurrentSegment(tsDataPath))
+            {
+                throw new CIFLException(eALVIVIAMessageCode.EmptyX12SegmentBlock, tsDataPath);
+            }
 
             // call helper method to parse input data
             maSegments.InsertRange(mnCurrentSegment, parseHelper(tsDataValue));
@@ -771,7 +790,8 @@ namespace BELNEREN.ALVIVIA
             }
 
             // A missing segment is appended at the end, not placed where X12 order would put it.
-            if (!Exists(lsSegmentName))
+            // A path starting with a digit names no segment and writes into the current one.
+            if (!lbSegmentNameNotNeeded && !Exists(lsSegmentName))
             {
                 // the segment does not exist yet
                 // thus, need to call Append first
@@ -833,7 +853,7 @@ namespace BELNEREN.ALVIVIA
                         if (lnSubElementIndex < 2)
                         {                            
                             // insert data into the right element
-                            if (lsSegmentName == "ISA")
+                            if (laSegment[0] == "ISA")
                             {
                                 // ISA elements are right-padded with spaces to their fixed width
                                 // before validation. For example, "ZZ" set into ISA.5 stays "ZZ"
@@ -850,7 +870,8 @@ namespace BELNEREN.ALVIVIA
                         else
                         {
                             string[] laTempSubElements = laTemp[lnI].Split(mcSubElementSeparator);
-                            List<string> laSubElements = new List<string>(laSegment[lnI + lnElementIndex].Split(mcSubElementSeparator));
+                            // An element added above is null and is split as an empty one.
+                            List<string> laSubElements = new List<string>((laSegment[lnI + lnElementIndex] ?? string.Empty).Split(mcSubElementSeparator));
                             // Sub-element positions are 1-based, so index n maps to list slot n-1.
                             // For example, writing sub-element 3 into "A:B" pads the list to
                             // ["A","B",null], and the result is "A:B:".
@@ -869,7 +890,7 @@ namespace BELNEREN.ALVIVIA
                             laSegment[lnI + lnElementIndex] = string.Join(Convert.ToString(mcSubElementSeparator), laSubElements.ToArray());
                         }
                     }
-                    if (lsSegmentName == "ISA")
+                    if (laSegment[0] == "ISA")
                     {
                         // better to do this one time at the end than halting in the middle of the for loop which
                         // will then leave the segment in an invalid state. don't leave the segment in an invalid
@@ -1008,9 +1029,9 @@ namespace BELNEREN.ALVIVIA
                 throw new CIFLException(eALVIVIAMessageCode.EmptyX12DataProcessor);
             }
 
-            // This stops one short of the last segment, so it returns false when moving onto the
-            // last segment, and the last segment becomes current without a true result.
-            if (mnCurrentSegment + 1 < (maSegments.Count - 1))
+            // Moving onto the last segment returns true; only a move past it returns false and
+            // leaves the last segment current.
+            if (mnCurrentSegment + 1 < maSegments.Count)
             {
                 ++mnCurrentSegment;
                 return true;
