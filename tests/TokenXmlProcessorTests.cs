@@ -74,6 +74,18 @@ namespace BELNEREN.Tests
 		}
 
 		[Fact]
+		public void XmlInsertsPredicateStepsRemovesAttributesAndAppendsSiblings()
+		{
+			IDataProcessor loXml = Make(eDataProcessorType.CXMLDataProcessor, "<Order id=\"7\"/>");
+			loXml.Remove("/Order/@id");
+			loXml.Insert("/Order/Line[Code='X']/Qty", "5");
+			Assert.Equal("<Order><Line><Code>X</Code><Qty>5</Qty></Line></Order>", loXml.ToString());
+			IDataProcessor loBuilt = Make(eDataProcessorType.CXMLDataProcessor, null);
+			loBuilt.Append("<R><A>1</A></R><B>2</B>");
+			Assert.Equal("<?xml version=\"1.0\" encoding=\"UTF-8\"?><R><A>1</A><B>2</B></R>", loBuilt.ToString());
+		}
+
+		[Fact]
 		public void XmlRefusesRelativeOrForeignInsertPaths()
 		{
 			IDataProcessor loXml = Make(eDataProcessorType.CXMLDataProcessor, "<Order/>");

@@ -40,8 +40,14 @@ namespace BELNEREN.ALVIVIA
 			if (mCurrentDocumentElement == null)
 			{
 				// An empty store gets an XML declaration, and the fragment becomes the document
-				// content.
+				// content. A document has one root, so the first element of the fragment becomes it
+				// and the nodes after it become its children, as later records would.
 				mXmlStore.AppendChild(mXmlStore.CreateXmlDeclaration("1.0", "UTF-8", null));
+				XmlNode loRootNode = mAppendXmlFragment.SelectSingleNode("*");
+				while (loRootNode != null && loRootNode.NextSibling != null)
+				{
+					loRootNode.AppendChild(loRootNode.NextSibling);
+				}
 				mXmlStore.AppendChild(mAppendXmlFragment);
 			}
 			else
@@ -248,8 +254,9 @@ namespace BELNEREN.ALVIVIA
         private void CreateQualifiedElementStep(XmlNode toCurrent, int tnPosition, string[] taPathSteps, string tsValue, string tsPredicate)
 		{
 			XmlElement xmlOwnedElement = null;
+			XmlElement xmlStepElement = mXmlStore.CreateElement(taPathSteps[tnPosition]);
 
-            // "Code='X'" becomes <Code>X</Code> appended to the current node, with quotes
+            // "Code='X'" becomes <Code>X</Code> inside the new step element, with quotes
             // stripped. A bare name gives an empty element.
             string[] la = tsPredicate.Split('=');
 
@@ -264,7 +271,18 @@ namespace BELNEREN.ALVIVIA
                 xmlOwnedElement.InnerText = string.Empty;
             }    
                 
-			toCurrent.AppendChild(xmlOwnedElement);
+			xmlStepElement.AppendChild(xmlOwnedElement);
+			toCurrent.AppendChild(xmlStepElement);
+
+			if (tnPosition < taPathSteps.Length - 1)
+			{
+				InsertNode(xmlStepElement, tnPosition + 1, taPathSteps, tsValue);
+			}
+			else
+			{
+				// The value follows the predicate element as text, so the path still selects the step.
+				xmlStepElement.AppendChild(mXmlStore.CreateTextNode(tsValue));
+			}
 		}
         
         private void CreateOrdinalStep(XmlNode toCurrent, int tnPosition, string[] taPathSteps, string tsValue, string tsOrdinal)
@@ -365,7 +383,12 @@ namespace BELNEREN.ALVIVIA
         {
 			// Only the first match is removed, and a path with no match is ignored.
 			XmlNode mCurrentXmlNode = mXmlStore.SelectSingleNode(tsXPath);
-            if (mCurrentXmlNode != null)
+            if (mCurrentXmlNode is XmlAttribute)
+            {
+                // An attribute has no parent node; it is removed from its owner element.
+                ((XmlAttribute)mCurrentXmlNode).OwnerElement.Attributes.Remove((XmlAttribute)mCurrentXmlNode);
+            }
+            else if (mCurrentXmlNode != null)
             {
                 mCurrentXmlNode.ParentNode.RemoveChild(mCurrentXmlNode);
             }
