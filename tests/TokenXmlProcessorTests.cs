@@ -74,6 +74,15 @@ namespace BELNEREN.Tests
 		}
 
 		[Fact]
+		public void TokensInsertValuesWithEscapedBackslashes()
+		{
+			CTokenProcessor loToken = (CTokenProcessor)Make(eDataProcessorType.CTokenProcessor, msHeader + "\\Name:Smith");
+			loToken.Insert("Name", "\\Path:a\\\\b\\Id:1");
+			Assert.Equal(new[] { "a\\b", "1" }, new[] { loToken.Get("Path"), loToken.Get("Id") });
+			Assert.Equal(msHeader + "\\Name:Smith\\Path:a\\\\b\\Id:1", loToken.ToString());
+		}
+
+		[Fact]
 		public void XmlInsertsPredicateStepsRemovesAttributesAndAppendsSiblings()
 		{
 			IDataProcessor loXml = Make(eDataProcessorType.CXMLDataProcessor, "<Order id=\"7\"/>");

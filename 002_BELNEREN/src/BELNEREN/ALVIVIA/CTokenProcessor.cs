@@ -441,8 +441,11 @@ namespace BELNEREN.ALVIVIA
 				liLineStart = liTokenStart + 1;
 				liLineLength = liTokenIndex - liTokenStart - 1;
 
-				// calculate data length
+				// calculate data length; a doubled backslash is an escaped one in the value, not a
+				// token start
 				liTokenStart = tsDataValue.IndexOf(EncodeStart, liTokenIndex);
+				while(liTokenStart > -1 && string.CompareOrdinal(tsDataValue, liTokenStart, EncodeStart + EncodeStart, 0, 2) == 0)
+					liTokenStart = tsDataValue.IndexOf(EncodeStart, liTokenStart + 2);
 				if(liTokenStart == -1)
 					liTokenLength = tsDataValue.Length - liTokenIndex - 1;
 				else
@@ -450,9 +453,10 @@ namespace BELNEREN.ALVIVIA
 
 				loTokenData.Length = 0;
 				loTokenData.Append(tsDataValue.Substring(liTokenIndex + 1, liTokenLength)); 
-				// Only doubled colons are unescaped here, not doubled backslashes as in
-				// AppendHelper.
-				loTokenData.Replace(EncodeEnd + EncodeEnd, EncodeEnd);
+				// The next pass searches from the end of this value.
+				liTokenIndex += liTokenLength + 1;
+				// Doubled colons and backslashes are unescaped, as in AppendHelper.
+				loTokenData.Replace(EncodeEnd + EncodeEnd, EncodeEnd).Replace(EncodeStart + EncodeStart, EncodeStart);
 
 				if (!Exists(loTokenName.ToString()))
 				{
