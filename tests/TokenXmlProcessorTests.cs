@@ -83,6 +83,13 @@ namespace BELNEREN.Tests
 		}
 
 		[Fact]
+		public void TokensParseValuesStartingWithAColon()
+		{
+			IDataProcessor loToken = Make(eDataProcessorType.CTokenProcessor, msHeader + "\\Time:::30");
+			Assert.Equal(":30", loToken.Get("Time"));
+		}
+
+		[Fact]
 		public void XmlInsertsPredicateStepsRemovesAttributesAndAppendsSiblings()
 		{
 			IDataProcessor loXml = Make(eDataProcessorType.CXMLDataProcessor, "<Order id=\"7\"/>");

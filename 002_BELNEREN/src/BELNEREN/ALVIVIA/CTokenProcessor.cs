@@ -518,9 +518,9 @@ namespace BELNEREN.ALVIVIA
 			// text is dropped.
 			for(int iMsgLoop=1; iMsgLoop < laTokenArray.Length; iMsgLoop++)
 			{
-				// Now split for the colon character
-				// ALVIVIA note: split here using fast routine to aid performance
-				string [] laLinePadKey = CUtil.SplitWithEscape(laTokenArray[iMsgLoop], EncodeEnd[0], EncodeEnd[0], true);
+				// Now split at the first colon: a name holds none, and a value that starts with a
+				// doubled colon keeps it for the unescape below.
+				string [] laLinePadKey = laTokenArray[iMsgLoop].Split(EncodeEnd.ToCharArray(), 2);
 
 				if((laLinePadKey.Length < 2) || (laLinePadKey[0].Length == 0) || (laLinePadKey[0].IndexOf(" ") >= 0))
 				{
