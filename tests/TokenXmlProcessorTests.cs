@@ -74,6 +74,34 @@ namespace BELNEREN.Tests
 		}
 
 		[Fact]
+		public void TokensInsertValuesWithEscapedBackslashes()
+		{
+			CTokenProcessor loToken = (CTokenProcessor)Make(eDataProcessorType.CTokenProcessor, msHeader + "\\Name:Smith");
+			loToken.Insert("Name", "\\Path:a\\\\b\\Id:1");
+			Assert.Equal(new[] { "a\\b", "1" }, new[] { loToken.Get("Path"), loToken.Get("Id") });
+			Assert.Equal(msHeader + "\\Name:Smith\\Path:a\\\\b\\Id:1", loToken.ToString());
+		}
+
+		[Fact]
+		public void TokensParseValuesStartingWithAColon()
+		{
+			IDataProcessor loToken = Make(eDataProcessorType.CTokenProcessor, msHeader + "\\Time:::30");
+			Assert.Equal(":30", loToken.Get("Time"));
+		}
+
+		[Fact]
+		public void XmlInsertsPredicateStepsRemovesAttributesAndAppendsSiblings()
+		{
+			IDataProcessor loXml = Make(eDataProcessorType.CXMLDataProcessor, "<Order id=\"7\"/>");
+			loXml.Remove("/Order/@id");
+			loXml.Insert("/Order/Line[Code='X']/Qty", "5");
+			Assert.Equal("<Order><Line><Code>X</Code><Qty>5</Qty></Line></Order>", loXml.ToString());
+			IDataProcessor loBuilt = Make(eDataProcessorType.CXMLDataProcessor, null);
+			loBuilt.Append("<R><A>1</A></R><B>2</B>");
+			Assert.Equal("<?xml version=\"1.0\" encoding=\"UTF-8\"?><R><A>1</A><B>2</B></R>", loBuilt.ToString());
+		}
+
+		[Fact]
 		public void XmlRefusesRelativeOrForeignInsertPaths()
 		{
 			IDataProcessor loXml = Make(eDataProcessorType.CXMLDataProcessor, "<Order/>");

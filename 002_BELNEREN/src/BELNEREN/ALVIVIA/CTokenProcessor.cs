@@ -441,8 +441,11 @@ namespace BELNEREN.ALVIVIA
 				liLineStart = liTokenStart + 1;
 				liLineLength = liTokenIndex - liTokenStart - 1;
 
-				// calculate data length
+				// calculate data length; a doubled backslash is an escaped one in the value, not a
+				// token start
 				liTokenStart = tsDataValue.IndexOf(EncodeStart, liTokenIndex);
+				while(liTokenStart > -1 && string.CompareOrdinal(tsDataValue, liTokenStart, EncodeStart + EncodeStart, 0, 2) == 0)
+					liTokenStart = tsDataValue.IndexOf(EncodeStart, liTokenStart + 2);
 				if(liTokenStart == -1)
 					liTokenLength = tsDataValue.Length - liTokenIndex - 1;
 				else
@@ -450,9 +453,10 @@ namespace BELNEREN.ALVIVIA
 
 				loTokenData.Length = 0;
 				loTokenData.Append(tsDataValue.Substring(liTokenIndex + 1, liTokenLength)); 
-				// Only doubled colons are unescaped here, not doubled backslashes as in
-				// AppendHelper.
-				loTokenData.Replace(EncodeEnd + EncodeEnd, EncodeEnd);
+				// The next pass searches from the end of this value.
+				liTokenIndex += liTokenLength + 1;
+				// Doubled colons and backslashes are unescaped, as in AppendHelper.
+				loTokenData.Replace(EncodeEnd + EncodeEnd, EncodeEnd).Replace(EncodeStart + EncodeStart, EncodeStart);
 
 				if (!Exists(loTokenName.ToString()))
 				{
@@ -514,9 +518,9 @@ namespace BELNEREN.ALVIVIA
 			// text is dropped.
 			for(int iMsgLoop=1; iMsgLoop < laTokenArray.Length; iMsgLoop++)
 			{
-				// Now split for the colon character
-				// ALVIVIA note: split here using fast routine to aid performance
-				string [] laLinePadKey = CUtil.SplitWithEscape(laTokenArray[iMsgLoop], EncodeEnd[0], EncodeEnd[0], true);
+				// Now split at the first colon: a name holds none, and a value that starts with a
+				// doubled colon keeps it for the unescape below.
+				string [] laLinePadKey = laTokenArray[iMsgLoop].Split(EncodeEnd.ToCharArray(), 2);
 
 				if((laLinePadKey.Length < 2) || (laLinePadKey[0].Length == 0) || (laLinePadKey[0].IndexOf(" ") >= 0))
 				{
