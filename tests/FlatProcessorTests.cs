@@ -62,9 +62,11 @@ namespace BELNEREN.Tests
 			Assert.Equal("ABC9    abcdefghij", loFixed.ToString());
 			Assert.Equal("ABC9    abcdefghij", loFixed.DeepCopy().ToString());
 			IDataProcessor loBuilt = Make(eDataProcessorType.CFixedLengthProcessor, null, "2,3");
+			Assert.Equal("     ", loBuilt.DeepCopy().ToString());
 			loBuilt.Set("1", "ab");
 			Assert.Null(loBuilt.Get("0"));
 			Assert.Equal("  ab ", loBuilt.ToString());
+			Assert.Equal("  ab ", loBuilt.Get("0", "f.1"));
 		}
 
 		[Fact]

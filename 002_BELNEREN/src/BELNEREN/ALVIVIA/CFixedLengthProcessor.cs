@@ -136,7 +136,9 @@ namespace BELNEREN.ALVIVIA
 			{
 				return new CFixedLengthProcessor();
 			}
-			if (maFields.Count > 0)
+			// A processor whose fields are all unset or blank gives a blank ToString, which Parse
+			// refuses, so it copies as a fresh one with unset fields.
+			if (maFields.Count > 0 && this.ToString().Trim() != "")
 			{
 				return new CFixedLengthProcessor(msEncodingCharacters, this.ToString());
 			}
@@ -300,9 +302,9 @@ namespace BELNEREN.ALVIVIA
 				//outer case to deal with padding
 				if (maFields[nPos] == null)
 				{
-					return "";
+					builder.Append(' ',(int)maEncodingCharacters[nPos]);
 				}
-				if ((int)maEncodingCharacters[nPos] > maFields[nPos].ToString().Length)
+				else if ((int)maEncodingCharacters[nPos] > maFields[nPos].ToString().Length)
 				{
 					builder.Append(maFields[nPos].ToString().PadRight((int)maEncodingCharacters[nPos]));
 				}
