@@ -155,7 +155,7 @@ namespace BELNEREN.ALVIVIA
             }
 
             string csValue = maLines[ciLocate];
-            string csXp = tsDataPath.Substring(ciPosBracket + 1, tsDataPath.IndexOf(']') - ciPosBracket - 1).Trim();
+            string csXp = tsDataPath.Substring(ciPosBracket + 1, tsDataPath.LastIndexOf(']') - ciPosBracket - 1).Trim();
 
             if (csXp == "")
             {
