@@ -62,7 +62,11 @@ namespace BELNEREN.ALVIVIA
             {
                 if (maFields.Count > 0)
                 {
-                    return new CDelimitedProcessor(msEncodingCharacters, ToString());
+                    // The fields are copied as they are: a round trip through ToString and Parse
+                    // would refuse a blank message and cut line breaks off the last field.
+                    CDelimitedProcessor loCopy = new CDelimitedProcessor(msEncodingCharacters);
+                    loCopy.maFields = new ArrayList(maFields);
+                    return loCopy;
                 }
                 else
                 {
@@ -289,9 +293,9 @@ namespace BELNEREN.ALVIVIA
             }
 
             maFields.Clear();
-            // A whitespace delimiter such as a tab would be trimmed away with the empty first or
-            // last fields, so then only the line break is cut off.
-            string tsMessageTrimmed = msEncodingCharacters.Trim() == "" ? tsMessage.TrimEnd('\r', '\n') : tsMessage.Trim();
+            // Only the line break is cut off: trimming whitespace would change the first and last
+            // fields, and with a tab delimiter drop empty first or last fields.
+            string tsMessageTrimmed = tsMessage.TrimEnd('\r', '\n');
 
             string[] loArray = tsMessageTrimmed.Split(new string[] { msEncodingCharacters }, StringSplitOptions.None);
             maFields = new ArrayList(loArray);
