@@ -51,6 +51,22 @@ namespace BELNEREN.Tests
 		}
 
 		[Fact]
+		public void AFieldPathBeforeAnySegmentIsChosenFindsNoSegment()
+		{
+			CHL7Processor loHL7 = (CHL7Processor)Make(msMessage);
+			Assert.Null(loHL7.Get("3"));
+			Assert.Equal("SegmentNameIsRequired", Code(() => loHL7.Set("3", "x")));
+		}
+
+		[Fact]
+		public void SettingASegmentToNullClearsItDownToItsName()
+		{
+			CHL7Processor loHL7 = (CHL7Processor)Make(msMessage);
+			loHL7.Set("OBX[2]", null);
+			Assert.Equal("OBX", loHL7.Get("OBX[2]"));
+		}
+
+		[Fact]
 		public void GeneratesAnAcknowledgementAndEscapes()
 		{
 			IDataProcessor loAck = Make(((CHL7Processor)Make(msMessage)).GenerateAck("AE"));

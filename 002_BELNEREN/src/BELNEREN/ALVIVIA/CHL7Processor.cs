@@ -358,8 +358,11 @@ namespace BELNEREN.ALVIVIA
             if (llIsNumeric)
             {
                 // A path that starts with a number, such as "3.1", addresses the current segment
-                // and has no segment name.
-                tnSegmentIndex = mnCurrentSegment;
+                // and has no segment name. With no current segment (-1) no segment is found.
+                if (mnCurrentSegment >= 0)
+                {
+                    tnSegmentIndex = mnCurrentSegment;
+                }
             }
             else
             {
@@ -1077,6 +1080,13 @@ namespace BELNEREN.ALVIVIA
                 // therefore hold exactly one segment, and its first element must be a
                 // three-character name.
                 List<List<string>> loSegments = parseHelper(tsDataValue);
+
+                // A null value clears the segment down to its name.
+                if (loSegments == null)
+                {
+                    loSegments = new List<List<string>>();
+                    loSegments.Add(new List<string>(new string[] { maSegments[lnSegmentIndex][0] }));
+                }
 
                 // Segment must be unitary
                 if (loSegments.Count > 1)
