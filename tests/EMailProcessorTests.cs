@@ -51,6 +51,22 @@ namespace BELNEREN.Tests
 		}
 
 		[Theory]
+		[InlineData(null, "7bit")]
+		[InlineData("a@example.com", null)]
+		public void WritesAMessageWithoutASenderOrATextEncoding(string tsSender, string tsEncoding)
+		{
+			IDataProcessor loBuilt = new CEMailProcessor();
+			loBuilt.Set("ToRecipientList", "b@example.com");
+			loBuilt.Set("MessageText", "Hi");
+			if (tsSender != null)
+				loBuilt.Set("Sender", tsSender);
+			if (tsEncoding != null)
+				loBuilt.Set("MessageTextEncoding", tsEncoding);
+			IDataProcessor loParsed = new CEMailProcessor(loBuilt.ToString());
+			Assert.Equal(new[] { tsSender, "b@example.com", "Hi" }, Array.ConvertAll(new[] { "Sender", "ToRecipientList", "MessageText" }, loParsed.Get));
+		}
+
+		[Theory]
 		[InlineData("X-Priority: 1 (Highest)\r\n", "1")]
 		[InlineData("", "3")]
 		public void PriorityIsTheHeadersFirstDigitOrNormalWithoutIt(string tsHeader, string tsExpected)

@@ -386,6 +386,10 @@ namespace BELNEREN.ALVIVIA
 
         private void setSender(ref CMime toMime, string tsValue)
         {
+            // A message without a sender gets no From address.
+            if (tsValue == null)
+                return;
+
             // Split up on semicolons
             string[] laAddressList = tsValue.Split(';');
             string LsDispName = string.Empty;
@@ -462,9 +466,9 @@ namespace BELNEREN.ALVIVIA
         {
             ContentTransferEncoding loRet = ContentTransferEncoding.Unknown;
 
-            // Matching ignores case, and any other text maps to Unknown. A null value throws at
-            // ToLower.
-            tsValue = tsValue.ToLower();
+            // Matching ignores case, and any other text maps to Unknown. A null value, an encoding
+            // never set, is NotSpecified.
+            tsValue = (tsValue ?? "notspecified").ToLower();
 
             switch (tsValue)
             {
