@@ -1,5 +1,6 @@
 using System;
 using BELNEREN.ALVIVIA;
+using MIME;
 using Xunit;
 
 namespace BELNEREN.Tests
@@ -73,6 +74,14 @@ namespace BELNEREN.Tests
 		{
 			IDataProcessor loParsed = new CEMailProcessor("From: a@example.com\r\n" + tsHeader + "Content-Type: text/plain\r\n\r\nHi\r\n");
 			Assert.Equal(tsExpected, loParsed.Get("Priority"));
+		}
+
+		[Theory]
+		[InlineData(MediaType.Image_jpeg, MediaType.Audio)]
+		[InlineData(MediaType.Message, MediaType.Multipart)]
+		public void AMediaTypeIsNotInAnotherFamily(MediaType teType, MediaType teFamily)
+		{
+			Assert.Equal((MediaType)0, teType & teFamily);
 		}
 
 		[Fact]

@@ -44,7 +44,7 @@ namespace MIME
         Image_gif = 96,
         Image_tiff = 160,
         Image_jpeg = 288,
-        Audio = 256,
+        Audio = 512,
         Video = 1024,
         Application = 2048,
         Application_octet_stream = 6144,
@@ -54,7 +54,7 @@ namespace MIME
         Multipart_parallel = 73728,
         Multipart_related = 139264,
         Multipart_signed = 270336,
-        Message = 532480,
+        Message = 524288,
         NotSpecified = 1048576,
         Unknown = 2097152,
     }
