@@ -2275,21 +2275,17 @@ namespace BELNEREN.ALVIVIA
             string lsc_ChEscR = string.Format("{0}{1}{2}", lcEscapeCharacter, 'R', lcEscapeCharacter);
             string lsc_ChEscE = string.Format("{0}{1}{2}", lcEscapeCharacter, 'E', lcEscapeCharacter);
 
-            // 4. Unescaping the escape character
-            string lsResult = tsEscapedString.Replace(lsc_ChEscE, lcEscapeCharacter.ToString());
-
-            // 5. Unescaping the field separator
-
-            lsResult = lsResult.Replace(lscChEscF, lcFieldSeparator.ToString());
-
-            // 6. Unescaping the sub field separator
-            lsResult = lsResult.Replace(lsc_ChEscS, lcSubFieldSeparator.ToString());
-
-            // 7. Unescaping the repeat separator 
-            lsResult = lsResult.Replace(lsc_ChEscR, lcRepeatSeparator.ToString());
-
-            // 8. Unescaping the sub sub field separator
-            lsResult = lsResult.Replace(lsc_ChEscT, lcSubSubFieldSeparator.ToString());
+            // 4. Unescaping the escape character and the field, sub field, repeat and sub sub field
+            //    separators in one pass from left to right, so an escape character restored from
+            //    an escape sequence never joins the text after it into another sequence.
+            string lsEscape = System.Text.RegularExpressions.Regex.Escape(lcEscapeCharacter.ToString());
+            string lsResult = System.Text.RegularExpressions.Regex.Replace(tsEscapedString,
+                lsEscape + "[EFSRT]" + lsEscape,
+                loMatch => loMatch.Value == lsc_ChEscE ? lcEscapeCharacter.ToString()
+                    : loMatch.Value == lscChEscF ? lcFieldSeparator.ToString()
+                    : loMatch.Value == lsc_ChEscS ? lcSubFieldSeparator.ToString()
+                    : loMatch.Value == lsc_ChEscR ? lcRepeatSeparator.ToString()
+                    : lcSubSubFieldSeparator.ToString());
 
             return lsResult;
         }
