@@ -79,6 +79,18 @@ namespace BELNEREN.Tests
 			Assert.Equal(lsConfig, File.ReadAllText(Path.Combine(lsNode, "node.ini.config")));
 		}
 
+		[Fact]
+		public void AKeyRenameInADefinitionSectionWithoutKeysStillSavesTheUpgrade()
+		{
+			string lsNode = Node("ABC", "NODE.INI", "[VersionInfo]\r\nAssemblyName=" + moCaller.Name + "\r\nAssemblyVersion=0.9.0.0\r\n",
+				"<ConfigurationDefinition AssemblyName='" + moCaller.Name + "' AssemblyVersion='0.9.0.0'><Sections><Section Name='Format'/></Sections></ConfigurationDefinition>");
+
+			Assert.NotNull(new CConfigurationUpgrade(lsNode).UpgradeNow());
+			string lsConfig = File.ReadAllText(Path.Combine(lsNode, "node.ini.config"));
+			Assert.Contains("AssemblyVersion=\"" + moCaller.Version + "\"", lsConfig);
+			Assert.Contains("<Key Name=\"Port\" Value=\"5000\"", lsConfig);
+		}
+
 		/// <summary>A library user's interface: it upgrades its node when it starts.</summary>
 		private class CUpgradedInterface : CISInterface
 		{

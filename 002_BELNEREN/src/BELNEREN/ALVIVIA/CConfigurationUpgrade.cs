@@ -312,7 +312,7 @@ namespace BELNEREN.ALVIVIA
 
         /// <summary>
         /// Renames a key within one section. Nothing changes when the new key name is already taken
-        /// in that section.
+        /// in that section, or when the section has no Keys element.
         /// </summary>
         private void RenameKeyInConfig(string tsSectionName, string tsOldKeyName, string tsNewKeyName)
         {
@@ -322,7 +322,10 @@ namespace BELNEREN.ALVIVIA
             {
                 if (oSection.Name == tsSectionName)
                 {
-
+                    if (oSection.Keys == null)
+                    {
+                        break;
+                    }
                     ArrayList oKeysList = new ArrayList(oSection.Keys.Key);
 
                     foreach (ConfigurationDefinitionSectionsSectionKeysKey oKey in oKeysList)
