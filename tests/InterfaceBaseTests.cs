@@ -105,6 +105,25 @@ namespace BELNEREN.Tests
 		}
 
 		[Fact]
+		public void AnInterfaceWithoutCriteriaSectionsAcceptsEveryRecord()
+		{
+			CSampleInterface loInterface = new CSampleInterface(MakeNode("IFD01", "[Format]\nInputDataProcessorName=CHL7Processor\n"));
+			ArrayList laLog = new ArrayList();
+			Assert.True(loInterface.IsValidRecord(msDir, HL7("12X"), null, ref laLog));
+			Assert.Empty(laLog);
+		}
+
+		[Fact]
+		public void AnInterfaceAsksTheWatchdogDelegateItsHostHandsToProcessRec()
+		{
+			string lsNode = MakeNode("IFE01", "");
+			CSampleInterface loInterface = new CSampleInterface(lsNode);
+			string[] laOut, laLog;
+			loInterface.ProcessRec(lsNode, "D|x", "1", "", out laOut, out laLog, new Func<bool>(() => true));
+			Assert.Equal("WatchDogThreadReportedFailure", Assert.Throws<CIFLException>(() => loInterface.kickWatchDogTimer()).ErrorCode);
+		}
+
+		[Fact]
 		public void AnInterfaceBuildsTheAckOfItsAckXmpForTheRecordId()
 		{
 			string lsNode = MakeNode("IFC01", "[AckMessage]\nAckMessageXMPFile=ack.xmp\n");

@@ -228,10 +228,10 @@ namespace BELNEREN.ALVIVIA
             {
                 string tsInvalidRecordMsg = null;
                 // Reject criteria run first, and ignore criteria run only on a record that passed
-                // them. Log prefixes are "I|" for ignore, "N|" for reject, "E|" for other errors
-                // and "#|" for the stack trace.
-                eRecordDispositionType loRecordDisposition = moRejectRecordValidator.ValidateRecord(toInputRecord, out tsInvalidRecordMsg);
-                if (loRecordDisposition == eRecordDispositionType.Valid) loRecordDisposition = moIgnoreRecordValidator.ValidateRecord(toInputRecord, out tsInvalidRecordMsg);
+                // them; criteria without a section in node.ini pass every record. Log prefixes are
+                // "I|" for ignore, "N|" for reject, "E|" for other errors and "#|" for the stack trace.
+                eRecordDispositionType loRecordDisposition = moRejectRecordValidator == null ? eRecordDispositionType.Valid : moRejectRecordValidator.ValidateRecord(toInputRecord, out tsInvalidRecordMsg);
+                if (loRecordDisposition == eRecordDispositionType.Valid && moIgnoreRecordValidator != null) loRecordDisposition = moIgnoreRecordValidator.ValidateRecord(toInputRecord, out tsInvalidRecordMsg);
                 switch (loRecordDisposition)
                 {
                     case eRecordDispositionType.Ignore:
@@ -283,20 +283,20 @@ namespace BELNEREN.ALVIVIA
             {
                 string tsInvalidRecordMsg = null;
 
-                // Validators are created on demand here. A missing section makes the constructor
-                // throw, which is caught below and logged as an error.
-                if (moRejectRecordValidator == null)
+                // Validators are created on demand here, for the criteria sections node.ini has.
+                // Criteria without a section pass every record.
+                if (moRejectRecordValidator == null && moNodeIni.HasSection("RejectCriteria"))
                    moRejectRecordValidator = new CValidateRecord(msNodePath, "RejectCriteria",
                      meInputDataProcessorType, msInputDataEncodingCharacters);
 
-                eRecordDispositionType loRecordDisposition = moRejectRecordValidator.ValidateRecord(tsRecord, out
+                eRecordDispositionType loRecordDisposition = moRejectRecordValidator == null ? eRecordDispositionType.Valid : moRejectRecordValidator.ValidateRecord(tsRecord, out
                     tsInvalidRecordMsg);
                 if (loRecordDisposition == eRecordDispositionType.Valid)
                 {
-                    if (moIgnoreRecordValidator == null)
+                    if (moIgnoreRecordValidator == null && moNodeIni.HasSection("IgnoreCriteria"))
                         moIgnoreRecordValidator = new CValidateRecord(msNodePath, "IgnoreCriteria",meInputDataProcessorType, msInputDataEncodingCharacters);
 
-                    loRecordDisposition = moIgnoreRecordValidator.ValidateRecord(tsRecord, out tsInvalidRecordMsg);
+                    if (moIgnoreRecordValidator != null) loRecordDisposition = moIgnoreRecordValidator.ValidateRecord(tsRecord, out tsInvalidRecordMsg);
                 }
                 switch (loRecordDisposition)
                 {
@@ -344,6 +344,8 @@ namespace BELNEREN.ALVIVIA
             bool llResult = false;
             taOutRecords = null;
             taLogMessages = null;
+            // The host's delegate, handed in here, is the one kickWatchDogTimer asks.
+            mdUpdateTimestampDelegate = tdUpdateTimeStamp;
             ReloadIniValuesIfRequired();
 
             int lnIsValid = 0;
