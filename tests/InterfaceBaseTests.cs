@@ -163,6 +163,73 @@ namespace BELNEREN.Tests
 			Assert.True(loWorker.Join(3000));
 		}
 
+		private const string csBeating = "IsEnabled=1\nTIME_DELAY=1\nTIME_UNITS=Seconds\nXMPFile=hb.xmp\n";
+
+		/// <summary>Starts a heartbeat on node a/b/c/HBT1 with one output node and returns its worker thread.</summary>
+		private Thread StartHeartbeat(string tsSettings)
+		{
+			string lsNode = MakeNode(Path.Combine("a", "b", "c", "HBT1"), "[Heartbeat]\n" + tsSettings);
+			File.WriteAllText(Path.Combine(lsNode, "hb.xmp"),
+				"<CXMPConfiguration InputDataProcessorName=\"CTokenProcessor\" OutputDataProcessorName=\"CTokenProcessor\">" +
+				"<Field Path=\"Type\" Value=\"&quot;HB&quot;\" /></CXMPConfiguration>");
+			Directory.CreateDirectory(Path.Combine(lsNode, "HBT1A"));
+			return (Thread)typeof(CHeartbeat).GetField("moWorkerThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(new CHeartbeat(lsNode));
+		}
+
+		/// <summary>The application log of the day that the heartbeat of StartHeartbeat reads.</summary>
+		private string AppLog(DateTime tdDay)
+		{
+			return Path.Combine(Directory.CreateDirectory(Path.Combine(msDir, "LOGS", "BELNEREN")).FullName, "APP" + tdDay.ToString("yyyyMMdd") + ".LOG");
+		}
+
+		private static string LogLine(string tsMessage)
+		{
+			return DateTime.Now.ToString("yyyyMMdd HH:mm:ss.fff").PadRight(60) + tsMessage + "\n";
+		}
+
+		/// <summary>Writes the stop line and waits for the worker to end; a worker that does not is aborted.</summary>
+		private bool StopHeartbeat(Thread toWorker)
+		{
+			File.AppendAllText(AppLog(DateTime.Now), LogLine("Stopped node: HBT1"));
+			if (toWorker.Join(10000)) return true;
+			toWorker.Abort();
+			return false;
+		}
+
+		[Fact]
+		public void AHeartbeatOutlivesAPassThatFailsAndBeatsOnceTheSettingsAreRight()
+		{
+			Thread loWorker = StartHeartbeat("IsEnabled=1\nTIME_DELAY=one\nTIME_UNITS=Seconds\nXMPFile=hb.xmp\n");
+			Thread.Sleep(1500);
+			Assert.True(loWorker.IsAlive);
+			File.WriteAllText(Path.Combine(msDir, "a", "b", "c", "HBT1", "node.ini"), "[Heartbeat]\n" + csBeating);
+			string lsBeats = Path.Combine(msDir, "a", "b", "c", "HBT1", "HBT1A", "qt2o.fl");
+			for (int i = 0; i < 100 && !File.Exists(lsBeats); i++)
+				Thread.Sleep(100);
+			bool lbBeats = File.Exists(lsBeats);
+			Assert.True(StopHeartbeat(loWorker));
+			Assert.True(lbBeats);
+		}
+
+		[Fact]
+		public void AHeartbeatSkipsLogLinesWithoutATimestampOrMessage()
+		{
+			Thread loWorker = StartHeartbeat(csBeating);
+			File.WriteAllText(AppLog(DateTime.Now), "\nshort\n" + "Node HBT1 is running".PadRight(70, '.') + "\n");
+			Thread.Sleep(2000);
+			Assert.True(loWorker.IsAlive);
+			Assert.True(StopHeartbeat(loWorker));
+		}
+
+		[Fact]
+		public void AHeartbeatReadsTheNewDaysLogThoughItIsSmallerThanYesterdays()
+		{
+			File.WriteAllText(AppLog(DateTime.Now.AddDays(-1)), LogLine("Started node: HBT1") + LogLine("Started node: HBT1"));
+			Thread loWorker = StartHeartbeat(csBeating);
+			Thread.Sleep(1500);
+			Assert.True(StopHeartbeat(loWorker));
+		}
+
 		[Fact]
 		[DeploymentItem("IDA", "IDA")]
 		public void TheUnitTestHelperFeedsIDDAndComparesItsRecordsAndLogsWithTheExpectedFile()

@@ -68,6 +68,7 @@ namespace BELNEREN.ALVIVIA
 
 		private string msLogPath;
 		private long mnLogFileLastScannedSize;
+		private string msLogFileLastScannedName;
 		private string msThreadStopLogMessage;
 
 		private bool isTranslationNodeStopped()
@@ -84,6 +85,12 @@ namespace BELNEREN.ALVIVIA
 				}
 			}
 			fileName = Path.Combine(msLogPath, fileName);
+			//A new day's log file is scanned from its start, whatever the size of the previous one.
+			if (fileName != msLogFileLastScannedName)
+			{
+				msLogFileLastScannedName = fileName;
+				mnLogFileLastScannedSize = 0;
+			}
 
 			//Check to see if we need to scan the Log file.
 			FileInfo logInfo = new FileInfo(fileName);
@@ -99,8 +106,10 @@ namespace BELNEREN.ALVIVIA
 				
 						while (record != null)
 						{
-							DateTime logDateTime = DateTime.ParseExact(record.Substring(0, 21), "yyyyMMdd HH:mm:ss.fff", null);
-							if (logDateTime > mdHeartbeatStartingTime)
+							//A line without a timestamp, or without a message body after column 60, is skipped.
+							DateTime logDateTime;
+							if (record.Length > 60 && DateTime.TryParseExact(record.Substring(0, 21), "yyyyMMdd HH:mm:ss.fff", null, System.Globalization.DateTimeStyles.None, out logDateTime)
+								&& logDateTime > mdHeartbeatStartingTime)
 							{
 								string logMessageBody = record.Substring(60);
 								if (msThreadStopLogMessage.Contains(logMessageBody))
@@ -182,11 +191,12 @@ namespace BELNEREN.ALVIVIA
 		private void generateHeartBeatRecord(object moNULL)
 		{
 			//Create a record that has a CTokenProcessor
-			try
-			{
-				//Repeate the loop until the process stops
-				while(true)
-				{	
+			//Repeate the loop until the process stops
+			while(true)
+			{	
+				//A failed pass does not end the heartbeat: the loop tries again a second later.
+				try
+				{
 					//Check to see if TransNode is stopped
 					if (isTranslationNodeStopped())
 					{
@@ -209,11 +219,11 @@ namespace BELNEREN.ALVIVIA
 							mdNextRunTime = System.DateTime.Now.AddSeconds(mnTimerInterval);
 						}
 					}
-					Thread.Sleep(1000);
 				}
-			}
-			catch (Exception)
-			{
+				catch (Exception)
+				{
+				}
+				Thread.Sleep(1000);
 			}
 		}
 
