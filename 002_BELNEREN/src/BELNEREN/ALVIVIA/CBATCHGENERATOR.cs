@@ -237,9 +237,9 @@ namespace BELNEREN.ALVIVIA {
                     // Make sure the optional paramaters TokenName and TokenValue match
                     string eob_TokenName = ciniConfig.GetKeyValue("EndOfBatch", "TokenName");
                     string eob_TokenValue = ciniConfig.GetKeyValue("EndOfBatch", "TokenValue");
-                    if (eob_TokenName != null && eob_TokenName != string.Empty && eob_TokenValue != null && eob_TokenValue != null) {
-                        // When TokenName is configured, that token must also equal TokenValue for
-                        // the batch to close.
+                    if (eob_TokenName != null && eob_TokenName != string.Empty && eob_TokenValue != null && eob_TokenValue != string.Empty) {
+                        // When TokenName and TokenValue are configured, that token must also equal
+                        // TokenValue for the batch to close.
                         if (token.Get(eob_TokenName.Trim()).Trim() != eob_TokenValue.Trim()) {
                             validEOB = false;
                         }

@@ -93,7 +93,7 @@ namespace BELNEREN.ALVIVIA
                     endOfBatch = true;
                     string loTokenName = moINIFile.GetKeyValue("EndOfBatch", "TokenName");
                     string loTokenValue = moINIFile.GetKeyValue("EndOfBatch", "TokenValue");
-                    if ((loTokenName != null && loTokenName.Trim() != string.Empty) && (loTokenValue != null && loTokenValue.Trim() != null))
+                    if ((loTokenName != null && loTokenName.Trim() != string.Empty) && (loTokenValue != null && loTokenValue.Trim() != string.Empty))
                     {
                         if (loTP.Get(loTokenName.Trim()).Trim() != loTokenValue.Trim())
                             endOfBatch = false;
