@@ -454,8 +454,10 @@ namespace BELNEREN.ALVIVIA
                         // already carry the output markers for the split below.
                         if (rec.StartsWith("F|"))
                         {
-                            StreamReader newSR1 = new StreamReader(Path.Combine(ls_NodePath, rec.Substring(2)));
-                            sw.Write(newSR1.ReadToEnd());
+                            using (StreamReader newSR1 = new StreamReader(Path.Combine(ls_NodePath, rec.Substring(2))))
+                            {
+                                sw.Write(newSR1.ReadToEnd());
+                            }
                         }
                         else
                         {
@@ -719,8 +721,10 @@ namespace BELNEREN.ALVIVIA
                                 {
                                     if (rec.StartsWith("F|"))
                                     {
-                                        StreamReader newSR1 = new StreamReader(Path.Combine(ls_NodePath, rec.Substring(2)));
-                                        swOutputFile.Write(newSR1.ReadToEnd());
+                                        using (StreamReader newSR1 = new StreamReader(Path.Combine(ls_NodePath, rec.Substring(2))))
+                                        {
+                                            swOutputFile.Write(newSR1.ReadToEnd());
+                                        }
                                     }
                                     else
                                     {
@@ -748,8 +752,10 @@ namespace BELNEREN.ALVIVIA
                                 {
                                     if (rec.StartsWith("F|"))
                                     {
-                                        StreamReader newSR1 = new StreamReader(Path.Combine(ls_NodePath, rec.Substring(2)));
-                                        swOutputFile.Write(newSR1.ReadToEnd());
+                                        using (StreamReader newSR1 = new StreamReader(Path.Combine(ls_NodePath, rec.Substring(2))))
+                                        {
+                                            swOutputFile.Write(newSR1.ReadToEnd());
+                                        }
                                     }
                                     else
                                     {
