@@ -154,12 +154,22 @@ namespace BELNEREN.Tests
 		}
 
 		[Theory]
+		[InlineData("AckMessageXMP=\n")]
+		[InlineData("XMPFile=\n")]
+		public void WithoutTheAckOrTheRecordXmpKeyARecordIsAckedAndPasses(string tsKey)
+		{
+			string lsNode = Node(INI.Replace(tsKey, ""));
+			Result loResult = Run(new IDD(lsNode), lsNode, "D|" + HL7);
+			Assert.True(loResult.Ack);
+			Assert.EndsWith("\rMSA|AA|MSG0001\r", loResult.AckMessage);
+			Assert.Equal(new[] { "D|" + HL7 }, loResult.Out);
+		}
+
+		[Theory]
 		[InlineData("=CHL7Processor", "=CFooProcessor", "D|", true, true)]
-		[InlineData("AckMessageXMP=\n", "", "D|", true, false)]
-		[InlineData("XMPFile=\n", "", "D|", false, true)]
 		[InlineData("\n", "\n", "F|IN_ADT001.HL7", false, true)]
 		[InlineData("XMPFile=\n", "XMPFile=\nOutputFile=1\n", "F|IN.NONE.HL7", false, true)]
-		public void UnknownProcessorMissingKeysAFileNameWithoutTwoDotsAndAMissingFileGiveELogLines(string tsIniFrom, string tsIniTo, string tsRecord, bool tbGetAckFails, bool tbProcessRecFails)
+		public void UnknownProcessorAFileNameWithoutTwoDotsAndAMissingFileGiveELogLines(string tsIniFrom, string tsIniTo, string tsRecord, bool tbGetAckFails, bool tbProcessRecFails)
 		{
 			string lsNode = Node(INI.Replace(tsIniFrom, tsIniTo), "IN_ADT001.HL7", "\v" + HL7 + "\x1c\r");
 			Result loResult = Run(new IDD(lsNode), lsNode, tsRecord == "D|" ? tsRecord + HL7 : tsRecord);

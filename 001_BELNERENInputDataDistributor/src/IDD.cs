@@ -138,9 +138,9 @@ namespace BELNEREN.InputDataDistributor
 			string lsXMPFileName = null;
 
 			lsXMPFileName = moINIAccessor.GetKeyValue("GetAck", "AckMessageXMP");
-			// If the GetAck/AckMessageXMP key is absent and GetKeyValue returns null, Trim throws.
-			// A blank value leaves any previous translator in place.
-			if (lsXMPFileName.Trim() != string.Empty)
+			// An absent GetAck/AckMessageXMP key (null) counts as blank. A blank value leaves any
+			// previous translator in place.
+			if (lsXMPFileName != null && lsXMPFileName.Trim() != string.Empty)
 				if (moTranslator == null || moTranslator.XMPFileName != GetXMPFileName(lsXMPFileName))
 					moTranslator = new CXMPTranslator(lsXMPFileName, tsNodePath, tdUpdateTimeStampDelegate);
 		}
@@ -158,7 +158,7 @@ namespace BELNEREN.InputDataDistributor
 			string lsXMPFileName = null;
 
 			lsXMPFileName = moINIAccessor.GetKeyValue("ProcessRec", "XMPFile");
-			if (lsXMPFileName.Trim() != string.Empty)
+			if (lsXMPFileName != null && lsXMPFileName.Trim() != string.Empty)
 				if (moRecordTranslator == null || moRecordTranslator.XMPFileName != GetXMPFileName(lsXMPFileName))
 				{
 					if (moXmpHash == null)
