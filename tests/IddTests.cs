@@ -153,6 +153,19 @@ namespace BELNEREN.Tests
 			Assert.Equal(new[] { "D|MSG0001", "D|MSG0002" }, Run(loIdd, lsNode, "G|1").Out);
 		}
 
+		[Fact]
+		public void ARegeneratedBatchFileHoldsTheBatchOnce()
+		{
+			string lsNode = Node(INI.Replace("XMPFile=", "XMPFile=rec.xmp\nOutputFile=1") + "[OutputFile]\nEOB=10\n", "rec.xmp", Xmp("MSH.10"));
+			File.WriteAllText(Path.Combine(Path.GetDirectoryName(lsNode), "node.stg"), "[COMMUNICATOR]\nBATCH=1\n");
+			IDD loIdd = new IDD(lsNode);
+			Run(loIdd, lsNode, "D|" + HL7, "D|" + HL7.Replace("MSG0001", "MSG0002"), "B|");
+
+			// Generated once more while the first output is still there.
+			string lsOut = Assert.Single(Run(loIdd, lsNode, "G|1").Out);
+			Assert.Equal("MSG0001\nMSG0002\n", File.ReadAllText(lsOut.Substring(2)));
+		}
+
 		[Theory]
 		[InlineData("AckMessageXMP=\n")]
 		[InlineData("XMPFile=\n")]

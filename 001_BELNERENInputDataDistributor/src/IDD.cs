@@ -403,10 +403,9 @@ namespace BELNEREN.InputDataDistributor
 						// name shorter than four characters throws.
 						lsNewFileName = lsOutFile.Substring(0, lsOutFile.Length - 4);
 
-						// The writer opens with append set to true. If a file with the stripped
-						// name already exists, new records are added after its old content instead
-						// of replacing it.
-						using (StreamWriter loWriter = new StreamWriter(lsNewFileName, true, lxOutEncoding))
+						// The writer overwrites a file with the stripped name, so one left by an
+						// earlier or failed generation of the batch is not carried into this one.
+						using (StreamWriter loWriter = new StreamWriter(lsNewFileName, false, lxOutEncoding))
 						{
 							Int32 j = 0;
 							using (StreamReader loReader = new StreamReader(lsOutFile, lxInEncoding))
