@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using BELNEREN.InputDataDistributor;
 using Xunit;
 using static BELNEREN.Tests.HostCall;
@@ -130,6 +131,21 @@ namespace BELNEREN.Tests
 		{
 			string lsNode = Node(INI + "[InputFile]\nEOB=13,10\n", "IN.U.HL7", tsByteOrderMark + "a1,Müller\r\na2,Jürgen\r\na3,Müßer\r\n");
 			Assert.Equal(new[] { "D|a1,Müller", "D|a2,Jürgen", "D|a3,Müßer" }, Run(new IDD(lsNode), lsNode, "F|IN.U.HL7").Out);
+		}
+
+		// {0} stands for a record longer than the data blocker's 4096-character read buffer.
+		[Theory]
+		[InlineData("EOB=13,10", "\0a\0b\r\n\0c\r\n", "\0a\0b", "\0c")]
+		[InlineData("SOB=11\nEOB=28,13", "\x1c\r\v{0}\x1c\r\vc\x1c\r", "{0}", "c")]
+		[InlineData("SOB=11", "\v{0}\vc", "{0}", "c")]
+		[InlineData("SOB=12", "\f\fa", "", "a")]
+		public void RecordsWithNullCharactersLongerThanTheReadBufferOrEmptySplitWhole(string tsMarkers, string tsContent, params string[] taRecords)
+		{
+			string lsLong = new string('x', 5000);
+			string lsNode = Node(INI + "[InputFile]\n" + tsMarkers + "\n", "IN.B.HL7", string.Format(tsContent, lsLong));
+			Result loResult = null;
+			Assert.True(Task.Run(() => loResult = Run(new IDD(lsNode), lsNode, "F|IN.B.HL7")).Wait(60000));
+			Assert.Equal(Array.ConvertAll(taRecords, s => "D|" + string.Format(s, lsLong)), loResult.Out);
 		}
 
 		[Fact]

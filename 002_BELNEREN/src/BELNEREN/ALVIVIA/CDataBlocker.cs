@@ -359,15 +359,10 @@ namespace BELNEREN.ALVIVIA
                     while (sr.Peek() >= 0)
                     {
                         characters = new char[4096];
-                        // Read may fill fewer than 4096 chars; the unused tail stays '\0', so the
-                        // string is cut at the first null. A real null character in the data also
-                        // ends the chunk there.
-                        sr.Read(characters, 0, characters.Length);
-                        string readstring = new string(characters);
-                        if (readstring.IndexOf("\0") >= 0)
-                        {
-                            readstring = readstring.Remove(readstring.IndexOf("\0"));
-                        }
+                        // Read may fill fewer than 4096 chars; only the chars it filled are taken,
+                        // so a null character in the data stays in the chunk like any other.
+                        int readcount = sr.Read(characters, 0, characters.Length);
+                        string readstring = new string(characters, 0, readcount);
 
                         if (mBlockingCase == BlockingCase.no_sob_eob)
                         {
@@ -382,24 +377,30 @@ namespace BELNEREN.ALVIVIA
                             //If an EOB has been reached or SOB has been reached (if EOB does not exist)
                             //then tries to find a complete record
                             if ((mBlockingCase == BlockingCase.only_eob && readstring.Contains(msEOB))
-                            ||(mBlockingCase == BlockingCase.only_sob && readstring.Contains(msSOB))
+                            ||(mBlockingCase == BlockingCase.only_sob && (readstring.Contains(msSOB) || sr.Peek() < 0))
                             ||(mBlockingCase == BlockingCase.both_sob_eob && readstring.Contains(msEOB)))
                             {
+                                // The text read since the pointer is kept until a record is found
+                                // in it, so a record that spans chunks is completed by later ones.
                                 readstring = remainder + readstring;
-                                remainder = string.Empty;
+                                remainder = readstring;
                                 string[] records = this.GetRecords(readstring,out tempRemainder);
                                 // Only the first record is returned. Later records in the same
                                 // chunk are read again on the next call, from the advanced
-                                // pointer.
-                                if (records.Length > 0)
+                                // pointer. With only an SOB, the last record found is complete
+                                // only when the next SOB or the end of the file follows it.
+                                if (records.Length > 0 && (mBlockingCase != BlockingCase.only_sob || records.Length > 1 || sr.Peek() < 0))
                                 {
                                     outs = records[0];
                                     // The pointer moves by the bytes of the record plus its offset
                                     // in the combined chunk. Example: chunk "xx<ab>", trim off,
                                     // record "<ab>" at index 2 gives 4+2=6. With trim on, the
-                                    // record "ab" is found at 3, giving 2+3, and the EOB length is
-                                    // added below, so the leading SOB stays uncounted.
-                                    mnNextRecordPointer += moEncodingType.GetByteCount(outs) + moEncodingType.GetByteCount(readstring.Substring(0, readstring.IndexOf(outs)));
+                                    // record "ab" is searched for after the first SOB, so an empty
+                                    // record is not found before it, and is found at 3, giving
+                                    // 2+3, and the EOB length is added below. The search is
+                                    // ordinal, so a null character is not skipped.
+                                    int recordindex = readstring.IndexOf(outs, mbTrimBlockingCharacters ? readstring.IndexOf(msSOB, StringComparison.Ordinal) + msSOB.Length : 0, StringComparison.Ordinal);
+                                    mnNextRecordPointer += moEncodingType.GetByteCount(outs) + moEncodingType.GetByteCount(readstring.Substring(0, recordindex));
                                     if (mbTrimBlockingCharacters)
                                     {
                                         mnNextRecordPointer += moEncodingType.GetByteCount(msEOB);
