@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using NetworkReceiveServer;
@@ -45,6 +47,93 @@ namespace BELNEREN.Tests
 			finally
 			{
 				Directory.Delete(lsDir, true);
+			}
+		}
+
+		// Runs the model on a thread of its own, as ServerPresenter does; its events and what it throws go to toStatus.
+		private static ServerModel Start(string tsFile, LoopSending teLoop, BlockingCollection<string> toStatus)
+		{
+			var loModel = new ServerModel();
+			loModel.OnReceivingStatusChanged += (s, e) => toStatus.Add(e);
+			loModel.OnReceivingServerError += (s, e) => toStatus.Add("error: " + e);
+			loModel.FileToSend = tsFile;
+			new Thread(() => { try { loModel.StartReceivingListenning(teLoop, true); } catch (Exception ex) { toStatus.Add("thrown: " + ex); } }) { IsBackground = true }.Start();
+			return loModel;
+		}
+
+		private static void WaitFor(BlockingCollection<string> toStatus, string tsStart)
+		{
+			string lsStatus;
+			do Assert.True(toStatus.TryTake(out lsStatus, 10000), "No status " + tsStart);
+			while (!lsStatus.StartsWith(tsStart));
+		}
+
+		[Fact]
+		public void StopCancelsTheListenerAndAReceiveInProgress()
+		{
+			string lsFile = Path.Combine(Path.GetTempPath(), "nrs" + Guid.NewGuid().ToString("N"));
+			var loStatus = new BlockingCollection<string>();
+			try
+			{
+				ServerModel loModel = Start(lsFile, LoopSending.Once, loStatus);
+				WaitFor(loStatus, "Listener at");
+				loModel.StopReceiving();
+				WaitFor(loStatus, "error: Cancel listener # 1");
+
+				loModel = Start(lsFile, LoopSending.Once, loStatus);
+				WaitFor(loStatus, "Listener at");
+				using (var loClient = new TcpClient("127.0.0.1", 1801))
+				{
+					loClient.GetStream().Write(new byte[10], 0, 10);
+					WaitFor(loStatus, "10 bytes received");
+					loModel.StopReceiving();
+					WaitFor(loStatus, "error: Channel broken");
+				}
+			}
+			finally
+			{
+				File.Delete(lsFile);
+			}
+		}
+
+		[Fact]
+		public void MultipleModeListensAgainAfterEachFileUntilStopped()
+		{
+			string lsFile = Path.Combine(Path.GetTempPath(), "nrs" + Guid.NewGuid().ToString("N"));
+			var loStatus = new BlockingCollection<string>();
+			try
+			{
+				ServerModel loModel = Start(lsFile, LoopSending.Multiple, loStatus);
+				for (int i = 1; i <= 2; i++)
+				{
+					WaitFor(loStatus, "Listener at");
+					using (var loClient = new TcpClient("127.0.0.1", 1801))
+						loClient.GetStream().Write(new byte[] { (byte)i }, 0, 1);
+				}
+				WaitFor(loStatus, "Start listener #3");
+				loModel.StopReceiving();
+				WaitFor(loStatus, "error: Cancel listener # 3");
+			}
+			finally
+			{
+				File.Delete(lsFile);
+			}
+		}
+
+		[Fact]
+		public void APortInUseIsReportedAsAnError()
+		{
+			var loStatus = new BlockingCollection<string>();
+			var loListener = new TcpListener(IPAddress.Parse("127.0.0.1"), 1801);
+			loListener.Start();
+			try
+			{
+				Start(Path.Combine(Path.GetTempPath(), "nrs" + Guid.NewGuid().ToString("N")), LoopSending.Once, loStatus);
+				WaitFor(loStatus, "error: Cancel listener # 1");
+			}
+			finally
+			{
+				loListener.Stop();
 			}
 		}
 

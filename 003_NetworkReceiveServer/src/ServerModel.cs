@@ -60,10 +60,10 @@ namespace NetworkReceiveServer
                             receivelistenSocket = null;
                         }
                         receivelistenSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                        receivelistenSocket.Bind(receiveListenIpEndPoint);
-                        receivelistenSocket.Listen(1);
                         try
                         {
+                            receivelistenSocket.Bind(receiveListenIpEndPoint);
+                            receivelistenSocket.Listen(1);
                             ReportProgress("Start listener #" + count);
                             ReportProgress("File: " + Path.GetFileName(receivingfilePath));
                             ReportProgress("Listener at " + receiveListenIpEndPoint);
@@ -105,7 +105,8 @@ namespace NetworkReceiveServer
                         finally
                         {
                             ReportProgress("Connection shut down #" + count);
-                            receiveServerSocket.Shutdown(SocketShutdown.Both);
+                            // StopReceiving clears isReceiving when it has closed the socket.
+                            if (isReceiving) receiveServerSocket.Shutdown(SocketShutdown.Both);
                             receiveServerSocket.Close();
                             receiveServerSocket = null;
                             isReceiving = false;
@@ -131,7 +132,9 @@ namespace NetworkReceiveServer
             {
                 if (removeFileIfExists && File.Exists(receivingfilePath)) File.Delete(receivingfilePath);
                 receivingCount++;
+                _result = string.Empty;
                 DoWork(receivingCount);
+                RunWorkerCompleted(_result);
             }
             else
                 if (OnReceivingFinished != null) OnReceivingFinished(this, EventArgs.Empty);
@@ -139,8 +142,10 @@ namespace NetworkReceiveServer
 
         public void StopReceiving()
         {
-            receiveServerSocket = null;
+            // Closing the sockets cancels a pending Accept or Receive; DoWork then reports it.
             isReceiving = false;
+            receivelistenSocket?.Close();
+            receiveServerSocket?.Close();
         }
     }
 }
