@@ -139,13 +139,13 @@ namespace BELNEREN.Tests
 		[InlineData("SOB=11\nEOB=28,13", "\x1c\r\v{0}\x1c\r\vc\x1c\r", "{0}", "c")]
 		[InlineData("SOB=11", "\v{0}\vc", "{0}", "c")]
 		[InlineData("SOB=12", "\f\fa", "", "a")]
-		public void RecordsWithNullCharactersLongerThanTheReadBufferOrEmptySplitWhole(string tsMarkers, string tsContent, params string[] taRecords)
+		public async Task RecordsWithNullCharactersLongerThanTheReadBufferOrEmptySplitWhole(string tsMarkers, string tsContent, params string[] taRecords)
 		{
 			string lsLong = new string('x', 5000);
 			string lsNode = Node(INI + "[InputFile]\n" + tsMarkers + "\n", "IN.B.HL7", string.Format(tsContent, lsLong));
-			Result loResult = null;
-			Assert.True(Task.Run(() => loResult = Run(new IDD(lsNode), lsNode, "F|IN.B.HL7")).Wait(60000));
-			Assert.Equal(Array.ConvertAll(taRecords, s => "D|" + string.Format(s, lsLong)), loResult.Out);
+			Task<Result> loRun = Task.Run(() => Run(new IDD(lsNode), lsNode, "F|IN.B.HL7"));
+			Assert.Same(loRun, await Task.WhenAny(loRun, Task.Delay(60000)));
+			Assert.Equal(Array.ConvertAll(taRecords, s => "D|" + string.Format(s, lsLong)), (await loRun).Out);
 		}
 
 		[Fact]
