@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using BELNEREN.InputDataDistributor;
 using Xunit;
 using static BELNEREN.Tests.HostCall;
@@ -132,6 +133,21 @@ namespace BELNEREN.Tests
 			Assert.Equal(new[] { "D|a1,Müller", "D|a2,Jürgen", "D|a3,Müßer" }, Run(new IDD(lsNode), lsNode, "F|IN.U.HL7").Out);
 		}
 
+		// {0} stands for a record longer than the data blocker's 4096-character read buffer.
+		[Theory]
+		[InlineData("EOB=13,10", "\0a\0b\r\n\0c\r\n", "\0a\0b", "\0c")]
+		[InlineData("SOB=11\nEOB=28,13", "\x1c\r\v{0}\x1c\r\vc\x1c\r", "{0}", "c")]
+		[InlineData("SOB=11", "\v{0}\vc", "{0}", "c")]
+		[InlineData("SOB=12", "\f\fa", "", "a")]
+		public async Task RecordsWithNullCharactersLongerThanTheReadBufferOrEmptySplitWhole(string tsMarkers, string tsContent, params string[] taRecords)
+		{
+			string lsLong = new string('x', 5000);
+			string lsNode = Node(INI + "[InputFile]\n" + tsMarkers + "\n", "IN.B.HL7", string.Format(tsContent, lsLong));
+			Task<Result> loRun = Task.Run(() => Run(new IDD(lsNode), lsNode, "F|IN.B.HL7"));
+			Assert.Same(loRun, await Task.WhenAny(loRun, Task.Delay(60000)));
+			Assert.Equal(Array.ConvertAll(taRecords, s => "D|" + string.Format(s, lsLong)), (await loRun).Out);
+		}
+
 		[Fact]
 		public void BatchModeAccumulatesUntilEndOfBatchAndRegenerates()
 		{
@@ -153,13 +169,36 @@ namespace BELNEREN.Tests
 			Assert.Equal(new[] { "D|MSG0001", "D|MSG0002" }, Run(loIdd, lsNode, "G|1").Out);
 		}
 
+		[Fact]
+		public void ARegeneratedBatchFileHoldsTheBatchOnce()
+		{
+			string lsNode = Node(INI.Replace("XMPFile=", "XMPFile=rec.xmp\nOutputFile=1") + "[OutputFile]\nEOB=10\n", "rec.xmp", Xmp("MSH.10"));
+			File.WriteAllText(Path.Combine(Path.GetDirectoryName(lsNode), "node.stg"), "[COMMUNICATOR]\nBATCH=1\n");
+			IDD loIdd = new IDD(lsNode);
+			Run(loIdd, lsNode, "D|" + HL7, "D|" + HL7.Replace("MSG0001", "MSG0002"), "B|");
+
+			// Generated once more while the first output is still there.
+			string lsOut = Assert.Single(Run(loIdd, lsNode, "G|1").Out);
+			Assert.Equal("MSG0001\nMSG0002\n", File.ReadAllText(lsOut.Substring(2)));
+		}
+
+		[Theory]
+		[InlineData("AckMessageXMP=\n")]
+		[InlineData("XMPFile=\n")]
+		public void WithoutTheAckOrTheRecordXmpKeyARecordIsAckedAndPasses(string tsKey)
+		{
+			string lsNode = Node(INI.Replace(tsKey, ""));
+			Result loResult = Run(new IDD(lsNode), lsNode, "D|" + HL7);
+			Assert.True(loResult.Ack);
+			Assert.EndsWith("\rMSA|AA|MSG0001\r", loResult.AckMessage);
+			Assert.Equal(new[] { "D|" + HL7 }, loResult.Out);
+		}
+
 		[Theory]
 		[InlineData("=CHL7Processor", "=CFooProcessor", "D|", true, true)]
-		[InlineData("AckMessageXMP=\n", "", "D|", true, false)]
-		[InlineData("XMPFile=\n", "", "D|", false, true)]
 		[InlineData("\n", "\n", "F|IN_ADT001.HL7", false, true)]
 		[InlineData("XMPFile=\n", "XMPFile=\nOutputFile=1\n", "F|IN.NONE.HL7", false, true)]
-		public void UnknownProcessorMissingKeysAFileNameWithoutTwoDotsAndAMissingFileGiveELogLines(string tsIniFrom, string tsIniTo, string tsRecord, bool tbGetAckFails, bool tbProcessRecFails)
+		public void UnknownProcessorAFileNameWithoutTwoDotsAndAMissingFileGiveELogLines(string tsIniFrom, string tsIniTo, string tsRecord, bool tbGetAckFails, bool tbProcessRecFails)
 		{
 			string lsNode = Node(INI.Replace(tsIniFrom, tsIniTo), "IN_ADT001.HL7", "\v" + HL7 + "\x1c\r");
 			Result loResult = Run(new IDD(lsNode), lsNode, tsRecord == "D|" ? tsRecord + HL7 : tsRecord);

@@ -138,9 +138,9 @@ namespace BELNEREN.InputDataDistributor
 			string lsXMPFileName = null;
 
 			lsXMPFileName = moINIAccessor.GetKeyValue("GetAck", "AckMessageXMP");
-			// If the GetAck/AckMessageXMP key is absent and GetKeyValue returns null, Trim throws.
-			// A blank value leaves any previous translator in place.
-			if (lsXMPFileName.Trim() != string.Empty)
+			// An absent GetAck/AckMessageXMP key (null) counts as blank. A blank value leaves any
+			// previous translator in place.
+			if (lsXMPFileName != null && lsXMPFileName.Trim() != string.Empty)
 				if (moTranslator == null || moTranslator.XMPFileName != GetXMPFileName(lsXMPFileName))
 					moTranslator = new CXMPTranslator(lsXMPFileName, tsNodePath, tdUpdateTimeStampDelegate);
 		}
@@ -158,7 +158,7 @@ namespace BELNEREN.InputDataDistributor
 			string lsXMPFileName = null;
 
 			lsXMPFileName = moINIAccessor.GetKeyValue("ProcessRec", "XMPFile");
-			if (lsXMPFileName.Trim() != string.Empty)
+			if (lsXMPFileName != null && lsXMPFileName.Trim() != string.Empty)
 				if (moRecordTranslator == null || moRecordTranslator.XMPFileName != GetXMPFileName(lsXMPFileName))
 				{
 					if (moXmpHash == null)
@@ -403,10 +403,9 @@ namespace BELNEREN.InputDataDistributor
 						// name shorter than four characters throws.
 						lsNewFileName = lsOutFile.Substring(0, lsOutFile.Length - 4);
 
-						// The writer opens with append set to true. If a file with the stripped
-						// name already exists, new records are added after its old content instead
-						// of replacing it.
-						using (StreamWriter loWriter = new StreamWriter(lsNewFileName, true, lxOutEncoding))
+						// The writer overwrites a file with the stripped name, so one left by an
+						// earlier or failed generation of the batch is not carried into this one.
+						using (StreamWriter loWriter = new StreamWriter(lsNewFileName, false, lxOutEncoding))
 						{
 							Int32 j = 0;
 							using (StreamReader loReader = new StreamReader(lsOutFile, lxInEncoding))
