@@ -75,13 +75,60 @@ namespace BELNEREN.Tests
 			Assert.Equal("\nSite:  North  \n" + lsColumns + "N1   \nN1   \n\nSummary for Site:  North\n" + string.Format(lsCounts, 2, 0, 2) +
 				"\n\nSite:  South  \n" + lsColumns + "S1   \n\t***Rejected: bad\n\nSummary for Site:  South\n" + string.Format(lsCounts, 0, 1, 1) +
 				"\n\n\n***********Report Summary*******************\n" + string.Format(lsCounts, 2, 1, 3) + "\n[END OF REPORT]\n", Body(lsRpt));
+			// A second report of the same entries starts its groups afresh, so South, last in the first report, gets its sub-header again.
+			loReport.GenerateReport(2, lsRpt);
+			Assert.StartsWith("\nSite:  South  \n" + lsColumns + "S1   \n", Body(lsRpt));
 
 			foreach (string lsDefinition in new[] { "", "<ReportColumn Name=\"A\" GroupingIndex=\"-1\"/>",
-				"<ReportColumn Name=\"A\" GroupingIndex=\"1\" IsGroupKey=\"true\"/><ReportColumn Name=\"B\" GroupingIndex=\"1\" IsGroupKey=\"true\"/>" })
+				"<ReportColumn Name=\"A\" GroupingIndex=\"1\" IsGroupKey=\"true\"/><ReportColumn Name=\"B\" GroupingIndex=\"1\" IsGroupKey=\"true\"/>",
+				"<ReportColumn Name=\"A\" GroupingIndex=\"1\"/><ReportColumn Name=\"B\"/>" })
 				Assert.Equal("ReportConfigurationFileIsInvalid", Assert.Throws<CIFLException>(() => new CReport(Definition(lsDefinition))).ErrorCode);
 			Assert.Equal("RejectAndIgnoreMessagesNotBothSpecified", Assert.Throws<CIFLException>(() => loReport.AddEntry(new Hashtable { { "A", "1" } }, "r", "i", null)).ErrorCode);
 			Assert.Equal("ReportRecordIsEmpty", Assert.Throws<CIFLException>(() => loReport.AddEntry(new Hashtable())).ErrorCode);
 			Assert.Equal("ReportRecordHasMalformedKey", Assert.Throws<CIFLException>(() => loReport.AddEntry(new Hashtable { { 1, "1" } })).ErrorCode);
+		}
+
+		[Fact]
+		public void SummaryOfAGroupNamesItsOwnGroupWhenTheRowBeforeTheNextIsFilteredOut()
+		{
+			CReport loReport = new CReport(Definition(
+				"<ReportColumn Name=\"Site\" DataType=\"String\" GroupingIndex=\"1\" IsGroupKey=\"true\"/>" +
+				"<ReportColumn Name=\"MRN\" DataType=\"String\"/>"), true);
+			foreach (string lsSite in new[] { "North", "South", "West" })
+				loReport.AddEntry(new Hashtable { { "Site", lsSite }, { "MRN", lsSite[0] + "1" } }, lsSite == "South" ? "bad" : null, null, null);
+			string lsRpt = Path.Combine(msDir, "g.rpt");
+			loReport.GenerateReport(1, lsRpt);
+			Assert.Contains("N1   \n\nSummary for Site:  North\nValid records\t:\t1\n", Body(lsRpt));
+		}
+
+		[Fact]
+		public void ReportsGroupedEntriesWithoutAGroupLevelAndWithAnUnreportedGroupKey()
+		{
+			string lsRpt = Path.Combine(msDir, "g.rpt"), lsColumns = "\n".PadLeft(101, '-') + "MRN  \n" + "\n".PadLeft(101, '-');
+			CReport loReport = new CReport(Definition("<ReportColumn Name=\"MRN\" DataType=\"String\"/>"), true);
+			foreach (string lsMRN in new[] { "M2", "M1" })
+				loReport.AddEntry(new Hashtable { { "MRN", lsMRN } });
+			loReport.GenerateReport(1, lsRpt);
+			Assert.StartsWith("\n" + lsColumns + "M2   \nM1   \n\n***", Body(lsRpt));
+
+			loReport = new CReport(Definition("<ReportColumn Name=\"Site\" DataType=\"String\" GroupingIndex=\"1\" IsGroupKey=\"true\" IsReported=\"false\"/>" +
+				"<ReportColumn Name=\"MRN\" DataType=\"String\"/>"), true);
+			foreach (string lsSite in new[] { "North", "South" })
+				loReport.AddEntry(new Hashtable { { "Site", lsSite }, { "MRN", lsSite[0] + "1" } });
+			loReport.GenerateReport(1, lsRpt);
+			Assert.Contains("S1   \n\nSummary for Valid records\t:\t1\n", Body(lsRpt));
+		}
+
+		[Fact]
+		public void FormatsADateTimeColumnFromTheStringOfAProcessor()
+		{
+			CReport loReport = new CReport(Definition(
+				"<ReportColumn Name=\"MRN\" DataType=\"String\" DataPath=\"PID.3\"/>" +
+				"<ReportColumn Name=\"Born\" DataType=\"DateTime\" DataPath=\"PID.7\" FormatString=\"dd.MM.yyyy\"/>"));
+			loReport.AddEntry(new CHL7Processor("MSH|^~\\&|HIS\rPID|1||12345||Doe^John||1980-01-31\r"), null);
+			string lsRpt = Path.Combine(msDir, "d.rpt");
+			loReport.GenerateReport(1, lsRpt);
+			Assert.Contains("\n12345  31.01.1980  \n", Body(lsRpt));
 		}
 	}
 }

@@ -176,6 +176,11 @@ public class CReport {
 						maGroupColumns[mnReportColumnGroupLevel-1].Add(oReportColumn);
 					} 
 				}
+				for ( int i = 0; i < mnMaxGroupLevel; i ++ ) {
+					if ( maGroupKeyColumns[i] == null )
+						throw new CIFLException(eALVIVIAMessageCode.ReportConfigurationFileIsInvalid, msReportConfigFile,
+							String.Format("no group key at group index level of {0}", i+1));
+				}
 			} // end - group setup
 		} // end - if current report configuration is out of date
 		
@@ -260,7 +265,7 @@ public class CReport {
 	int GetInsertionIndex(Hashtable toEntry, int tnGroupKeyColumnIndexStart, int tnEntryStart, int tnEntryEnd) {
 		int mnEntryEnd = tnEntryEnd;
 		// base case, if you run out of group levels to look at
-		if ( tnGroupKeyColumnIndexStart < maGroupKeyColumns.Length ) {
+		if ( maGroupKeyColumns != null && tnGroupKeyColumnIndexStart < maGroupKeyColumns.Length ) {
 			// find the relevant group that has changed and return the grouper index to break at
 			CReportConfigurationReportColumn oGrouper = maGroupKeyColumns[tnGroupKeyColumnIndexStart];
 			if ( oGrouper != null ) {
@@ -559,8 +564,8 @@ public class CReport {
 		if ( maGroupKeyColumns != null ) {
 			// Generate one sub header entry for each of the items in the group key columns
 			for ( int i = 0; i < maGroupKeyColumns.Length; i++ ) {
-				// Every level from 1 up to the highest grouping index needs a group key column. A
-				// gap in the levels leaves a null here.
+				// Every level from 1 up to the highest grouping index has a group key column; the
+				// settings are refused without one.
 				String msGroupKeyColumnName = maGroupKeyColumns[i].Name;
 				// Keys are compared with string ==, which compares by value. A null key on the new
 				// row therefore counts as a change when the stored value is not null.
@@ -635,7 +640,7 @@ public class CReport {
 			} else {
 				// show the value from the most major group key column
 				ArrayList oReportGroupColumns = maGroupColumns[i];
-				for ( int j = 0; j < oReportGroupColumns.Count; j ++ ) {
+				for ( int j = 0; oReportGroupColumns != null && j < oReportGroupColumns.Count; j ++ ) {
 					CReportConfigurationReportColumn oReportGroupColumn = (CReportConfigurationReportColumn) oReportGroupColumns[j];
 					if ( oReportGroupColumn.IsReported ) {
 						if ( oReportGroupColumn.Caption != null && oReportGroupColumn.Caption != String.Empty )
@@ -698,7 +703,10 @@ public class CReport {
 
 		// Generate the report rows one at a time
 		moReportRecordCounter.ResetCounters();
+		// Every report starts its groups afresh, so its first group gets its sub-header.
+		if ( maGroupKeyValues != null ) Array.Clear(maGroupKeyValues, 0, maGroupKeyValues.Length);
 		int mnLoopCount = 0;
+		int mnLastPrintedRow = -1;
 		
 		// Generate the report of all of the rows in our entry collection
 		for ( int i = 0; i < maEntries.Count; i++ ) {
@@ -726,10 +734,11 @@ public class CReport {
 
 			// only insert the footer if we are currently printing something and we run into a major group break
 			if ( mnMinGroupBreakLevel != Int32.MaxValue && moReportRecordCounter.PrintedRecordCount(tnRecordType) != 0) {
-				// The entry at i-1 supplies the values of the group that just ended. It is the
-				// previous stored row, even when that row was filtered out of this section.
-				GenerateSubFooter(tnRecordType, oReportBodyStringStream, maEntries[i-1] as Hashtable, mnMinGroupBreakLevel);
+				// The last printed row supplies the values of the group that just ended, not a
+				// row between them that was filtered out of this section.
+				GenerateSubFooter(tnRecordType, oReportBodyStringStream, maEntries[mnLastPrintedRow] as Hashtable, mnMinGroupBreakLevel);
 			}
+			mnLastPrintedRow = i;
 
 			// always regenerate the column header after you put out a footer
 			if ( mbMassChange  || moReportRecordCounter.PrintedRecordCount(tnRecordType) == 0 ) {
@@ -749,10 +758,9 @@ public class CReport {
 					} else {
 						switch ( oColumn.DataType ) {
 							case eReportDataType.DateTime : 
-								// DateTime columns need a boxed DateTime in the entry. Values
-								// built from data paths are strings, and the cast would fail on
-								// them.
-								DateTime oDateTime = (DateTime) oEntry[oColumn.Name];
+								// DateTime columns take a boxed DateTime or, as values built
+								// from data paths are, a string that converts to one.
+								DateTime oDateTime = Convert.ToDateTime(oEntry[oColumn.Name]);
 								msOutputValue = oDateTime.ToString(oColumn.FormatString);
 								break;
 							case eReportDataType.Float :
