@@ -933,9 +933,9 @@ namespace BELNEREN.ALVIVIA
                         // When every argument went to earlier parameters, the trailing String[]
                         // gets an empty array so the parameter count matches. F(a) on F(x,
                         // String[]) is invoked as (a, new String[0]). This reads the parameters of
-                        // the last method examined, which is the chosen one when a match was
-                        // found.
-                        if (loMethodParameters.Length > 0 &&
+                        // the last method examined, which is the chosen one, so it is skipped when
+                        // no match was found.
+                        if (loMethod != null && loMethodParameters.Length > 0 &&
                             loMethodParameters[loMethodParameters.Length - 1].ParameterType.Name == "String[]")
                         {
                             Object loTemp = loParameters[loParameters.Count - 1];
