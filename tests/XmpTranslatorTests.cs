@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Text;
+using System.Threading;
 using BELNEREN.ALVIVIA;
 using Xunit;
 
@@ -98,6 +99,40 @@ namespace BELNEREN.Tests
 			CXMPTranslator loXlator = new CXMPTranslator("seq.xmp", msDir);
 			foreach (string lsNext in new[] { "1", "2", "0" })
 				Assert.EndsWith("\\Seq:" + lsNext + "\\Cur:" + lsNext, loXlator.Translate("R1", "B1", msHL7).ToString());
+			// Without a default, a key new to an existing file starts from 0.
+			Assert.Equal("1", new CFunctions(msDir).GenerateSequenceNumber("seq.ini", "Sequence", "Other"));
+		}
+
+		[Fact]
+		public void CountersOfThreadsRunningAtOnceKeepTheirValues()
+		{
+			string lsPrefix = Guid.NewGuid().ToString("N");
+			int lnWrong = 0;
+			Thread[] laThreads = new Thread[4];
+			for (int i = 0; i < laThreads.Length; i++)
+			{
+				laThreads[i] = new Thread(() =>
+				{
+					try
+					{
+						CFunctions loFunctions = new CFunctions(msDir);
+						for (int n = 0; n < 20000; n++)
+							loFunctions.IncrementCounter(lsPrefix + n);
+						for (int n = 0; n < 20000; n++)
+							if (loFunctions.GetCounter(lsPrefix + n) != "1")
+								Interlocked.Increment(ref lnWrong);
+					}
+					catch (Exception)
+					{
+						Interlocked.Increment(ref lnWrong);
+					}
+				});
+				laThreads[i].IsBackground = true;
+				laThreads[i].Start();
+			}
+			foreach (Thread loThread in laThreads)
+				Assert.True(loThread.Join(60000));
+			Assert.Equal(0, lnWrong);
 		}
 
 		[Fact]

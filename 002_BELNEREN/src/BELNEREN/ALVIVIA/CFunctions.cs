@@ -28,9 +28,10 @@ namespace BELNEREN.ALVIVIA
         private string msNodePath;
         /// <summary>
         /// This table is static, so counters are shared by every CFunctions instance in the
-        /// process. They are separated only by the thread prefix added to each name.
+        /// process. They are separated only by the thread prefix added to each name, and the
+        /// table is synchronized, as threads add to it at the same time.
         /// </summary>
-        private static Hashtable toCounters;
+        private static Hashtable toCounters = Hashtable.Synchronized(new Hashtable(20));
         /// <summary>
         /// Loaded map tables are cached per instance, keyed by map file name. Each file is read
         /// once per CFunctions object.
@@ -304,7 +305,7 @@ namespace BELNEREN.ALVIVIA
         public string GenerateSequenceNumber(string tsINIFilePath, string tsSectionName, string tsKeyName)
         {
             // This overload passes int.MinValue as the default, so a missing INI file throws
-            // instead of being created.
+            // instead of being created, and a missing key starts from 0.
             return this.GenerateSequenceNumber(tsINIFilePath, tsSectionName, tsKeyName, int.MinValue, int.MaxValue);
         }
 
@@ -343,7 +344,7 @@ namespace BELNEREN.ALVIVIA
             CINIAccessor loINIAccessor = new CINIAccessor(tsINIFilePath);
 
             //read the current sequence value
-            string tsSequenceValue = loINIAccessor.GetKeyValue(tsSectionName, tsKeyName, tnDefaultValue.ToString());
+            string tsSequenceValue = loINIAccessor.GetKeyValue(tsSectionName, tsKeyName, (tnDefaultValue == int.MinValue ? 0 : tnDefaultValue).ToString());
             int lnSequenceValue = 0;
             //if error occurs when try parse
             if (!int.TryParse(tsSequenceValue, out lnSequenceValue))
@@ -433,8 +434,7 @@ namespace BELNEREN.ALVIVIA
         {
             if (toCounters == null)
             {
-                // The table is created lazily on first use, by whichever counter method runs
-                // first.
+                // The table is created with the class, synchronized, so this no longer runs.
                 toCounters = new Hashtable(20);
             }
             double ldCounterValue = 0d;
