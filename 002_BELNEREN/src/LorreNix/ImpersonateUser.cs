@@ -62,15 +62,14 @@ namespace LorreNix
             try
             {
                 // Reverting first makes the logon run under the process identity. If RevertToSelf
-                // fails, nothing is attempted and no exception is raised.
+                // fails, nothing is attempted and the exception at the end of this block is raised.
                 if (RevertToSelf())
                 {
                     if (LogonUserA(userName, domain, password, LOGON32_LOGON_INTERACTIVE,
                             LOGON32_PROVIDER_DEFAULT, ref tokenHandle) != 0)
                     {
                         // When DuplicateToken fails, or no context comes back, the constructor
-                        // returns without impersonating and without an exception; the finally
-                        // block still closes the handles.
+                        // throws without impersonating; the finally block still closes the handles.
                         if (DuplicateToken(tokenHandle, 2, ref dupeTokenHandle) != 0)
                         {
                             WindowsIdentity empid = new WindowsIdentity(dupeTokenHandle);
@@ -108,9 +107,8 @@ namespace LorreNix
                                 // Handle the error
                                 int le = Marshal.GetLastWin32Error();
 
-                                // When the message text cannot be fetched, this returns without
-                                // impersonating and without throwing.
-                                return;
+                                // When the message text cannot be fetched, the error is still raised.
+                                throw new ApplicationException(String.Format("Impersonation failed due to '{0}'.", errorString));
                             }
 
                             errorString = Marshal.PtrToStringAnsi(lpMsgBuf);
@@ -122,6 +120,7 @@ namespace LorreNix
                         throw new ApplicationException(String.Format("Impersonation failed due to '{0}'.", errorString));
                     }
                 }
+                throw new ApplicationException(String.Format("Impersonation failed due to error {0}.", Marshal.GetLastWin32Error()));
             }
             finally
             {

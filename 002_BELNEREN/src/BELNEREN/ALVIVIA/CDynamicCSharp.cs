@@ -58,6 +58,12 @@ namespace BELNEREN.ALVIVIA
         private static Dictionary<string, CDynamicCSharp> moInstanceList = new Dictionary<string, CDynamicCSharp>();
 
         /// <summary>
+        /// Taken while the lookup file is read, the source compiled and the file written, so that
+        /// instances on other threads neither collide on the file nor drop each other's entries.
+        /// </summary>
+        private static object moDLLLookupLock = new object();
+
+        /// <summary>
         /// Used to access the node.ini file.
         /// </summary>
         private CINIAccessor moNodeINIAccessor;
@@ -287,31 +293,34 @@ namespace BELNEREN.ALVIVIA
 
             if (oCSharpObject == null)
             {
-                Assembly asmDynamic = getDynamicAssembly(sCSharpWellFormedSource);
-
-                // The CFunctions passed on first use is kept by the cached object; later calls
-                // with another CFunctions reuse that first instance.
-                oCSharpObject = (IDynamicCSharp)asmDynamic.CreateInstance("Valvonix.XMP.CDynamic", true, BindingFlags.CreateInstance, null, new object[] { toCFunctions }, null, null);
-
-                if (oCSharpObject == null)
+                lock (moDLLLookupLock)
                 {
-                    // The lookup file is saved before the retry because getDynamicAssembly reloads
-                    // it first. The dropped entry therefore stays dropped, and a fresh compile
-                    // follows.
-                    loSourceToObjectDictionary.Remove(sCSharpWellFormedSource);
-                    loSourceCodeToDLLNameDictionary.Remove(sCSharpWellFormedSource);
-                    SerializeDLLLookup();
-                    asmDynamic = getDynamicAssembly(sCSharpWellFormedSource);
+                    Assembly asmDynamic = getDynamicAssembly(sCSharpWellFormedSource);
+
+                    // The CFunctions passed on first use is kept by the cached object; later calls
+                    // with another CFunctions reuse that first instance.
                     oCSharpObject = (IDynamicCSharp)asmDynamic.CreateInstance("Valvonix.XMP.CDynamic", true, BindingFlags.CreateInstance, null, new object[] { toCFunctions }, null, null);
-                }
 
-                if (oCSharpObject == null)
-                {
-                    throw new Exception(string.Format("Failed to instantiate a object representing the following C#: {0}.  \\\\n Please stop the interface engine and delete the directories located in \\valvonix\\belneren\\trans\\bin\\DynamicCSharp.", sCSharpWellFormedSource));
-                }
-                else
-                {
-                    loSourceToObjectDictionary[sCSharpWellFormedSource] = oCSharpObject;
+                    if (oCSharpObject == null)
+                    {
+                        // The lookup file is saved before the retry because getDynamicAssembly reloads
+                        // it first. The dropped entry therefore stays dropped, and a fresh compile
+                        // follows.
+                        loSourceToObjectDictionary.Remove(sCSharpWellFormedSource);
+                        loSourceCodeToDLLNameDictionary.Remove(sCSharpWellFormedSource);
+                        SerializeDLLLookup();
+                        asmDynamic = getDynamicAssembly(sCSharpWellFormedSource);
+                        oCSharpObject = (IDynamicCSharp)asmDynamic.CreateInstance("Valvonix.XMP.CDynamic", true, BindingFlags.CreateInstance, null, new object[] { toCFunctions }, null, null);
+                    }
+
+                    if (oCSharpObject == null)
+                    {
+                        throw new Exception(string.Format("Failed to instantiate a object representing the following C#: {0}.  \\\\n Please stop the interface engine and delete the directories located in \\valvonix\\belneren\\trans\\bin\\DynamicCSharp.", sCSharpWellFormedSource));
+                    }
+                    else
+                    {
+                        loSourceToObjectDictionary[sCSharpWellFormedSource] = oCSharpObject;
+                    }
                 }
             }
 
@@ -426,13 +435,20 @@ namespace BELNEREN.ALVIVIA
                 oStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
                 //Start n execute the process
-                Process pro = Process.Start(oStartInfo);
-                //Wait for 'n' sec
-                pro.WaitForExit(int.Parse(moNodeINIAccessor.GetKeyValue("CSharp", "CompilerTimeoutInSeconds")) * 1000);
+                int liExitCode;
+                using (Process pro = Process.Start(oStartInfo))
+                {
+                    //Wait for 'n' sec
+                    if (!pro.WaitForExit(int.Parse(moNodeINIAccessor.GetKeyValue("CSharp", "CompilerTimeoutInSeconds")) * 1000))
+                    {
+                        throw new Exception(string.Format("The compile of temp file {0} did not finish in time.", cSharpInputFilePath));
+                    }
+                    liExitCode = pro.ExitCode;
+                }
 
-                // The exit code and the WaitForExit result are not checked. Success is judged only
-                // by the log having exactly ExpectedLinesInOutFile lines, 4 by default; any other
-                // count throws with the log text.
+                // A compile fails when the compiler exits with an error and the log does not have
+                // exactly ExpectedLinesInOutFile lines, 4 by default; it throws with the log text.
+                // Warnings add lines to the log of a successful compile.
                 int iTotalOutFileLines = 0;
                 StringBuilder sbOutFileContent = new StringBuilder();
                 using (StreamReader sw = new StreamReader(outLogFilePath))
@@ -446,8 +462,8 @@ namespace BELNEREN.ALVIVIA
                     }
                 }
 
-                // If the expected numbers of lines aren't found in the out file, then we've got a problem.
-                if (int.Parse(moNodeINIAccessor.GetKeyValue("CSharp", "ExpectedLinesInOutFile")) != iTotalOutFileLines)
+                // If the compiler failed and the expected numbers of lines aren't found in the out file, then we've got a problem.
+                if (liExitCode != 0 && int.Parse(moNodeINIAccessor.GetKeyValue("CSharp", "ExpectedLinesInOutFile")) != iTotalOutFileLines)
                 {
                     throw new Exception(string.Format("The compile of temp file {0} failed for the following reason:  {1}", cSharpInputFilePath, sbOutFileContent.ToString()));
                 }
@@ -469,8 +485,7 @@ namespace BELNEREN.ALVIVIA
         {
             int iDeleteDelayInUpdateIntervals = int.Parse(moNodeINIAccessor.GetKeyValue("CSharp", "LengthOfTimeInSecondsToRetainDLL_CS_and_OutFiles"));
 
-            // Only -1 is tested; any other value turns cleanup on, and the age limit used is the
-            // fixed one second below.
+            // -1 turns cleanup off; any other value is the age limit in seconds.
             if (iDeleteDelayInUpdateIntervals != -1)
             {
                 string[] filesWritten = Directory.GetFiles(msTransBinDynamicCSharpPath, "*.dynamic.dll");
@@ -480,7 +495,7 @@ namespace BELNEREN.ALVIVIA
                     // the next time the lookup fails, it attempts to re-read the dll which was deleted.
                     // we want to make sure we have had enough time to get through the while loop before purging the file.
 
-                    if (File.GetLastAccessTimeUtc(file) < (DateTime.UtcNow - new TimeSpan(0, 0, 0, 1, 0)))
+                    if (File.GetLastAccessTimeUtc(file) < (DateTime.UtcNow - new TimeSpan(0, 0, 0, iDeleteDelayInUpdateIntervals, 0)))
                     {
                         try
                         {
