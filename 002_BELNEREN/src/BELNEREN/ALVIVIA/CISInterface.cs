@@ -445,6 +445,7 @@ namespace BELNEREN.ALVIVIA
                 // have passed since moLastWatchDogKick. A true result throws.
                 if (DateTime.Now > moLastWatchDogKick + new TimeSpan(0, 0, mnSecondsBetweenWatchDogKicks))
                 {
+                    moLastWatchDogKick = DateTime.Now;
                     if (Convert.ToBoolean(mdUpdateTimestampDelegate.DynamicInvoke()))
                         throw (new CIFLException(eALVIVIAMessageCode.WatchDogThreadReportedFailure, "CISInterface"));
                 }
