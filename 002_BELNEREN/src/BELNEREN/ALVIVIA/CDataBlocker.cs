@@ -520,8 +520,7 @@ namespace BELNEREN.ALVIVIA
             if (value != null && value.Trim() != string.Empty)
             {
                 int i = 0;
-                // The array is sized by all pieces, including blank ones. Blanks leave trailing
-                // zero bytes, so "2,,3" gives the bytes 2,3,0.
+                // Blank pieces take no place, so "2,,3" gives the bytes 2,3.
                 byte[] array = new byte[value.Split(',').Length];
                 
                 foreach (String s in value.Split(','))
@@ -534,7 +533,7 @@ namespace BELNEREN.ALVIVIA
                 }
                 // The bytes are taken as ASCII, re-encoded into the target encoding and decoded
                 // back, so the marker is compared in the same decoded form as the file text.
-                SR = encod.GetString(Encoding.Convert(Encoding.ASCII,encod,array));
+                SR = encod.GetString(Encoding.Convert(Encoding.ASCII,encod,array,0,i));
             }
             else
             {

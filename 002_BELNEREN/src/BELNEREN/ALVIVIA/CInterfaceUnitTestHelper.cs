@@ -54,9 +54,7 @@ namespace BELNEREN.ALVIVIA
             if (value != null && value.Trim() != string.Empty)
             {
                 int j = 0;
-                // The array is sized by the count of all comma parts, blanks included; blank parts
-                // are skipped, so their unused slots stay zero and are decoded as '\0' characters
-                // at the end.
+                // Blank parts are skipped and take no place in the result.
                 byte[] bValue = new Byte[Convert.ToString(value).Split(',').Length];
 
                 foreach (string i in Convert.ToString(value).Split(','))
@@ -70,7 +68,7 @@ namespace BELNEREN.ALVIVIA
                     }
                 }
 
-                ls_return = encod.GetString(Encoding.Convert(Encoding.ASCII, encod, bValue));
+                ls_return = encod.GetString(Encoding.Convert(Encoding.ASCII, encod, bValue, 0, j));
             }
             else
             {

@@ -308,10 +308,8 @@ namespace BELNEREN.ALVIVIA
                         lnCount++;
                     }
                 }
-                // Empty entries take no place.
-                Array.Resize(ref lblocking_chars, lnCount);
 
-                retVal = encod.GetString(System.Text.Encoding.Convert(System.Text.Encoding.ASCII, encod, lblocking_chars));
+                retVal = encod.GetString(System.Text.Encoding.Convert(System.Text.Encoding.ASCII, encod, lblocking_chars, 0, lnCount));
             }
             else
             {
