@@ -110,7 +110,7 @@ namespace BELNEREN.InputDataDistributor
 				using (FileStream loFileStream = File.Create(lsFilePath)) {}
 				CINIAccessor loINIAccessor = new CINIAccessor(lsFilePath);
 				loINIAccessor.SetKey("SequenceNumber", "BatchId", mnMinBatch.ToString());
-			};
+			}
 		}
 
 		private eRecordDispositionType CheckRejectRecord(CRecord toRecord, out string tsValidatFailedMessage)
@@ -133,7 +133,7 @@ namespace BELNEREN.InputDataDistributor
 			return moIgnoreRecordValidator.ValidateRecord(toRecord, out tsValidatFailedMessage);
 		}
 
-		private void GenerateTranlators(string tsNodePath, System.Delegate tdUpdateTimeStampDelegate)
+		private void GenerateTranslators(string tsNodePath, System.Delegate tdUpdateTimeStampDelegate)
 		{
 			string lsXMPFileName = null;
 
@@ -153,7 +153,7 @@ namespace BELNEREN.InputDataDistributor
 				return tsINIKeyValue;
 		}
 
-		private void GenerateRecordTranlators(string tsNodePath, System.Delegate tdUpdateTimeStampDelegate)
+		private void GenerateRecordTranslators(string tsNodePath, System.Delegate tdUpdateTimeStampDelegate)
 		{
 			string lsXMPFileName = null;
 
@@ -283,7 +283,7 @@ namespace BELNEREN.InputDataDistributor
 						}
 					}
 
-					GenerateTranlators(tsNodePath, null);
+					GenerateTranslators(tsNodePath, null);
 
 					// Without an ack XMP, an ack is generated only for the HL7 processor type. For
 					// every other type, tsAckMessage stays null.
@@ -376,7 +376,7 @@ namespace BELNEREN.InputDataDistributor
 				string lsInputDataProcessorName = moINIAccessor.GetKeyValue("Format", "InputDataProcessorName");
 				eDataProcessorType loDataProcessorType = (eDataProcessorType)Enum.Parse(typeof(eDataProcessorType), lsInputDataProcessorName);
 
-				GenerateRecordTranlators(tsNodePath, tdUpdateTimeStamp);
+				GenerateRecordTranslators(tsNodePath, tdUpdateTimeStamp);
 
 				if (mbIsBatch)
 				{
