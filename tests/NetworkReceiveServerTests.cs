@@ -34,8 +34,8 @@ namespace BELNEREN.Tests
 				loModel.OnReceivingServerError += (s, e) => { lsError = e; loListening.Set(); loFinished.Set(); };
 				loModel.OnReceivingFinished += (s, e) => loFinished.Set();
 				// As ServerPresenter.StartReceiving does: the file name, then a thread of its own.
-				loModel.FileToSend = lsFile;
-				new Thread(() => loModel.StartReceivingListenning(LoopSending.Once, true)) { IsBackground = true }.Start();
+				loModel.FileToReceive = lsFile;
+				new Thread(() => loModel.StartReceivingListening(LoopReceiving.Once, true)) { IsBackground = true }.Start();
 				Assert.True(loListening.WaitOne(10000));
 				Assert.Null(lsError);
 				using (var loClient = new TcpClient("127.0.0.1", 1801))
@@ -51,13 +51,13 @@ namespace BELNEREN.Tests
 		}
 
 		// Runs the model on a thread of its own, as ServerPresenter does; its events and what it throws go to toStatus.
-		private static ServerModel Start(string tsFile, LoopSending teLoop, BlockingCollection<string> toStatus)
+		private static ServerModel Start(string tsFile, LoopReceiving teLoop, BlockingCollection<string> toStatus)
 		{
 			var loModel = new ServerModel();
 			loModel.OnReceivingStatusChanged += (s, e) => toStatus.Add(e);
 			loModel.OnReceivingServerError += (s, e) => toStatus.Add("error: " + e);
-			loModel.FileToSend = tsFile;
-			new Thread(() => { try { loModel.StartReceivingListenning(teLoop, true); } catch (Exception ex) { toStatus.Add("thrown: " + ex); } }) { IsBackground = true }.Start();
+			loModel.FileToReceive = tsFile;
+			new Thread(() => { try { loModel.StartReceivingListening(teLoop, true); } catch (Exception ex) { toStatus.Add("thrown: " + ex); } }) { IsBackground = true }.Start();
 			return loModel;
 		}
 
@@ -75,12 +75,12 @@ namespace BELNEREN.Tests
 			var loStatus = new BlockingCollection<string>();
 			try
 			{
-				ServerModel loModel = Start(lsFile, LoopSending.Once, loStatus);
+				ServerModel loModel = Start(lsFile, LoopReceiving.Once, loStatus);
 				WaitFor(loStatus, "Listener at");
 				loModel.StopReceiving();
 				WaitFor(loStatus, "error: Cancel listener # 1");
 
-				loModel = Start(lsFile, LoopSending.Once, loStatus);
+				loModel = Start(lsFile, LoopReceiving.Once, loStatus);
 				WaitFor(loStatus, "Listener at");
 				using (var loClient = new TcpClient("127.0.0.1", 1801))
 				{
@@ -103,7 +103,7 @@ namespace BELNEREN.Tests
 			var loStatus = new BlockingCollection<string>();
 			try
 			{
-				ServerModel loModel = Start(lsFile, LoopSending.Multiple, loStatus);
+				ServerModel loModel = Start(lsFile, LoopReceiving.Multiple, loStatus);
 				for (int i = 1; i <= 2; i++)
 				{
 					WaitFor(loStatus, "Listener at");
@@ -128,7 +128,7 @@ namespace BELNEREN.Tests
 			loListener.Start();
 			try
 			{
-				Start(Path.Combine(Path.GetTempPath(), "nrs" + Guid.NewGuid().ToString("N")), LoopSending.Once, loStatus);
+				Start(Path.Combine(Path.GetTempPath(), "nrs" + Guid.NewGuid().ToString("N")), LoopReceiving.Once, loStatus);
 				WaitFor(loStatus, "error: Cancel listener # 1");
 			}
 			finally
@@ -146,11 +146,11 @@ namespace BELNEREN.Tests
 				string lsError = null;
 				var loModel = new ServerModel();
 				loModel.OnReceivingServerError += (s, e) => lsError = e;
-				loModel.FileToSend = "";
-				loModel.StartReceivingListenning(LoopSending.Once, false);
+				loModel.FileToReceive = "";
+				loModel.StartReceivingListening(LoopReceiving.Once, false);
 				Assert.Equal("Receiving file path is null or empty", lsError);
-				loModel.FileToSend = lsFile;
-				loModel.StartReceivingListenning(LoopSending.Once, false);
+				loModel.FileToReceive = lsFile;
+				loModel.StartReceivingListening(LoopReceiving.Once, false);
 				Assert.Equal("File " + lsFile + " exists", lsError);
 				Assert.True(File.Exists(lsFile));
 			}

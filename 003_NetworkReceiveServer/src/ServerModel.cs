@@ -14,17 +14,17 @@ namespace NetworkReceiveServer
         private Socket receivelistenSocket;
         private Socket receiveServerSocket;
         private bool isReceiving;
-        private LoopSending receivingParams;
+        private LoopReceiving receivingParams;
         private bool removeFileIfExists;
 
         public event StringEventHandler OnReceivingServerError;
         public event StringEventHandler OnReceivingStatusChanged;
         public event EventHandler OnReceivingFinished;
 
-        public string FileToSend                    { set { receivingfilePath = value; } }
+        public string FileToReceive                 { set { receivingfilePath = value; } }
 
-        public void StartReceivingListenning(
-            LoopSending receivingParams, bool removeFileIfExists)
+        public void StartReceivingListening(
+            LoopReceiving receivingParams, bool removeFileIfExists)
         {
             this.removeFileIfExists = removeFileIfExists;
             if (this.removeFileIfExists && File.Exists(receivingfilePath))
@@ -128,7 +128,7 @@ namespace NetworkReceiveServer
                 if (OnReceivingServerError != null) OnReceivingServerError(this, result);
                 return;
             }
-            if (receivingParams == LoopSending.Multiple)
+            if (receivingParams == LoopReceiving.Multiple)
             {
                 if (removeFileIfExists && File.Exists(receivingfilePath)) File.Delete(receivingfilePath);
                 receivingCount++;

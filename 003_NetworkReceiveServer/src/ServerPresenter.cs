@@ -4,14 +4,14 @@ using System.Threading;
 
 namespace NetworkReceiveServer
 {
-    internal enum LoopSending { Once, Multiple }
+    internal enum LoopReceiving { Once, Multiple }
 
     internal class ServerPresenter
     {
         const string STOPPED = "Stopped";
         const string RUNNING = "Running...";
 
-        private LoopSending receivingParams;
+        private LoopReceiving receivingParams;
         private IServerView view;
         private ServerModel model;
         private bool _needToStart = false;
@@ -19,7 +19,7 @@ namespace NetworkReceiveServer
         public ServerPresenter(IServerView view)
         {
             this.view = view;
-            receivingParams = LoopSending.Multiple;
+            receivingParams = LoopReceiving.Multiple;
             model = new ServerModel();
             model.OnReceivingServerError += model_OnReceivingServerError;
             model.OnReceivingStatusChanged += WriteReceivingDataToDebugOutput;
@@ -60,14 +60,14 @@ namespace NetworkReceiveServer
             view.SaveFileEnabled = false;
             view.ReceiveServerStatus = ServerPresenter.RUNNING;
             view.RemoveFileIfExistsEnabled = false;
-            model.FileToSend = view.FileToSaveName;
+            model.FileToReceive = view.FileToSaveName;
             Thread receiveThread = new Thread(StartModel);
             receiveThread.Start();
         }
 
         private void StartModel()
         {
-            model.StartReceivingListenning(receivingParams, view.RemoveFileIfExists);
+            model.StartReceivingListening(receivingParams, view.RemoveFileIfExists);
         }
 
         public void StopReceiving()
@@ -95,7 +95,7 @@ namespace NetworkReceiveServer
                     {
                         string argValue = CommandLineArg.Substring("-receivingfile:".Length);
                         if (File.Exists(argValue)) File.Delete(argValue);
-                        model.FileToSend = argValue;
+                        model.FileToReceive = argValue;
                         view.FileToSaveName = argValue;
                         view.ReceiveStartEnabled = true;
                         view.ReceiveStopEnabled = false;
@@ -105,13 +105,13 @@ namespace NetworkReceiveServer
             foreach (var CommandLineArg in args)
                 if (CommandLineArg.ToLower() == "-once")
                 {
-                    receivingParams = LoopSending.Once;
+                    receivingParams = LoopReceiving.Once;
                     break;
                 }
             foreach (var CommandLineArg in args)
                 if (CommandLineArg.ToLower() == "-startreceiving")
                 {
-                    receivingParams = LoopSending.Once;
+                    receivingParams = LoopReceiving.Once;
                     _needToStart = true;
                     break;
                 }
