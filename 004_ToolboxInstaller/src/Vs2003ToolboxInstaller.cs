@@ -126,7 +126,7 @@ namespace ToolboxInstaller
 		private static string assemblyPath;
 		private static string className;
 
-		//Step 1: Declare the interface import 
+		//Declare the interface import 
 		[DllImport("ole32.dll", EntryPoint = "CoRegisterMessageFilter")]
 		private static extern int CoRegisterMessageFilter(IOleMessageFilter newFilter, out IOleMessageFilter oldFilter);
 
@@ -202,22 +202,22 @@ namespace ToolboxInstaller
 			Type type = Type.GetTypeFromProgID("VisualStudio.DTE.7.1");
 			// Starts a new Visual Studio 2003 automation instance. An unregistered ProgID fails
 			// here, and Main swallows the exception.
-			DTE obj = (DTE)Activator.CreateInstance(type, true);
+			DTE dte = (DTE)Activator.CreateInstance(type, true);
 
 			// Reserve a temporary name and touch the solution object
 			string rndFileName = Path.GetFileNameWithoutExtension(Path.GetTempFileName());
 			string tmpDir = string.Format("{0}{1}", Path.GetTempPath(), rndFileName);
-			Solution solution = obj.Solution;
+			Solution solution = dte.Solution;
 
 			// Get the toolbox object
-			Window toolboxWindow = obj.Windows.Item(EnvDTE.Constants.vsWindowKindToolbox);
+			Window toolboxWindow = dte.Windows.Item(EnvDTE.Constants.vsWindowKindToolbox);
 			EnvDTE.ToolBox toolbox = (EnvDTE.ToolBox)toolboxWindow.Object;
 
 			// Bring up the tab with the user specified tab name. Create one if it's not found.
 			EnvDTE.ToolBoxTab tab = FindTab(toolbox, tabName);
 
 			// Show properties window - for ExecuteCommand to work
-			obj.ExecuteCommand("View.PropertiesWindow", "");
+			dte.ExecuteCommand("View.PropertiesWindow", "");
 
 			// A missing tab is created, so the install never fails just because the tab name is
 			// new.
@@ -238,10 +238,10 @@ namespace ToolboxInstaller
 			tab.ToolBoxItems.Add(className, assemblyPath, EnvDTE.vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);
 
 			//Close solution - also unload the project
-			obj.Solution.Close(false);
+			dte.Solution.Close(false);
 					
 			// Release the com reference count to the object
-			Marshal.ReleaseComObject(obj);
+			Marshal.ReleaseComObject(dte);
 			Console.WriteLine("Component installed successfully");
 		}
 
@@ -250,17 +250,17 @@ namespace ToolboxInstaller
 		{
 			// Start an instance of Visual Studio .NET 2003
 			Type type = Type.GetTypeFromProgID("VisualStudio.DTE.7.1");
-			DTE obj = (DTE)Activator.CreateInstance(type, true);
+			DTE dte = (DTE)Activator.CreateInstance(type, true);
 
 			// Get the toolbox object
-			Window toolboxWindow = obj.Windows.Item(EnvDTE.Constants.vsWindowKindToolbox);
+			Window toolboxWindow = dte.Windows.Item(EnvDTE.Constants.vsWindowKindToolbox);
 			EnvDTE.ToolBox toolbox = (EnvDTE.ToolBox)toolboxWindow.Object;
 
 			// Bring up the tab with the user specified tab name.
 			EnvDTE.ToolBoxTab tab = toolbox.ToolBoxTabs.Item(tabName);
 
 			// Show properties window - for ExecuteCommand to work
-			obj.ExecuteCommand("View.PropertiesWindow", "");
+			dte.ExecuteCommand("View.PropertiesWindow", "");
 
 			if(tab == null)
 				return;
@@ -273,7 +273,7 @@ namespace ToolboxInstaller
 			if(tab.ToolBoxItems.Count == 1)
 				tab.Delete();
 
-			Marshal.ReleaseComObject(obj);
+			Marshal.ReleaseComObject(dte);
 			Console.WriteLine("Component uninstalled successfully");
 		}
 
@@ -317,7 +317,7 @@ namespace ToolboxInstaller
 		}
 	}
 
-	//Step 2: Declare the COM interface that handles case where message dispatch is rejected
+	//Declare the COM interface that handles case where message dispatch is rejected
 	[ComImport, Guid("00000016-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	interface IOleMessageFilter
 	{
