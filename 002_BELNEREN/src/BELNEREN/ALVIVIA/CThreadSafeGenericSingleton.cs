@@ -10,30 +10,30 @@ namespace BELNEREN.ALVIVIA
     /// </summary>
     public abstract class CThreadSafeGenericSingleton<T> where T : new()
     {
-        private Dictionary<int, T> tsThreadHashToVariableCollection;
+        private Dictionary<int, T> moThreadHashToVariableCollection;
         protected CThreadSafeGenericSingleton()
         {
-            tsThreadHashToVariableCollection = new Dictionary<int, T>();
+            moThreadHashToVariableCollection = new Dictionary<int, T>();
         }
 
         public T GetGeneric()
         {
-            lock (tsThreadHashToVariableCollection)
+            lock (moThreadHashToVariableCollection)
             {
-                int tnCurrentThreadHash = Thread.CurrentThread.GetHashCode();
-                T trGenericObject;
-                if (tsThreadHashToVariableCollection.ContainsKey(tnCurrentThreadHash))
+                int lnCurrentThreadHash = Thread.CurrentThread.GetHashCode();
+                T loGenericObject;
+                if (moThreadHashToVariableCollection.ContainsKey(lnCurrentThreadHash))
                 {
-                    trGenericObject = tsThreadHashToVariableCollection[tnCurrentThreadHash];
+                    loGenericObject = moThreadHashToVariableCollection[lnCurrentThreadHash];
                 }
                 else
                 {
                     // For a value type default(T) is non-null and is stored as is. For a reference
                     // type it is null, so a new instance is created.
-                    trGenericObject = default(T) != null ? default(T) : Activator.CreateInstance<T>();
-                    tsThreadHashToVariableCollection.Add(tnCurrentThreadHash, trGenericObject);
+                    loGenericObject = default(T) != null ? default(T) : Activator.CreateInstance<T>();
+                    moThreadHashToVariableCollection.Add(lnCurrentThreadHash, loGenericObject);
                 }
-                return trGenericObject;
+                return loGenericObject;
             }
         }
     }
