@@ -56,7 +56,7 @@ namespace BELNEREN.ALVIVIA
 		/// the 1 Meg, ValueMapper will call the INI Accessor in the UNCACHE mode, else
 		/// ValueMapper will call the INI accessor in the CACHE mode.
 		/// </summary>
-		public CValueMapper(string tsNodePath, string tsMapName, int mnMaxCacheSize)
+		public CValueMapper(string tsNodePath, string tsMapName, int tnMaxCacheSize)
 		{
 			// The argument is reused to hold the resolved full path, with ".map" appended when
 			// missing.
@@ -67,9 +67,9 @@ namespace BELNEREN.ALVIVIA
                 throw new CIFLException(eALVIVIAMessageCode.ValueMapFileNotFound, tsMapName);
             }
 
-			// Maps larger than mnMaxCacheSize bytes (1,000,000 by default) are opened in Immediate
+			// Maps larger than tnMaxCacheSize bytes (1,000,000 by default) are opened in Immediate
 			// mode instead of being loaded into the cache.
-			if (new FileInfo(tsMapName).Length > mnMaxCacheSize)
+			if (new FileInfo(tsMapName).Length > tnMaxCacheSize)
 			{
 				moINIAccessor = new CINIAccessor(eINIAccessMode.Immediate, tsMapName);
 			}
