@@ -99,8 +99,8 @@ namespace BELNEREN.ALVIVIA
             // the string overload then reuse this one.
             moDataProcessor = toInputRecord.DataProcessor;
             tsMessage = null;
-            string loLogMessage = null;
-            string loRegExprLogMessage = null;
+            string lsLogMessage = null;
+            string lsRegExprLogMessage = null;
             eRecordDispositionType retStatus = eRecordDispositionType.Ignore;
             
             // iterate thru possible strings/data
@@ -119,8 +119,8 @@ namespace BELNEREN.ALVIVIA
                 // 'Regular Expression'
                 string validateRegExKey = "RegExpression" + lnCount.ToString();
 
-                string loDataPathValue = moINIAccessor.GetKeyValue(msSectionName, lsDataPathKey);
-                string loDataNameValue = moINIAccessor.GetKeyValue(msSectionName, lsDataNameKey);
+                string lsDataPathValue = moINIAccessor.GetKeyValue(msSectionName, lsDataPathKey);
+                string lsDataNameValue = moINIAccessor.GetKeyValue(msSectionName, lsDataNameKey);
                 string validateValueMap = moINIAccessor.GetKeyValue(msSectionName, validateValueMapKey);
                 string validateIgnoreValue = moINIAccessor.GetKeyValue(msSectionName, validateIgnoreValueKey);
                 // The ignore marker defaults to "IGNORE" and the map option to "ExactMatch".
@@ -134,13 +134,13 @@ namespace BELNEREN.ALVIVIA
                     validateExactMatch = "ExactMatch";
                 }
                 string validateRegEx = moINIAccessor.GetKeyValue(msSectionName, validateRegExKey);
-                if (loDataPathValue == null || loDataPathValue == string.Empty)
+                if (lsDataPathValue == null || lsDataPathValue == string.Empty)
                 {
                     break; // no more dataPathKey, get out of for loop.
                 }
 
                 //Evaluate DataPath value using XMP translate technique.                
-                string tsXMPExpression = loDataPathValue;
+                string tsXMPExpression = lsDataPathValue;
                 string tsCurrentDataValue = loXlator.parseDataExpression(tsXMPExpression, null, true);
 
                 if (moDataProcessor is CFixedLengthProcessor)
@@ -182,12 +182,12 @@ namespace BELNEREN.ALVIVIA
                     // DataPathN, e.g. " Code/X1, Code2/Y".
                     if (msg == validateIgnoreValue)
                     {
-                    	if ( loLogMessage != null )
-                    		loLogMessage += ",";
-                    	if ( loDataNameValue != null && loDataNameValue != string.Empty )
-                    		loLogMessage += string.Format(" {0}/{1}", loDataNameValue, tsCurrentDataValue);
+                    	if ( lsLogMessage != null )
+                    		lsLogMessage += ",";
+                    	if ( lsDataNameValue != null && lsDataNameValue != string.Empty )
+                    		lsLogMessage += string.Format(" {0}/{1}", lsDataNameValue, tsCurrentDataValue);
                     	else
-                    		loLogMessage += string.Format(" {0}/{1}", loDataPathValue, tsCurrentDataValue);
+                    		lsLogMessage += string.Format(" {0}/{1}", lsDataPathValue, tsCurrentDataValue);
                 	}                    
                 }
                 // if RegEx Expression then do the REVExpression match.
@@ -196,31 +196,31 @@ namespace BELNEREN.ALVIVIA
                 	// if there is no match than we will log the failed check.
                 	if (CFunctions.IsRegexMatch(tsCurrentDataValue, validateRegEx, true) == "0")
                 	{
-                    	if ( loRegExprLogMessage != null )
-                    		loRegExprLogMessage += ",";
-                    	if ( loDataNameValue != null && loDataNameValue != string.Empty )
-                    		loRegExprLogMessage += string.Format(" {0}/{1}", loDataNameValue, tsCurrentDataValue);
+                    	if ( lsRegExprLogMessage != null )
+                    		lsRegExprLogMessage += ",";
+                    	if ( lsDataNameValue != null && lsDataNameValue != string.Empty )
+                    		lsRegExprLogMessage += string.Format(" {0}/{1}", lsDataNameValue, tsCurrentDataValue);
                     	else
-                    		loRegExprLogMessage += string.Format(" {0}/{1}", loDataPathValue, tsCurrentDataValue);
+                    		lsRegExprLogMessage += string.Format(" {0}/{1}", lsDataPathValue, tsCurrentDataValue);
                     }
                 }
             }
             
             // Map failures and regex failures are kept apart and joined with "; and " when both
             // occur.
-            if ( (loLogMessage != null) || (loRegExprLogMessage != null) )
+            if ( (lsLogMessage != null) || (lsRegExprLogMessage != null) )
             {
             	string lsTemp = String.Format(ALVIVIAMessages.ValidationFailed, 
-                    (msValidationType == "Ignore" ? "ignored" : "rejected"), loLogMessage);
-            	if (loLogMessage != null) 
+                    (msValidationType == "Ignore" ? "ignored" : "rejected"), lsLogMessage);
+            	if (lsLogMessage != null) 
             	{
-            		lsTemp += String.Format(ALVIVIAMessages.ValidationFailedMessage, loLogMessage);
+            		lsTemp += String.Format(ALVIVIAMessages.ValidationFailedMessage, lsLogMessage);
             	} 
-            	if (loRegExprLogMessage != null)
+            	if (lsRegExprLogMessage != null)
                 {
-                    if (loLogMessage != null) lsTemp += "; and ";
+                    if (lsLogMessage != null) lsTemp += "; and ";
                     lsTemp += String.Format(ALVIVIAMessages.ValidationFailedMessageRegExpression,
-            			loRegExprLogMessage);
+            			lsRegExprLogMessage);
                 }
                 tsMessage = lsTemp;
            	}
