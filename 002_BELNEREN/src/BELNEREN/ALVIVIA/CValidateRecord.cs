@@ -140,8 +140,7 @@ namespace BELNEREN.ALVIVIA
                 }
 
                 //Evaluate DataPath value using XMP translate technique.                
-                string tsXMPExpression = lsDataPathValue;
-                string tsCurrentDataValue = loXlator.parseDataExpression(tsXMPExpression, null, true);
+                string tsCurrentDataValue = loXlator.parseDataExpression(lsDataPathValue, null, true);
 
                 if (moDataProcessor is CFixedLengthProcessor)
                 {
