@@ -140,20 +140,20 @@ namespace BELNEREN.ALVIVIA
                 }
 
                 //Evaluate DataPath value using XMP translate technique.                
-                string tsCurrentDataValue = loXlator.parseDataExpression(lsDataPathValue, null, true);
+                string lsCurrentDataValue = loXlator.parseDataExpression(lsDataPathValue, null, true);
 
                 if (moDataProcessor is CFixedLengthProcessor)
                 {
                     // trim the DataValue from XMP
-                    tsCurrentDataValue = tsCurrentDataValue == null ? null : tsCurrentDataValue.Trim();
+                    lsCurrentDataValue = lsCurrentDataValue == null ? null : lsCurrentDataValue.Trim();
                 }
-                if (tsCurrentDataValue == null)
+                if (lsCurrentDataValue == null)
                 {
-                    tsCurrentDataValue = string.Empty;
+                    lsCurrentDataValue = string.Empty;
                 }
                 if (moDataProcessor is CHL7Processor)
                 {
-                    tsCurrentDataValue = CHL7Processor.UnEscape(moDataProcessor.EncodingCharacters, tsCurrentDataValue);
+                    lsCurrentDataValue = CHL7Processor.UnEscape(moDataProcessor.EncodingCharacters, lsCurrentDataValue);
                 }
 
                 // if Mapfile and validateValueMap is valid then do follwing              
@@ -175,7 +175,7 @@ namespace BELNEREN.ALVIVIA
                     CValueMapper myMapTable = (maMapTables[tmpFileName] as CValueMapper);
                     
                     string msg = string.Empty;
-                    myMapTable.MapValue(tsCurrentDataValue, out msg, myMapOpt);
+                    myMapTable.MapValue(lsCurrentDataValue, out msg, myMapOpt);
                     // The criterion fails when the mapped value equals the ignore marker. Failures
                     // build up as " name/value", comma-separated, with DataNameN preferred over
                     // DataPathN, e.g. " Code/X1, Code2/Y".
@@ -184,23 +184,23 @@ namespace BELNEREN.ALVIVIA
                     	if ( lsLogMessage != null )
                     		lsLogMessage += ",";
                     	if ( lsDataNameValue != null && lsDataNameValue != string.Empty )
-                    		lsLogMessage += string.Format(" {0}/{1}", lsDataNameValue, tsCurrentDataValue);
+                    		lsLogMessage += string.Format(" {0}/{1}", lsDataNameValue, lsCurrentDataValue);
                     	else
-                    		lsLogMessage += string.Format(" {0}/{1}", lsDataPathValue, tsCurrentDataValue);
+                    		lsLogMessage += string.Format(" {0}/{1}", lsDataPathValue, lsCurrentDataValue);
                 	}                    
                 }
                 // if RegEx Expression then do the REVExpression match.
                 if ( (validateRegEx != null) && (validateRegEx != string.Empty))
                 {
                 	// if there is no match than we will log the failed check.
-                	if (CFunctions.IsRegexMatch(tsCurrentDataValue, validateRegEx, true) == "0")
+                	if (CFunctions.IsRegexMatch(lsCurrentDataValue, validateRegEx, true) == "0")
                 	{
                     	if ( lsRegExprLogMessage != null )
                     		lsRegExprLogMessage += ",";
                     	if ( lsDataNameValue != null && lsDataNameValue != string.Empty )
-                    		lsRegExprLogMessage += string.Format(" {0}/{1}", lsDataNameValue, tsCurrentDataValue);
+                    		lsRegExprLogMessage += string.Format(" {0}/{1}", lsDataNameValue, lsCurrentDataValue);
                     	else
-                    		lsRegExprLogMessage += string.Format(" {0}/{1}", lsDataPathValue, tsCurrentDataValue);
+                    		lsRegExprLogMessage += string.Format(" {0}/{1}", lsDataPathValue, lsCurrentDataValue);
                     }
                 }
             }
