@@ -34,7 +34,7 @@ namespace BELNEREN.ALVIVIA
 		/// Creates a CValidateRecord. 
 		/// </summary>
 		public CValidateRecord(string tsNodePath, string tsSectionName,
-			eDataProcessorType leDataProcessorType, string tsEncodingCharacters)
+			eDataProcessorType teDataProcessorType, string tsEncodingCharacters)
 		{
 			// The section must be named and must exist in node.ini. IsInList returns "0" when it
 			// is absent.
@@ -52,7 +52,7 @@ namespace BELNEREN.ALVIVIA
 			msSectionName = tsSectionName;
 			// Unknown means the processor type and encoding are read from the section itself. An
 			// empty encoding becomes null.
-			if (leDataProcessorType == eDataProcessorType.Unknown)
+			if (teDataProcessorType == eDataProcessorType.Unknown)
 			{
 				string lsDataProcessorType;
 				lsDataProcessorType = moINIAccessor.GetKeyValue(tsSectionName,"DataProcessorType"); 
@@ -64,15 +64,15 @@ namespace BELNEREN.ALVIVIA
 				if (lsDataProcessorType != null && lsDataProcessorType != 
 					string.Empty)
 				{
-					leDataProcessorType = (eDataProcessorType)Enum.Parse(typeof(eDataProcessorType),
+					teDataProcessorType = (eDataProcessorType)Enum.Parse(typeof(eDataProcessorType),
 						lsDataProcessorType); 				
 				}
 			}
 			// If the type is still Unknown, no processor is built, and the string overload of
 			// ValidateRecord throws.
-			if (leDataProcessorType != eDataProcessorType.Unknown)
+			if (teDataProcessorType != eDataProcessorType.Unknown)
 			{
-                moDataProcessor = CDataProcessorFactory.Make(leDataProcessorType, null, tsEncodingCharacters);
+                moDataProcessor = CDataProcessorFactory.Make(teDataProcessorType, null, tsEncodingCharacters);
 			}
 
             msValidationType = moINIAccessor.GetKeyValue(tsSectionName, "Type");
