@@ -250,10 +250,10 @@ namespace BELNEREN.ALVIVIA
 		{
             // The processor's text is wrapped in a CRecord with ids "0" and parsed again from
             // ToString(), so the CRecord overload does all the checks.
-            CRecord toInputRecord = new CRecord("0", "0",
+            CRecord loInputRecord = new CRecord("0", "0",
                 toInputDataProcessor.DataProcessorType, toInputDataProcessor.EncodingCharacters,
                 toInputDataProcessor.ToString());
-            return ValidateRecord(toInputRecord, out tsMessage);
+            return ValidateRecord(loInputRecord, out tsMessage);
         }
         /// <summary>
         /// Validates Record
