@@ -266,15 +266,15 @@ namespace BELNEREN.ALVIVIA
                 // Instances are keyed by node path plus thread hash code, so each thread has its
                 // own caches. The lock covers only lookup and creation; instance methods take no
                 // lock.
-                string sTreadHashedNodePath = tsNodePath + Thread.CurrentThread.GetHashCode();
+                string sThreadHashedNodePath = tsNodePath + Thread.CurrentThread.GetHashCode();
 
                 CDynamicCSharp oCDynamicCSharp = null;
-                moInstanceList.TryGetValue(sTreadHashedNodePath, out oCDynamicCSharp);
+                moInstanceList.TryGetValue(sThreadHashedNodePath, out oCDynamicCSharp);
 
                 if (oCDynamicCSharp == null)
                 {
                     oCDynamicCSharp = new CDynamicCSharp(tsNodePath);
-                    moInstanceList[sTreadHashedNodePath] = oCDynamicCSharp;
+                    moInstanceList[sThreadHashedNodePath] = oCDynamicCSharp;
                 }
 
                 return oCDynamicCSharp;
