@@ -223,7 +223,7 @@ namespace BELNEREN.ALVIVIA
             // and the file is rewritten without them.
             if (File.Exists(dllListFileName))
             {
-                bool lbSerailizeAgain = false;
+                bool lbSerializeAgain = false;
                 using (StreamReader textRS = new StreamReader(this.dllListFileName))
                 {
                     loSourceCodeToDLLNameDictionary.Clear();
@@ -238,12 +238,12 @@ namespace BELNEREN.ALVIVIA
                         }
                         else
                         {
-                            lbSerailizeAgain = true;
+                            lbSerializeAgain = true;
                         }
 
                     }
                 }
-                if (lbSerailizeAgain)
+                if (lbSerializeAgain)
                 {
                     SerializeDLLLookup();
                 }
