@@ -451,11 +451,11 @@ namespace BELNEREN.ALVIVIA
                 // Warnings add lines to the log of a successful compile.
                 int iTotalOutFileLines = 0;
                 StringBuilder sbOutFileContent = new StringBuilder();
-                using (StreamReader sw = new StreamReader(outLogFilePath))
+                using (StreamReader sr = new StreamReader(outLogFilePath))
                 {
                     string sLineInFile;
                     // Find out how many line we have.
-                    while ((sLineInFile = sw.ReadLine()) != null)
+                    while ((sLineInFile = sr.ReadLine()) != null)
                     {
                         iTotalOutFileLines++;
                         sbOutFileContent.AppendLine(sLineInFile);
