@@ -90,13 +90,13 @@ namespace BELNEREN.ALVIVIA
         /// Dictionary containing mapping from CS source code to the filepath of dynamic DLL.  This
         ///   avoids repeated calls to the compiler with the same source code.
         /// </summary>
-        private Dictionary<string, string> loSourceCodeToDLLNameDictionary;
+        private Dictionary<string, string> moSourceCodeToDLLNameDictionary;
 
         /// <summary>
         /// Dictionary containing mapping from CS source code to the dynamic instance produced from
         /// the source code.  This avoids repeated calls to Assembly.LoadFile() with the same source code.
         /// </summary>
-        private Dictionary<string, IDynamicCSharp> loSourceToObjectDictionary;
+        private Dictionary<string, IDynamicCSharp> moSourceToObjectDictionary;
 
         /// <summary>
         /// Get just node name from the node path.
@@ -126,8 +126,8 @@ namespace BELNEREN.ALVIVIA
 
             msNodePath = tsNodePath;
             moNodeINIAccessor = new CINIAccessor(tsNodePath + "\\node.ini");
-            loSourceCodeToDLLNameDictionary = new Dictionary<string, string>();
-            loSourceToObjectDictionary = new Dictionary<string, IDynamicCSharp>();
+            moSourceCodeToDLLNameDictionary = new Dictionary<string, string>();
+            moSourceToObjectDictionary = new Dictionary<string, IDynamicCSharp>();
 
             #region [] Pull settings out of node.ini
 
@@ -206,10 +206,10 @@ namespace BELNEREN.ALVIVIA
         {
             using (StreamWriter textWS = new StreamWriter(this.dllListFileName))
             {
-                List<DictionaryEntry> liDictEntries = new List<DictionaryEntry>(loSourceCodeToDLLNameDictionary.Count);
-                foreach (object key in loSourceCodeToDLLNameDictionary.Keys)
+                List<DictionaryEntry> liDictEntries = new List<DictionaryEntry>(moSourceCodeToDLLNameDictionary.Count);
+                foreach (object key in moSourceCodeToDLLNameDictionary.Keys)
                 {
-                    liDictEntries.Add(new DictionaryEntry(key, loSourceCodeToDLLNameDictionary[(string)key]));
+                    liDictEntries.Add(new DictionaryEntry(key, moSourceCodeToDLLNameDictionary[(string)key]));
                 }
 
                 XmlSerializer soXmlSerializer = new XmlSerializer(typeof(List<DictionaryEntry>));
@@ -226,7 +226,7 @@ namespace BELNEREN.ALVIVIA
                 bool lbSerializeAgain = false;
                 using (StreamReader textRS = new StreamReader(this.dllListFileName))
                 {
-                    loSourceCodeToDLLNameDictionary.Clear();
+                    moSourceCodeToDLLNameDictionary.Clear();
                     XmlSerializer soXmlSerializer = new XmlSerializer(typeof(List<DictionaryEntry>));
                     List<DictionaryEntry> liDictEntries = (List<DictionaryEntry>)soXmlSerializer.Deserialize(textRS);
 
@@ -234,7 +234,7 @@ namespace BELNEREN.ALVIVIA
                     {
                         if (File.Exists((string)oDictEntry.Value))
                         {
-                            loSourceCodeToDLLNameDictionary[(string)oDictEntry.Key] = (string)oDictEntry.Value;
+                            moSourceCodeToDLLNameDictionary[(string)oDictEntry.Key] = (string)oDictEntry.Value;
                         }
                         else
                         {
@@ -289,7 +289,7 @@ namespace BELNEREN.ALVIVIA
             string sCSharpWellFormedSource = createCSharpSource(taStrings);
 
             IDynamicCSharp oCSharpObject = null;
-            loSourceToObjectDictionary.TryGetValue(sCSharpWellFormedSource, out oCSharpObject);
+            moSourceToObjectDictionary.TryGetValue(sCSharpWellFormedSource, out oCSharpObject);
 
             if (oCSharpObject == null)
             {
@@ -306,8 +306,8 @@ namespace BELNEREN.ALVIVIA
                         // The lookup file is saved before the retry because getDynamicAssembly reloads
                         // it first. The dropped entry therefore stays dropped, and a fresh compile
                         // follows.
-                        loSourceToObjectDictionary.Remove(sCSharpWellFormedSource);
-                        loSourceCodeToDLLNameDictionary.Remove(sCSharpWellFormedSource);
+                        moSourceToObjectDictionary.Remove(sCSharpWellFormedSource);
+                        moSourceCodeToDLLNameDictionary.Remove(sCSharpWellFormedSource);
                         SerializeDLLLookup();
                         asmDynamic = getDynamicAssembly(sCSharpWellFormedSource);
                         oCSharpObject = (IDynamicCSharp)asmDynamic.CreateInstance("Valvonix.XMP.CDynamic", true, BindingFlags.CreateInstance, null, new object[] { toCFunctions }, null, null);
@@ -319,7 +319,7 @@ namespace BELNEREN.ALVIVIA
                     }
                     else
                     {
-                        loSourceToObjectDictionary[sCSharpWellFormedSource] = oCSharpObject;
+                        moSourceToObjectDictionary[sCSharpWellFormedSource] = oCSharpObject;
                     }
                 }
             }
@@ -354,7 +354,7 @@ namespace BELNEREN.ALVIVIA
 
             // Check for presence of input string in the cache, using catch to detect
             //  that the DLL we are caching has been deleted.
-            if (loSourceCodeToDLLNameDictionary.ContainsKey(sourceCode))
+            if (moSourceCodeToDLLNameDictionary.ContainsKey(sourceCode))
             {
                 try
                 {
@@ -363,15 +363,15 @@ namespace BELNEREN.ALVIVIA
                     {
                         // Refreshing the access time keeps the cleanup from treating a DLL in use
                         // as stale.
-                        File.SetLastAccessTime(loSourceCodeToDLLNameDictionary[sourceCode], DateTime.Now);
+                        File.SetLastAccessTime(moSourceCodeToDLLNameDictionary[sourceCode], DateTime.Now);
                     }
                     catch (Exception) { }// Don't care if can't set the access time.
 
-                    retAssembly = Assembly.LoadFile(loSourceCodeToDLLNameDictionary[sourceCode]);
+                    retAssembly = Assembly.LoadFile(moSourceCodeToDLLNameDictionary[sourceCode]);
                 }
                 catch (Exception)
                 {
-                    loSourceCodeToDLLNameDictionary.Remove(sourceCode);
+                    moSourceCodeToDLLNameDictionary.Remove(sourceCode);
                     SerializeDLLLookup();
                     // The failing entry is removed and saved before recursing, so the reload at
                     // the top cannot bring it back and the next pass compiles.
@@ -470,7 +470,7 @@ namespace BELNEREN.ALVIVIA
 
                 // Load the temp dynamic DLL into ram
                 retAssembly = Assembly.LoadFile(outFilePath);
-                loSourceCodeToDLLNameDictionary[sourceCode] = outFilePath;
+                moSourceCodeToDLLNameDictionary[sourceCode] = outFilePath;
                 SerializeDLLLookup();
             }
 
