@@ -280,20 +280,20 @@ namespace BELNEREN.ALVIVIA
                 // date, a dot, the tick count, then .TRC. A mapping named Adt gives Adt, eight
                 // date digits, a dot, the ticks, and .TRC. It opens in append mode with AutoFlush
                 // so a partial trace survives a failure.
-                string lsDegbugLogFileName = String.Format("{0}{1}.{2}.TRC",
+                string lsDebugLogFileName = String.Format("{0}{1}.{2}.TRC",
                                                            Path.GetFileNameWithoutExtension(msXMPFileName),
                                                            DateTime.Now.ToString("yyyyMMdd"),
                                                            Environment.TickCount);
                 // The trace goes to the node folder when known, otherwise beside the XMP file.
                 if (this.msNodePath != null)
                 {
-                    lsDegbugLogFileName = Path.Combine(this.msNodePath, lsDegbugLogFileName);
+                    lsDebugLogFileName = Path.Combine(this.msNodePath, lsDebugLogFileName);
                 }
                 else
                 {
-                    lsDegbugLogFileName = Path.Combine(Path.GetDirectoryName(this.msXMPFileName), lsDegbugLogFileName);
+                    lsDebugLogFileName = Path.Combine(Path.GetDirectoryName(this.msXMPFileName), lsDebugLogFileName);
                 }
-                this.loStreamWriter = new StreamWriter(lsDegbugLogFileName, true);
+                this.loStreamWriter = new StreamWriter(lsDebugLogFileName, true);
                 this.loStreamWriter.AutoFlush = true;
                 this.loStreamWriter.WriteLine(String.Format("XMP File Name: '{0}'.", this.msXMPFileName));
 
