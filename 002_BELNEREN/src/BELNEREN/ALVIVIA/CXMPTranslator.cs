@@ -1266,20 +1266,20 @@ namespace BELNEREN.ALVIVIA
         private MethodInfo[] GetFunctionHelper(Type tlFunctionClass, String tsFunctionName)
         {
             MethodInfo[] allMethodInfos = tlFunctionClass.GetMethods();
-            ArrayList loMehtodList = new ArrayList();
+            ArrayList loMethodList = new ArrayList();
             for (int k = 0; k < allMethodInfos.Length; k++)
             {
                 if (allMethodInfos[k].Name == tsFunctionName)
                 {
-                    loMehtodList.Add(allMethodInfos[k]);
+                    loMethodList.Add(allMethodInfos[k]);
                 }
             }
 
-            if (loMehtodList.Count == 0)
+            if (loMethodList.Count == 0)
             {
                 return null;
             }
-            return (MethodInfo[])loMehtodList.ToArray(typeof(MethodInfo));
+            return (MethodInfo[])loMethodList.ToArray(typeof(MethodInfo));
         }
     }
 }
