@@ -1263,9 +1263,9 @@ namespace BELNEREN.ALVIVIA
         /// Collects every public method with this exact name, static or instance, inherited ones
         /// included. Returns null rather than an empty array when there is none.
         /// </summary>
-        private MethodInfo[] GetFunctionHelper(Type tlFunctionClass, String tsFunctionName)
+        private MethodInfo[] GetFunctionHelper(Type toFunctionClass, String tsFunctionName)
         {
-            MethodInfo[] allMethodInfos = tlFunctionClass.GetMethods();
+            MethodInfo[] allMethodInfos = toFunctionClass.GetMethods();
             ArrayList loMethodList = new ArrayList();
             for (int k = 0; k < allMethodInfos.Length; k++)
             {
