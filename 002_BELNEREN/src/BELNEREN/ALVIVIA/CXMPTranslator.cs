@@ -1172,11 +1172,11 @@ namespace BELNEREN.ALVIVIA
                                                       Convert.ToString(toXMPVariables[lsVarName]));
                 }
 
-                Double loOut;
+                Double lnOut;
                 // Text that parses as a Double after substitution is returned as a numeric
                 // constant and is never looked up as a path, so 10 or 2.5 need no quotes. Parsing
                 // follows the current culture.
-                if (Double.TryParse(tsInputData, out loOut))
+                if (Double.TryParse(tsInputData, out lnOut))
                 {
                     return tsInputData;
                 }
