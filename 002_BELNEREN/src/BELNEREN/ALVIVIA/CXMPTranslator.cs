@@ -38,7 +38,7 @@ namespace BELNEREN.ALVIVIA
         /// Non-null only while a traced Translate is running.
         /// </summary>
         private StreamWriter loStreamWriter = null;
-        private int lnNestLevel = 0;
+        private int mnNestLevel = 0;
         
         public CXMPTranslator(String tsXMPFilePath)
             : this(tsXMPFilePath, null)
@@ -332,7 +332,7 @@ namespace BELNEREN.ALVIVIA
                         {
                             // Reset per field so the trace numbering restarts at 0 for each
                             // mapping.
-                            lnNestLevel = 0;
+                            mnNestLevel = 0;
                             String lsValue = this.parseDataExpression(loXMPConfigurationField.Value,
                                                                       toXMPVariables,
                                                                       loXMPConfigurationField.MuteException);
@@ -456,7 +456,7 @@ namespace BELNEREN.ALVIVIA
                     this.loStreamWriter.Close();
                     this.loStreamWriter = null;
                 }
-                this.lnNestLevel = 0;
+                this.mnNestLevel = 0;
             }
             return this.moOutputRecord;
         }
@@ -567,7 +567,7 @@ namespace BELNEREN.ALVIVIA
             {
                 // The level is taken before the increment and is not decremented on return, so it
                 // numbers the calls made within one field in the order they start.
-                int lnCurrentNestLevel = lnNestLevel++;
+                int lnCurrentNestLevel = mnNestLevel++;
                 // An empty or null expression is treated as the empty constant and yields
                 // String.Empty.
                 if (tsDataExpression == null || tsDataExpression == string.Empty)
