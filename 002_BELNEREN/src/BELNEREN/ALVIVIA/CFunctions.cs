@@ -31,12 +31,12 @@ namespace BELNEREN.ALVIVIA
         /// process. They are separated only by the thread prefix added to each name, and the
         /// table is synchronized, as threads add to it at the same time.
         /// </summary>
-        private static Hashtable toCounters = Hashtable.Synchronized(new Hashtable(20));
+        private static Hashtable moCounters = Hashtable.Synchronized(new Hashtable(20));
         /// <summary>
         /// Loaded map tables are cached per instance, keyed by map file name. Each file is read
         /// once per CFunctions object.
         /// </summary>
-        private Hashtable toValueMapTables = new Hashtable(20);
+        private Hashtable moValueMapTables = new Hashtable(20);
         #region Constructors
 
         /// <summary>
@@ -432,10 +432,10 @@ namespace BELNEREN.ALVIVIA
         /// <returns>The value after adding tnAdditive</returns>
         public string IncrementCounter(string tsCounterName, double tnAdditive)
         {
-            if (toCounters == null)
+            if (moCounters == null)
             {
                 // The table is created with the class, synchronized, so this no longer runs.
-                toCounters = new Hashtable(20);
+                moCounters = new Hashtable(20);
             }
             double ldCounterValue = 0d;
 
@@ -443,16 +443,16 @@ namespace BELNEREN.ALVIVIA
             // the same counter name therefore count separately; for example, "Visits" on one
             // thread is stored as "<hash>_Visits". Only the same thread sees its own value again.
             tsCounterName = Thread.CurrentThread.GetHashCode() + "_" + tsCounterName;
-            if (toCounters[tsCounterName] == null)
+            if (moCounters[tsCounterName] == null)
             {
                 // The first call for a name stores 0 + tnAdditive. IncrementCounter("X", 5) on a
                 // new counter returns "5", and GetCounter on a new counter stores and returns "0".
-                toCounters.Add(tsCounterName, ldCounterValue + tnAdditive);
+                moCounters.Add(tsCounterName, ldCounterValue + tnAdditive);
             }
             else
             {
-                ldCounterValue = (double)toCounters[tsCounterName];
-                toCounters[tsCounterName] = ldCounterValue + tnAdditive;
+                ldCounterValue = (double)moCounters[tsCounterName];
+                moCounters[tsCounterName] = ldCounterValue + tnAdditive;
             }
 
             // The returned value is the one just stored, not the value before the change.
@@ -477,15 +477,15 @@ namespace BELNEREN.ALVIVIA
         /// <returns>The value before reset</returns>
         public string ResetCounter(string tsCounterName, double tnResetToValue)
         {
-            if (toCounters == null)
+            if (moCounters == null)
             {
-                toCounters = new Hashtable(20);
+                moCounters = new Hashtable(20);
             }
             double ld = 1d;
             tsCounterName = Thread.CurrentThread.GetHashCode() + "_" + tsCounterName;
-            if (toCounters[tsCounterName] == null)
+            if (moCounters[tsCounterName] == null)
             {
-                toCounters.Add(tsCounterName, tnResetToValue);
+                moCounters.Add(tsCounterName, tnResetToValue);
                 // When the counter did not exist, it is created at tnResetToValue and null is
                 // returned because there was no previous value. Callers must allow for a null
                 // result.
@@ -493,8 +493,8 @@ namespace BELNEREN.ALVIVIA
             }
             else
             {
-                ld = (double)toCounters[tsCounterName];
-                toCounters[tsCounterName] = tnResetToValue;
+                ld = (double)moCounters[tsCounterName];
+                moCounters[tsCounterName] = tnResetToValue;
             }
 
             // For an existing counter, the value before the reset is returned. For example, a
@@ -772,14 +772,14 @@ namespace BELNEREN.ALVIVIA
             string lsMapFileName = CValueMapper.GetMapFileName(msNodePath, tsMapName);
             // Map and AddMapEntry share this cache, so an entry added at run time is seen by later
             // lookups on the same instance.
-            if (toValueMapTables.ContainsKey(lsMapFileName))
+            if (moValueMapTables.ContainsKey(lsMapFileName))
             {
-                ((CValueMapper)toValueMapTables[lsMapFileName]).MapValue(tsFromValue, out lsValue);
+                ((CValueMapper)moValueMapTables[lsMapFileName]).MapValue(tsFromValue, out lsValue);
             }
             else
             {
                 CValueMapper loMapper = new CValueMapper(msNodePath, tsMapName);
-                toValueMapTables.Add(lsMapFileName, loMapper);
+                moValueMapTables.Add(lsMapFileName, loMapper);
                 loMapper.MapValue(tsFromValue, out lsValue);
             }
             return lsValue;
@@ -800,15 +800,15 @@ namespace BELNEREN.ALVIVIA
             string lsMapFileName = CValueMapper.GetMapFileName(msNodePath, tsMapName);
 
             // if the table has already been loaded
-            if (toValueMapTables.ContainsKey(lsMapFileName))
+            if (moValueMapTables.ContainsKey(lsMapFileName))
             {
-                ((CValueMapper)toValueMapTables[lsMapFileName]).AddMapEntry(tsFromValue, tsToValue);
+                ((CValueMapper)moValueMapTables[lsMapFileName]).AddMapEntry(tsFromValue, tsToValue);
             }
             else
             {
                 // else the table has not yet been loaded.
                 CValueMapper loMapper = new CValueMapper(msNodePath, tsMapName);
-                toValueMapTables.Add(lsMapFileName, loMapper);
+                moValueMapTables.Add(lsMapFileName, loMapper);
                 loMapper.AddMapEntry(tsFromValue, tsToValue);
             }
         }
