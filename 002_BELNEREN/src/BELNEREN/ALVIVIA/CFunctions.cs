@@ -437,7 +437,7 @@ namespace BELNEREN.ALVIVIA
                 // The table is created with the class, synchronized, so this no longer runs.
                 moCounters = new Hashtable(20);
             }
-            double ldCounterValue = 0d;
+            double lnCounterValue = 0d;
 
             // The counter key is prefixed with the current thread's hash code. Two threads using
             // the same counter name therefore count separately; for example, "Visits" on one
@@ -447,16 +447,16 @@ namespace BELNEREN.ALVIVIA
             {
                 // The first call for a name stores 0 + tnAdditive. IncrementCounter("X", 5) on a
                 // new counter returns "5", and GetCounter on a new counter stores and returns "0".
-                moCounters.Add(tsCounterName, ldCounterValue + tnAdditive);
+                moCounters.Add(tsCounterName, lnCounterValue + tnAdditive);
             }
             else
             {
-                ldCounterValue = (double)moCounters[tsCounterName];
-                moCounters[tsCounterName] = ldCounterValue + tnAdditive;
+                lnCounterValue = (double)moCounters[tsCounterName];
+                moCounters[tsCounterName] = lnCounterValue + tnAdditive;
             }
 
             // The returned value is the one just stored, not the value before the change.
-            return (ldCounterValue + tnAdditive).ToString();
+            return (lnCounterValue + tnAdditive).ToString();
         }
 
         /// <summary>
@@ -481,7 +481,7 @@ namespace BELNEREN.ALVIVIA
             {
                 moCounters = new Hashtable(20);
             }
-            double ld = 1d;
+            double lnCounterValue = 1d;
             tsCounterName = Thread.CurrentThread.GetHashCode() + "_" + tsCounterName;
             if (moCounters[tsCounterName] == null)
             {
@@ -493,13 +493,13 @@ namespace BELNEREN.ALVIVIA
             }
             else
             {
-                ld = (double)moCounters[tsCounterName];
+                lnCounterValue = (double)moCounters[tsCounterName];
                 moCounters[tsCounterName] = tnResetToValue;
             }
 
             // For an existing counter, the value before the reset is returned. For example, a
             // counter at 7 reset to 0 returns "7".
-            return (ld).ToString();
+            return (lnCounterValue).ToString();
         }
 
         /// <summary>
