@@ -84,18 +84,18 @@ namespace BELNEREN.ALVIVIA
         /// <summary>
         /// To return the absolute value of a specified number
         /// </summary>
-        /// <param name="tsInput"></param>
+        /// <param name="tnInput"></param>
         /// <param name="tsFormat">"c" : return currency value</param>
         /// <returns></returns>
-        public static string ABS(float tsInput, string tsFormat)
+        public static string ABS(float tnInput, string tsFormat)
         {
             if (tsFormat == null || tsFormat.Trim() == "")
             {
-                return Math.Abs(tsInput).ToString();
+                return Math.Abs(tnInput).ToString();
             }
             else
             {
-                return Math.Abs(tsInput).ToString(tsFormat);
+                return Math.Abs(tnInput).ToString(tsFormat);
             }
         }
 
