@@ -672,8 +672,7 @@ namespace BELNEREN.ALVIVIA
 
             if (tbIsCaseSensitive)
             {
-                int loResult = tsString.IndexOf(tsSearchString, tnStartIndex);
-                return loResult.ToString();
+                return tsString.IndexOf(tsSearchString, tnStartIndex).ToString();
             }
             else
             {
