@@ -1434,13 +1434,13 @@ namespace BELNEREN.ALVIVIA
                 float value = 0F;
                 return value.ToString(tsFormatString);
             }
-            float olValue;
+            float lnValue;
             // float.TryParse uses the current culture, so the decimal separator expected depends
             // on the machine's settings.
-            bool lbIsValid = float.TryParse(tsFloatNumber, out olValue);
+            bool lbIsValid = float.TryParse(tsFloatNumber, out lnValue);
             if (lbIsValid)
             {
-                return olValue.ToString(tsFormatString);
+                return lnValue.ToString(tsFormatString);
             }
             else
             {
