@@ -247,23 +247,23 @@ namespace BELNEREN.ALVIVIA
             if (tsString.Length - 1 < tnStartingIndex)
                 return tsString;
 
-            char[] tcToCharArray = tsString.ToCharArray();
-            StringBuilder tsSB = new StringBuilder();
+            char[] laChars = tsString.ToCharArray();
+            StringBuilder loSB = new StringBuilder();
             // Every character up to and including tnStartingIndex is kept. For example, "a-b-c-d"
             // with '-' and index 1 gives "a-bcd".
-            for (int i = 0; i < tcToCharArray.Length; i++)
+            for (int i = 0; i < laChars.Length; i++)
             {
                 //we don't want to remove the chars before tnStartingIndex position
                 if (i <= tnStartingIndex)
                 {
-                    tsSB.Append(tcToCharArray[i]);
+                    loSB.Append(laChars[i]);
                 }
-                else if (tcToCharArray[i] != tcChar)
+                else if (laChars[i] != tcChar)
                 {
-                    tsSB.Append(tcToCharArray[i]);
+                    loSB.Append(laChars[i]);
                 }
             }
-            return tsSB.ToString();
+            return loSB.ToString();
         }
 
         /// <summary>
