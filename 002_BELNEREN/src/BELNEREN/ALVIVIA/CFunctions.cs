@@ -1899,7 +1899,7 @@ namespace BELNEREN.ALVIVIA
         /// <returns>Medication order control in XML format</returns>
         public string Buildmoc(CRecord toRecord, string tsXMPPath)
         {
-            StringBuilder tsXML = new StringBuilder();
+            StringBuilder loXML = new StringBuilder();
             if (toRecord.DataProcessor is CHL7Processor)
             {
                 CHL7Processor loHL7Processor = (CHL7Processor)toRecord.DataProcessor;
@@ -1920,7 +1920,7 @@ namespace BELNEREN.ALVIVIA
                         lCRecord = loXMPTranslator.Translate(toRecord, laParameters);
                         if (lCRecord.DataProcessor is CTokenProcessor)
                         {
-                            tsXML.Append(((CTokenProcessor)lCRecord.DataProcessor).ToXML("meditem"));
+                            loXML.Append(((CTokenProcessor)lCRecord.DataProcessor).ToXML("meditem"));
                         }
                         else
                         {
@@ -1929,7 +1929,7 @@ namespace BELNEREN.ALVIVIA
                             throw new CIFLException(eALVIVIAMessageCode.XMPHL7TransformationNotDefined, tsXMPPath);
                         }
                     }
-                    return tsXML.ToString();
+                    return loXML.ToString();
                 }
                 // A record with no RXC segments yields null instead of an empty string.
                 return null;
