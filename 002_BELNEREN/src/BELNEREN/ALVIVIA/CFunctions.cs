@@ -344,10 +344,10 @@ namespace BELNEREN.ALVIVIA
             CINIAccessor loINIAccessor = new CINIAccessor(tsINIFilePath);
 
             //read the current sequence value
-            string tsSequenceValue = loINIAccessor.GetKeyValue(tsSectionName, tsKeyName, (tnDefaultValue == int.MinValue ? 0 : tnDefaultValue).ToString());
+            string lsSequenceValue = loINIAccessor.GetKeyValue(tsSectionName, tsKeyName, (tnDefaultValue == int.MinValue ? 0 : tnDefaultValue).ToString());
             int lnSequenceValue = 0;
             //if error occurs when try parse
-            if (!int.TryParse(tsSequenceValue, out lnSequenceValue))
+            if (!int.TryParse(lsSequenceValue, out lnSequenceValue))
             {
                 // A key that holds a non-integer stops sequencing rather than restarting it.
                 throw new CIFLException(eALVIVIAMessageCode.InvalidINISequenceValue, "of key: " + tsKeyName);
