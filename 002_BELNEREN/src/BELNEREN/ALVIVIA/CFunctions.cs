@@ -31,12 +31,12 @@ namespace BELNEREN.ALVIVIA
         /// process. They are separated only by the thread prefix added to each name, and the
         /// table is synchronized, as threads add to it at the same time.
         /// </summary>
-        private static Hashtable toCounters = Hashtable.Synchronized(new Hashtable(20));
+        private static Hashtable moCounters = Hashtable.Synchronized(new Hashtable(20));
         /// <summary>
         /// Loaded map tables are cached per instance, keyed by map file name. Each file is read
         /// once per CFunctions object.
         /// </summary>
-        private Hashtable toValueMapTables = new Hashtable(20);
+        private Hashtable moValueMapTables = new Hashtable(20);
         #region Constructors
 
         /// <summary>
@@ -84,18 +84,18 @@ namespace BELNEREN.ALVIVIA
         /// <summary>
         /// To return the absolute value of a specified number
         /// </summary>
-        /// <param name="tsInput"></param>
+        /// <param name="tnInput"></param>
         /// <param name="tsFormat">"c" : return currency value</param>
         /// <returns></returns>
-        public static string ABS(float tsInput, string tsFormat)
+        public static string ABS(float tnInput, string tsFormat)
         {
             if (tsFormat == null || tsFormat.Trim() == "")
             {
-                return Math.Abs(tsInput).ToString();
+                return Math.Abs(tnInput).ToString();
             }
             else
             {
-                return Math.Abs(tsInput).ToString(tsFormat);
+                return Math.Abs(tnInput).ToString(tsFormat);
             }
         }
 
@@ -247,23 +247,23 @@ namespace BELNEREN.ALVIVIA
             if (tsString.Length - 1 < tnStartingIndex)
                 return tsString;
 
-            char[] tcToCharArray = tsString.ToCharArray();
-            StringBuilder tsSB = new StringBuilder();
+            char[] laChars = tsString.ToCharArray();
+            StringBuilder loSB = new StringBuilder();
             // Every character up to and including tnStartingIndex is kept. For example, "a-b-c-d"
             // with '-' and index 1 gives "a-bcd".
-            for (int i = 0; i < tcToCharArray.Length; i++)
+            for (int i = 0; i < laChars.Length; i++)
             {
                 //we don't want to remove the chars before tnStartingIndex position
                 if (i <= tnStartingIndex)
                 {
-                    tsSB.Append(tcToCharArray[i]);
+                    loSB.Append(laChars[i]);
                 }
-                else if (tcToCharArray[i] != tcChar)
+                else if (laChars[i] != tcChar)
                 {
-                    tsSB.Append(tcToCharArray[i]);
+                    loSB.Append(laChars[i]);
                 }
             }
-            return tsSB.ToString();
+            return loSB.ToString();
         }
 
         /// <summary>
@@ -344,10 +344,10 @@ namespace BELNEREN.ALVIVIA
             CINIAccessor loINIAccessor = new CINIAccessor(tsINIFilePath);
 
             //read the current sequence value
-            string tsSequenceValue = loINIAccessor.GetKeyValue(tsSectionName, tsKeyName, (tnDefaultValue == int.MinValue ? 0 : tnDefaultValue).ToString());
+            string lsSequenceValue = loINIAccessor.GetKeyValue(tsSectionName, tsKeyName, (tnDefaultValue == int.MinValue ? 0 : tnDefaultValue).ToString());
             int lnSequenceValue = 0;
             //if error occurs when try parse
-            if (!int.TryParse(tsSequenceValue, out lnSequenceValue))
+            if (!int.TryParse(lsSequenceValue, out lnSequenceValue))
             {
                 // A key that holds a non-integer stops sequencing rather than restarting it.
                 throw new CIFLException(eALVIVIAMessageCode.InvalidINISequenceValue, "of key: " + tsKeyName);
@@ -432,31 +432,31 @@ namespace BELNEREN.ALVIVIA
         /// <returns>The value after adding tnAdditive</returns>
         public string IncrementCounter(string tsCounterName, double tnAdditive)
         {
-            if (toCounters == null)
+            if (moCounters == null)
             {
                 // The table is created with the class, synchronized, so this no longer runs.
-                toCounters = new Hashtable(20);
+                moCounters = new Hashtable(20);
             }
-            double ldCounterValue = 0d;
+            double lnCounterValue = 0d;
 
             // The counter key is prefixed with the current thread's hash code. Two threads using
             // the same counter name therefore count separately; for example, "Visits" on one
             // thread is stored as "<hash>_Visits". Only the same thread sees its own value again.
             tsCounterName = Thread.CurrentThread.GetHashCode() + "_" + tsCounterName;
-            if (toCounters[tsCounterName] == null)
+            if (moCounters[tsCounterName] == null)
             {
                 // The first call for a name stores 0 + tnAdditive. IncrementCounter("X", 5) on a
                 // new counter returns "5", and GetCounter on a new counter stores and returns "0".
-                toCounters.Add(tsCounterName, ldCounterValue + tnAdditive);
+                moCounters.Add(tsCounterName, lnCounterValue + tnAdditive);
             }
             else
             {
-                ldCounterValue = (double)toCounters[tsCounterName];
-                toCounters[tsCounterName] = ldCounterValue + tnAdditive;
+                lnCounterValue = (double)moCounters[tsCounterName];
+                moCounters[tsCounterName] = lnCounterValue + tnAdditive;
             }
 
             // The returned value is the one just stored, not the value before the change.
-            return (ldCounterValue + tnAdditive).ToString();
+            return (lnCounterValue + tnAdditive).ToString();
         }
 
         /// <summary>
@@ -477,15 +477,15 @@ namespace BELNEREN.ALVIVIA
         /// <returns>The value before reset</returns>
         public string ResetCounter(string tsCounterName, double tnResetToValue)
         {
-            if (toCounters == null)
+            if (moCounters == null)
             {
-                toCounters = new Hashtable(20);
+                moCounters = new Hashtable(20);
             }
-            double ld = 1d;
+            double lnCounterValue = 1d;
             tsCounterName = Thread.CurrentThread.GetHashCode() + "_" + tsCounterName;
-            if (toCounters[tsCounterName] == null)
+            if (moCounters[tsCounterName] == null)
             {
-                toCounters.Add(tsCounterName, tnResetToValue);
+                moCounters.Add(tsCounterName, tnResetToValue);
                 // When the counter did not exist, it is created at tnResetToValue and null is
                 // returned because there was no previous value. Callers must allow for a null
                 // result.
@@ -493,13 +493,13 @@ namespace BELNEREN.ALVIVIA
             }
             else
             {
-                ld = (double)toCounters[tsCounterName];
-                toCounters[tsCounterName] = tnResetToValue;
+                lnCounterValue = (double)moCounters[tsCounterName];
+                moCounters[tsCounterName] = tnResetToValue;
             }
 
             // For an existing counter, the value before the reset is returned. For example, a
             // counter at 7 reset to 0 returns "7".
-            return (ld).ToString();
+            return (lnCounterValue).ToString();
         }
 
         /// <summary>
@@ -672,8 +672,7 @@ namespace BELNEREN.ALVIVIA
 
             if (tbIsCaseSensitive)
             {
-                int loResult = tsString.IndexOf(tsSearchString, tnStartIndex);
-                return loResult.ToString();
+                return tsString.IndexOf(tsSearchString, tnStartIndex).ToString();
             }
             else
             {
@@ -772,14 +771,14 @@ namespace BELNEREN.ALVIVIA
             string lsMapFileName = CValueMapper.GetMapFileName(msNodePath, tsMapName);
             // Map and AddMapEntry share this cache, so an entry added at run time is seen by later
             // lookups on the same instance.
-            if (toValueMapTables.ContainsKey(lsMapFileName))
+            if (moValueMapTables.ContainsKey(lsMapFileName))
             {
-                ((CValueMapper)toValueMapTables[lsMapFileName]).MapValue(tsFromValue, out lsValue);
+                ((CValueMapper)moValueMapTables[lsMapFileName]).MapValue(tsFromValue, out lsValue);
             }
             else
             {
                 CValueMapper loMapper = new CValueMapper(msNodePath, tsMapName);
-                toValueMapTables.Add(lsMapFileName, loMapper);
+                moValueMapTables.Add(lsMapFileName, loMapper);
                 loMapper.MapValue(tsFromValue, out lsValue);
             }
             return lsValue;
@@ -800,15 +799,15 @@ namespace BELNEREN.ALVIVIA
             string lsMapFileName = CValueMapper.GetMapFileName(msNodePath, tsMapName);
 
             // if the table has already been loaded
-            if (toValueMapTables.ContainsKey(lsMapFileName))
+            if (moValueMapTables.ContainsKey(lsMapFileName))
             {
-                ((CValueMapper)toValueMapTables[lsMapFileName]).AddMapEntry(tsFromValue, tsToValue);
+                ((CValueMapper)moValueMapTables[lsMapFileName]).AddMapEntry(tsFromValue, tsToValue);
             }
             else
             {
                 // else the table has not yet been loaded.
                 CValueMapper loMapper = new CValueMapper(msNodePath, tsMapName);
-                toValueMapTables.Add(lsMapFileName, loMapper);
+                moValueMapTables.Add(lsMapFileName, loMapper);
                 loMapper.AddMapEntry(tsFromValue, tsToValue);
             }
         }
@@ -1435,13 +1434,13 @@ namespace BELNEREN.ALVIVIA
                 float value = 0F;
                 return value.ToString(tsFormatString);
             }
-            float olValue;
+            float lnValue;
             // float.TryParse uses the current culture, so the decimal separator expected depends
             // on the machine's settings.
-            bool lbIsValid = float.TryParse(tsFloatNumber, out olValue);
+            bool lbIsValid = float.TryParse(tsFloatNumber, out lnValue);
             if (lbIsValid)
             {
-                return olValue.ToString(tsFormatString);
+                return lnValue.ToString(tsFormatString);
             }
             else
             {
@@ -1900,7 +1899,7 @@ namespace BELNEREN.ALVIVIA
         /// <returns>Medication order control in XML format</returns>
         public string Buildmoc(CRecord toRecord, string tsXMPPath)
         {
-            StringBuilder tsXML = new StringBuilder();
+            StringBuilder loXML = new StringBuilder();
             if (toRecord.DataProcessor is CHL7Processor)
             {
                 CHL7Processor loHL7Processor = (CHL7Processor)toRecord.DataProcessor;
@@ -1921,7 +1920,7 @@ namespace BELNEREN.ALVIVIA
                         lCRecord = loXMPTranslator.Translate(toRecord, laParameters);
                         if (lCRecord.DataProcessor is CTokenProcessor)
                         {
-                            tsXML.Append(((CTokenProcessor)lCRecord.DataProcessor).ToXML("meditem"));
+                            loXML.Append(((CTokenProcessor)lCRecord.DataProcessor).ToXML("meditem"));
                         }
                         else
                         {
@@ -1930,7 +1929,7 @@ namespace BELNEREN.ALVIVIA
                             throw new CIFLException(eALVIVIAMessageCode.XMPHL7TransformationNotDefined, tsXMPPath);
                         }
                     }
-                    return tsXML.ToString();
+                    return loXML.ToString();
                 }
                 // A record with no RXC segments yields null instead of an empty string.
                 return null;

@@ -34,7 +34,7 @@ namespace BELNEREN.ALVIVIA
 		/// Creates a CValidateRecord. 
 		/// </summary>
 		public CValidateRecord(string tsNodePath, string tsSectionName,
-			eDataProcessorType leDataProcessorType, string tsEncodingCharacters)
+			eDataProcessorType teDataProcessorType, string tsEncodingCharacters)
 		{
 			// The section must be named and must exist in node.ini. IsInList returns "0" when it
 			// is absent.
@@ -52,7 +52,7 @@ namespace BELNEREN.ALVIVIA
 			msSectionName = tsSectionName;
 			// Unknown means the processor type and encoding are read from the section itself. An
 			// empty encoding becomes null.
-			if (leDataProcessorType == eDataProcessorType.Unknown)
+			if (teDataProcessorType == eDataProcessorType.Unknown)
 			{
 				string lsDataProcessorType;
 				lsDataProcessorType = moINIAccessor.GetKeyValue(tsSectionName,"DataProcessorType"); 
@@ -64,15 +64,15 @@ namespace BELNEREN.ALVIVIA
 				if (lsDataProcessorType != null && lsDataProcessorType != 
 					string.Empty)
 				{
-					leDataProcessorType = (eDataProcessorType)Enum.Parse(typeof(eDataProcessorType),
+					teDataProcessorType = (eDataProcessorType)Enum.Parse(typeof(eDataProcessorType),
 						lsDataProcessorType); 				
 				}
 			}
 			// If the type is still Unknown, no processor is built, and the string overload of
 			// ValidateRecord throws.
-			if (leDataProcessorType != eDataProcessorType.Unknown)
+			if (teDataProcessorType != eDataProcessorType.Unknown)
 			{
-                moDataProcessor = CDataProcessorFactory.Make(leDataProcessorType, null, tsEncodingCharacters);
+                moDataProcessor = CDataProcessorFactory.Make(teDataProcessorType, null, tsEncodingCharacters);
 			}
 
             msValidationType = moINIAccessor.GetKeyValue(tsSectionName, "Type");
@@ -99,8 +99,8 @@ namespace BELNEREN.ALVIVIA
             // the string overload then reuse this one.
             moDataProcessor = toInputRecord.DataProcessor;
             tsMessage = null;
-            string loLogMessage = null;
-            string loRegExprLogMessage = null;
+            string lsLogMessage = null;
+            string lsRegExprLogMessage = null;
             eRecordDispositionType retStatus = eRecordDispositionType.Ignore;
             
             // iterate thru possible strings/data
@@ -119,8 +119,8 @@ namespace BELNEREN.ALVIVIA
                 // 'Regular Expression'
                 string validateRegExKey = "RegExpression" + lnCount.ToString();
 
-                string loDataPathValue = moINIAccessor.GetKeyValue(msSectionName, lsDataPathKey);
-                string loDataNameValue = moINIAccessor.GetKeyValue(msSectionName, lsDataNameKey);
+                string lsDataPathValue = moINIAccessor.GetKeyValue(msSectionName, lsDataPathKey);
+                string lsDataNameValue = moINIAccessor.GetKeyValue(msSectionName, lsDataNameKey);
                 string validateValueMap = moINIAccessor.GetKeyValue(msSectionName, validateValueMapKey);
                 string validateIgnoreValue = moINIAccessor.GetKeyValue(msSectionName, validateIgnoreValueKey);
                 // The ignore marker defaults to "IGNORE" and the map option to "ExactMatch".
@@ -134,27 +134,26 @@ namespace BELNEREN.ALVIVIA
                     validateExactMatch = "ExactMatch";
                 }
                 string validateRegEx = moINIAccessor.GetKeyValue(msSectionName, validateRegExKey);
-                if (loDataPathValue == null || loDataPathValue == string.Empty)
+                if (lsDataPathValue == null || lsDataPathValue == string.Empty)
                 {
                     break; // no more dataPathKey, get out of for loop.
                 }
 
                 //Evaluate DataPath value using XMP translate technique.                
-                string tsXMPExpression = loDataPathValue;
-                string tsCurrentDataValue = loXlator.parseDataExpression(tsXMPExpression, null, true);
+                string lsCurrentDataValue = loXlator.parseDataExpression(lsDataPathValue, null, true);
 
                 if (moDataProcessor is CFixedLengthProcessor)
                 {
                     // trim the DataValue from XMP
-                    tsCurrentDataValue = tsCurrentDataValue == null ? null : tsCurrentDataValue.Trim();
+                    lsCurrentDataValue = lsCurrentDataValue == null ? null : lsCurrentDataValue.Trim();
                 }
-                if (tsCurrentDataValue == null)
+                if (lsCurrentDataValue == null)
                 {
-                    tsCurrentDataValue = string.Empty;
+                    lsCurrentDataValue = string.Empty;
                 }
                 if (moDataProcessor is CHL7Processor)
                 {
-                    tsCurrentDataValue = CHL7Processor.UnEscape(moDataProcessor.EncodingCharacters, tsCurrentDataValue);
+                    lsCurrentDataValue = CHL7Processor.UnEscape(moDataProcessor.EncodingCharacters, lsCurrentDataValue);
                 }
 
                 // if Mapfile and validateValueMap is valid then do follwing              
@@ -176,51 +175,51 @@ namespace BELNEREN.ALVIVIA
                     CValueMapper myMapTable = (maMapTables[tmpFileName] as CValueMapper);
                     
                     string msg = string.Empty;
-                    myMapTable.MapValue(tsCurrentDataValue, out msg, myMapOpt);
+                    myMapTable.MapValue(lsCurrentDataValue, out msg, myMapOpt);
                     // The criterion fails when the mapped value equals the ignore marker. Failures
                     // build up as " name/value", comma-separated, with DataNameN preferred over
                     // DataPathN, e.g. " Code/X1, Code2/Y".
                     if (msg == validateIgnoreValue)
                     {
-                    	if ( loLogMessage != null )
-                    		loLogMessage += ",";
-                    	if ( loDataNameValue != null && loDataNameValue != string.Empty )
-                    		loLogMessage += string.Format(" {0}/{1}", loDataNameValue, tsCurrentDataValue);
+                    	if ( lsLogMessage != null )
+                    		lsLogMessage += ",";
+                    	if ( lsDataNameValue != null && lsDataNameValue != string.Empty )
+                    		lsLogMessage += string.Format(" {0}/{1}", lsDataNameValue, lsCurrentDataValue);
                     	else
-                    		loLogMessage += string.Format(" {0}/{1}", loDataPathValue, tsCurrentDataValue);
+                    		lsLogMessage += string.Format(" {0}/{1}", lsDataPathValue, lsCurrentDataValue);
                 	}                    
                 }
                 // if RegEx Expression then do the REVExpression match.
                 if ( (validateRegEx != null) && (validateRegEx != string.Empty))
                 {
                 	// if there is no match than we will log the failed check.
-                	if (CFunctions.IsRegexMatch(tsCurrentDataValue, validateRegEx, true) == "0")
+                	if (CFunctions.IsRegexMatch(lsCurrentDataValue, validateRegEx, true) == "0")
                 	{
-                    	if ( loRegExprLogMessage != null )
-                    		loRegExprLogMessage += ",";
-                    	if ( loDataNameValue != null && loDataNameValue != string.Empty )
-                    		loRegExprLogMessage += string.Format(" {0}/{1}", loDataNameValue, tsCurrentDataValue);
+                    	if ( lsRegExprLogMessage != null )
+                    		lsRegExprLogMessage += ",";
+                    	if ( lsDataNameValue != null && lsDataNameValue != string.Empty )
+                    		lsRegExprLogMessage += string.Format(" {0}/{1}", lsDataNameValue, lsCurrentDataValue);
                     	else
-                    		loRegExprLogMessage += string.Format(" {0}/{1}", loDataPathValue, tsCurrentDataValue);
+                    		lsRegExprLogMessage += string.Format(" {0}/{1}", lsDataPathValue, lsCurrentDataValue);
                     }
                 }
             }
             
             // Map failures and regex failures are kept apart and joined with "; and " when both
             // occur.
-            if ( (loLogMessage != null) || (loRegExprLogMessage != null) )
+            if ( (lsLogMessage != null) || (lsRegExprLogMessage != null) )
             {
             	string lsTemp = String.Format(ALVIVIAMessages.ValidationFailed, 
-                    (msValidationType == "Ignore" ? "ignored" : "rejected"), loLogMessage);
-            	if (loLogMessage != null) 
+                    (msValidationType == "Ignore" ? "ignored" : "rejected"), lsLogMessage);
+            	if (lsLogMessage != null) 
             	{
-            		lsTemp += String.Format(ALVIVIAMessages.ValidationFailedMessage, loLogMessage);
+            		lsTemp += String.Format(ALVIVIAMessages.ValidationFailedMessage, lsLogMessage);
             	} 
-            	if (loRegExprLogMessage != null)
+            	if (lsRegExprLogMessage != null)
                 {
-                    if (loLogMessage != null) lsTemp += "; and ";
+                    if (lsLogMessage != null) lsTemp += "; and ";
                     lsTemp += String.Format(ALVIVIAMessages.ValidationFailedMessageRegExpression,
-            			loRegExprLogMessage);
+            			lsRegExprLogMessage);
                 }
                 tsMessage = lsTemp;
            	}
@@ -251,10 +250,10 @@ namespace BELNEREN.ALVIVIA
 		{
             // The processor's text is wrapped in a CRecord with ids "0" and parsed again from
             // ToString(), so the CRecord overload does all the checks.
-            CRecord toInputRecord = new CRecord("0", "0",
+            CRecord loInputRecord = new CRecord("0", "0",
                 toInputDataProcessor.DataProcessorType, toInputDataProcessor.EncodingCharacters,
                 toInputDataProcessor.ToString());
-            return ValidateRecord(toInputRecord, out tsMessage);
+            return ValidateRecord(loInputRecord, out tsMessage);
         }
         /// <summary>
         /// Validates Record

@@ -38,7 +38,7 @@ namespace BELNEREN.ALVIVIA
         /// Non-null only while a traced Translate is running.
         /// </summary>
         private StreamWriter loStreamWriter = null;
-        private int lnNestLevel = 0;
+        private int mnNestLevel = 0;
         
         public CXMPTranslator(String tsXMPFilePath)
             : this(tsXMPFilePath, null)
@@ -280,20 +280,20 @@ namespace BELNEREN.ALVIVIA
                 // date, a dot, the tick count, then .TRC. A mapping named Adt gives Adt, eight
                 // date digits, a dot, the ticks, and .TRC. It opens in append mode with AutoFlush
                 // so a partial trace survives a failure.
-                string lsDegbugLogFileName = String.Format("{0}{1}.{2}.TRC",
+                string lsDebugLogFileName = String.Format("{0}{1}.{2}.TRC",
                                                            Path.GetFileNameWithoutExtension(msXMPFileName),
                                                            DateTime.Now.ToString("yyyyMMdd"),
                                                            Environment.TickCount);
                 // The trace goes to the node folder when known, otherwise beside the XMP file.
                 if (this.msNodePath != null)
                 {
-                    lsDegbugLogFileName = Path.Combine(this.msNodePath, lsDegbugLogFileName);
+                    lsDebugLogFileName = Path.Combine(this.msNodePath, lsDebugLogFileName);
                 }
                 else
                 {
-                    lsDegbugLogFileName = Path.Combine(Path.GetDirectoryName(this.msXMPFileName), lsDegbugLogFileName);
+                    lsDebugLogFileName = Path.Combine(Path.GetDirectoryName(this.msXMPFileName), lsDebugLogFileName);
                 }
-                this.loStreamWriter = new StreamWriter(lsDegbugLogFileName, true);
+                this.loStreamWriter = new StreamWriter(lsDebugLogFileName, true);
                 this.loStreamWriter.AutoFlush = true;
                 this.loStreamWriter.WriteLine(String.Format("XMP File Name: '{0}'.", this.msXMPFileName));
 
@@ -332,7 +332,7 @@ namespace BELNEREN.ALVIVIA
                         {
                             // Reset per field so the trace numbering restarts at 0 for each
                             // mapping.
-                            lnNestLevel = 0;
+                            mnNestLevel = 0;
                             String lsValue = this.parseDataExpression(loXMPConfigurationField.Value,
                                                                       toXMPVariables,
                                                                       loXMPConfigurationField.MuteException);
@@ -456,7 +456,7 @@ namespace BELNEREN.ALVIVIA
                     this.loStreamWriter.Close();
                     this.loStreamWriter = null;
                 }
-                this.lnNestLevel = 0;
+                this.mnNestLevel = 0;
             }
             return this.moOutputRecord;
         }
@@ -567,7 +567,7 @@ namespace BELNEREN.ALVIVIA
             {
                 // The level is taken before the increment and is not decremented on return, so it
                 // numbers the calls made within one field in the order they start.
-                int lnCurrentNestLevel = lnNestLevel++;
+                int lnCurrentNestLevel = mnNestLevel++;
                 // An empty or null expression is treated as the empty constant and yields
                 // String.Empty.
                 if (tsDataExpression == null || tsDataExpression == string.Empty)
@@ -1172,11 +1172,11 @@ namespace BELNEREN.ALVIVIA
                                                       Convert.ToString(toXMPVariables[lsVarName]));
                 }
 
-                Double loOut;
+                Double lnOut;
                 // Text that parses as a Double after substitution is returned as a numeric
                 // constant and is never looked up as a path, so 10 or 2.5 need no quotes. Parsing
                 // follows the current culture.
-                if (Double.TryParse(tsInputData, out loOut))
+                if (Double.TryParse(tsInputData, out lnOut))
                 {
                     return tsInputData;
                 }
@@ -1263,23 +1263,23 @@ namespace BELNEREN.ALVIVIA
         /// Collects every public method with this exact name, static or instance, inherited ones
         /// included. Returns null rather than an empty array when there is none.
         /// </summary>
-        private MethodInfo[] GetFunctionHelper(Type tlFunctionClass, String tsFunctionName)
+        private MethodInfo[] GetFunctionHelper(Type toFunctionClass, String tsFunctionName)
         {
-            MethodInfo[] allMethodInfos = tlFunctionClass.GetMethods();
-            ArrayList loMehtodList = new ArrayList();
+            MethodInfo[] allMethodInfos = toFunctionClass.GetMethods();
+            ArrayList loMethodList = new ArrayList();
             for (int k = 0; k < allMethodInfos.Length; k++)
             {
                 if (allMethodInfos[k].Name == tsFunctionName)
                 {
-                    loMehtodList.Add(allMethodInfos[k]);
+                    loMethodList.Add(allMethodInfos[k]);
                 }
             }
 
-            if (loMehtodList.Count == 0)
+            if (loMethodList.Count == 0)
             {
                 return null;
             }
-            return (MethodInfo[])loMehtodList.ToArray(typeof(MethodInfo));
+            return (MethodInfo[])loMethodList.ToArray(typeof(MethodInfo));
         }
     }
 }
