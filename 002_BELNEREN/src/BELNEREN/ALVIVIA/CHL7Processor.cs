@@ -1537,7 +1537,7 @@ namespace BELNEREN.ALVIVIA
                 return string.Empty;
             }
 
-            StringBuilder lbBuilder = new StringBuilder();
+            StringBuilder loBuilder = new StringBuilder();
             for (int lnIndex = tnStartSegmentIndex; lnIndex <= tnEndSegmentIndex; lnIndex++)
             {
                 if (lnIndex > maSegments.Count - 1)
@@ -1573,7 +1573,7 @@ namespace BELNEREN.ALVIVIA
                             if ((lArrCurrentSegment[0] == "MSH" || lArrCurrentSegment[0] == "FHS" || lArrCurrentSegment[0] == "BHS")
                                 && lnII == 2 && lnSegmentIndex == 1)
                             {
-                                lbBuilder.Append(string.Format("{0}{1}{2}{3}",
+                                loBuilder.Append(string.Format("{0}{1}{2}{3}",
                                             mcSubFieldSeparator,
                                             mcRepeatSeparator,
                                             mcEscapeCharacter,
@@ -1581,13 +1581,13 @@ namespace BELNEREN.ALVIVIA
                             }
                             else if (lArrCurrentSegment[lnII] != null)
                             {
-                                lbBuilder.Append(lArrCurrentSegment[lnII]);
+                                loBuilder.Append(lArrCurrentSegment[lnII]);
                             }
 
                             // A field separator doest not have to be ended with a segment separator.
                             if (lnII != lArrCurrentSegment.Count - 1)
                             {
-                                lbBuilder.Append(mcFieldSeparator);
+                                loBuilder.Append(mcFieldSeparator);
 
                             }
                         }
@@ -1597,11 +1597,11 @@ namespace BELNEREN.ALVIVIA
                     // strips that trailing separator.
                     if (maSegments[lnIndex].Count > 0)
                     {
-                        lbBuilder.Append(msSegmentSeparator);
+                        loBuilder.Append(msSegmentSeparator);
                     }
                 }
             }
-            return lbBuilder.ToString();
+            return loBuilder.ToString();
         }
 
         // Auxiliar variables
