@@ -349,13 +349,13 @@ namespace BELNEREN.ALVIVIA
             //    current segment index 
             int lnFieldStartingPosition = 0;
             int lnSegmentIndex = 0;
-            bool llIsNumeric = Int32.TryParse(larrPath[0], out tnFieldIndex);
-            if (llIsNumeric == false)
+            bool lbIsNumeric = Int32.TryParse(larrPath[0], out tnFieldIndex);
+            if (lbIsNumeric == false)
             {
                 tnFieldIndex = Int32.MinValue;
             }
             // Starting path with a Field instead of a SegmentIndex
-            if (llIsNumeric)
+            if (lbIsNumeric)
             {
                 // A path that starts with a number, such as "3.1", addresses the current segment
                 // and has no segment name. With no current segment (-1) no segment is found.
@@ -450,7 +450,7 @@ namespace BELNEREN.ALVIVIA
             }
             // True means the path started with a segment name, false means it started with a field
             // number. Set and SetCurrentSegment rely on this.
-            return !llIsNumeric;
+            return !lbIsNumeric;
         }
 
         private int getFieldIndexFromPath(string[] taDataPath,
@@ -740,7 +740,7 @@ namespace BELNEREN.ALVIVIA
             }
 
             // 4. Validating against the business rules established in validateDataPAth
-            bool llIsValid = false;
+            bool lbIsValid = false;
             try
             {
 
@@ -752,7 +752,7 @@ namespace BELNEREN.ALVIVIA
                                 lnSubFieldRepeaterIndex,
                                 lnSubSubFieldRepeaterIndex;
 
-                llIsValid = validateDataPath(tsDataPath,
+                lbIsValid = validateDataPath(tsDataPath,
                      out lnSegmentIndex,
                      out lnFieldIndex,
                      out lnSubFieldIndex,
@@ -771,9 +771,9 @@ namespace BELNEREN.ALVIVIA
             }
             catch (Exception)
             {
-                llIsValid = false;
+                lbIsValid = false;
             }
-            return llIsValid;
+            return lbIsValid;
         }
 
         /// <summary>
@@ -1004,7 +1004,7 @@ namespace BELNEREN.ALVIVIA
             // 1. Validating data path
             // An empty data path cannot be appended because it doesnt know what node to append
 
-            bool llHasSegmentName = validateDataPath(tsDataPath,
+            bool lbHasSegmentName = validateDataPath(tsDataPath,
                 out lnSegmentIndex,
                 out lnFieldIndex,
                 out lnSubFieldIndex,
@@ -1015,7 +1015,7 @@ namespace BELNEREN.ALVIVIA
 
             // A path that starts with a number needs a current segment. Without one there is
             // nothing to write into.
-            if (lnSegmentIndex == Int32.MinValue && !llHasSegmentName)
+            if (lnSegmentIndex == Int32.MinValue && !lbHasSegmentName)
             {
                 throw new CIFLException(eALVIVIAMessageCode.SegmentNameIsRequired,
                     tsDataPath);
@@ -2481,7 +2481,7 @@ namespace BELNEREN.ALVIVIA
                 // __________Variables used to determine whether there is a default value__________
                 string lsDefaultFieldStandardDataPath = null;
                 string lsDefaultValue = null;
-                bool llIsDefaultPath = false;
+                bool lbIsDefaultPath = false;
 
                 if (tsDefault == null || tsDefault == string.Empty)
                 {
@@ -2490,7 +2490,7 @@ namespace BELNEREN.ALVIVIA
                 }
                 else
                 {
-                    bool llIsValidDataPath = true;
+                    bool lbIsValidDataPath = true;
                     try
                     {
                         validateDataPath(tsDefault,
@@ -2505,12 +2505,12 @@ namespace BELNEREN.ALVIVIA
                     }
                     catch (Exception)
                     {
-                        llIsValidDataPath = false;
+                        lbIsValidDataPath = false;
                     }
 
                     // A default that parses as a field path is read from the same segment
                     // occurrence. Anything else is used as literal text after trimming.
-                    if (llIsValidDataPath && lnFieldIndex != Int32.MinValue)
+                    if (lbIsValidDataPath && lnFieldIndex != Int32.MinValue)
                     {
                         if (!tsDefault.StartsWith(tsSegmentName))
                         {
@@ -2524,7 +2524,7 @@ namespace BELNEREN.ALVIVIA
                             lnFieldRepeaterIndex,
                             lnSubFieldRepeaterIndex);
 
-                        llIsDefaultPath = true;
+                        lbIsDefaultPath = true;
                     }
                     else
                     {
@@ -2546,7 +2546,7 @@ namespace BELNEREN.ALVIVIA
                     // DEFAULT TO THE TSDEFAULT VALUE
                     if (lsCurrentValue == null || lsCurrentValue == string.Empty)
                     {
-                        if (llIsDefaultPath)
+                        if (lbIsDefaultPath)
                         {
                             lsCurrentValue = Get(string.Format("{0}[{1}].{2}",
                                             tsSegmentName,
