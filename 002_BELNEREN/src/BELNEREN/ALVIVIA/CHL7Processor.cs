@@ -326,9 +326,9 @@ namespace BELNEREN.ALVIVIA
             String[] larrPath = tsDataPath.Split(new Char[] { '.' });
 
             // 5. Any of the parsed components cannot be empty
-            foreach (var lsePath in larrPath)
+            foreach (var lsPath in larrPath)
             {
-                if (lsePath.Trim() == string.Empty)
+                if (lsPath.Trim() == string.Empty)
                 {
                     throw new CIFLException(eALVIVIAMessageCode.DataPathIsInvalid,
                         tsDataPath,
