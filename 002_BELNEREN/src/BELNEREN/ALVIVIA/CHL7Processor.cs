@@ -1480,8 +1480,8 @@ namespace BELNEREN.ALVIVIA
             // Parsing each repeater into subfields, subfield repeaters and subsubfields
             for (int repeaterIndex = 0; repeaterIndex < larrFieldRepeat.Count; repeaterIndex++)
             {
-                string tsSubField = larrFieldRepeat[repeaterIndex] as string;
-                String[] larrSubFieldStrings = tsSubField.Split(mcSubFieldSeparator);
+                string lsFieldRepeat = larrFieldRepeat[repeaterIndex] as string;
+                String[] larrSubFieldStrings = lsFieldRepeat.Split(mcSubFieldSeparator);
 
                 larrSubFields = new ArrayList();
 
