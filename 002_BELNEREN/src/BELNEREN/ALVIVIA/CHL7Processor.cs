@@ -1941,8 +1941,8 @@ namespace BELNEREN.ALVIVIA
             }
 
             mnCurrentSegment = lnSegmentIndex;
-            int lnSubFieldIndex1 = lnSubFieldRepeaterIndex == Int32.MinValue ? 0 : lnSubFieldRepeaterIndex - 1;
-            return (larrSubSubFields[lnSubFieldIndex1] as ArrayList).Count;
+            int lnSubFieldRepeaterIndex1 = lnSubFieldRepeaterIndex == Int32.MinValue ? 0 : lnSubFieldRepeaterIndex - 1;
+            return (larrSubSubFields[lnSubFieldRepeaterIndex1] as ArrayList).Count;
         }
 
         /// <summary>
