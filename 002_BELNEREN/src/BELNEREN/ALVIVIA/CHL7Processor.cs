@@ -1336,7 +1336,7 @@ namespace BELNEREN.ALVIVIA
                 larrSubSubFields = larrSubFields[lnSubFieldIndex - 1] as ArrayList;
                 larrSubSubSubFields = larrSubSubFields[lnSubFieldRepeaterIndex1] as ArrayList;
 
-                larrSubSubSubFields[lnSubSubFieldIndex - 1] = tsDataValue as string;
+                larrSubSubSubFields[lnSubSubFieldIndex - 1] = tsDataValue;
             }
             else if (lnSubFieldIndex != Int32.MinValue)
             {
