@@ -228,9 +228,8 @@ namespace BELNEREN.ALVIVIA
             }
 
             // 15. Returning the subsubsfield string.
-            string lsSubSubFieldString = getStringByFieldRepeater(larrSubSubFields[lnSubSubFieldIndex - 1],
+            return getStringByFieldRepeater(larrSubSubFields[lnSubSubFieldIndex - 1],
                 lnSubSubFieldRepeaterIndex);
-            return lsSubSubFieldString;
         }
 
         private string getStringByFieldRepeater(string tsFieldString,
