@@ -1051,8 +1051,7 @@ namespace BELNEREN.ALVIVIA
             // count of 1 triggers the header-field guard below.
             for (int lnIndex = 0; lnIndex <= lnSegmentIndex; lnIndex++)
             {
-                string segmentName = maSegments[lnIndex][0];
-                if (segmentName == this.CurrentSegmentName)
+                if (maSegments[lnIndex][0] == this.CurrentSegmentName)
                 {
                     lnCurrentSegmentIndex++;
                 }
