@@ -2277,15 +2277,13 @@ namespace BELNEREN.ALVIVIA
             //    separators in one pass from left to right, so an escape character restored from
             //    an escape sequence never joins the text after it into another sequence.
             string lsEscape = System.Text.RegularExpressions.Regex.Escape(lcEscapeCharacter.ToString());
-            string lsResult = System.Text.RegularExpressions.Regex.Replace(tsEscapedString,
+            return System.Text.RegularExpressions.Regex.Replace(tsEscapedString,
                 lsEscape + "[EFSRT]" + lsEscape,
                 loMatch => loMatch.Value == lsc_ChEscE ? lcEscapeCharacter.ToString()
                     : loMatch.Value == lscChEscF ? lcFieldSeparator.ToString()
                     : loMatch.Value == lsc_ChEscS ? lcSubFieldSeparator.ToString()
                     : loMatch.Value == lsc_ChEscR ? lcRepeatSeparator.ToString()
                     : lcSubSubFieldSeparator.ToString());
-
-            return lsResult;
         }
 
         #region ExtendedFunctions
