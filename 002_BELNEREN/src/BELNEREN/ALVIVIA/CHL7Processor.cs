@@ -494,25 +494,25 @@ namespace BELNEREN.ALVIVIA
         {
             tnRepeaterIndex = Int32.MinValue;
 
-            int lnLeftBraketIndex = tsPathFragment.IndexOf('[');
-            int lnRightBraketIndex = tsPathFragment.IndexOf(']');
+            int lnLeftBracketIndex = tsPathFragment.IndexOf('[');
+            int lnRightBracketIndex = tsPathFragment.IndexOf(']');
 
             // A bracket needs a name or number before it, so "[2]" alone is rejected.
-            if (lnLeftBraketIndex == 0)
+            if (lnLeftBracketIndex == 0)
             {
                 throw new CIFLException(eALVIVIAMessageCode.DataPathIsInvalid,
                     tsPathFragment,
                     "path cannot start with [ braket character");
             }
 
-            if (lnLeftBraketIndex == -1 && lnRightBraketIndex == -1)
+            if (lnLeftBracketIndex == -1 && lnRightBracketIndex == -1)
             {
                 return tsPathFragment;
             }
 
             // This requires at least one character between the brackets. It also rejects a ']'
             // placed before the '['.
-            if (lnRightBraketIndex <= lnLeftBraketIndex + 1)
+            if (lnRightBracketIndex <= lnLeftBracketIndex + 1)
             {
                 throw new CIFLException(eALVIVIAMessageCode.DataPathIsInvalid,
                     tsPathFragment,
@@ -520,16 +520,16 @@ namespace BELNEREN.ALVIVIA
             }
 
             // Only one pair of brackets is accepted per path component.
-            if (tsPathFragment.IndexOf('[', lnLeftBraketIndex + 1) != -1 ||
-                tsPathFragment.IndexOf(']', lnRightBraketIndex + 1) != -1)
+            if (tsPathFragment.IndexOf('[', lnLeftBracketIndex + 1) != -1 ||
+                tsPathFragment.IndexOf(']', lnRightBracketIndex + 1) != -1)
             {
                 throw new CIFLException(eALVIVIAMessageCode.DataPathIsInvalid,
                     tsPathFragment,
                     "multiple left or right braket characters were found");
             }
 
-            String lsRepeaterIndex = tsPathFragment.Substring(lnLeftBraketIndex + 1,
-                lnRightBraketIndex - (lnLeftBraketIndex + 1));
+            String lsRepeaterIndex = tsPathFragment.Substring(lnLeftBracketIndex + 1,
+                lnRightBracketIndex - (lnLeftBracketIndex + 1));
 
             try
             {
@@ -550,7 +550,7 @@ namespace BELNEREN.ALVIVIA
 
             // The text before the bracket is the name or index. For example "OBX[3]" gives "OBX"
             // with repeat 3.
-            return tsPathFragment.Substring(0, lnLeftBraketIndex);
+            return tsPathFragment.Substring(0, lnLeftBracketIndex);
         }
 
         /// <summary>
