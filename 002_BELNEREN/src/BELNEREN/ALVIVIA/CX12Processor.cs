@@ -1292,7 +1292,7 @@ namespace BELNEREN.ALVIVIA
                 {
                     string lsSegCriteria = maSegments[mnCurrentSegment][0];
 
-                    int lsFound = 1;
+                    int lnFound = 1;
 
                     // This counts earlier segments with the same name, giving a 1-based occurrence
                     // path such as "N1[2]" that SetCurrentSegment resolves back to this segment.
@@ -1300,9 +1300,9 @@ namespace BELNEREN.ALVIVIA
 
                         if (lsSegCriteria == maSegments[i][0])
                         {
-                            ++lsFound;
+                            ++lnFound;
                         }
-                    return string.Format("{0}[{1}]", lsSegCriteria, lsFound.ToString());
+                    return string.Format("{0}[{1}]", lsSegCriteria, lnFound.ToString());
                 }
                 return null;
             }
