@@ -1290,7 +1290,7 @@ namespace BELNEREN.ALVIVIA
             {
                 if (mnCurrentSegment >= 0 && mnCurrentSegment < maSegments.Count && maSegments[mnCurrentSegment] != null)
                 {
-                    string lsSegCriteria = maSegments[mnCurrentSegment][0];
+                    string lsSegmentName = maSegments[mnCurrentSegment][0];
 
                     int lnFound = 1;
 
@@ -1298,11 +1298,11 @@ namespace BELNEREN.ALVIVIA
                     // path such as "N1[2]" that SetCurrentSegment resolves back to this segment.
                     for (int i = 0; i < mnCurrentSegment; ++i)
 
-                        if (lsSegCriteria == maSegments[i][0])
+                        if (lsSegmentName == maSegments[i][0])
                         {
                             ++lnFound;
                         }
-                    return string.Format("{0}[{1}]", lsSegCriteria, lnFound.ToString());
+                    return string.Format("{0}[{1}]", lsSegmentName, lnFound.ToString());
                 }
                 return null;
             }
