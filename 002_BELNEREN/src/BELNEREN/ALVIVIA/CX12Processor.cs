@@ -1089,7 +1089,7 @@ namespace BELNEREN.ALVIVIA
                     lnOccurrence = Convert.ToInt16(lsTemp);
                 }
             }
-            int nfound = 0;
+            int lnFound = 0;
             for (int i = 0; i < maSegments.Count; ++i)
             {
                 List<string> laSegment = maSegments[i];
@@ -1107,8 +1107,8 @@ namespace BELNEREN.ALVIVIA
                     }
                     else
                     {
-                        ++nfound;
-                        if (nfound == lnOccurrence)
+                        ++lnFound;
+                        if (lnFound == lnOccurrence)
                         {
                             mnCurrentSegment = i;
                             return true;
