@@ -560,11 +560,11 @@ namespace BELNEREN.ALVIVIA
         }
 
         // helper function for get(from, to)
-        private string getFromTo(int lnFrom, int lnTo)
+        private string getFromTo(int tnFrom, int tnTo)
         {
             StringBuilder loSB = new StringBuilder();
 
-            for (int lnI = lnFrom; lnI < lnTo; ++lnI)
+            for (int lnI = tnFrom; lnI < tnTo; ++lnI)
             {
                 if (maSegments[lnI] != null)
                 {
