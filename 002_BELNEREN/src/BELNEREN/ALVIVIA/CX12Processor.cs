@@ -1146,13 +1146,13 @@ namespace BELNEREN.ALVIVIA
                 throw new CIFLException(eALVIVIAMessageCode.InvalidX12SegmentName, lsSegmentName);
             }
         }
-        private void isValidElementPath(string lsDataPath)
+        private void isValidElementPath(string tsDataPath)
         {
-            if (!lsDataPath.Contains("."))
+            if (!tsDataPath.Contains("."))
             {
-                throw new CIFLException(eALVIVIAMessageCode.InvalidX12ElementPath, lsDataPath);
+                throw new CIFLException(eALVIVIAMessageCode.InvalidX12ElementPath, tsDataPath);
             }
-            isValidSegmentPath(lsDataPath.Substring(0, lsDataPath.IndexOf(".")));
+            isValidSegmentPath(tsDataPath.Substring(0, tsDataPath.IndexOf(".")));
         }
         /// <summary>
         /// Check for data value. No check is currently applied.
