@@ -228,9 +228,8 @@ namespace BELNEREN.ALVIVIA
             }
 
             // 15. Returning the subsubsfield string.
-            string lsSubSubFieldString = getStringByFieldRepeater(larrSubSubFields[lnSubSubFieldIndex - 1],
+            return getStringByFieldRepeater(larrSubSubFields[lnSubSubFieldIndex - 1],
                 lnSubSubFieldRepeaterIndex);
-            return lsSubSubFieldString;
         }
 
         private string getStringByFieldRepeater(string tsFieldString,
@@ -326,9 +325,9 @@ namespace BELNEREN.ALVIVIA
             String[] larrPath = tsDataPath.Split(new Char[] { '.' });
 
             // 5. Any of the parsed components cannot be empty
-            foreach (var lsePath in larrPath)
+            foreach (var lsPath in larrPath)
             {
-                if (lsePath.Trim() == string.Empty)
+                if (lsPath.Trim() == string.Empty)
                 {
                     throw new CIFLException(eALVIVIAMessageCode.DataPathIsInvalid,
                         tsDataPath,
@@ -349,13 +348,13 @@ namespace BELNEREN.ALVIVIA
             //    current segment index 
             int lnFieldStartingPosition = 0;
             int lnSegmentIndex = 0;
-            bool llIsNumeric = Int32.TryParse(larrPath[0], out tnFieldIndex);
-            if (llIsNumeric == false)
+            bool lbIsNumeric = Int32.TryParse(larrPath[0], out tnFieldIndex);
+            if (lbIsNumeric == false)
             {
                 tnFieldIndex = Int32.MinValue;
             }
             // Starting path with a Field instead of a SegmentIndex
-            if (llIsNumeric)
+            if (lbIsNumeric)
             {
                 // A path that starts with a number, such as "3.1", addresses the current segment
                 // and has no segment name. With no current segment (-1) no segment is found.
@@ -450,7 +449,7 @@ namespace BELNEREN.ALVIVIA
             }
             // True means the path started with a segment name, false means it started with a field
             // number. Set and SetCurrentSegment rely on this.
-            return !llIsNumeric;
+            return !lbIsNumeric;
         }
 
         private int getFieldIndexFromPath(string[] taDataPath,
@@ -495,25 +494,25 @@ namespace BELNEREN.ALVIVIA
         {
             tnRepeaterIndex = Int32.MinValue;
 
-            int lnLeftBraketIndex = tsPathFragment.IndexOf('[');
-            int lnRightBraketIndex = tsPathFragment.IndexOf(']');
+            int lnLeftBracketIndex = tsPathFragment.IndexOf('[');
+            int lnRightBracketIndex = tsPathFragment.IndexOf(']');
 
             // A bracket needs a name or number before it, so "[2]" alone is rejected.
-            if (lnLeftBraketIndex == 0)
+            if (lnLeftBracketIndex == 0)
             {
                 throw new CIFLException(eALVIVIAMessageCode.DataPathIsInvalid,
                     tsPathFragment,
                     "path cannot start with [ braket character");
             }
 
-            if (lnLeftBraketIndex == -1 && lnRightBraketIndex == -1)
+            if (lnLeftBracketIndex == -1 && lnRightBracketIndex == -1)
             {
                 return tsPathFragment;
             }
 
             // This requires at least one character between the brackets. It also rejects a ']'
             // placed before the '['.
-            if (lnRightBraketIndex <= lnLeftBraketIndex + 1)
+            if (lnRightBracketIndex <= lnLeftBracketIndex + 1)
             {
                 throw new CIFLException(eALVIVIAMessageCode.DataPathIsInvalid,
                     tsPathFragment,
@@ -521,16 +520,16 @@ namespace BELNEREN.ALVIVIA
             }
 
             // Only one pair of brackets is accepted per path component.
-            if (tsPathFragment.IndexOf('[', lnLeftBraketIndex + 1) != -1 ||
-                tsPathFragment.IndexOf(']', lnRightBraketIndex + 1) != -1)
+            if (tsPathFragment.IndexOf('[', lnLeftBracketIndex + 1) != -1 ||
+                tsPathFragment.IndexOf(']', lnRightBracketIndex + 1) != -1)
             {
                 throw new CIFLException(eALVIVIAMessageCode.DataPathIsInvalid,
                     tsPathFragment,
                     "multiple left or right braket characters were found");
             }
 
-            String lsRepeaterIndex = tsPathFragment.Substring(lnLeftBraketIndex + 1,
-                lnRightBraketIndex - (lnLeftBraketIndex + 1));
+            String lsRepeaterIndex = tsPathFragment.Substring(lnLeftBracketIndex + 1,
+                lnRightBracketIndex - (lnLeftBracketIndex + 1));
 
             try
             {
@@ -551,7 +550,7 @@ namespace BELNEREN.ALVIVIA
 
             // The text before the bracket is the name or index. For example "OBX[3]" gives "OBX"
             // with repeat 3.
-            return tsPathFragment.Substring(0, lnLeftBraketIndex);
+            return tsPathFragment.Substring(0, lnLeftBracketIndex);
         }
 
         /// <summary>
@@ -740,7 +739,7 @@ namespace BELNEREN.ALVIVIA
             }
 
             // 4. Validating against the business rules established in validateDataPAth
-            bool llIsValid = false;
+            bool lbIsValid = false;
             try
             {
 
@@ -752,7 +751,7 @@ namespace BELNEREN.ALVIVIA
                                 lnSubFieldRepeaterIndex,
                                 lnSubSubFieldRepeaterIndex;
 
-                llIsValid = validateDataPath(tsDataPath,
+                lbIsValid = validateDataPath(tsDataPath,
                      out lnSegmentIndex,
                      out lnFieldIndex,
                      out lnSubFieldIndex,
@@ -771,9 +770,9 @@ namespace BELNEREN.ALVIVIA
             }
             catch (Exception)
             {
-                llIsValid = false;
+                lbIsValid = false;
             }
-            return llIsValid;
+            return lbIsValid;
         }
 
         /// <summary>
@@ -1004,7 +1003,7 @@ namespace BELNEREN.ALVIVIA
             // 1. Validating data path
             // An empty data path cannot be appended because it doesnt know what node to append
 
-            bool llHasSegmentName = validateDataPath(tsDataPath,
+            bool lbHasSegmentName = validateDataPath(tsDataPath,
                 out lnSegmentIndex,
                 out lnFieldIndex,
                 out lnSubFieldIndex,
@@ -1015,7 +1014,7 @@ namespace BELNEREN.ALVIVIA
 
             // A path that starts with a number needs a current segment. Without one there is
             // nothing to write into.
-            if (lnSegmentIndex == Int32.MinValue && !llHasSegmentName)
+            if (lnSegmentIndex == Int32.MinValue && !lbHasSegmentName)
             {
                 throw new CIFLException(eALVIVIAMessageCode.SegmentNameIsRequired,
                     tsDataPath);
@@ -1052,8 +1051,7 @@ namespace BELNEREN.ALVIVIA
             // count of 1 triggers the header-field guard below.
             for (int lnIndex = 0; lnIndex <= lnSegmentIndex; lnIndex++)
             {
-                string segmentName = maSegments[lnIndex][0];
-                if (segmentName == this.CurrentSegmentName)
+                if (maSegments[lnIndex][0] == this.CurrentSegmentName)
                 {
                     lnCurrentSegmentIndex++;
                 }
@@ -1336,7 +1334,7 @@ namespace BELNEREN.ALVIVIA
                 larrSubSubFields = larrSubFields[lnSubFieldIndex - 1] as ArrayList;
                 larrSubSubSubFields = larrSubSubFields[lnSubFieldRepeaterIndex1] as ArrayList;
 
-                larrSubSubSubFields[lnSubSubFieldIndex - 1] = tsDataValue as string;
+                larrSubSubSubFields[lnSubSubFieldIndex - 1] = tsDataValue;
             }
             else if (lnSubFieldIndex != Int32.MinValue)
             {
@@ -1480,8 +1478,8 @@ namespace BELNEREN.ALVIVIA
             // Parsing each repeater into subfields, subfield repeaters and subsubfields
             for (int repeaterIndex = 0; repeaterIndex < larrFieldRepeat.Count; repeaterIndex++)
             {
-                string tsSubField = larrFieldRepeat[repeaterIndex] as string;
-                String[] larrSubFieldStrings = tsSubField.Split(mcSubFieldSeparator);
+                string lsFieldRepeat = larrFieldRepeat[repeaterIndex] as string;
+                String[] larrSubFieldStrings = lsFieldRepeat.Split(mcSubFieldSeparator);
 
                 larrSubFields = new ArrayList();
 
@@ -1537,7 +1535,7 @@ namespace BELNEREN.ALVIVIA
                 return string.Empty;
             }
 
-            StringBuilder lbBuilder = new StringBuilder();
+            StringBuilder loBuilder = new StringBuilder();
             for (int lnIndex = tnStartSegmentIndex; lnIndex <= tnEndSegmentIndex; lnIndex++)
             {
                 if (lnIndex > maSegments.Count - 1)
@@ -1573,7 +1571,7 @@ namespace BELNEREN.ALVIVIA
                             if ((lArrCurrentSegment[0] == "MSH" || lArrCurrentSegment[0] == "FHS" || lArrCurrentSegment[0] == "BHS")
                                 && lnII == 2 && lnSegmentIndex == 1)
                             {
-                                lbBuilder.Append(string.Format("{0}{1}{2}{3}",
+                                loBuilder.Append(string.Format("{0}{1}{2}{3}",
                                             mcSubFieldSeparator,
                                             mcRepeatSeparator,
                                             mcEscapeCharacter,
@@ -1581,13 +1579,13 @@ namespace BELNEREN.ALVIVIA
                             }
                             else if (lArrCurrentSegment[lnII] != null)
                             {
-                                lbBuilder.Append(lArrCurrentSegment[lnII]);
+                                loBuilder.Append(lArrCurrentSegment[lnII]);
                             }
 
                             // A field separator doest not have to be ended with a segment separator.
                             if (lnII != lArrCurrentSegment.Count - 1)
                             {
-                                lbBuilder.Append(mcFieldSeparator);
+                                loBuilder.Append(mcFieldSeparator);
 
                             }
                         }
@@ -1597,11 +1595,11 @@ namespace BELNEREN.ALVIVIA
                     // strips that trailing separator.
                     if (maSegments[lnIndex].Count > 0)
                     {
-                        lbBuilder.Append(msSegmentSeparator);
+                        loBuilder.Append(msSegmentSeparator);
                     }
                 }
             }
-            return lbBuilder.ToString();
+            return loBuilder.ToString();
         }
 
         // Auxiliar variables
@@ -1941,8 +1939,8 @@ namespace BELNEREN.ALVIVIA
             }
 
             mnCurrentSegment = lnSegmentIndex;
-            int lnSubFieldIndex1 = lnSubFieldRepeaterIndex == Int32.MinValue ? 0 : lnSubFieldRepeaterIndex - 1;
-            return (larrSubSubFields[lnSubFieldIndex1] as ArrayList).Count;
+            int lnSubFieldRepeaterIndex1 = lnSubFieldRepeaterIndex == Int32.MinValue ? 0 : lnSubFieldRepeaterIndex - 1;
+            return (larrSubSubFields[lnSubFieldRepeaterIndex1] as ArrayList).Count;
         }
 
         /// <summary>
@@ -2279,15 +2277,13 @@ namespace BELNEREN.ALVIVIA
             //    separators in one pass from left to right, so an escape character restored from
             //    an escape sequence never joins the text after it into another sequence.
             string lsEscape = System.Text.RegularExpressions.Regex.Escape(lcEscapeCharacter.ToString());
-            string lsResult = System.Text.RegularExpressions.Regex.Replace(tsEscapedString,
+            return System.Text.RegularExpressions.Regex.Replace(tsEscapedString,
                 lsEscape + "[EFSRT]" + lsEscape,
                 loMatch => loMatch.Value == lsc_ChEscE ? lcEscapeCharacter.ToString()
                     : loMatch.Value == lscChEscF ? lcFieldSeparator.ToString()
                     : loMatch.Value == lsc_ChEscS ? lcSubFieldSeparator.ToString()
                     : loMatch.Value == lsc_ChEscR ? lcRepeatSeparator.ToString()
                     : lcSubSubFieldSeparator.ToString());
-
-            return lsResult;
         }
 
         #region ExtendedFunctions
@@ -2481,7 +2477,7 @@ namespace BELNEREN.ALVIVIA
                 // __________Variables used to determine whether there is a default value__________
                 string lsDefaultFieldStandardDataPath = null;
                 string lsDefaultValue = null;
-                bool llIsDefaultPath = false;
+                bool lbIsDefaultPath = false;
 
                 if (tsDefault == null || tsDefault == string.Empty)
                 {
@@ -2490,7 +2486,7 @@ namespace BELNEREN.ALVIVIA
                 }
                 else
                 {
-                    bool llIsValidDataPath = true;
+                    bool lbIsValidDataPath = true;
                     try
                     {
                         validateDataPath(tsDefault,
@@ -2505,12 +2501,12 @@ namespace BELNEREN.ALVIVIA
                     }
                     catch (Exception)
                     {
-                        llIsValidDataPath = false;
+                        lbIsValidDataPath = false;
                     }
 
                     // A default that parses as a field path is read from the same segment
                     // occurrence. Anything else is used as literal text after trimming.
-                    if (llIsValidDataPath && lnFieldIndex != Int32.MinValue)
+                    if (lbIsValidDataPath && lnFieldIndex != Int32.MinValue)
                     {
                         if (!tsDefault.StartsWith(tsSegmentName))
                         {
@@ -2524,7 +2520,7 @@ namespace BELNEREN.ALVIVIA
                             lnFieldRepeaterIndex,
                             lnSubFieldRepeaterIndex);
 
-                        llIsDefaultPath = true;
+                        lbIsDefaultPath = true;
                     }
                     else
                     {
@@ -2546,7 +2542,7 @@ namespace BELNEREN.ALVIVIA
                     // DEFAULT TO THE TSDEFAULT VALUE
                     if (lsCurrentValue == null || lsCurrentValue == string.Empty)
                     {
-                        if (llIsDefaultPath)
+                        if (lbIsDefaultPath)
                         {
                             lsCurrentValue = Get(string.Format("{0}[{1}].{2}",
                                             tsSegmentName,

@@ -560,11 +560,11 @@ namespace BELNEREN.ALVIVIA
         }
 
         // helper function for get(from, to)
-        private string getFromTo(int lnFrom, int lnTo)
+        private string getFromTo(int tnFrom, int tnTo)
         {
             StringBuilder loSB = new StringBuilder();
 
-            for (int lnI = lnFrom; lnI < lnTo; ++lnI)
+            for (int lnI = tnFrom; lnI < tnTo; ++lnI)
             {
                 if (maSegments[lnI] != null)
                 {
@@ -1089,7 +1089,7 @@ namespace BELNEREN.ALVIVIA
                     lnOccurrence = Convert.ToInt16(lsTemp);
                 }
             }
-            int nfound = 0;
+            int lnFound = 0;
             for (int i = 0; i < maSegments.Count; ++i)
             {
                 List<string> laSegment = maSegments[i];
@@ -1107,8 +1107,8 @@ namespace BELNEREN.ALVIVIA
                     }
                     else
                     {
-                        ++nfound;
-                        if (nfound == lnOccurrence)
+                        ++lnFound;
+                        if (lnFound == lnOccurrence)
                         {
                             mnCurrentSegment = i;
                             return true;
@@ -1146,13 +1146,13 @@ namespace BELNEREN.ALVIVIA
                 throw new CIFLException(eALVIVIAMessageCode.InvalidX12SegmentName, lsSegmentName);
             }
         }
-        private void isValidElementPath(string lsDataPath)
+        private void isValidElementPath(string tsDataPath)
         {
-            if (!lsDataPath.Contains("."))
+            if (!tsDataPath.Contains("."))
             {
-                throw new CIFLException(eALVIVIAMessageCode.InvalidX12ElementPath, lsDataPath);
+                throw new CIFLException(eALVIVIAMessageCode.InvalidX12ElementPath, tsDataPath);
             }
-            isValidSegmentPath(lsDataPath.Substring(0, lsDataPath.IndexOf(".")));
+            isValidSegmentPath(tsDataPath.Substring(0, tsDataPath.IndexOf(".")));
         }
         /// <summary>
         /// Check for data value. No check is currently applied.
@@ -1290,19 +1290,19 @@ namespace BELNEREN.ALVIVIA
             {
                 if (mnCurrentSegment >= 0 && mnCurrentSegment < maSegments.Count && maSegments[mnCurrentSegment] != null)
                 {
-                    string lsSegCriteria = maSegments[mnCurrentSegment][0];
+                    string lsSegmentName = maSegments[mnCurrentSegment][0];
 
-                    int lsFound = 1;
+                    int lnFound = 1;
 
                     // This counts earlier segments with the same name, giving a 1-based occurrence
                     // path such as "N1[2]" that SetCurrentSegment resolves back to this segment.
                     for (int i = 0; i < mnCurrentSegment; ++i)
 
-                        if (lsSegCriteria == maSegments[i][0])
+                        if (lsSegmentName == maSegments[i][0])
                         {
-                            ++lsFound;
+                            ++lnFound;
                         }
-                    return string.Format("{0}[{1}]", lsSegCriteria, lsFound.ToString());
+                    return string.Format("{0}[{1}]", lsSegmentName, lnFound.ToString());
                 }
                 return null;
             }
