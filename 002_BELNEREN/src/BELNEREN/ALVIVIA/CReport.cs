@@ -190,7 +190,7 @@ public class CReport {
 	/// Adds a row to the report with the entries dictionary being used as the value pairs
 	/// </summary>
 	/// <param name="toEntry"></param>
-	public void AddEntry (Hashtable toEntry, string tsRejectMessage, string tsIgnoreMessage, string [] tsWarningMessages) {
+	public void AddEntry (Hashtable toEntry, string tsRejectMessage, string tsIgnoreMessage, string [] taWarningMessages) {
 		// A record may be rejected or ignored, not both. Reject wins during generation, but here
 		// the combination is refused outright.
 		if ( tsIgnoreMessage != null && tsRejectMessage != null ) {
@@ -238,7 +238,7 @@ public class CReport {
 		// or messages end up against the wrong rows.
 		maEntries.Insert(mnInsertionIndex, toEntry);
 		maIgnoreMessages.Insert(mnInsertionIndex, tsIgnoreMessage);
-		maWarningMessages.Insert(mnInsertionIndex, tsWarningMessages);
+		maWarningMessages.Insert(mnInsertionIndex, taWarningMessages);
 		maRejectMessages.Insert(mnInsertionIndex, tsRejectMessage);
 
 		// Update the max widths of each column if we have a value in the record that is greater than the previous length
@@ -310,7 +310,7 @@ public class CReport {
 	/// <param name="toOutputDataProcessor"></param>
 	/// <param name="tsRejectMessage"></param>
 	/// <param name="tsIgnoreMessage"></param>
-	public void AddEntry (IDataProcessor toInputDataProcessor, IDataProcessor toOutputDataProcessor, string tsRejectMessage, string tsIgnoreMessage, string [] tsWarningMessages) {
+	public void AddEntry (IDataProcessor toInputDataProcessor, IDataProcessor toOutputDataProcessor, string tsRejectMessage, string tsIgnoreMessage, string [] taWarningMessages) {
 		LoadReportSettings();
 		Hashtable oEntry = new Hashtable(20);
 		for ( int i=0; i<moReportSettings.ReportColumn.Length; i++ ) {
@@ -330,7 +330,7 @@ public class CReport {
 			} // end - we're nice people and we allow columns with no datapaths
 		} // end - column configuration loop
 
-		AddEntry(oEntry, tsRejectMessage, tsIgnoreMessage, tsWarningMessages);
+		AddEntry(oEntry, tsRejectMessage, tsIgnoreMessage, taWarningMessages);
 
 	} // fnc - AddEntry
 
