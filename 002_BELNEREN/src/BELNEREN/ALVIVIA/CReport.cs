@@ -612,16 +612,16 @@ public class CReport {
 	/// <summary>
 	/// Method that will produce a sub footer 
 	/// </summary>
-	/// <param name="tsStringStream"></param>
+	/// <param name="toStringStream"></param>
 	/// <param name="toEntry"></param>
 	/// <param name="tnMinGroupLevelIndex"></param>
-	protected void GenerateSubFooter (int tnRecordType, StringBuilder tsStringStream, Hashtable toEntry, int tnMinGroupLevelIndex) {
+	protected void GenerateSubFooter (int tnRecordType, StringBuilder toStringStream, Hashtable toEntry, int tnMinGroupLevelIndex) {
 		LoadReportSettings();
 		// insert some blank lines so that we at least 2 linesp[acing after any columns
 		if ( ! IncludeSubFooter ) {
 			// With sub-footers turned off, two blank lines are put ahead of the new sub-header, so
 			// groups stay visually apart.
-			tsStringStream.Insert(0, "\r\n\r\n");
+			toStringStream.Insert(0, "\r\n\r\n");
 			return;
 		}
 		StringBuilder oStringStream = new StringBuilder();
@@ -661,16 +661,16 @@ public class CReport {
 		oStringStream.AppendLine();
 		// The footer is inserted at the front of the buffer that already holds the new group's
 		// sub-header, so the old group's summary comes out before the new group's heading.
-		tsStringStream.Insert(0, oStringStream.ToString());
+		toStringStream.Insert(0, oStringStream.ToString());
 	}
 
 	/// <summary>
 	/// Method that generates the column header for the table of data below
 	/// </summary>
-	/// <param name="tsStringSteam"></param>
-	protected void GenerateColumnHeader (StringBuilder tsStringSteam) {
+	/// <param name="toStringStream"></param>
+	protected void GenerateColumnHeader (StringBuilder toStringStream) {
 		LoadReportSettings();
-		tsStringSteam.AppendLine(String.Empty.PadRight(mnMaximumReportWidth, '-'));
+		toStringStream.AppendLine(String.Empty.PadRight(mnMaximumReportWidth, '-'));
 		for ( int i = 0; i < moReportSettings.ReportColumn.Length; i++ ) {
 			CReportConfigurationReportColumn oReportColumn = moReportSettings.ReportColumn[i];
 			// ignore group columns for main html header as this will be directly preceeded by information from the sub-header
@@ -679,11 +679,11 @@ public class CReport {
 				if ( oReportColumn.Caption != null && oReportColumn.Caption != string.Empty ) {
 					sColumnHeader = oReportColumn.Caption;
 				}
-				tsStringSteam.Append(fitString(sColumnHeader, oReportColumn.MaxWidth));
+				toStringStream.Append(fitString(sColumnHeader, oReportColumn.MaxWidth));
 			}
 		}
-		tsStringSteam.AppendLine();
-		tsStringSteam.AppendLine(String.Empty.PadRight(mnMaximumReportWidth, '-'));
+		toStringStream.AppendLine();
+		toStringStream.AppendLine(String.Empty.PadRight(mnMaximumReportWidth, '-'));
 	}
 
 	/// <summary>
