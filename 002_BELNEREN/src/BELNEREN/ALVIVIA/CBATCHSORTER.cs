@@ -14,7 +14,7 @@ namespace BELNEREN.ALVIVIA {
         /// Size limit in megabytes (1,000,000 bytes each) for MemorySort(string); node.ini
         /// BatchSort/MaxFileSizeForMemorySort overrides it when NodePath is set.
         /// </summary>
-        private double mdMaxFileSizeMBForMemorySort = 10.0;
+        private double mnMaxFileSizeMBForMemorySort = 10.0;
         // MaxRecordCountPerMergeFile
         // 5000 records is good for ~1MB files
         private int mnMaxRecordPerMergeFile = 5000;
@@ -110,7 +110,7 @@ namespace BELNEREN.ALVIVIA {
                 string tempString = ciniAccessor.GetKeyValue(sINISectionName,"MaxFileSizeForMemorySort");
                 if (tempString != null && tempString.Trim() != "") {
                     try {
-                        mdMaxFileSizeMBForMemorySort = Convert.ToDouble(tempString);
+                        mnMaxFileSizeMBForMemorySort = Convert.ToDouble(tempString);
                     } catch (Exception e ) {
                         e.ToString();
                     }
@@ -237,8 +237,8 @@ namespace BELNEREN.ALVIVIA {
             }
             // ------ new 07122019 -------
             double m_fileLengthMB = (double)fileInfo.Length/1000000.0;
-            if (m_fileLengthMB > mdMaxFileSizeMBForMemorySort) {
-                throw new CIFLException(eALVIVIAMessageCode.BatchSortMemorySortExceedMaxFileSize,tsFileName,m_fileLengthMB.ToString(),mdMaxFileSizeMBForMemorySort.ToString());
+            if (m_fileLengthMB > mnMaxFileSizeMBForMemorySort) {
+                throw new CIFLException(eALVIVIAMessageCode.BatchSortMemorySortExceedMaxFileSize,tsFileName,m_fileLengthMB.ToString(),mnMaxFileSizeMBForMemorySort.ToString());
             }
             // ----- new end 07122019 ------------
 
@@ -776,7 +776,7 @@ namespace BELNEREN.ALVIVIA {
             
             if (sTempString != null && sTempString.Trim() != "") {
                 try {
-                    mdMaxFileSizeMBForMemorySort = Convert.ToDouble(sTempString);
+                    mnMaxFileSizeMBForMemorySort = Convert.ToDouble(sTempString);
                 } catch (Exception e ) {
                     e.ToString();
                 }
