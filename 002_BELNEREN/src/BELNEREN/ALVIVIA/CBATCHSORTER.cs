@@ -102,8 +102,7 @@ namespace BELNEREN.ALVIVIA {
                 string sINISectionName = "BatchSort";
                 // The INI file is always node.ini directly under the node path, joined with a
                 // backslash.
-                string sININodePathKeyName = msNodePath+"\\node.ini";
-                CINIAccessor ciniAccessor = new CINIAccessor(sININodePathKeyName);
+                CINIAccessor ciniAccessor = new CINIAccessor(msNodePath+"\\node.ini");
 
                 // New Feature -  MaxFileSizeForMemorySort
                 // control if the sorted record file can be loaded to memory
@@ -186,8 +185,7 @@ namespace BELNEREN.ALVIVIA {
                         
             string sINISectionName = "BatchSort";
             string sINIKeyName = "Sort";
-            string sININodePathKeyName = msNodePath+"\\node.ini";
-            CINIAccessor ciniAccessor = new CINIAccessor(sININodePathKeyName);
+            CINIAccessor ciniAccessor = new CINIAccessor(msNodePath+"\\node.ini");
             
             string sTempString = ciniAccessor.GetKeyValue(sINISectionName,sINIKeyName);
             
@@ -769,8 +767,7 @@ namespace BELNEREN.ALVIVIA {
 
             string sINISectionName = "BatchSort";
             string sINIKeyName = "MaxFileSizeForMemorySort";
-            string sININodePathKeyName = msNodePath+"\\node.ini";
-            CINIAccessor ciniAccessor = new CINIAccessor(sININodePathKeyName);
+            CINIAccessor ciniAccessor = new CINIAccessor(msNodePath+"\\node.ini");
             
             string sTempString = ciniAccessor.GetKeyValue(sINISectionName,sINIKeyName);
             
