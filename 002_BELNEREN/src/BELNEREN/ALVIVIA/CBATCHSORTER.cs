@@ -566,11 +566,11 @@ namespace BELNEREN.ALVIVIA {
                 return true;
             }
 
-            bool bLessThanTwo = false;
+            bool bLastMerge = false;
             if (fileInfoList.Length == 2) {
                 // 2 ways merge
                 // last merge
-                bLessThanTwo = true;
+                bLastMerge = true;
             }
             // Files pair up in directory order; with an odd count the last one is left for the
             // next round, e.g. 5 files give 2 merges plus 1 carried over.
@@ -579,7 +579,7 @@ namespace BELNEREN.ALVIVIA {
                 // Only the very last two-way merge writes straight to the output; earlier rounds
                 // write round_count.mrg files.
                 string newFileName = tsNewFilePath;
-                if (!bLessThanTwo) {
+                if (!bLastMerge) {
                     // dirPath \ round_num.mrg
                     newFileName = tsDirectoryName+@"\"+tiRound+"_"+count+".mrg";
                 }
@@ -595,7 +595,7 @@ namespace BELNEREN.ALVIVIA {
                 }
             }
 
-            return bLessThanTwo;
+            return bLastMerge;
         }
 
         // Merge
