@@ -415,23 +415,23 @@ namespace BELNEREN.ALVIVIA
 			return sReturn;
 		}
 
-		private void write2Files(OrderedDictionary tdTempDictionary, OrderedDictionary tdGroupList)
+		private void write2Files(OrderedDictionary toTempDictionary, OrderedDictionary toGroupList)
 		{
-			ICollection aTempDictionaryKeys = tdTempDictionary.Keys;
+			ICollection aTempDictionaryKeys = toTempDictionary.Keys;
 			// Keys are copied to an array so index i pairs each key with the list at the same
 			// position.
-			string[] aMemoryKeyArray = new string[tdTempDictionary.Count];
+			string[] aMemoryKeyArray = new string[toTempDictionary.Count];
 
 			aTempDictionaryKeys.CopyTo(aMemoryKeyArray, 0);
 
 			//decrease the tracking counter
 			int nTimerCheckUpdate = 1;
-			for (int i = 0; i < tdTempDictionary.Count; i++)
+			for (int i = 0; i < toTempDictionary.Count; i++)
 			{
-				ArrayList aTempList = tdTempDictionary[i] as ArrayList;
+				ArrayList aTempList = toTempDictionary[i] as ArrayList;
 
 				//append to disk
-				using (StreamWriter fWriter = new StreamWriter(tdGroupList[aMemoryKeyArray[i]].ToString(), true))
+				using (StreamWriter fWriter = new StreamWriter(toGroupList[aMemoryKeyArray[i]].ToString(), true))
 				{
 					for(int j = 0; j < aTempList.Count; j++)
 					{
