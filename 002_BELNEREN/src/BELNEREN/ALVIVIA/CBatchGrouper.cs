@@ -119,11 +119,11 @@ namespace BELNEREN.ALVIVIA
 			}
 
 			OrderedDictionary aGroupList = new OrderedDictionary();
-			FileInfo aFileInfo = new FileInfo(tsFileName);
-			string sExt = aFileInfo.Extension;
+			FileInfo oFileInfo = new FileInfo(tsFileName);
+			string sExt = oFileInfo.Extension;
 			// Extension includes the dot, so "in.txt" gives "txt".
 			sExt = sExt.Substring(1, sExt.Length - 1);
-			string sFileName = aFileInfo.Name;
+			string sFileName = oFileInfo.Name;
 			// Drops the dot and the extension, so "in.txt" gives "in".
 			sFileName = sFileName.Substring(0, sFileName.LastIndexOf(sExt) - 1);
 
