@@ -167,10 +167,10 @@ namespace BELNEREN.ALVIVIA
 						{
 
 							//group the records
-							string sEscapes = CFunctions.UnEscape(sRecord);
+							string sUnescapedRecord = CFunctions.UnEscape(sRecord);
 
 							//call the group key delegate
-							string sGroupKey = getGroupKey(sEscapes);
+							string sGroupKey = getGroupKey(sUnescapedRecord);
 
 							if (!aGroupList.Contains(sGroupKey))
 							{
@@ -279,7 +279,7 @@ namespace BELNEREN.ALVIVIA
 						if (inputRecord.Length > 0)  //some blank records do creep in between
 						{
 							//group the records
-							string inputRecordEscapes = CFunctions.UnEscape(inputRecord);
+							string inputRecordUnescaped = CFunctions.UnEscape(inputRecord);
 							string sGroupKey;
 
 							// Set up the Record Groups
@@ -293,13 +293,13 @@ namespace BELNEREN.ALVIVIA
 								else
 								{
 									//create group part of the key 
-									sGroupKey = getGroupKey(inputRecordEscapes);
+									sGroupKey = getGroupKey(inputRecordUnescaped);
 								}
 							}
 							else
 							{
 								//create group part of the key 
-								sGroupKey = getGroupKey(inputRecordEscapes);
+								sGroupKey = getGroupKey(inputRecordUnescaped);
 							}
                         
 
