@@ -91,11 +91,11 @@ namespace BELNEREN.ALVIVIA
                 if (loTP.Get("Command").Trim() == tokenCommand.Trim())
                 {
                     endOfBatch = true;
-                    string loTokenName = moINIFile.GetKeyValue("EndOfBatch", "TokenName");
-                    string loTokenValue = moINIFile.GetKeyValue("EndOfBatch", "TokenValue");
-                    if ((loTokenName != null && loTokenName.Trim() != string.Empty) && (loTokenValue != null && loTokenValue.Trim() != string.Empty))
+                    string lsTokenName = moINIFile.GetKeyValue("EndOfBatch", "TokenName");
+                    string lsTokenValue = moINIFile.GetKeyValue("EndOfBatch", "TokenValue");
+                    if ((lsTokenName != null && lsTokenName.Trim() != string.Empty) && (lsTokenValue != null && lsTokenValue.Trim() != string.Empty))
                     {
-                        if (loTP.Get(loTokenName.Trim()).Trim() != loTokenValue.Trim())
+                        if (loTP.Get(lsTokenName.Trim()).Trim() != lsTokenValue.Trim())
                             endOfBatch = false;
                     }
                 }
@@ -166,15 +166,15 @@ namespace BELNEREN.ALVIVIA
                         {
                             throw (new CIFLException(eALVIVIAMessageCode.INIEntryNotFound, "Batch", "BatchIDDataPath"));
                         }
-                        string loDataProcessorName = moINIFile.GetKeyValue("Format", "InputDataProcessorName");
-                        if (loDataProcessorName == null || loDataProcessorName.Trim() == "")
+                        string lsDataProcessorName = moINIFile.GetKeyValue("Format", "InputDataProcessorName");
+                        if (lsDataProcessorName == null || lsDataProcessorName.Trim() == "")
                         {
                             throw (new CIFLException(eALVIVIAMessageCode.INIEntryNotFound, "Format", "InputDataProcessorName"));
                         }
                         // Enum.Parse throws if the name is not an eDataProcessorType member. The
                         // comparison is case-sensitive.
-                        eDataProcessorType leDataProcessorType = (eDataProcessorType)Enum.Parse(typeof(eDataProcessorType), loDataProcessorName);
-                        string loEncodingCharacter = moINIFile.GetKeyValue("Format", "InputDataEncodingCharacters");
+                        eDataProcessorType leDataProcessorType = (eDataProcessorType)Enum.Parse(typeof(eDataProcessorType), lsDataProcessorName);
+                        string lsEncodingCharacter = moINIFile.GetKeyValue("Format", "InputDataEncodingCharacters");
 
                         // The translator is built once per generator. Only InputRecord is replaced
                         // on each call.
@@ -182,24 +182,24 @@ namespace BELNEREN.ALVIVIA
                         {
                             moXMPTranslator = new CXMPTranslator(string.Empty, msNodePath);                                               
                         }                        
-                        moXMPTranslator.InputRecord = new CRecord(String.Empty, string.Empty, leDataProcessorType, loEncodingCharacter, tsRawRecord);
+                        moXMPTranslator.InputRecord = new CRecord(String.Empty, string.Empty, leDataProcessorType, lsEncodingCharacter, tsRawRecord);
                         moDataProcessor = moXMPTranslator.InputRecord.DataProcessor;
 
-                        string loBatchID = moXMPTranslator.parseDataExpression(BatchIdDataPath, null, true);
+                        string lsDataPathBatchId = moXMPTranslator.parseDataExpression(BatchIdDataPath, null, true);
 
                         // Fixed-length fields keep their padding, so the value is trimmed. A null
                         // result becomes an empty batch id.
                         if (moDataProcessor is CFixedLengthProcessor)// trim Value received from XMP                                                  
-                            loBatchID = loBatchID == null ? null : loBatchID.Trim();
-                        if (loBatchID == null)
-                            loBatchID = string.Empty;
+                            lsDataPathBatchId = lsDataPathBatchId == null ? null : lsDataPathBatchId.Trim();
+                        if (lsDataPathBatchId == null)
+                            lsDataPathBatchId = string.Empty;
 
                         // HL7 escape sequences are removed so the id holds literal text.
                         if (moDataProcessor is CHL7Processor)// if it is HL7 then Unescape the result                        
 
-                            loBatchID = CHL7Processor.UnEscape(moDataProcessor.EncodingCharacters, loBatchID);
+                            lsDataPathBatchId = CHL7Processor.UnEscape(moDataProcessor.EncodingCharacters, lsDataPathBatchId);
 
-                        lsBatchId = loBatchID;
+                        lsBatchId = lsDataPathBatchId;
 
                         break;
                     }
