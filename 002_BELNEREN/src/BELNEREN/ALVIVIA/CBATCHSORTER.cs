@@ -14,7 +14,7 @@ namespace BELNEREN.ALVIVIA {
         /// Size limit in megabytes (1,000,000 bytes each) for MemorySort(string); node.ini
         /// BatchSort/MaxFileSizeForMemorySort overrides it when NodePath is set.
         /// </summary>
-        private double mdMaxFileSizeMBForMemorySort = 10.0;
+        private double mnMaxFileSizeMBForMemorySort = 10.0;
         // MaxRecordCountPerMergeFile
         // 5000 records is good for ~1MB files
         private int mnMaxRecordPerMergeFile = 5000;
@@ -102,15 +102,14 @@ namespace BELNEREN.ALVIVIA {
                 string sINISectionName = "BatchSort";
                 // The INI file is always node.ini directly under the node path, joined with a
                 // backslash.
-                string sININodePathKeyName = msNodePath+"\\node.ini";
-                CINIAccessor ciniAccessor = new CINIAccessor(sININodePathKeyName);
+                CINIAccessor ciniAccessor = new CINIAccessor(msNodePath+"\\node.ini");
 
                 // New Feature -  MaxFileSizeForMemorySort
                 // control if the sorted record file can be loaded to memory
                 string tempString = ciniAccessor.GetKeyValue(sINISectionName,"MaxFileSizeForMemorySort");
                 if (tempString != null && tempString.Trim() != "") {
                     try {
-                        mdMaxFileSizeMBForMemorySort = Convert.ToDouble(tempString);
+                        mnMaxFileSizeMBForMemorySort = Convert.ToDouble(tempString);
                     } catch (Exception e ) {
                         e.ToString();
                     }
@@ -186,8 +185,7 @@ namespace BELNEREN.ALVIVIA {
                         
             string sINISectionName = "BatchSort";
             string sINIKeyName = "Sort";
-            string sININodePathKeyName = msNodePath+"\\node.ini";
-            CINIAccessor ciniAccessor = new CINIAccessor(sININodePathKeyName);
+            CINIAccessor ciniAccessor = new CINIAccessor(msNodePath+"\\node.ini");
             
             string sTempString = ciniAccessor.GetKeyValue(sINISectionName,sINIKeyName);
             
@@ -237,8 +235,8 @@ namespace BELNEREN.ALVIVIA {
             }
             // ------ new 07122019 -------
             double m_fileLengthMB = (double)fileInfo.Length/1000000.0;
-            if (m_fileLengthMB > mdMaxFileSizeMBForMemorySort) {
-                throw new CIFLException(eALVIVIAMessageCode.BatchSortMemorySortExceedMaxFileSize,tsFileName,m_fileLengthMB.ToString(),mdMaxFileSizeMBForMemorySort.ToString());
+            if (m_fileLengthMB > mnMaxFileSizeMBForMemorySort) {
+                throw new CIFLException(eALVIVIAMessageCode.BatchSortMemorySortExceedMaxFileSize,tsFileName,m_fileLengthMB.ToString(),mnMaxFileSizeMBForMemorySort.ToString());
             }
             // ----- new end 07122019 ------------
 
@@ -568,11 +566,11 @@ namespace BELNEREN.ALVIVIA {
                 return true;
             }
 
-            bool bLessThanTwo = false;
+            bool bLastMerge = false;
             if (fileInfoList.Length == 2) {
                 // 2 ways merge
                 // last merge
-                bLessThanTwo = true;
+                bLastMerge = true;
             }
             // Files pair up in directory order; with an odd count the last one is left for the
             // next round, e.g. 5 files give 2 merges plus 1 carried over.
@@ -581,7 +579,7 @@ namespace BELNEREN.ALVIVIA {
                 // Only the very last two-way merge writes straight to the output; earlier rounds
                 // write round_count.mrg files.
                 string newFileName = tsNewFilePath;
-                if (!bLessThanTwo) {
+                if (!bLastMerge) {
                     // dirPath \ round_num.mrg
                     newFileName = tsDirectoryName+@"\"+tiRound+"_"+count+".mrg";
                 }
@@ -597,7 +595,7 @@ namespace BELNEREN.ALVIVIA {
                 }
             }
 
-            return bLessThanTwo;
+            return bLastMerge;
         }
 
         // Merge
@@ -769,14 +767,13 @@ namespace BELNEREN.ALVIVIA {
 
             string sINISectionName = "BatchSort";
             string sINIKeyName = "MaxFileSizeForMemorySort";
-            string sININodePathKeyName = msNodePath+"\\node.ini";
-            CINIAccessor ciniAccessor = new CINIAccessor(sININodePathKeyName);
+            CINIAccessor ciniAccessor = new CINIAccessor(msNodePath+"\\node.ini");
             
             string sTempString = ciniAccessor.GetKeyValue(sINISectionName,sINIKeyName);
             
             if (sTempString != null && sTempString.Trim() != "") {
                 try {
-                    mdMaxFileSizeMBForMemorySort = Convert.ToDouble(sTempString);
+                    mnMaxFileSizeMBForMemorySort = Convert.ToDouble(sTempString);
                 } catch (Exception e ) {
                     e.ToString();
                 }

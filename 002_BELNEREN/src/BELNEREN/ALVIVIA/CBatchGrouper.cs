@@ -119,11 +119,11 @@ namespace BELNEREN.ALVIVIA
 			}
 
 			OrderedDictionary aGroupList = new OrderedDictionary();
-			FileInfo aFileInfo = new FileInfo(tsFileName);
-			string sExt = aFileInfo.Extension;
+			FileInfo oFileInfo = new FileInfo(tsFileName);
+			string sExt = oFileInfo.Extension;
 			// Extension includes the dot, so "in.txt" gives "txt".
 			sExt = sExt.Substring(1, sExt.Length - 1);
-			string sFileName = aFileInfo.Name;
+			string sFileName = oFileInfo.Name;
 			// Drops the dot and the extension, so "in.txt" gives "in".
 			sFileName = sFileName.Substring(0, sFileName.LastIndexOf(sExt) - 1);
 
@@ -167,10 +167,10 @@ namespace BELNEREN.ALVIVIA
 						{
 
 							//group the records
-							string sEscapes = CFunctions.UnEscape(sRecord);
+							string sUnescapedRecord = CFunctions.UnEscape(sRecord);
 
 							//call the group key delegate
-							string sGroupKey = getGroupKey(sEscapes);
+							string sGroupKey = getGroupKey(sUnescapedRecord);
 
 							if (!aGroupList.Contains(sGroupKey))
 							{
@@ -279,7 +279,7 @@ namespace BELNEREN.ALVIVIA
 						if (inputRecord.Length > 0)  //some blank records do creep in between
 						{
 							//group the records
-							string inputRecordEscapes = CFunctions.UnEscape(inputRecord);
+							string inputRecordUnescaped = CFunctions.UnEscape(inputRecord);
 							string sGroupKey;
 
 							// Set up the Record Groups
@@ -293,13 +293,13 @@ namespace BELNEREN.ALVIVIA
 								else
 								{
 									//create group part of the key 
-									sGroupKey = getGroupKey(inputRecordEscapes);
+									sGroupKey = getGroupKey(inputRecordUnescaped);
 								}
 							}
 							else
 							{
 								//create group part of the key 
-								sGroupKey = getGroupKey(inputRecordEscapes);
+								sGroupKey = getGroupKey(inputRecordUnescaped);
 							}
                         
 
@@ -415,23 +415,23 @@ namespace BELNEREN.ALVIVIA
 			return sReturn;
 		}
 
-		private void write2Files(OrderedDictionary tdTempDictionary, OrderedDictionary tdGroupList)
+		private void write2Files(OrderedDictionary toTempDictionary, OrderedDictionary toGroupList)
 		{
-			ICollection aTempDictionaryKeys = tdTempDictionary.Keys;
+			ICollection aTempDictionaryKeys = toTempDictionary.Keys;
 			// Keys are copied to an array so index i pairs each key with the list at the same
 			// position.
-			string[] aMemoryKeyArray = new string[tdTempDictionary.Count];
+			string[] aMemoryKeyArray = new string[toTempDictionary.Count];
 
 			aTempDictionaryKeys.CopyTo(aMemoryKeyArray, 0);
 
 			//decrease the tracking counter
 			int nTimerCheckUpdate = 1;
-			for (int i = 0; i < tdTempDictionary.Count; i++)
+			for (int i = 0; i < toTempDictionary.Count; i++)
 			{
-				ArrayList aTempList = tdTempDictionary[i] as ArrayList;
+				ArrayList aTempList = toTempDictionary[i] as ArrayList;
 
 				//append to disk
-				using (StreamWriter fWriter = new StreamWriter(tdGroupList[aMemoryKeyArray[i]].ToString(), true))
+				using (StreamWriter fWriter = new StreamWriter(toGroupList[aMemoryKeyArray[i]].ToString(), true))
 				{
 					for(int j = 0; j < aTempList.Count; j++)
 					{

@@ -36,7 +36,7 @@ public class CReport {
 
 	#region Paging settings
 	// settings governing the grouping and paging of records
-	private DateTime mdLastReportConfigurationLoadTime = DateTime.MinValue;
+	private DateTime mtLastReportConfigurationLoadTime = DateTime.MinValue;
 	private string msBatchId;
 	private bool mbLastTransactionTimeSet;
 	#endregion
@@ -109,14 +109,14 @@ public class CReport {
 		// The settings are reloaded when the file's write time is later than the last load.
 		// Reloading rebuilds the column objects, which drops any widths that were widened from
 		// data.
-		if ( moReportSettings == null || File.GetLastWriteTime(msReportConfigFile) > mdLastReportConfigurationLoadTime ) {
+		if ( moReportSettings == null || File.GetLastWriteTime(msReportConfigFile) > mtLastReportConfigurationLoadTime ) {
 			XmlSerializer oSerializer = new XmlSerializer(typeof(CReportConfiguration));
 			using ( FileStream fsReportConfigFile = new FileStream(msReportConfigFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite) )
 				moReportSettings = (CReportConfiguration) oSerializer.Deserialize(fsReportConfigFile);
 
 			// The time of loading is recorded, not the file's write time, so an edit made during
 			// the load itself may not be picked up.
-			mdLastReportConfigurationLoadTime = DateTime.Now;
+			mtLastReportConfigurationLoadTime = DateTime.Now;
 
 			// validate the report configuration file
 			if ( moReportSettings.ReportColumn == null || moReportSettings.ReportColumn.Length == 0 ) {
@@ -190,7 +190,7 @@ public class CReport {
 	/// Adds a row to the report with the entries dictionary being used as the value pairs
 	/// </summary>
 	/// <param name="toEntry"></param>
-	public void AddEntry (Hashtable toEntry, string tsRejectMessage, string tsIgnoreMessage, string [] tsWarningMessages) {
+	public void AddEntry (Hashtable toEntry, string tsRejectMessage, string tsIgnoreMessage, string [] taWarningMessages) {
 		// A record may be rejected or ignored, not both. Reject wins during generation, but here
 		// the combination is refused outright.
 		if ( tsIgnoreMessage != null && tsRejectMessage != null ) {
@@ -238,7 +238,7 @@ public class CReport {
 		// or messages end up against the wrong rows.
 		maEntries.Insert(mnInsertionIndex, toEntry);
 		maIgnoreMessages.Insert(mnInsertionIndex, tsIgnoreMessage);
-		maWarningMessages.Insert(mnInsertionIndex, tsWarningMessages);
+		maWarningMessages.Insert(mnInsertionIndex, taWarningMessages);
 		maRejectMessages.Insert(mnInsertionIndex, tsRejectMessage);
 
 		// Update the max widths of each column if we have a value in the record that is greater than the previous length
@@ -310,7 +310,7 @@ public class CReport {
 	/// <param name="toOutputDataProcessor"></param>
 	/// <param name="tsRejectMessage"></param>
 	/// <param name="tsIgnoreMessage"></param>
-	public void AddEntry (IDataProcessor toInputDataProcessor, IDataProcessor toOutputDataProcessor, string tsRejectMessage, string tsIgnoreMessage, string [] tsWarningMessages) {
+	public void AddEntry (IDataProcessor toInputDataProcessor, IDataProcessor toOutputDataProcessor, string tsRejectMessage, string tsIgnoreMessage, string [] taWarningMessages) {
 		LoadReportSettings();
 		Hashtable oEntry = new Hashtable(20);
 		for ( int i=0; i<moReportSettings.ReportColumn.Length; i++ ) {
@@ -330,7 +330,7 @@ public class CReport {
 			} // end - we're nice people and we allow columns with no datapaths
 		} // end - column configuration loop
 
-		AddEntry(oEntry, tsRejectMessage, tsIgnoreMessage, tsWarningMessages);
+		AddEntry(oEntry, tsRejectMessage, tsIgnoreMessage, taWarningMessages);
 
 	} // fnc - AddEntry
 
@@ -612,16 +612,16 @@ public class CReport {
 	/// <summary>
 	/// Method that will produce a sub footer 
 	/// </summary>
-	/// <param name="tsStringStream"></param>
+	/// <param name="toStringStream"></param>
 	/// <param name="toEntry"></param>
 	/// <param name="tnMinGroupLevelIndex"></param>
-	protected void GenerateSubFooter (int tnRecordType, StringBuilder tsStringStream, Hashtable toEntry, int tnMinGroupLevelIndex) {
+	protected void GenerateSubFooter (int tnRecordType, StringBuilder toStringStream, Hashtable toEntry, int tnMinGroupLevelIndex) {
 		LoadReportSettings();
 		// insert some blank lines so that we at least 2 linesp[acing after any columns
 		if ( ! IncludeSubFooter ) {
 			// With sub-footers turned off, two blank lines are put ahead of the new sub-header, so
 			// groups stay visually apart.
-			tsStringStream.Insert(0, "\r\n\r\n");
+			toStringStream.Insert(0, "\r\n\r\n");
 			return;
 		}
 		StringBuilder oStringStream = new StringBuilder();
@@ -661,16 +661,16 @@ public class CReport {
 		oStringStream.AppendLine();
 		// The footer is inserted at the front of the buffer that already holds the new group's
 		// sub-header, so the old group's summary comes out before the new group's heading.
-		tsStringStream.Insert(0, oStringStream.ToString());
+		toStringStream.Insert(0, oStringStream.ToString());
 	}
 
 	/// <summary>
 	/// Method that generates the column header for the table of data below
 	/// </summary>
-	/// <param name="tsStringSteam"></param>
-	protected void GenerateColumnHeader (StringBuilder tsStringSteam) {
+	/// <param name="toStringStream"></param>
+	protected void GenerateColumnHeader (StringBuilder toStringStream) {
 		LoadReportSettings();
-		tsStringSteam.AppendLine(String.Empty.PadRight(mnMaximumReportWidth, '-'));
+		toStringStream.AppendLine(String.Empty.PadRight(mnMaximumReportWidth, '-'));
 		for ( int i = 0; i < moReportSettings.ReportColumn.Length; i++ ) {
 			CReportConfigurationReportColumn oReportColumn = moReportSettings.ReportColumn[i];
 			// ignore group columns for main html header as this will be directly preceeded by information from the sub-header
@@ -679,11 +679,11 @@ public class CReport {
 				if ( oReportColumn.Caption != null && oReportColumn.Caption != string.Empty ) {
 					sColumnHeader = oReportColumn.Caption;
 				}
-				tsStringSteam.Append(fitString(sColumnHeader, oReportColumn.MaxWidth));
+				toStringStream.Append(fitString(sColumnHeader, oReportColumn.MaxWidth));
 			}
 		}
-		tsStringSteam.AppendLine();
-		tsStringSteam.AppendLine(String.Empty.PadRight(mnMaximumReportWidth, '-'));
+		toStringStream.AppendLine();
+		toStringStream.AppendLine(String.Empty.PadRight(mnMaximumReportWidth, '-'));
 	}
 
 	/// <summary>
