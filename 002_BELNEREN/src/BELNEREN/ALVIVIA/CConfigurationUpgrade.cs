@@ -886,7 +886,7 @@ namespace BELNEREN.ALVIVIA
         /// </summary>
         public string UpgradeNow()
         {
-            string lsMesasge = null;
+            string lsMessage = null;
 
             // read the upgrade config file from the App Directory
             if (File.Exists(msCOnfigUpgradeInfoPath))
@@ -963,7 +963,7 @@ namespace BELNEREN.ALVIVIA
 
             // This is reached only when there is no .upg file, or when a file's from and to
             // versions are not both set or both null. In those cases the result is null.
-            return lsMesasge;
+            return lsMessage;
         }
         #endregion
     }
