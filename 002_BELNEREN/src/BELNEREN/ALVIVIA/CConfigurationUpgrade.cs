@@ -405,7 +405,7 @@ namespace BELNEREN.ALVIVIA
                     oKey.Name = tsDetail.KeyName;
                     if (tsDetail.KeyDataTypeSpecified)
                     {
-                        oKey.DataType = ((object)(tsDetail.KeyDataType)).ToString();
+                        oKey.DataType = tsDetail.KeyDataType.ToString();
                     }
                     if (tsDetail.KeyDisplayName != null)
                     {
@@ -528,7 +528,7 @@ namespace BELNEREN.ALVIVIA
                         {
                             if (tsDetail.KeyDataTypeSpecified)
                             {
-                                oKey.DataType = ((object)(tsDetail.KeyDataType)).ToString();
+                                oKey.DataType = tsDetail.KeyDataType.ToString();
                             }
                             if (tsDetail.KeyDisplayName != null)
                             {
