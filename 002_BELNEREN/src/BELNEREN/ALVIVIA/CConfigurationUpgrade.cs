@@ -705,8 +705,7 @@ namespace BELNEREN.ALVIVIA
                                 tsToVer = oCOnfigUpgradeInfoUpgradeProfile.TargetVersion;
                                 lbStart = true;
 
-                                CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail[] upgradeDetailArray = oCOnfigUpgradeInfoUpgradeProfile.UpgradeDetail;
-                                foreach (CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail oDetail in upgradeDetailArray)
+                                foreach (CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail oDetail in oCOnfigUpgradeInfoUpgradeProfile.UpgradeDetail)
                                 {
                                     switch (oDetail.Action)
                                     {
