@@ -385,10 +385,10 @@ namespace BELNEREN.ALVIVIA
 		/// </summary>
 		/// <param name="tsSectionName"></param>
 		/// <param name="tsKeyName"></param>
-		/// <param name="thKeytAttributes"></param>
+		/// <param name="thKeyAttributes"></param>
 		/// <param name="tsInnerXML"></param>
 		/// <returns></returns>
-		public bool AddKeyInConfig(string tsSectionName, string tsKeyName, Hashtable thKeytAttributes, string tsInnerXML)
+		public bool AddKeyInConfig(string tsSectionName, string tsKeyName, Hashtable thKeyAttributes, string tsInnerXML)
 		{
 			if (mXmlDoc != null)
 			{
@@ -412,19 +412,19 @@ namespace BELNEREN.ALVIVIA
 
 					// As with sections, the key's Name attribute always ends up equal to
 					// tsKeyName, and the caller's Hashtable is changed.
-					if(!thKeytAttributes.ContainsKey("Name"))
+					if(!thKeyAttributes.ContainsKey("Name"))
 					{
-						thKeytAttributes.Add("Name",tsKeyName);
+						thKeyAttributes.Add("Name",tsKeyName);
 					}
 					else
 					{
-						thKeytAttributes["Name"] = tsKeyName;
+						thKeyAttributes["Name"] = tsKeyName;
 					}
 
-					foreach(string lsAttributeName in thKeytAttributes.Keys)
+					foreach(string lsAttributeName in thKeyAttributes.Keys)
 					{
 						XmlAttribute loAttribute = mXmlDoc.CreateAttribute(lsAttributeName);
-						loAttribute.Value = thKeytAttributes[lsAttributeName].ToString();
+						loAttribute.Value = thKeyAttributes[lsAttributeName].ToString();
 						loKeyElement.Attributes.Append(loAttribute);
 					}
 
