@@ -274,19 +274,19 @@ namespace BELNEREN.ALVIVIA
 		{
 			Regex oRegex = new Regex(tsSearchCriteria); 
 
-			string[] lsKeys = moNodeINIAccessor.GetKeys("Format");
-			if(lsKeys != null)
+			string[] laKeys = moNodeINIAccessor.GetKeys("Format");
+			if(laKeys != null)
 			{
-				for(int i = 0; i < lsKeys.Length; i++)
+				for(int i = 0; i < laKeys.Length; i++)
 				{
 					// A key already spelled exactly as tsNewKey is left alone. Without the second
 					// test, the correct key would be removed and then set again.
-					if(oRegex.IsMatch(lsKeys[i].ToUpper()) && lsKeys[i] != tsNewKey)
+					if(oRegex.IsMatch(laKeys[i].ToUpper()) && laKeys[i] != tsNewKey)
 					{
-						string lsKeyValue = moNodeINIAccessor.GetKeyValue("Format",lsKeys[i]);
+						string lsKeyValue = moNodeINIAccessor.GetKeyValue("Format",laKeys[i]);
 						// When several keys match the same pattern, each one is renamed to
 						// tsNewKey in turn, and the value of the last one processed wins.
-						moNodeINIAccessor.RemoveKey("Format",lsKeys[i]);
+						moNodeINIAccessor.RemoveKey("Format",laKeys[i]);
 						moNodeINIAccessor.SetKey("Format",tsNewKey,lsKeyValue);
 					}
 				}
