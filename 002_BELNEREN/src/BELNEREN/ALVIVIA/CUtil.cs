@@ -163,10 +163,9 @@ namespace BELNEREN.ALVIVIA
 
         public static string SetIFSRecordType(eRecordType teIFSRecordType, string tsRawRecord)
         {
-            eRecordType lteRecordType = teIFSRecordType;
 	        // Only the F, B, D and G prefixes are written. Every other type returns the raw record
 	        // unchanged.
-	        switch( lteRecordType )
+	        switch( teIFSRecordType )
 	        {
 		        case eRecordType.FilePointer:
 			        return "F|" + tsRawRecord;
