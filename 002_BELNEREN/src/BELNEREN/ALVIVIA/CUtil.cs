@@ -122,7 +122,7 @@ namespace BELNEREN.ALVIVIA
 
         public static eRecordType GetIFSRecordType(string tsIFSRecord, out string tsRawRecord)
         {
-            eRecordType lteRecordType = eRecordType.Unknown;
+            eRecordType leRecordType = eRecordType.Unknown;
             tsRawRecord = tsIFSRecord;
             
             // A record must start with a type letter followed by '|'; anything else is Unknown and
@@ -132,22 +132,22 @@ namespace BELNEREN.ALVIVIA
 				switch( tsIFSRecord[0] )
 				{
                     case 'F':
-					    lteRecordType = eRecordType.FilePointer;
+					    leRecordType = eRecordType.FilePointer;
 					    break;
                     case 'B':
-					    lteRecordType = eRecordType.EndOfBatch;
+					    leRecordType = eRecordType.EndOfBatch;
 					    break;
                     case 'D':
-					    lteRecordType = eRecordType.RawMessageData;
+					    leRecordType = eRecordType.RawMessageData;
 					    break;
 			        case 'G':
-					    lteRecordType = eRecordType.RegenerateBatch;
+					    leRecordType = eRecordType.RegenerateBatch;
 					    break;
                     case 'S':
-					    lteRecordType = eRecordType.TimerRecord;
+					    leRecordType = eRecordType.TimerRecord;
 					    break;
 		            default:
-					    lteRecordType = eRecordType.Unknown;
+					    leRecordType = eRecordType.Unknown;
 					    break;
 				}
 				
@@ -158,7 +158,7 @@ namespace BELNEREN.ALVIVIA
 			        tsRawRecord = tsIFSRecord.Substring( 2 );
                 }
 			}
-			return lteRecordType;
+			return leRecordType;
         }
 
         public static string SetIFSRecordType(eRecordType teIFSRecordType, string tsRawRecord)
