@@ -297,18 +297,18 @@ namespace BELNEREN.ALVIVIA
                 // value is a comma-separated list of decimal byte values, such as "2,3". Each
                 // entry must fit in a byte, or Convert.ToByte throws. Null or blank input gives an
                 // empty string.
-                byte[] lblocking_chars = new byte[value.Split(',').Length];
+                byte[] laBlockingChars = new byte[value.Split(',').Length];
 
                 foreach (string lsVal in value.Split(','))
                 {
                     if (lsVal.Trim() != "")
                     {
-                        lblocking_chars[lnCount] = Convert.ToByte(lsVal);
+                        laBlockingChars[lnCount] = Convert.ToByte(lsVal);
                         lnCount++;
                     }
                 }
 
-                retVal = encod.GetString(System.Text.Encoding.Convert(System.Text.Encoding.ASCII, encod, lblocking_chars, 0, lnCount));
+                retVal = encod.GetString(System.Text.Encoding.Convert(System.Text.Encoding.ASCII, encod, laBlockingChars, 0, lnCount));
             }
             else
             {
