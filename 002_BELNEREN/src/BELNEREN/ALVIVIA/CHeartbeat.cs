@@ -26,7 +26,7 @@ namespace BELNEREN.ALVIVIA
 		private CINIAccessor moINIAccessor;
 		private int mnInterval;
 		private string msUnit;
-		private Hashtable loXMPTable;
+		private Hashtable moXMPTable;
 		private int mnTimerInterval;
 		private CXMPTranslator moTranslator;
 		private string msNodePath;
@@ -170,18 +170,18 @@ namespace BELNEREN.ALVIVIA
 					throw new CIFLException(eALVIVIAMessageCode.InvalidTimeUnitForHeartBeat,msUnit);
 				}
 				string xmpFile = moINIAccessor.GetKeyValue("Heartbeat", "XMPFile");
-				if (loXMPTable == null)
+				if (moXMPTable == null)
 				{
-					loXMPTable = new Hashtable(5);
+					moXMPTable = new Hashtable(5);
 				}
-				if (loXMPTable.ContainsKey(xmpFile))
+				if (moXMPTable.ContainsKey(xmpFile))
 				{
-					moTranslator = loXMPTable[xmpFile] as CXMPTranslator;
+					moTranslator = moXMPTable[xmpFile] as CXMPTranslator;
 				}
 				else
 				{
 					moTranslator = new CXMPTranslator(xmpFile, msNodePath);
-					loXMPTable[xmpFile] = moTranslator;
+					moXMPTable[xmpFile] = moTranslator;
 				}
 			}
 
