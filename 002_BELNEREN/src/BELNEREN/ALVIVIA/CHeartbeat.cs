@@ -188,7 +188,7 @@ namespace BELNEREN.ALVIVIA
 			return true;
 		}
 
-		private void generateHeartBeatRecord(object moNULL)
+		private void generateHeartBeatRecord(object toState)
 		{
 			//Create a record that has a CTokenProcessor
 			//Repeate the loop until the process stops
