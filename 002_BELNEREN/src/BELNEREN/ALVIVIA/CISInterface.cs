@@ -47,11 +47,11 @@ namespace BELNEREN.ALVIVIA
         public enum TracingType { Off = 0, Error = 1, Warning = 2, Info = 3, Verbose = 4 }
 
         private string msInterfaceName;
-        private TracingType mbTracingLevel;
+        private TracingType meTracingLevel;
         public TracingType TracingLevel
         {
-            get { return mbTracingLevel; }
-            set { mbTracingLevel = value; }
+            get { return meTracingLevel; }
+            set { meTracingLevel = value; }
         }
 
         public CFunctions Functions
@@ -104,7 +104,7 @@ namespace BELNEREN.ALVIVIA
             // "...\\ABC01" gives "ABC". Substring throws if that segment is shorter than three
             // characters, including when the path ends in a separator.
             msInterfaceName = msNodePath.Substring(msNodePath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }) + 1, 3);
-            mbTracingLevel = TracingType.Off;
+            meTracingLevel = TracingType.Off;
 
             moConfigurationUpgrade = new CConfigurationUpgrade(msNodePath);
             // The configuration upgrade runs last, after the ini-based members are set.
@@ -488,7 +488,7 @@ namespace BELNEREN.ALVIVIA
         {
             // A line is written only when its level is not Off and does not exceed TracingLevel.
             // With Warning, Error and Warning lines are written.
-            if ((tnLevel == TracingType.Off) || ((int)mbTracingLevel < (int)tnLevel)) return;
+            if ((tnLevel == TracingType.Off) || ((int)meTracingLevel < (int)tnLevel)) return;
             // There is one log file per interface per day, named like "ABCyyyyMMdd.log", in the
             // node folder.
             string lsFile = String.Format("{0}\\{1}{2}.log", msNodePath, msInterfaceName, System.DateTime.Now.ToString("yyyyMMdd"));
