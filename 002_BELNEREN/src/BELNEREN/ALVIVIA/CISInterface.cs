@@ -484,15 +484,15 @@ namespace BELNEREN.ALVIVIA
 
         #region Tracing
         // loggin process entries
-        public void WriteLine(TracingType tnLevel, string tsMsg, string tsNodeType, string tsBatchId, string tsRecordId)
+        public void WriteLine(TracingType teLevel, string tsMsg, string tsNodeType, string tsBatchId, string tsRecordId)
         {
             // A line is written only when its level is not Off and does not exceed TracingLevel.
             // With Warning, Error and Warning lines are written.
-            if ((tnLevel == TracingType.Off) || ((int)meTracingLevel < (int)tnLevel)) return;
+            if ((teLevel == TracingType.Off) || ((int)meTracingLevel < (int)teLevel)) return;
             // There is one log file per interface per day, named like "ABCyyyyMMdd.log", in the
             // node folder.
             string lsFile = String.Format("{0}\\{1}{2}.log", msNodePath, msInterfaceName, System.DateTime.Now.ToString("yyyyMMdd"));
-            string loLevel = (tnLevel == TracingType.Error ? "E" : "T");
+            string loLevel = (teLevel == TracingType.Error ? "E" : "T");
             // The node name is padded to 5 characters and the batch id right-aligned in 16. Errors
             // are marked "E" and everything else "T". A null tsBatchId throws.
             string lsStrOut = System.DateTime.Now.ToString("yyyyMMdd HH:mm:ss.fff") + " " + msNodePath.Substring(msNodePath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }) + 1).PadRight(5, ' ') 
