@@ -492,11 +492,11 @@ namespace BELNEREN.ALVIVIA
             // There is one log file per interface per day, named like "ABCyyyyMMdd.log", in the
             // node folder.
             string lsFile = String.Format("{0}\\{1}{2}.log", msNodePath, msInterfaceName, System.DateTime.Now.ToString("yyyyMMdd"));
-            string loLevel = (teLevel == TracingType.Error ? "E" : "T");
+            string lsLevel = (teLevel == TracingType.Error ? "E" : "T");
             // The node name is padded to 5 characters and the batch id right-aligned in 16. Errors
             // are marked "E" and everything else "T". A null tsBatchId throws.
             string lsStrOut = System.DateTime.Now.ToString("yyyyMMdd HH:mm:ss.fff") + " " + msNodePath.Substring(msNodePath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }) + 1).PadRight(5, ' ') 
-                + " " + tsNodeType + " " + loLevel + " " + tsRecordId + " " + tsBatchId.PadLeft(16, ' ') + " " + tsMsg;
+                + " " + tsNodeType + " " + lsLevel + " " + tsRecordId + " " + tsBatchId.PadLeft(16, ' ') + " " + tsMsg;
             // escape string
             lsStrOut = EscapeString(lsStrOut);
             // The file is opened in append mode and closed again for each line.
