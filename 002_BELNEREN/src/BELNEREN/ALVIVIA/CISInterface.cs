@@ -172,10 +172,10 @@ namespace BELNEREN.ALVIVIA
                 // stays empty.
                 if (meInputDataProcessorType == eDataProcessorType.CHL7Processor)
                 {
-                    string loAckMessageXmp = moNodeIni.GetKeyValue("AckMessage", "AckMessageXMPFile");
+                    string lsAckMessageXmp = moNodeIni.GetKeyValue("AckMessage", "AckMessageXMPFile");
                     // Without AckMessageXMPFile, a default HL7 ack is generated from the message
                     // itself.
-                    if (loAckMessageXmp == null || loAckMessageXmp == String.Empty)
+                    if (lsAckMessageXmp == null || lsAckMessageXmp == String.Empty)
                     {
                         //Generate a default ACK
                         CHL7Processor loHL7Processor = new CHL7Processor(msMessageType);
@@ -187,7 +187,7 @@ namespace BELNEREN.ALVIVIA
                         // to that key do not replace it.
                         if (moAckTranslator == null)
                         {
-                            moAckTranslator = new CXMPTranslator(loAckMessageXmp, msNodePath);
+                            moAckTranslator = new CXMPTranslator(lsAckMessageXmp, msNodePath);
                         }
                         // tsBatchId is still empty at this point.
                         tsAckMessage
