@@ -341,7 +341,7 @@ namespace BELNEREN.ALVIVIA
             string tsBatchId, out string[] taOutRecords, out string[] taLogMessages,
             Delegate tdUpdateTimeStamp)
         {
-            bool llResult = false;
+            bool lbResult = false;
             taOutRecords = null;
             taLogMessages = null;
             // The host's delegate, handed in here, is the one kickWatchDogTimer asks.
@@ -353,7 +353,7 @@ namespace BELNEREN.ALVIVIA
             // go to the next queue.
             if (taOutRecords != null && taOutRecords.Length > 0) lnIsValid |= 0x01; //bit0 indicates if any record is available
             if (taLogMessages != null && taLogMessages.Length > 0) lnIsValid |= 0x02; //bit1 indicates if out record log messages are available
-            if (llResult) lnIsValid |= 0x04; //bit2 indicates if out record should go to the next in queue
+            if (lbResult) lnIsValid |= 0x04; //bit2 indicates if out record should go to the next in queue
             return lnIsValid;
         }
 
