@@ -20,7 +20,7 @@ namespace BELNEREN.ALVIVIA
         protected string msOutputDataEncodingCharacters;
 
         protected CINIAccessor moNodeIni;
-        private System.DateTime msIniLastWriteTime = System.DateTime.MinValue;
+        private System.DateTime mdIniLastWriteTime = System.DateTime.MinValue;
 
         private System.DateTime moLastWatchDogKick = System.DateTime.MinValue;
         private int mnSecondsBetweenWatchDogKicks = 5;
@@ -71,7 +71,7 @@ namespace BELNEREN.ALVIVIA
             msNodePath = tsNodePath;
             msINIFilePath = Path.Combine(msNodePath, "node.ini");
 
-            // msIniLastWriteTime starts at DateTime.MinValue, so this first call always loads
+            // mdIniLastWriteTime starts at DateTime.MinValue, so this first call always loads
             // moNodeIni. The reads below depend on it.
             ReloadIniValuesIfRequired();
 
@@ -475,8 +475,8 @@ namespace BELNEREN.ALVIVIA
         private void ReloadIniValuesIfRequired()
         {
             // The file is reloaded read-only whenever its write time differs from
-            // msIniLastWriteTime.
-            if (msIniLastWriteTime != File.GetLastWriteTime(msINIFilePath))
+            // mdIniLastWriteTime.
+            if (mdIniLastWriteTime != File.GetLastWriteTime(msINIFilePath))
                 moNodeIni = new CINIAccessor(eINIAccessMode.ReadOnly, msINIFilePath);
         }
 
