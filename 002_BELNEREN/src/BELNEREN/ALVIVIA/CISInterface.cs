@@ -226,22 +226,22 @@ namespace BELNEREN.ALVIVIA
             bool lbIsValidRecord = true;
             try
             {
-                string tsInvalidRecordMsg = null;
+                string lsInvalidRecordMsg = null;
                 // Reject criteria run first, and ignore criteria run only on a record that passed
                 // them; criteria without a section in node.ini pass every record. Log prefixes are
                 // "I|" for ignore, "N|" for reject, "E|" for other errors and "#|" for the stack trace.
-                eRecordDispositionType loRecordDisposition = moRejectRecordValidator == null ? eRecordDispositionType.Valid : moRejectRecordValidator.ValidateRecord(toInputRecord, out tsInvalidRecordMsg);
-                if (loRecordDisposition == eRecordDispositionType.Valid && moIgnoreRecordValidator != null) loRecordDisposition = moIgnoreRecordValidator.ValidateRecord(toInputRecord, out tsInvalidRecordMsg);
+                eRecordDispositionType loRecordDisposition = moRejectRecordValidator == null ? eRecordDispositionType.Valid : moRejectRecordValidator.ValidateRecord(toInputRecord, out lsInvalidRecordMsg);
+                if (loRecordDisposition == eRecordDispositionType.Valid && moIgnoreRecordValidator != null) loRecordDisposition = moIgnoreRecordValidator.ValidateRecord(toInputRecord, out lsInvalidRecordMsg);
                 switch (loRecordDisposition)
                 {
                     case eRecordDispositionType.Ignore:
-                        taLogMessages.Add("I|" + tsInvalidRecordMsg);
-                        if (toReport != null) toReport.AddEntry(toInputRecord.DataProcessor, null, null, tsInvalidRecordMsg + " " + toInputRecord.ToString(),null);
+                        taLogMessages.Add("I|" + lsInvalidRecordMsg);
+                        if (toReport != null) toReport.AddEntry(toInputRecord.DataProcessor, null, null, lsInvalidRecordMsg + " " + toInputRecord.ToString(),null);
                         lbIsValidRecord = false;
                         break;
                     case eRecordDispositionType.Reject:
-                        taLogMessages.Add("N|" + tsInvalidRecordMsg);
-                        if (toReport != null) toReport.AddEntry(toInputRecord.DataProcessor, null, tsInvalidRecordMsg + " " + toInputRecord.ToString(), null, null);
+                        taLogMessages.Add("N|" + lsInvalidRecordMsg);
+                        if (toReport != null) toReport.AddEntry(toInputRecord.DataProcessor, null, lsInvalidRecordMsg + " " + toInputRecord.ToString(), null, null);
                         lbIsValidRecord = false;
                         break;
                     case eRecordDispositionType.Valid:
@@ -281,7 +281,7 @@ namespace BELNEREN.ALVIVIA
             bool lbIsValidRecord = true;
             try
             {
-                string tsInvalidRecordMsg = null;
+                string lsInvalidRecordMsg = null;
 
                 // Validators are created on demand here, for the criteria sections node.ini has.
                 // Criteria without a section pass every record.
@@ -290,22 +290,22 @@ namespace BELNEREN.ALVIVIA
                      meInputDataProcessorType, msInputDataEncodingCharacters);
 
                 eRecordDispositionType loRecordDisposition = moRejectRecordValidator == null ? eRecordDispositionType.Valid : moRejectRecordValidator.ValidateRecord(tsRecord, out
-                    tsInvalidRecordMsg);
+                    lsInvalidRecordMsg);
                 if (loRecordDisposition == eRecordDispositionType.Valid)
                 {
                     if (moIgnoreRecordValidator == null && moNodeIni.HasSection("IgnoreCriteria"))
                         moIgnoreRecordValidator = new CValidateRecord(msNodePath, "IgnoreCriteria",meInputDataProcessorType, msInputDataEncodingCharacters);
 
-                    if (moIgnoreRecordValidator != null) loRecordDisposition = moIgnoreRecordValidator.ValidateRecord(tsRecord, out tsInvalidRecordMsg);
+                    if (moIgnoreRecordValidator != null) loRecordDisposition = moIgnoreRecordValidator.ValidateRecord(tsRecord, out lsInvalidRecordMsg);
                 }
                 switch (loRecordDisposition)
                 {
                     case eRecordDispositionType.Ignore:
-                        taLogMessages.Add("I|" + tsInvalidRecordMsg);
+                        taLogMessages.Add("I|" + lsInvalidRecordMsg);
                         lbIsValidRecord = false;
                         break;
                     case eRecordDispositionType.Reject:
-                        taLogMessages.Add("N|" + tsInvalidRecordMsg);
+                        taLogMessages.Add("N|" + lsInvalidRecordMsg);
                         lbIsValidRecord = false;
                         break;
                     case eRecordDispositionType.Valid:
