@@ -230,9 +230,9 @@ namespace BELNEREN.ALVIVIA
                 // Reject criteria run first, and ignore criteria run only on a record that passed
                 // them; criteria without a section in node.ini pass every record. Log prefixes are
                 // "I|" for ignore, "N|" for reject, "E|" for other errors and "#|" for the stack trace.
-                eRecordDispositionType loRecordDisposition = moRejectRecordValidator == null ? eRecordDispositionType.Valid : moRejectRecordValidator.ValidateRecord(toInputRecord, out lsInvalidRecordMsg);
-                if (loRecordDisposition == eRecordDispositionType.Valid && moIgnoreRecordValidator != null) loRecordDisposition = moIgnoreRecordValidator.ValidateRecord(toInputRecord, out lsInvalidRecordMsg);
-                switch (loRecordDisposition)
+                eRecordDispositionType leRecordDisposition = moRejectRecordValidator == null ? eRecordDispositionType.Valid : moRejectRecordValidator.ValidateRecord(toInputRecord, out lsInvalidRecordMsg);
+                if (leRecordDisposition == eRecordDispositionType.Valid && moIgnoreRecordValidator != null) leRecordDisposition = moIgnoreRecordValidator.ValidateRecord(toInputRecord, out lsInvalidRecordMsg);
+                switch (leRecordDisposition)
                 {
                     case eRecordDispositionType.Ignore:
                         taLogMessages.Add("I|" + lsInvalidRecordMsg);
@@ -289,16 +289,16 @@ namespace BELNEREN.ALVIVIA
                    moRejectRecordValidator = new CValidateRecord(msNodePath, "RejectCriteria",
                      meInputDataProcessorType, msInputDataEncodingCharacters);
 
-                eRecordDispositionType loRecordDisposition = moRejectRecordValidator == null ? eRecordDispositionType.Valid : moRejectRecordValidator.ValidateRecord(tsRecord, out
+                eRecordDispositionType leRecordDisposition = moRejectRecordValidator == null ? eRecordDispositionType.Valid : moRejectRecordValidator.ValidateRecord(tsRecord, out
                     lsInvalidRecordMsg);
-                if (loRecordDisposition == eRecordDispositionType.Valid)
+                if (leRecordDisposition == eRecordDispositionType.Valid)
                 {
                     if (moIgnoreRecordValidator == null && moNodeIni.HasSection("IgnoreCriteria"))
                         moIgnoreRecordValidator = new CValidateRecord(msNodePath, "IgnoreCriteria",meInputDataProcessorType, msInputDataEncodingCharacters);
 
-                    if (moIgnoreRecordValidator != null) loRecordDisposition = moIgnoreRecordValidator.ValidateRecord(tsRecord, out lsInvalidRecordMsg);
+                    if (moIgnoreRecordValidator != null) leRecordDisposition = moIgnoreRecordValidator.ValidateRecord(tsRecord, out lsInvalidRecordMsg);
                 }
-                switch (loRecordDisposition)
+                switch (leRecordDisposition)
                 {
                     case eRecordDispositionType.Ignore:
                         taLogMessages.Add("I|" + lsInvalidRecordMsg);
