@@ -153,19 +153,19 @@ namespace BELNEREN.ALVIVIA
             {
                 ReloadIniValuesIfRequired();
 
-                string msMessageType = null;
-                CUtil.GetIFSRecordType(tsRecord, out msMessageType);
+                string lsRawRecord = null;
+                CUtil.GetIFSRecordType(tsRecord, out lsRawRecord);
 
                 if (moCRecordInput == null)
                 {
                     moCRecordInput = new CRecord(tsRecordId, tsBatchId,
-                        meInputDataProcessorType, msInputDataEncodingCharacters, msMessageType);
+                        meInputDataProcessorType, msInputDataEncodingCharacters, lsRawRecord);
                 }
                 else
                 {
                     // The cached record is re-parsed with the payload stripped by
                     // GetIFSRecordType.
-                    moCRecordInput.DataProcessor.Parse(msMessageType);
+                    moCRecordInput.DataProcessor.Parse(lsRawRecord);
                 }
 
                 // Acknowledgements are built only for HL7 input. For other input tsAckMessage
@@ -178,7 +178,7 @@ namespace BELNEREN.ALVIVIA
                     if (lsAckMessageXmp == null || lsAckMessageXmp == String.Empty)
                     {
                         //Generate a default ACK
-                        CHL7Processor loHL7Processor = new CHL7Processor(msMessageType);
+                        CHL7Processor loHL7Processor = new CHL7Processor(lsRawRecord);
                         tsAckMessage = loHL7Processor.GenerateAck();
                     }
                     else
@@ -191,7 +191,7 @@ namespace BELNEREN.ALVIVIA
                         }
                         // tsBatchId is still empty at this point.
                         tsAckMessage
-                            = moAckTranslator.Translate(tsRecordId, tsBatchId, msMessageType).DataProcessor.ToString();
+                            = moAckTranslator.Translate(tsRecordId, tsBatchId, lsRawRecord).DataProcessor.ToString();
                     }
                 }
             }
