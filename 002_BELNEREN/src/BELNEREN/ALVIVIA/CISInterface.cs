@@ -488,7 +488,7 @@ namespace BELNEREN.ALVIVIA
         {
             // A line is written only when its level is not Off and does not exceed TracingLevel.
             // With Warning, Error and Warning lines are written.
-            if ((teLevel == TracingType.Off) || ((int)meTracingLevel < (int)teLevel)) return;
+            if ((teLevel == TracingType.Off) || (meTracingLevel < teLevel)) return;
             // There is one log file per interface per day, named like "ABCyyyyMMdd.log", in the
             // node folder.
             string lsFile = String.Format("{0}\\{1}{2}.log", msNodePath, msInterfaceName, System.DateTime.Now.ToString("yyyyMMdd"));
