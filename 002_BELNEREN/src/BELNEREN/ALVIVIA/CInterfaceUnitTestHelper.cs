@@ -640,29 +640,29 @@ namespace BELNEREN.ALVIVIA
                     // The data start marker is empty, so this splits the entry on the log-start
                     // marker: part 0 holds the output records, part 1 the log messages.
                     ArrayList laExpectOutputRecords = parseInputData((string)laExpectOutFile[i], convert(ls_DataStart, Encoding.UTF8), convert(ls_LogStart, Encoding.UTF8), true);
-                    ArrayList laExpectLogMsg = new ArrayList();
-                    ArrayList laTemp_log = new ArrayList();
+                    ArrayList laExpectRecords = new ArrayList();
+                    ArrayList laExpectLogs = new ArrayList();
 
                     if (laExpectOutputRecords != null)
                     {
                         if (laExpectOutputRecords.Count > 0 && (string)laExpectOutputRecords[0] != " ")
                         {
-                            laExpectLogMsg = parseInputData((string)laExpectOutputRecords[0], convert(ls_DataStart, Encoding.UTF8), convert(ls_DataEnd, Encoding.UTF8), true);
+                            laExpectRecords = parseInputData((string)laExpectOutputRecords[0], convert(ls_DataStart, Encoding.UTF8), convert(ls_DataEnd, Encoding.UTF8), true);
                         }
                         if (laExpectOutputRecords.Count > 1)
                         {
-                            laTemp_log = parseInputData((string)laExpectOutputRecords[1], convert(ls_DataStart, Encoding.UTF8), convert(ls_DataEnd, Encoding.UTF8), true);
+                            laExpectLogs = parseInputData((string)laExpectOutputRecords[1], convert(ls_DataStart, Encoding.UTF8), convert(ls_DataEnd, Encoding.UTF8), true);
                         }
                     }
-                    Assert.IsTrue(laExpectLogMsg.Count == ((ArrayList)laOutRecord[i]).Count, string.Format("For record {0} We expect {1} out records, but we got {2} out records", i + 1, laExpectLogMsg.Count, ((ArrayList)laOutRecord[i]).Count));
-                    for (int j = 0; j < laExpectLogMsg.Count; j++)
+                    Assert.IsTrue(laExpectRecords.Count == ((ArrayList)laOutRecord[i]).Count, string.Format("For record {0} We expect {1} out records, but we got {2} out records", i + 1, laExpectRecords.Count, ((ArrayList)laOutRecord[i]).Count));
+                    for (int j = 0; j < laExpectRecords.Count; j++)
                     {
-                        Assert.IsTrue(CompareStringWithWildCard((string)((ArrayList)laOutRecord[i])[j], (string)laExpectLogMsg[j]), string.Format("\r\nFor record {0}-{1}, actual record:\r\n{2} \r\nis not equal to expected:\r\n{3}", i + 1, j + 1, ((ArrayList)laOutRecord[i])[j], (string)laExpectLogMsg[j]));
+                        Assert.IsTrue(CompareStringWithWildCard((string)((ArrayList)laOutRecord[i])[j], (string)laExpectRecords[j]), string.Format("\r\nFor record {0}-{1}, actual record:\r\n{2} \r\nis not equal to expected:\r\n{3}", i + 1, j + 1, ((ArrayList)laOutRecord[i])[j], (string)laExpectRecords[j]));
                     }
-                    Assert.IsTrue(laTemp_log.Count == ((ArrayList)laOutLog[i]).Count, string.Format("For record {0} We expect {1} out logs, but we got {2} out logs", i + 1, laTemp_log.Count, ((ArrayList)laOutLog[i]).Count));
-                    for (int j = 0; j < laTemp_log.Count; j++)
+                    Assert.IsTrue(laExpectLogs.Count == ((ArrayList)laOutLog[i]).Count, string.Format("For record {0} We expect {1} out logs, but we got {2} out logs", i + 1, laExpectLogs.Count, ((ArrayList)laOutLog[i]).Count));
+                    for (int j = 0; j < laExpectLogs.Count; j++)
                     {
-                        Assert.IsTrue(CompareStringWithWildCard((string)((ArrayList)laOutLog[i])[j], (string)laTemp_log[j]), string.Format("\r\nFor log {0}-{1}, actual log:\r\n{2} \r\nis not equal to expected:\r\n{3}", i + 1, j + 1, ((ArrayList)laOutLog[i])[j], (string)laTemp_log[j]));
+                        Assert.IsTrue(CompareStringWithWildCard((string)((ArrayList)laOutLog[i])[j], (string)laExpectLogs[j]), string.Format("\r\nFor log {0}-{1}, actual log:\r\n{2} \r\nis not equal to expected:\r\n{3}", i + 1, j + 1, ((ArrayList)laOutLog[i])[j], (string)laExpectLogs[j]));
                     }
                 }
             }
