@@ -639,19 +639,19 @@ namespace BELNEREN.ALVIVIA
                 {
                     // The data start marker is empty, so this splits the entry on the log-start
                     // marker: part 0 holds the output records, part 1 the log messages.
-                    ArrayList laExpectOutputRecords = parseInputData((string)laExpectOutFile[i], convert(ls_DataStart, Encoding.UTF8), convert(ls_LogStart, Encoding.UTF8), true);
+                    ArrayList laExpectParts = parseInputData((string)laExpectOutFile[i], convert(ls_DataStart, Encoding.UTF8), convert(ls_LogStart, Encoding.UTF8), true);
                     ArrayList laExpectRecords = new ArrayList();
                     ArrayList laExpectLogs = new ArrayList();
 
-                    if (laExpectOutputRecords != null)
+                    if (laExpectParts != null)
                     {
-                        if (laExpectOutputRecords.Count > 0 && (string)laExpectOutputRecords[0] != " ")
+                        if (laExpectParts.Count > 0 && (string)laExpectParts[0] != " ")
                         {
-                            laExpectRecords = parseInputData((string)laExpectOutputRecords[0], convert(ls_DataStart, Encoding.UTF8), convert(ls_DataEnd, Encoding.UTF8), true);
+                            laExpectRecords = parseInputData((string)laExpectParts[0], convert(ls_DataStart, Encoding.UTF8), convert(ls_DataEnd, Encoding.UTF8), true);
                         }
-                        if (laExpectOutputRecords.Count > 1)
+                        if (laExpectParts.Count > 1)
                         {
-                            laExpectLogs = parseInputData((string)laExpectOutputRecords[1], convert(ls_DataStart, Encoding.UTF8), convert(ls_DataEnd, Encoding.UTF8), true);
+                            laExpectLogs = parseInputData((string)laExpectParts[1], convert(ls_DataStart, Encoding.UTF8), convert(ls_DataEnd, Encoding.UTF8), true);
                         }
                     }
                     Assert.IsTrue(laExpectRecords.Count == ((ArrayList)laOutRecord[i]).Count, string.Format("For record {0} We expect {1} out records, but we got {2} out records", i + 1, laExpectRecords.Count, ((ArrayList)laOutRecord[i]).Count));
