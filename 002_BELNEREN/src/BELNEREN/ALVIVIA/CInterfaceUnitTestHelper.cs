@@ -676,7 +676,7 @@ namespace BELNEREN.ALVIVIA
         /// Call ProcessRec function of ITranslation interface
         /// </summary>
         public static void ProcessRecBatch(TestContext testContest, ITranslation testInterface, string tsInputFile, string tsInputSOB, string tsInputEOB, 
-                                                string tsExpectOutputFile, string tsOutputSOB, string tsOutputEOB, string tsExpectLogMsgFile, bool lsSendBPipe)
+                                                string tsExpectOutputFile, string tsOutputSOB, string tsOutputEOB, string tsExpectLogMsgFile, bool tbSendBPipe)
         {
             testContest.WriteLine("{0}", "*******************ProcessRecBatch is testing*******************");
             
@@ -741,7 +741,7 @@ namespace BELNEREN.ALVIVIA
                         }
                         // After all records, an optional "B|" call with the send time is made and
                         // its output is appended to the same files.
-                        if (lsSendBPipe)
+                        if (tbSendBPipe)
                         {
                             testInterface.ProcessRec(ls_NodePath, "B|" + ls_SendTime, ls_DestNode, ls_SendTime, out lsRecord_arr, out lsErrMsg_arr, abortChecker);
                             if (lsRecord_arr != null && lsRecord_arr.Length > 0)
