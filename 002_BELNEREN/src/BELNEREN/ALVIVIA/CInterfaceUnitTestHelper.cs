@@ -86,15 +86,15 @@ namespace BELNEREN.ALVIVIA
         {
             ArrayList laRtn = new ArrayList();
             ArrayList lacReturn = new ArrayList();
-            using (StreamReader lacReader = new StreamReader(tsFilePath, Encoding.ASCII)) 
+            using (StreamReader loReader = new StreamReader(tsFilePath, Encoding.ASCII)) 
             {
                 char[] cs = null;
                 // Read chunks from the file until the end of 
                 // the file is reached.
-                while (lacReader.Peek() >= 0)
+                while (loReader.Peek() >= 0)
                 {
                     cs = new char[4 * 1024];
-                    lacReader.Read(cs, 0, cs.Length);
+                    loReader.Read(cs, 0, cs.Length);
                     string data = new string(cs);
                     // Read may fill fewer than 4096 chars on the last chunk; the unused tail of
                     // the buffer stays '\0' and is cut off here. A real '\0' in the file also
