@@ -246,21 +246,21 @@ namespace BELNEREN.ORD
 			return moIgnoreRecordValidator.ValidateRecord(tsRecord, out tsValidatFailedMessage);
 		}
 
-		private void GenerateTranlators(string tsNodePath, Delegate tdUpdateTimeStampDelegate)
+		private void GenerateTranslators(string tsNodePath, Delegate tdUpdateTimeStampDelegate)
 		{
-			moHeaderTranslator = GetXmpTranlator("HeaderXMP", tsNodePath, tdUpdateTimeStampDelegate);
+			moHeaderTranslator = GetXmpTranslator("HeaderXMP", tsNodePath, tdUpdateTimeStampDelegate);
 
-			moSubHeaderTranslator = GetXmpTranlator("SubHeaderXMP", tsNodePath, tdUpdateTimeStampDelegate);
+			moSubHeaderTranslator = GetXmpTranslator("SubHeaderXMP", tsNodePath, tdUpdateTimeStampDelegate);
 
-			moLineItemTranslator = GetXmpTranlator("LineItemXMP", tsNodePath, tdUpdateTimeStampDelegate);
+			moLineItemTranslator = GetXmpTranslator("LineItemXMP", tsNodePath, tdUpdateTimeStampDelegate);
 
-			moSubFooterTranslator = GetXmpTranlator("SubFooterXMP", tsNodePath, tdUpdateTimeStampDelegate);
+			moSubFooterTranslator = GetXmpTranslator("SubFooterXMP", tsNodePath, tdUpdateTimeStampDelegate);
 
-			moFooterTranslator = GetXmpTranlator("FooterXMP", tsNodePath, tdUpdateTimeStampDelegate);
+			moFooterTranslator = GetXmpTranslator("FooterXMP", tsNodePath, tdUpdateTimeStampDelegate);
 
 		}
 
-		private CXMPTranslator GetXmpTranlator(string tsXmpName, string tsNodePath, Delegate tdUpdateTimeStampDelegate)
+		private CXMPTranslator GetXmpTranslator(string tsXmpName, string tsNodePath, Delegate tdUpdateTimeStampDelegate)
 		{
 			if(moXmpHash == null)
 			{
@@ -411,7 +411,7 @@ namespace BELNEREN.ORD
 					loGroups	= loBatchGrouper.DiskGroup(lsFilePath);
 						
 
-					GenerateTranlators(tsNodePath, tdUpdateTimeStamp);
+					GenerateTranslators(tsNodePath, tdUpdateTimeStamp);
 
 					// The validators are built fresh for each batch, so the lazy creation in
 					// CheckRejectRecord and CheckIgnoreRecord does not keep last batch's encoding
@@ -850,7 +850,7 @@ namespace BELNEREN.ORD
 					loOrderedBatches	= loBatchGrouper.DiskGroup(lsFilePath);
 
 					// Create Parser
-					GenerateTranlators(tsNodePath, tdUpdateTimeStamp);
+					GenerateTranslators(tsNodePath, tdUpdateTimeStamp);
 
 					moRejectRecordValidator	= new CValidateRecord(tsNodePath, "RejectCriteria", leInputDataProcessorType, lsInputDataEncodingCharacters);
 					moIgnoreRecordValidator	= new CValidateRecord(tsNodePath, "IgnoreCriteria", leInputDataProcessorType, lsInputDataEncodingCharacters);
