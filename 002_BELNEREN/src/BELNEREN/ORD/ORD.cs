@@ -428,23 +428,23 @@ namespace BELNEREN.ORD
 						// group's first valid record, and a group with no valid line item is skipped.
 						loLineItemTopRecord = null;
 						loIFSLineItemGenericRecord = null;
-						string lsTesthjTest	= null;
+						string lsUnescapedRecord	= null;
 						using(StreamReader loReader = new StreamReader(lsFileName))
 						{
 							int lnCount = 0;
 							while((lsRecord = loReader.ReadLine()) != null)
 							{
 								lnCount++;
-								lsTesthjTest = CFunctions.UnEscape(lsRecord);
+								lsUnescapedRecord = CFunctions.UnEscape(lsRecord);
 								try
 								{
-									eRecordDispositionType leResult = CheckRejectRecord(leInputDataProcessorType, lsInputDataEncodingCharacters, lsTesthjTest, out lsMessages);
+									eRecordDispositionType leResult = CheckRejectRecord(leInputDataProcessorType, lsInputDataEncodingCharacters, lsUnescapedRecord, out lsMessages);
 									//------------------------------------------------------------------------
 									// if the input config RejectCriteria and input record doesn't match to fail a record then check ignore
 									//------------------------------------------------------------------------
 									if (leResult == eRecordDispositionType.Valid)
 									{
-										leResult = CheckIgnoreRecord(leInputDataProcessorType, lsInputDataEncodingCharacters, lsTesthjTest, out lsMessages);
+										leResult = CheckIgnoreRecord(leInputDataProcessorType, lsInputDataEncodingCharacters, lsUnescapedRecord, out lsMessages);
 										if (leResult == eRecordDispositionType.Ignore)
 										{
 											loLogMessages.Add("I|" + lsMessages);
@@ -459,11 +459,11 @@ namespace BELNEREN.ORD
 									// entries that follow depend on that.
 									if(loX12HeaderRecord == null)
 									{
-										loX12HeaderRecord = new CRecord(tsRecordId, tsBatchId, leInputDataProcessorType, lsInputDataEncodingCharacters, lsTesthjTest);
+										loX12HeaderRecord = new CRecord(tsRecordId, tsBatchId, leInputDataProcessorType, lsInputDataEncodingCharacters, lsUnescapedRecord);
 									}
 									else
 									{
-										loX12HeaderRecord.DataProcessor.Parse(lsTesthjTest);
+										loX12HeaderRecord.DataProcessor.Parse(lsUnescapedRecord);
 									}
 		
 									if(leResult == eRecordDispositionType.Valid)
@@ -480,7 +480,7 @@ namespace BELNEREN.ORD
 										{
 											continue;
 										}
-										loIFSLineItemGenericRecord = moLineItemTranslator.Translate(tsRecordId, tsBatchId, lsTesthjTest);
+										loIFSLineItemGenericRecord = moLineItemTranslator.Translate(tsRecordId, tsBatchId, lsUnescapedRecord);
 										loOutputRecords.Add(loIFSLineItemGenericRecord.ToString());
 									}
 
@@ -527,7 +527,7 @@ namespace BELNEREN.ORD
 								}
 								catch(Exception loEx)
 								{
-									loLogMessages.Add("D|" + lsTesthjTest);
+									loLogMessages.Add("D|" + lsUnescapedRecord);
 									//--------------------------------------------------------
 									// In case a CInterfaceException, the message is outside exception  
 									//--------------------------------------------------------
@@ -865,7 +865,7 @@ namespace BELNEREN.ORD
 					{
 						CRecord loLastLineItemGenericRecord = null;
 						CRecord loHeaderRecord = null;
-						string lsTestTest	= null;
+						string lsUnescapedRecord	= null;
 						using(StreamReader loReader = new StreamReader(lsFileName))
 						{
 							int lnCount = 0;
@@ -875,16 +875,16 @@ namespace BELNEREN.ORD
 							while((lsRecord = loReader.ReadLine()) != null)
 							{
 								lnCount++;
-								lsTestTest = CFunctions.UnEscape(lsRecord);
+								lsUnescapedRecord = CFunctions.UnEscape(lsRecord);
 								try
 								{
-									eRecordDispositionType leResult = CheckRejectRecord(leInputDataProcessorType, lsInputDataEncodingCharacters, lsTestTest, out lsMessages);
+									eRecordDispositionType leResult = CheckRejectRecord(leInputDataProcessorType, lsInputDataEncodingCharacters, lsUnescapedRecord, out lsMessages);
 									//------------------------------------------------------------------------
 									// if the input config RejectCriteria and input record doesn't match to fail a record then check ignore
 									//------------------------------------------------------------------------
 									if (leResult == eRecordDispositionType.Valid)
 									{
-										leResult = CheckIgnoreRecord(leInputDataProcessorType, lsInputDataEncodingCharacters, lsTestTest, out lsMessages);
+										leResult = CheckIgnoreRecord(leInputDataProcessorType, lsInputDataEncodingCharacters, lsUnescapedRecord, out lsMessages);
 										if (leResult == eRecordDispositionType.Ignore)
 										{
 											loLogMessages.Add("I|" + lsMessages);
@@ -896,11 +896,11 @@ namespace BELNEREN.ORD
 									}
 									if(loX12TopRecord == null)
 									{
-										loX12TopRecord = new CRecord(tsRecordId, tsBatchId, leInputDataProcessorType, lsInputDataEncodingCharacters, lsTestTest);
+										loX12TopRecord = new CRecord(tsRecordId, tsBatchId, leInputDataProcessorType, lsInputDataEncodingCharacters, lsUnescapedRecord);
 									}
 									else
 									{
-										loX12TopRecord.DataProcessor.Parse(lsTestTest);
+										loX12TopRecord.DataProcessor.Parse(lsUnescapedRecord);
 									}
 		
 									CRecord loIFSLineItemGenericRecord = null;
@@ -912,7 +912,7 @@ namespace BELNEREN.ORD
 										{
 											continue;
 										}
-										loIFSLineItemGenericRecord = moLineItemTranslator.Translate(tsRecordId, tsBatchId, lsTestTest);
+										loIFSLineItemGenericRecord = moLineItemTranslator.Translate(tsRecordId, tsBatchId, lsUnescapedRecord);
 									}
 
 									
@@ -971,7 +971,7 @@ namespace BELNEREN.ORD
 								}
 								catch(Exception loEx)
 								{
-									loLogMessages.Add("D|" + lsTestTest);
+									loLogMessages.Add("D|" + lsUnescapedRecord);
 									//--------------------------------------------------------
 									// In case a CInterfaceException, the message is outside exception  
 									//--------------------------------------------------------
