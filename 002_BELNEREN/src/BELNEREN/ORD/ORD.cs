@@ -674,8 +674,8 @@ namespace BELNEREN.ORD
 					if(lbReportValid)
 					{
 						moReport.BatchId		= tsBatchId;
-						moReport.GenerateReport(1, Path.Combine(tsNodePath, string.Format("{0}.{1}.rpt", msApplicationType, tsBatchId)));
-						moReport.GenerateReport(6, Path.Combine(tsNodePath, string.Format("{0}.{1}.err", msApplicationType, tsBatchId)));
+						moReport.GenerateReport((int)eReportSection.ValidRecords, Path.Combine(tsNodePath, string.Format("{0}.{1}.rpt", msApplicationType, tsBatchId)));
+						moReport.GenerateReport((int)(eReportSection.RejectedRecords | eReportSection.IgnoredRecords), Path.Combine(tsNodePath, string.Format("{0}.{1}.err", msApplicationType, tsBatchId)));
 						moReport.ClearEntries();
 					}
 					
@@ -1083,8 +1083,8 @@ namespace BELNEREN.ORD
 					if(lbReportValid)
 					{
 						moReport.BatchId		= tsBatchId;
-						moReport.GenerateReport(1, Path.Combine(tsNodePath, string.Format("{0}.{1}.rpt", msApplicationType, tsBatchId)));
-						moReport.GenerateReport(6, Path.Combine(tsNodePath, string.Format("{0}.{1}.err", msApplicationType, tsBatchId)));
+						moReport.GenerateReport((int)eReportSection.ValidRecords, Path.Combine(tsNodePath, string.Format("{0}.{1}.rpt", msApplicationType, tsBatchId)));
+						moReport.GenerateReport((int)(eReportSection.RejectedRecords | eReportSection.IgnoredRecords), Path.Combine(tsNodePath, string.Format("{0}.{1}.err", msApplicationType, tsBatchId)));
 						moReport.ClearEntries();
 					}
 				} 
