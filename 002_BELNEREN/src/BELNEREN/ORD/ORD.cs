@@ -173,8 +173,7 @@ namespace BELNEREN.ORD
 			string tsBatchId)
 		{
 			// Every record is accepted.
-			bool lbError = true;
-			return lbError;
+			return true;
 		}
 		#endregion
 		#region private method private void CheckNodeINIFile(string tsNodePath)
