@@ -91,8 +91,7 @@ namespace BELNEREN.ORD
 				//--------------------------------------------------------
 				if(leRecordType == eRecordType.RawMessageData)
 				{
-					string lsUnescape = CFunctions.UnEscape(lsText);
-					moInputDataProcessor = new CTokenProcessor(lsUnescape);
+					moInputDataProcessor = new CTokenProcessor(CFunctions.UnEscape(lsText));
 					if(moInputDataProcessor != null)
 					{
 						// The batch id is the "pon" token of the unescaped record.
