@@ -318,7 +318,7 @@ namespace BELNEREN.ORD
 			ArrayList loBatchLogs							= new ArrayList();
 			CRecord loX12HeaderRecord = null;
 			CRecord loIFSLineItemGenericRecord	= null;
-			CRecord loX12FooterRecord = null;
+			CRecord loSubHeaderRecord = null;
 			CRecord loLineItemTopRecord = null;
 			CRecord lo204HeaderRecord = null;
 			try
@@ -573,14 +573,14 @@ namespace BELNEREN.ORD
 								//-------------------------------------------
 								// 1. Header
 								//-------------------------------------------
-								loX12FooterRecord = moSubHeaderTranslator.Translate(loLineItemTopRecord);
-								if(loX12FooterRecord.ToString() != "")
+								loSubHeaderRecord = moSubHeaderTranslator.Translate(loLineItemTopRecord);
+								if(loSubHeaderRecord.ToString() != "")
 								{
 									// lnStart marks where the current group's records begin in
 									// loOutputRecords, so the sub-header lands in front of this
 									// group's line items. When several groups share one file, that
 									// is not the front of the list.
-									loOutputRecords.Insert(lnStart, loX12FooterRecord.ToString());
+									loOutputRecords.Insert(lnStart, loSubHeaderRecord.ToString());
 								}
 							}
 
@@ -616,12 +616,12 @@ namespace BELNEREN.ORD
 								//	CXMPTranslator.parseDataExpression
 								//===========================================
 								CXMPTranslator loFileNameParser = new CXMPTranslator("", msNodePath);					
-								// loX12FooterRecord holds the sub-header result of the last group
+								// loSubHeaderRecord holds the sub-header result of the last group
 								// here. The file name template is filled from that record when it
 								// exists, and otherwise from the group's first valid input record.
-								if(loX12FooterRecord != null)
+								if(loSubHeaderRecord != null)
 								{
-									loFileNameParser.InputRecord = loX12FooterRecord;
+									loFileNameParser.InputRecord = loSubHeaderRecord;
 								}
 								else
 								{
@@ -688,9 +688,9 @@ namespace BELNEREN.ORD
 					// Generate the File for a batch.
 					//--------------------------------------
 					CXMPTranslator loFileNameParser = new CXMPTranslator("", msNodePath);					
-					if(loX12FooterRecord != null)
+					if(loSubHeaderRecord != null)
 					{
-						loFileNameParser.InputRecord = loX12FooterRecord;
+						loFileNameParser.InputRecord = loSubHeaderRecord;
 					}
 					else
 					{
