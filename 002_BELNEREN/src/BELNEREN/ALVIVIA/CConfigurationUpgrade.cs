@@ -405,7 +405,7 @@ namespace BELNEREN.ALVIVIA
                     oKey.Name = tsDetail.KeyName;
                     if (tsDetail.KeyDataTypeSpecified)
                     {
-                        oKey.DataType = ((object)(tsDetail.KeyDataType)).ToString();
+                        oKey.DataType = tsDetail.KeyDataType.ToString();
                     }
                     if (tsDetail.KeyDisplayName != null)
                     {
@@ -528,7 +528,7 @@ namespace BELNEREN.ALVIVIA
                         {
                             if (tsDetail.KeyDataTypeSpecified)
                             {
-                                oKey.DataType = ((object)(tsDetail.KeyDataType)).ToString();
+                                oKey.DataType = tsDetail.KeyDataType.ToString();
                             }
                             if (tsDetail.KeyDisplayName != null)
                             {
@@ -705,8 +705,7 @@ namespace BELNEREN.ALVIVIA
                                 tsToVer = oCOnfigUpgradeInfoUpgradeProfile.TargetVersion;
                                 lbStart = true;
 
-                                CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail[] upgradeDetailArray = oCOnfigUpgradeInfoUpgradeProfile.UpgradeDetail;
-                                foreach (CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail oDetail in upgradeDetailArray)
+                                foreach (CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail oDetail in oCOnfigUpgradeInfoUpgradeProfile.UpgradeDetail)
                                 {
                                     switch (oDetail.Action)
                                     {
@@ -886,7 +885,7 @@ namespace BELNEREN.ALVIVIA
         /// </summary>
         public string UpgradeNow()
         {
-            string lsMesasge = null;
+            string lsMessage = null;
 
             // read the upgrade config file from the App Directory
             if (File.Exists(msCOnfigUpgradeInfoPath))
@@ -963,7 +962,7 @@ namespace BELNEREN.ALVIVIA
 
             // This is reached only when there is no .upg file, or when a file's from and to
             // versions are not both set or both null. In those cases the result is null.
-            return lsMesasge;
+            return lsMessage;
         }
         #endregion
     }

@@ -26,13 +26,13 @@ namespace BELNEREN.ALVIVIA
 		private CINIAccessor moINIAccessor;
 		private int mnInterval;
 		private string msUnit;
-		private Hashtable loXMPTable;
+		private Hashtable moXMPTable;
 		private int mnTimerInterval;
 		private CXMPTranslator moTranslator;
 		private string msNodePath;
 		private Thread moWorkerThread;
 		private System.DateTime mdNextRunTime = System.DateTime.MaxValue ;
-		private System.DateTime mdHeartbeatStartingTime = System.DateTime.MinValue;//fix 2404: initial it to min time. 
+		private System.DateTime mdHeartbeatStartingTime = System.DateTime.MinValue;//initial it to min time. 
 		#endregion PRIVATE GLOBALS
 
 		#region PUBLIC METHODS
@@ -170,25 +170,25 @@ namespace BELNEREN.ALVIVIA
 					throw new CIFLException(eALVIVIAMessageCode.InvalidTimeUnitForHeartBeat,msUnit);
 				}
 				string xmpFile = moINIAccessor.GetKeyValue("Heartbeat", "XMPFile");
-				if (loXMPTable == null)
+				if (moXMPTable == null)
 				{
-					loXMPTable = new Hashtable(5);
+					moXMPTable = new Hashtable(5);
 				}
-				if (loXMPTable.ContainsKey(xmpFile))
+				if (moXMPTable.ContainsKey(xmpFile))
 				{
-					moTranslator = loXMPTable[xmpFile] as CXMPTranslator;
+					moTranslator = moXMPTable[xmpFile] as CXMPTranslator;
 				}
 				else
 				{
 					moTranslator = new CXMPTranslator(xmpFile, msNodePath);
-					loXMPTable[xmpFile] = moTranslator;
+					moXMPTable[xmpFile] = moTranslator;
 				}
 			}
 
 			return true;
 		}
 
-		private void generateHeartBeatRecord(object moNULL)
+		private void generateHeartBeatRecord(object toState)
 		{
 			//Create a record that has a CTokenProcessor
 			//Repeate the loop until the process stops
@@ -241,7 +241,7 @@ namespace BELNEREN.ALVIVIA
 				if (folderName.Length==5 && folderName.Substring(0,4)==msNodeId)
 				{
 					//Route the data to this output node
-					//Modify Internal queue send logic as route data. PBI 1448-T36 Heartbeat data loss issue
+					//Modify Internal queue send logic as route data. Heartbeat data loss issue
 					bool messageSentTo = false;
 					int sendRetryCounter = 0;
 					while(!messageSentTo && sendRetryCounter <= MaxInternalSendRetryCount)

@@ -20,7 +20,7 @@ namespace BELNEREN.ALVIVIA
         protected string msOutputDataEncodingCharacters;
 
         protected CINIAccessor moNodeIni;
-        private System.DateTime msIniLastWriteTime = System.DateTime.MinValue;
+        private System.DateTime mdIniLastWriteTime = System.DateTime.MinValue;
 
         private System.DateTime moLastWatchDogKick = System.DateTime.MinValue;
         private int mnSecondsBetweenWatchDogKicks = 5;
@@ -47,11 +47,11 @@ namespace BELNEREN.ALVIVIA
         public enum TracingType { Off = 0, Error = 1, Warning = 2, Info = 3, Verbose = 4 }
 
         private string msInterfaceName;
-        private TracingType mbTracingLevel;
+        private TracingType meTracingLevel;
         public TracingType TracingLevel
         {
-            get { return mbTracingLevel; }
-            set { mbTracingLevel = value; }
+            get { return meTracingLevel; }
+            set { meTracingLevel = value; }
         }
 
         public CFunctions Functions
@@ -71,7 +71,7 @@ namespace BELNEREN.ALVIVIA
             msNodePath = tsNodePath;
             msINIFilePath = Path.Combine(msNodePath, "node.ini");
 
-            // msIniLastWriteTime starts at DateTime.MinValue, so this first call always loads
+            // mdIniLastWriteTime starts at DateTime.MinValue, so this first call always loads
             // moNodeIni. The reads below depend on it.
             ReloadIniValuesIfRequired();
 
@@ -104,7 +104,7 @@ namespace BELNEREN.ALVIVIA
             // "...\\ABC01" gives "ABC". Substring throws if that segment is shorter than three
             // characters, including when the path ends in a separator.
             msInterfaceName = msNodePath.Substring(msNodePath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }) + 1, 3);
-            mbTracingLevel = TracingType.Off;
+            meTracingLevel = TracingType.Off;
 
             moConfigurationUpgrade = new CConfigurationUpgrade(msNodePath);
             // The configuration upgrade runs last, after the ini-based members are set.
@@ -153,32 +153,32 @@ namespace BELNEREN.ALVIVIA
             {
                 ReloadIniValuesIfRequired();
 
-                string msMessageType = null;
-                CUtil.GetIFSRecordType(tsRecord, out msMessageType);
+                string lsRawRecord = null;
+                CUtil.GetIFSRecordType(tsRecord, out lsRawRecord);
 
                 if (moCRecordInput == null)
                 {
                     moCRecordInput = new CRecord(tsRecordId, tsBatchId,
-                        meInputDataProcessorType, msInputDataEncodingCharacters, msMessageType);
+                        meInputDataProcessorType, msInputDataEncodingCharacters, lsRawRecord);
                 }
                 else
                 {
                     // The cached record is re-parsed with the payload stripped by
                     // GetIFSRecordType.
-                    moCRecordInput.DataProcessor.Parse(msMessageType);
+                    moCRecordInput.DataProcessor.Parse(lsRawRecord);
                 }
 
                 // Acknowledgements are built only for HL7 input. For other input tsAckMessage
                 // stays empty.
                 if (meInputDataProcessorType == eDataProcessorType.CHL7Processor)
                 {
-                    string loAckMessageXmp = moNodeIni.GetKeyValue("AckMessage", "AckMessageXMPFile");
+                    string lsAckMessageXmp = moNodeIni.GetKeyValue("AckMessage", "AckMessageXMPFile");
                     // Without AckMessageXMPFile, a default HL7 ack is generated from the message
                     // itself.
-                    if (loAckMessageXmp == null || loAckMessageXmp == String.Empty)
+                    if (lsAckMessageXmp == null || lsAckMessageXmp == String.Empty)
                     {
                         //Generate a default ACK
-                        CHL7Processor loHL7Processor = new CHL7Processor(msMessageType);
+                        CHL7Processor loHL7Processor = new CHL7Processor(lsRawRecord);
                         tsAckMessage = loHL7Processor.GenerateAck();
                     }
                     else
@@ -187,11 +187,11 @@ namespace BELNEREN.ALVIVIA
                         // to that key do not replace it.
                         if (moAckTranslator == null)
                         {
-                            moAckTranslator = new CXMPTranslator(loAckMessageXmp, msNodePath);
+                            moAckTranslator = new CXMPTranslator(lsAckMessageXmp, msNodePath);
                         }
                         // tsBatchId is still empty at this point.
                         tsAckMessage
-                            = moAckTranslator.Translate(tsRecordId, tsBatchId, msMessageType).DataProcessor.ToString();
+                            = moAckTranslator.Translate(tsRecordId, tsBatchId, lsRawRecord).DataProcessor.ToString();
                     }
                 }
             }
@@ -226,22 +226,22 @@ namespace BELNEREN.ALVIVIA
             bool lbIsValidRecord = true;
             try
             {
-                string tsInvalidRecordMsg = null;
+                string lsInvalidRecordMsg = null;
                 // Reject criteria run first, and ignore criteria run only on a record that passed
                 // them; criteria without a section in node.ini pass every record. Log prefixes are
                 // "I|" for ignore, "N|" for reject, "E|" for other errors and "#|" for the stack trace.
-                eRecordDispositionType loRecordDisposition = moRejectRecordValidator == null ? eRecordDispositionType.Valid : moRejectRecordValidator.ValidateRecord(toInputRecord, out tsInvalidRecordMsg);
-                if (loRecordDisposition == eRecordDispositionType.Valid && moIgnoreRecordValidator != null) loRecordDisposition = moIgnoreRecordValidator.ValidateRecord(toInputRecord, out tsInvalidRecordMsg);
-                switch (loRecordDisposition)
+                eRecordDispositionType leRecordDisposition = moRejectRecordValidator == null ? eRecordDispositionType.Valid : moRejectRecordValidator.ValidateRecord(toInputRecord, out lsInvalidRecordMsg);
+                if (leRecordDisposition == eRecordDispositionType.Valid && moIgnoreRecordValidator != null) leRecordDisposition = moIgnoreRecordValidator.ValidateRecord(toInputRecord, out lsInvalidRecordMsg);
+                switch (leRecordDisposition)
                 {
                     case eRecordDispositionType.Ignore:
-                        taLogMessages.Add("I|" + tsInvalidRecordMsg);
-                        if (toReport != null) toReport.AddEntry(toInputRecord.DataProcessor, null, null, tsInvalidRecordMsg + " " + toInputRecord.ToString(),null);
+                        taLogMessages.Add("I|" + lsInvalidRecordMsg);
+                        if (toReport != null) toReport.AddEntry(toInputRecord.DataProcessor, null, null, lsInvalidRecordMsg + " " + toInputRecord.ToString(),null);
                         lbIsValidRecord = false;
                         break;
                     case eRecordDispositionType.Reject:
-                        taLogMessages.Add("N|" + tsInvalidRecordMsg);
-                        if (toReport != null) toReport.AddEntry(toInputRecord.DataProcessor, null, tsInvalidRecordMsg + " " + toInputRecord.ToString(), null, null);
+                        taLogMessages.Add("N|" + lsInvalidRecordMsg);
+                        if (toReport != null) toReport.AddEntry(toInputRecord.DataProcessor, null, lsInvalidRecordMsg + " " + toInputRecord.ToString(), null, null);
                         lbIsValidRecord = false;
                         break;
                     case eRecordDispositionType.Valid:
@@ -281,7 +281,7 @@ namespace BELNEREN.ALVIVIA
             bool lbIsValidRecord = true;
             try
             {
-                string tsInvalidRecordMsg = null;
+                string lsInvalidRecordMsg = null;
 
                 // Validators are created on demand here, for the criteria sections node.ini has.
                 // Criteria without a section pass every record.
@@ -289,23 +289,23 @@ namespace BELNEREN.ALVIVIA
                    moRejectRecordValidator = new CValidateRecord(msNodePath, "RejectCriteria",
                      meInputDataProcessorType, msInputDataEncodingCharacters);
 
-                eRecordDispositionType loRecordDisposition = moRejectRecordValidator == null ? eRecordDispositionType.Valid : moRejectRecordValidator.ValidateRecord(tsRecord, out
-                    tsInvalidRecordMsg);
-                if (loRecordDisposition == eRecordDispositionType.Valid)
+                eRecordDispositionType leRecordDisposition = moRejectRecordValidator == null ? eRecordDispositionType.Valid : moRejectRecordValidator.ValidateRecord(tsRecord, out
+                    lsInvalidRecordMsg);
+                if (leRecordDisposition == eRecordDispositionType.Valid)
                 {
                     if (moIgnoreRecordValidator == null && moNodeIni.HasSection("IgnoreCriteria"))
                         moIgnoreRecordValidator = new CValidateRecord(msNodePath, "IgnoreCriteria",meInputDataProcessorType, msInputDataEncodingCharacters);
 
-                    if (moIgnoreRecordValidator != null) loRecordDisposition = moIgnoreRecordValidator.ValidateRecord(tsRecord, out tsInvalidRecordMsg);
+                    if (moIgnoreRecordValidator != null) leRecordDisposition = moIgnoreRecordValidator.ValidateRecord(tsRecord, out lsInvalidRecordMsg);
                 }
-                switch (loRecordDisposition)
+                switch (leRecordDisposition)
                 {
                     case eRecordDispositionType.Ignore:
-                        taLogMessages.Add("I|" + tsInvalidRecordMsg);
+                        taLogMessages.Add("I|" + lsInvalidRecordMsg);
                         lbIsValidRecord = false;
                         break;
                     case eRecordDispositionType.Reject:
-                        taLogMessages.Add("N|" + tsInvalidRecordMsg);
+                        taLogMessages.Add("N|" + lsInvalidRecordMsg);
                         lbIsValidRecord = false;
                         break;
                     case eRecordDispositionType.Valid:
@@ -341,7 +341,7 @@ namespace BELNEREN.ALVIVIA
             string tsBatchId, out string[] taOutRecords, out string[] taLogMessages,
             Delegate tdUpdateTimeStamp)
         {
-            bool llResult = false;
+            bool lbResult = false;
             taOutRecords = null;
             taLogMessages = null;
             // The host's delegate, handed in here, is the one kickWatchDogTimer asks.
@@ -353,7 +353,7 @@ namespace BELNEREN.ALVIVIA
             // go to the next queue.
             if (taOutRecords != null && taOutRecords.Length > 0) lnIsValid |= 0x01; //bit0 indicates if any record is available
             if (taLogMessages != null && taLogMessages.Length > 0) lnIsValid |= 0x02; //bit1 indicates if out record log messages are available
-            if (llResult) lnIsValid |= 0x04; //bit2 indicates if out record should go to the next in queue
+            if (lbResult) lnIsValid |= 0x04; //bit2 indicates if out record should go to the next in queue
             return lnIsValid;
         }
 
@@ -475,8 +475,8 @@ namespace BELNEREN.ALVIVIA
         private void ReloadIniValuesIfRequired()
         {
             // The file is reloaded read-only whenever its write time differs from
-            // msIniLastWriteTime.
-            if (msIniLastWriteTime != File.GetLastWriteTime(msINIFilePath))
+            // mdIniLastWriteTime.
+            if (mdIniLastWriteTime != File.GetLastWriteTime(msINIFilePath))
                 moNodeIni = new CINIAccessor(eINIAccessMode.ReadOnly, msINIFilePath);
         }
 
@@ -484,19 +484,19 @@ namespace BELNEREN.ALVIVIA
 
         #region Tracing
         // loggin process entries
-        public void WriteLine(TracingType tnLevel, string tsMsg, string tsNodeType, string tsBatchId, string tsRecordId)
+        public void WriteLine(TracingType teLevel, string tsMsg, string tsNodeType, string tsBatchId, string tsRecordId)
         {
             // A line is written only when its level is not Off and does not exceed TracingLevel.
             // With Warning, Error and Warning lines are written.
-            if ((tnLevel == TracingType.Off) || ((int)mbTracingLevel < (int)tnLevel)) return;
+            if ((teLevel == TracingType.Off) || (meTracingLevel < teLevel)) return;
             // There is one log file per interface per day, named like "ABCyyyyMMdd.log", in the
             // node folder.
             string lsFile = String.Format("{0}\\{1}{2}.log", msNodePath, msInterfaceName, System.DateTime.Now.ToString("yyyyMMdd"));
-            string loLevel = (tnLevel == TracingType.Error ? "E" : "T");
+            string lsLevel = (teLevel == TracingType.Error ? "E" : "T");
             // The node name is padded to 5 characters and the batch id right-aligned in 16. Errors
             // are marked "E" and everything else "T". A null tsBatchId throws.
             string lsStrOut = System.DateTime.Now.ToString("yyyyMMdd HH:mm:ss.fff") + " " + msNodePath.Substring(msNodePath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar }) + 1).PadRight(5, ' ') 
-                + " " + tsNodeType + " " + loLevel + " " + tsRecordId + " " + tsBatchId.PadLeft(16, ' ') + " " + tsMsg;
+                + " " + tsNodeType + " " + lsLevel + " " + tsRecordId + " " + tsBatchId.PadLeft(16, ' ') + " " + tsMsg;
             // escape string
             lsStrOut = EscapeString(lsStrOut);
             // The file is opened in append mode and closed again for each line.

@@ -86,15 +86,15 @@ namespace BELNEREN.ALVIVIA
         {
             ArrayList laRtn = new ArrayList();
             ArrayList lacReturn = new ArrayList();
-            using (StreamReader lacReader = new StreamReader(tsFilePath, Encoding.ASCII)) 
+            using (StreamReader loReader = new StreamReader(tsFilePath, Encoding.ASCII)) 
             {
                 char[] cs = null;
                 // Read chunks from the file until the end of 
                 // the file is reached.
-                while (lacReader.Peek() >= 0)
+                while (loReader.Peek() >= 0)
                 {
                     cs = new char[4 * 1024];
-                    lacReader.Read(cs, 0, cs.Length);
+                    loReader.Read(cs, 0, cs.Length);
                     string data = new string(cs);
                     // Read may fill fewer than 4096 chars on the last chunk; the unused tail of
                     // the buffer stays '\0' and is cut off here. A real '\0' in the file also
@@ -639,30 +639,30 @@ namespace BELNEREN.ALVIVIA
                 {
                     // The data start marker is empty, so this splits the entry on the log-start
                     // marker: part 0 holds the output records, part 1 the log messages.
-                    ArrayList laExpectOutputRecords = parseInputData((string)laExpectOutFile[i], convert(ls_DataStart, Encoding.UTF8), convert(ls_LogStart, Encoding.UTF8), true);
-                    ArrayList laExpectLogMsg = new ArrayList();
-                    ArrayList laTemp_log = new ArrayList();
+                    ArrayList laExpectParts = parseInputData((string)laExpectOutFile[i], convert(ls_DataStart, Encoding.UTF8), convert(ls_LogStart, Encoding.UTF8), true);
+                    ArrayList laExpectRecords = new ArrayList();
+                    ArrayList laExpectLogs = new ArrayList();
 
-                    if (laExpectOutputRecords != null)
+                    if (laExpectParts != null)
                     {
-                        if (laExpectOutputRecords.Count > 0 && (string)laExpectOutputRecords[0] != " ")
+                        if (laExpectParts.Count > 0 && (string)laExpectParts[0] != " ")
                         {
-                            laExpectLogMsg = parseInputData((string)laExpectOutputRecords[0], convert(ls_DataStart, Encoding.UTF8), convert(ls_DataEnd, Encoding.UTF8), true);
+                            laExpectRecords = parseInputData((string)laExpectParts[0], convert(ls_DataStart, Encoding.UTF8), convert(ls_DataEnd, Encoding.UTF8), true);
                         }
-                        if (laExpectOutputRecords.Count > 1)
+                        if (laExpectParts.Count > 1)
                         {
-                            laTemp_log = parseInputData((string)laExpectOutputRecords[1], convert(ls_DataStart, Encoding.UTF8), convert(ls_DataEnd, Encoding.UTF8), true);
+                            laExpectLogs = parseInputData((string)laExpectParts[1], convert(ls_DataStart, Encoding.UTF8), convert(ls_DataEnd, Encoding.UTF8), true);
                         }
                     }
-                    Assert.IsTrue(laExpectLogMsg.Count == ((ArrayList)laOutRecord[i]).Count, string.Format("For record {0} We expect {1} out records, but we got {2} out records", i + 1, laExpectLogMsg.Count, ((ArrayList)laOutRecord[i]).Count));
-                    for (int j = 0; j < laExpectLogMsg.Count; j++)
+                    Assert.IsTrue(laExpectRecords.Count == ((ArrayList)laOutRecord[i]).Count, string.Format("For record {0} We expect {1} out records, but we got {2} out records", i + 1, laExpectRecords.Count, ((ArrayList)laOutRecord[i]).Count));
+                    for (int j = 0; j < laExpectRecords.Count; j++)
                     {
-                        Assert.IsTrue(CompareStringWithWildCard((string)((ArrayList)laOutRecord[i])[j], (string)laExpectLogMsg[j]), string.Format("\r\nFor record {0}-{1}, actual record:\r\n{2} \r\nis not equal to expected:\r\n{3}", i + 1, j + 1, ((ArrayList)laOutRecord[i])[j], (string)laExpectLogMsg[j]));
+                        Assert.IsTrue(CompareStringWithWildCard((string)((ArrayList)laOutRecord[i])[j], (string)laExpectRecords[j]), string.Format("\r\nFor record {0}-{1}, actual record:\r\n{2} \r\nis not equal to expected:\r\n{3}", i + 1, j + 1, ((ArrayList)laOutRecord[i])[j], (string)laExpectRecords[j]));
                     }
-                    Assert.IsTrue(laTemp_log.Count == ((ArrayList)laOutLog[i]).Count, string.Format("For record {0} We expect {1} out logs, but we got {2} out logs", i + 1, laTemp_log.Count, ((ArrayList)laOutLog[i]).Count));
-                    for (int j = 0; j < laTemp_log.Count; j++)
+                    Assert.IsTrue(laExpectLogs.Count == ((ArrayList)laOutLog[i]).Count, string.Format("For record {0} We expect {1} out logs, but we got {2} out logs", i + 1, laExpectLogs.Count, ((ArrayList)laOutLog[i]).Count));
+                    for (int j = 0; j < laExpectLogs.Count; j++)
                     {
-                        Assert.IsTrue(CompareStringWithWildCard((string)((ArrayList)laOutLog[i])[j], (string)laTemp_log[j]), string.Format("\r\nFor log {0}-{1}, actual log:\r\n{2} \r\nis not equal to expected:\r\n{3}", i + 1, j + 1, ((ArrayList)laOutLog[i])[j], (string)laTemp_log[j]));
+                        Assert.IsTrue(CompareStringWithWildCard((string)((ArrayList)laOutLog[i])[j], (string)laExpectLogs[j]), string.Format("\r\nFor log {0}-{1}, actual log:\r\n{2} \r\nis not equal to expected:\r\n{3}", i + 1, j + 1, ((ArrayList)laOutLog[i])[j], (string)laExpectLogs[j]));
                     }
                 }
             }
@@ -676,7 +676,7 @@ namespace BELNEREN.ALVIVIA
         /// Call ProcessRec function of ITranslation interface
         /// </summary>
         public static void ProcessRecBatch(TestContext testContest, ITranslation testInterface, string tsInputFile, string tsInputSOB, string tsInputEOB, 
-                                                string tsExpectOutputFile, string tsOutputSOB, string tsOutputEOB, string tsExpectLogMsgFile, bool lsSendBPipe)
+                                                string tsExpectOutputFile, string tsOutputSOB, string tsOutputEOB, string tsExpectLogMsgFile, bool tbSendBPipe)
         {
             testContest.WriteLine("{0}", "*******************ProcessRecBatch is testing*******************");
             
@@ -741,7 +741,7 @@ namespace BELNEREN.ALVIVIA
                         }
                         // After all records, an optional "B|" call with the send time is made and
                         // its output is appended to the same files.
-                        if (lsSendBPipe)
+                        if (tbSendBPipe)
                         {
                             testInterface.ProcessRec(ls_NodePath, "B|" + ls_SendTime, ls_DestNode, ls_SendTime, out lsRecord_arr, out lsErrMsg_arr, abortChecker);
                             if (lsRecord_arr != null && lsRecord_arr.Length > 0)

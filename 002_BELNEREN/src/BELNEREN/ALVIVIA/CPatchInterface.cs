@@ -274,19 +274,19 @@ namespace BELNEREN.ALVIVIA
 		{
 			Regex oRegex = new Regex(tsSearchCriteria); 
 
-			string[] lsKeys = moNodeINIAccessor.GetKeys("Format");
-			if(lsKeys != null)
+			string[] laKeys = moNodeINIAccessor.GetKeys("Format");
+			if(laKeys != null)
 			{
-				for(int i = 0; i < lsKeys.Length; i++)
+				for(int i = 0; i < laKeys.Length; i++)
 				{
 					// A key already spelled exactly as tsNewKey is left alone. Without the second
 					// test, the correct key would be removed and then set again.
-					if(oRegex.IsMatch(lsKeys[i].ToUpper()) && lsKeys[i] != tsNewKey)
+					if(oRegex.IsMatch(laKeys[i].ToUpper()) && laKeys[i] != tsNewKey)
 					{
-						string lsKeyValue = moNodeINIAccessor.GetKeyValue("Format",lsKeys[i]);
+						string lsKeyValue = moNodeINIAccessor.GetKeyValue("Format",laKeys[i]);
 						// When several keys match the same pattern, each one is renamed to
 						// tsNewKey in turn, and the value of the last one processed wins.
-						moNodeINIAccessor.RemoveKey("Format",lsKeys[i]);
+						moNodeINIAccessor.RemoveKey("Format",laKeys[i]);
 						moNodeINIAccessor.SetKey("Format",tsNewKey,lsKeyValue);
 					}
 				}
@@ -385,10 +385,10 @@ namespace BELNEREN.ALVIVIA
 		/// </summary>
 		/// <param name="tsSectionName"></param>
 		/// <param name="tsKeyName"></param>
-		/// <param name="thKeytAttributes"></param>
+		/// <param name="thKeyAttributes"></param>
 		/// <param name="tsInnerXML"></param>
 		/// <returns></returns>
-		public bool AddKeyInConfig(string tsSectionName, string tsKeyName, Hashtable thKeytAttributes, string tsInnerXML)
+		public bool AddKeyInConfig(string tsSectionName, string tsKeyName, Hashtable thKeyAttributes, string tsInnerXML)
 		{
 			if (mXmlDoc != null)
 			{
@@ -412,19 +412,19 @@ namespace BELNEREN.ALVIVIA
 
 					// As with sections, the key's Name attribute always ends up equal to
 					// tsKeyName, and the caller's Hashtable is changed.
-					if(!thKeytAttributes.ContainsKey("Name"))
+					if(!thKeyAttributes.ContainsKey("Name"))
 					{
-						thKeytAttributes.Add("Name",tsKeyName);
+						thKeyAttributes.Add("Name",tsKeyName);
 					}
 					else
 					{
-						thKeytAttributes["Name"] = tsKeyName;
+						thKeyAttributes["Name"] = tsKeyName;
 					}
 
-					foreach(string lsAttributeName in thKeytAttributes.Keys)
+					foreach(string lsAttributeName in thKeyAttributes.Keys)
 					{
 						XmlAttribute loAttribute = mXmlDoc.CreateAttribute(lsAttributeName);
-						loAttribute.Value = thKeytAttributes[lsAttributeName].ToString();
+						loAttribute.Value = thKeyAttributes[lsAttributeName].ToString();
 						loKeyElement.Attributes.Append(loAttribute);
 					}
 

@@ -122,7 +122,7 @@ namespace BELNEREN.ALVIVIA
 
         public static eRecordType GetIFSRecordType(string tsIFSRecord, out string tsRawRecord)
         {
-            eRecordType lteRecordType = eRecordType.Unknown;
+            eRecordType leRecordType = eRecordType.Unknown;
             tsRawRecord = tsIFSRecord;
             
             // A record must start with a type letter followed by '|'; anything else is Unknown and
@@ -132,22 +132,22 @@ namespace BELNEREN.ALVIVIA
 				switch( tsIFSRecord[0] )
 				{
                     case 'F':
-					    lteRecordType = eRecordType.FilePointer;
+					    leRecordType = eRecordType.FilePointer;
 					    break;
                     case 'B':
-					    lteRecordType = eRecordType.EndOfBatch;
+					    leRecordType = eRecordType.EndOfBatch;
 					    break;
                     case 'D':
-					    lteRecordType = eRecordType.RawMessageData;
+					    leRecordType = eRecordType.RawMessageData;
 					    break;
 			        case 'G':
-					    lteRecordType = eRecordType.RegenerateBatch;
+					    leRecordType = eRecordType.RegenerateBatch;
 					    break;
                     case 'S':
-					    lteRecordType = eRecordType.TimerRecord;
+					    leRecordType = eRecordType.TimerRecord;
 					    break;
 		            default:
-					    lteRecordType = eRecordType.Unknown;
+					    leRecordType = eRecordType.Unknown;
 					    break;
 				}
 				
@@ -158,15 +158,14 @@ namespace BELNEREN.ALVIVIA
 			        tsRawRecord = tsIFSRecord.Substring( 2 );
                 }
 			}
-			return lteRecordType;
+			return leRecordType;
         }
 
         public static string SetIFSRecordType(eRecordType teIFSRecordType, string tsRawRecord)
         {
-            eRecordType lteRecordType = teIFSRecordType;
 	        // Only the F, B, D and G prefixes are written. Every other type returns the raw record
 	        // unchanged.
-	        switch( lteRecordType )
+	        switch( teIFSRecordType )
 	        {
 		        case eRecordType.FilePointer:
 			        return "F|" + tsRawRecord;
@@ -298,18 +297,18 @@ namespace BELNEREN.ALVIVIA
                 // value is a comma-separated list of decimal byte values, such as "2,3". Each
                 // entry must fit in a byte, or Convert.ToByte throws. Null or blank input gives an
                 // empty string.
-                byte[] lblocking_chars = new byte[value.Split(',').Length];
+                byte[] laBlockingChars = new byte[value.Split(',').Length];
 
                 foreach (string lsVal in value.Split(','))
                 {
                     if (lsVal.Trim() != "")
                     {
-                        lblocking_chars[lnCount] = Convert.ToByte(lsVal);
+                        laBlockingChars[lnCount] = Convert.ToByte(lsVal);
                         lnCount++;
                     }
                 }
 
-                retVal = encod.GetString(System.Text.Encoding.Convert(System.Text.Encoding.ASCII, encod, lblocking_chars, 0, lnCount));
+                retVal = encod.GetString(System.Text.Encoding.Convert(System.Text.Encoding.ASCII, encod, laBlockingChars, 0, lnCount));
             }
             else
             {

@@ -91,8 +91,7 @@ namespace BELNEREN.ORD
 				//--------------------------------------------------------
 				if(leRecordType == eRecordType.RawMessageData)
 				{
-					string lsUnescape = CFunctions.UnEscape(lsText);
-					moInputDataProcessor = new CTokenProcessor(lsUnescape);
+					moInputDataProcessor = new CTokenProcessor(CFunctions.UnEscape(lsText));
 					if(moInputDataProcessor != null)
 					{
 						// The batch id is the "pon" token of the unescaped record.
@@ -173,8 +172,7 @@ namespace BELNEREN.ORD
 			string tsBatchId)
 		{
 			// Every record is accepted.
-			bool lbError = true;
-			return lbError;
+			return true;
 		}
 		#endregion
 		#region private method private void CheckNodeINIFile(string tsNodePath)
@@ -246,21 +244,21 @@ namespace BELNEREN.ORD
 			return moIgnoreRecordValidator.ValidateRecord(tsRecord, out tsValidatFailedMessage);
 		}
 
-		private void GenerateTranlators(string tsNodePath, Delegate tdUpdateTimeStampDelegate)
+		private void GenerateTranslators(string tsNodePath, Delegate tdUpdateTimeStampDelegate)
 		{
-			moHeaderTranslator = GetXmpTranlator("HeaderXMP", tsNodePath, tdUpdateTimeStampDelegate);
+			moHeaderTranslator = GetXmpTranslator("HeaderXMP", tsNodePath, tdUpdateTimeStampDelegate);
 
-			moSubHeaderTranslator = GetXmpTranlator("SubHeaderXMP", tsNodePath, tdUpdateTimeStampDelegate);
+			moSubHeaderTranslator = GetXmpTranslator("SubHeaderXMP", tsNodePath, tdUpdateTimeStampDelegate);
 
-			moLineItemTranslator = GetXmpTranlator("LineItemXMP", tsNodePath, tdUpdateTimeStampDelegate);
+			moLineItemTranslator = GetXmpTranslator("LineItemXMP", tsNodePath, tdUpdateTimeStampDelegate);
 
-			moSubFooterTranslator = GetXmpTranlator("SubFooterXMP", tsNodePath, tdUpdateTimeStampDelegate);
+			moSubFooterTranslator = GetXmpTranslator("SubFooterXMP", tsNodePath, tdUpdateTimeStampDelegate);
 
-			moFooterTranslator = GetXmpTranlator("FooterXMP", tsNodePath, tdUpdateTimeStampDelegate);
+			moFooterTranslator = GetXmpTranslator("FooterXMP", tsNodePath, tdUpdateTimeStampDelegate);
 
 		}
 
-		private CXMPTranslator GetXmpTranlator(string tsXmpName, string tsNodePath, Delegate tdUpdateTimeStampDelegate)
+		private CXMPTranslator GetXmpTranslator(string tsXmpName, string tsNodePath, Delegate tdUpdateTimeStampDelegate)
 		{
 			if(moXmpHash == null)
 			{
@@ -320,7 +318,7 @@ namespace BELNEREN.ORD
 			ArrayList loBatchLogs							= new ArrayList();
 			CRecord loX12HeaderRecord = null;
 			CRecord loIFSLineItemGenericRecord	= null;
-			CRecord loX12FooterRecord = null;
+			CRecord loSubHeaderRecord = null;
 			CRecord loLineItemTopRecord = null;
 			CRecord lo204HeaderRecord = null;
 			try
@@ -411,7 +409,7 @@ namespace BELNEREN.ORD
 					loGroups	= loBatchGrouper.DiskGroup(lsFilePath);
 						
 
-					GenerateTranlators(tsNodePath, tdUpdateTimeStamp);
+					GenerateTranslators(tsNodePath, tdUpdateTimeStamp);
 
 					// The validators are built fresh for each batch, so the lazy creation in
 					// CheckRejectRecord and CheckIgnoreRecord does not keep last batch's encoding
@@ -428,23 +426,23 @@ namespace BELNEREN.ORD
 						// group's first valid record, and a group with no valid line item is skipped.
 						loLineItemTopRecord = null;
 						loIFSLineItemGenericRecord = null;
-						string lsTesthjTest	= null;
+						string lsUnescapedRecord	= null;
 						using(StreamReader loReader = new StreamReader(lsFileName))
 						{
 							int lnCount = 0;
 							while((lsRecord = loReader.ReadLine()) != null)
 							{
 								lnCount++;
-								lsTesthjTest = CFunctions.UnEscape(lsRecord);
+								lsUnescapedRecord = CFunctions.UnEscape(lsRecord);
 								try
 								{
-									eRecordDispositionType leResult = CheckRejectRecord(leInputDataProcessorType, lsInputDataEncodingCharacters, lsTesthjTest, out lsMessages);
+									eRecordDispositionType leResult = CheckRejectRecord(leInputDataProcessorType, lsInputDataEncodingCharacters, lsUnescapedRecord, out lsMessages);
 									//------------------------------------------------------------------------
 									// if the input config RejectCriteria and input record doesn't match to fail a record then check ignore
 									//------------------------------------------------------------------------
 									if (leResult == eRecordDispositionType.Valid)
 									{
-										leResult = CheckIgnoreRecord(leInputDataProcessorType, lsInputDataEncodingCharacters, lsTesthjTest, out lsMessages);
+										leResult = CheckIgnoreRecord(leInputDataProcessorType, lsInputDataEncodingCharacters, lsUnescapedRecord, out lsMessages);
 										if (leResult == eRecordDispositionType.Ignore)
 										{
 											loLogMessages.Add("I|" + lsMessages);
@@ -459,11 +457,11 @@ namespace BELNEREN.ORD
 									// entries that follow depend on that.
 									if(loX12HeaderRecord == null)
 									{
-										loX12HeaderRecord = new CRecord(tsRecordId, tsBatchId, leInputDataProcessorType, lsInputDataEncodingCharacters, lsTesthjTest);
+										loX12HeaderRecord = new CRecord(tsRecordId, tsBatchId, leInputDataProcessorType, lsInputDataEncodingCharacters, lsUnescapedRecord);
 									}
 									else
 									{
-										loX12HeaderRecord.DataProcessor.Parse(lsTesthjTest);
+										loX12HeaderRecord.DataProcessor.Parse(lsUnescapedRecord);
 									}
 		
 									if(leResult == eRecordDispositionType.Valid)
@@ -480,7 +478,7 @@ namespace BELNEREN.ORD
 										{
 											continue;
 										}
-										loIFSLineItemGenericRecord = moLineItemTranslator.Translate(tsRecordId, tsBatchId, lsTesthjTest);
+										loIFSLineItemGenericRecord = moLineItemTranslator.Translate(tsRecordId, tsBatchId, lsUnescapedRecord);
 										loOutputRecords.Add(loIFSLineItemGenericRecord.ToString());
 									}
 
@@ -527,7 +525,7 @@ namespace BELNEREN.ORD
 								}
 								catch(Exception loEx)
 								{
-									loLogMessages.Add("D|" + lsTesthjTest);
+									loLogMessages.Add("D|" + lsUnescapedRecord);
 									//--------------------------------------------------------
 									// In case a CInterfaceException, the message is outside exception  
 									//--------------------------------------------------------
@@ -575,14 +573,14 @@ namespace BELNEREN.ORD
 								//-------------------------------------------
 								// 1. Header
 								//-------------------------------------------
-								loX12FooterRecord = moSubHeaderTranslator.Translate(loLineItemTopRecord);
-								if(loX12FooterRecord.ToString() != "")
+								loSubHeaderRecord = moSubHeaderTranslator.Translate(loLineItemTopRecord);
+								if(loSubHeaderRecord.ToString() != "")
 								{
 									// lnStart marks where the current group's records begin in
 									// loOutputRecords, so the sub-header lands in front of this
 									// group's line items. When several groups share one file, that
 									// is not the front of the list.
-									loOutputRecords.Insert(lnStart, loX12FooterRecord.ToString());
+									loOutputRecords.Insert(lnStart, loSubHeaderRecord.ToString());
 								}
 							}
 
@@ -618,12 +616,12 @@ namespace BELNEREN.ORD
 								//	CXMPTranslator.parseDataExpression
 								//===========================================
 								CXMPTranslator loFileNameParser = new CXMPTranslator("", msNodePath);					
-								// loX12FooterRecord holds the sub-header result of the last group
+								// loSubHeaderRecord holds the sub-header result of the last group
 								// here. The file name template is filled from that record when it
 								// exists, and otherwise from the group's first valid input record.
-								if(loX12FooterRecord != null)
+								if(loSubHeaderRecord != null)
 								{
-									loFileNameParser.InputRecord = loX12FooterRecord;
+									loFileNameParser.InputRecord = loSubHeaderRecord;
 								}
 								else
 								{
@@ -674,8 +672,8 @@ namespace BELNEREN.ORD
 					if(lbReportValid)
 					{
 						moReport.BatchId		= tsBatchId;
-						moReport.GenerateReport(1, Path.Combine(tsNodePath, string.Format("{0}.{1}.rpt", msApplicationType, tsBatchId)));
-						moReport.GenerateReport(6, Path.Combine(tsNodePath, string.Format("{0}.{1}.err", msApplicationType, tsBatchId)));
+						moReport.GenerateReport((int)eReportSection.ValidRecords, Path.Combine(tsNodePath, string.Format("{0}.{1}.rpt", msApplicationType, tsBatchId)));
+						moReport.GenerateReport((int)(eReportSection.RejectedRecords | eReportSection.IgnoredRecords), Path.Combine(tsNodePath, string.Format("{0}.{1}.err", msApplicationType, tsBatchId)));
 						moReport.ClearEntries();
 					}
 					
@@ -690,9 +688,9 @@ namespace BELNEREN.ORD
 					// Generate the File for a batch.
 					//--------------------------------------
 					CXMPTranslator loFileNameParser = new CXMPTranslator("", msNodePath);					
-					if(loX12FooterRecord != null)
+					if(loSubHeaderRecord != null)
 					{
-						loFileNameParser.InputRecord = loX12FooterRecord;
+						loFileNameParser.InputRecord = loSubHeaderRecord;
 					}
 					else
 					{
@@ -850,7 +848,7 @@ namespace BELNEREN.ORD
 					loOrderedBatches	= loBatchGrouper.DiskGroup(lsFilePath);
 
 					// Create Parser
-					GenerateTranlators(tsNodePath, tdUpdateTimeStamp);
+					GenerateTranslators(tsNodePath, tdUpdateTimeStamp);
 
 					moRejectRecordValidator	= new CValidateRecord(tsNodePath, "RejectCriteria", leInputDataProcessorType, lsInputDataEncodingCharacters);
 					moIgnoreRecordValidator	= new CValidateRecord(tsNodePath, "IgnoreCriteria", leInputDataProcessorType, lsInputDataEncodingCharacters);
@@ -865,7 +863,7 @@ namespace BELNEREN.ORD
 					{
 						CRecord loLastLineItemGenericRecord = null;
 						CRecord loHeaderRecord = null;
-						string lsTestTest	= null;
+						string lsUnescapedRecord	= null;
 						using(StreamReader loReader = new StreamReader(lsFileName))
 						{
 							int lnCount = 0;
@@ -875,16 +873,16 @@ namespace BELNEREN.ORD
 							while((lsRecord = loReader.ReadLine()) != null)
 							{
 								lnCount++;
-								lsTestTest = CFunctions.UnEscape(lsRecord);
+								lsUnescapedRecord = CFunctions.UnEscape(lsRecord);
 								try
 								{
-									eRecordDispositionType leResult = CheckRejectRecord(leInputDataProcessorType, lsInputDataEncodingCharacters, lsTestTest, out lsMessages);
+									eRecordDispositionType leResult = CheckRejectRecord(leInputDataProcessorType, lsInputDataEncodingCharacters, lsUnescapedRecord, out lsMessages);
 									//------------------------------------------------------------------------
 									// if the input config RejectCriteria and input record doesn't match to fail a record then check ignore
 									//------------------------------------------------------------------------
 									if (leResult == eRecordDispositionType.Valid)
 									{
-										leResult = CheckIgnoreRecord(leInputDataProcessorType, lsInputDataEncodingCharacters, lsTestTest, out lsMessages);
+										leResult = CheckIgnoreRecord(leInputDataProcessorType, lsInputDataEncodingCharacters, lsUnescapedRecord, out lsMessages);
 										if (leResult == eRecordDispositionType.Ignore)
 										{
 											loLogMessages.Add("I|" + lsMessages);
@@ -896,11 +894,11 @@ namespace BELNEREN.ORD
 									}
 									if(loX12TopRecord == null)
 									{
-										loX12TopRecord = new CRecord(tsRecordId, tsBatchId, leInputDataProcessorType, lsInputDataEncodingCharacters, lsTestTest);
+										loX12TopRecord = new CRecord(tsRecordId, tsBatchId, leInputDataProcessorType, lsInputDataEncodingCharacters, lsUnescapedRecord);
 									}
 									else
 									{
-										loX12TopRecord.DataProcessor.Parse(lsTestTest);
+										loX12TopRecord.DataProcessor.Parse(lsUnescapedRecord);
 									}
 		
 									CRecord loIFSLineItemGenericRecord = null;
@@ -912,7 +910,7 @@ namespace BELNEREN.ORD
 										{
 											continue;
 										}
-										loIFSLineItemGenericRecord = moLineItemTranslator.Translate(tsRecordId, tsBatchId, lsTestTest);
+										loIFSLineItemGenericRecord = moLineItemTranslator.Translate(tsRecordId, tsBatchId, lsUnescapedRecord);
 									}
 
 									
@@ -971,7 +969,7 @@ namespace BELNEREN.ORD
 								}
 								catch(Exception loEx)
 								{
-									loLogMessages.Add("D|" + lsTestTest);
+									loLogMessages.Add("D|" + lsUnescapedRecord);
 									//--------------------------------------------------------
 									// In case a CInterfaceException, the message is outside exception  
 									//--------------------------------------------------------
@@ -1083,8 +1081,8 @@ namespace BELNEREN.ORD
 					if(lbReportValid)
 					{
 						moReport.BatchId		= tsBatchId;
-						moReport.GenerateReport(1, Path.Combine(tsNodePath, string.Format("{0}.{1}.rpt", msApplicationType, tsBatchId)));
-						moReport.GenerateReport(6, Path.Combine(tsNodePath, string.Format("{0}.{1}.err", msApplicationType, tsBatchId)));
+						moReport.GenerateReport((int)eReportSection.ValidRecords, Path.Combine(tsNodePath, string.Format("{0}.{1}.rpt", msApplicationType, tsBatchId)));
+						moReport.GenerateReport((int)(eReportSection.RejectedRecords | eReportSection.IgnoredRecords), Path.Combine(tsNodePath, string.Format("{0}.{1}.err", msApplicationType, tsBatchId)));
 						moReport.ClearEntries();
 					}
 				} 
