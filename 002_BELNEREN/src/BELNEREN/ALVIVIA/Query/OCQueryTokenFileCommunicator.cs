@@ -37,7 +37,7 @@ namespace BELNEREN.ALVIVIA.Query
         private string msQuerySectionName;
         private Delegate mdKickWatchDogtimerDelegate;
 
-        enum meFileAccessMethod
+        enum eFileAccessMethod
         {
             Normal = 0,
             NetUse,
@@ -45,7 +45,7 @@ namespace BELNEREN.ALVIVIA.Query
 
         }
 
-        private meFileAccessMethod msRcvQAccessMethod;
+        private eFileAccessMethod meRcvQAccessMethod;
         private string msRcvQFileName;
         private string msRcvQPath;
         private string msRcvQFilePath;
@@ -53,7 +53,7 @@ namespace BELNEREN.ALVIVIA.Query
         private string msRcvQPassword;
         private string msRcvQDomain;
 
-        private meFileAccessMethod msSndQAccessMethod;
+        private eFileAccessMethod meSndQAccessMethod;
         private string msSndQFileName;
         private string msSndQPath;
         private string msSndQFilePath;
@@ -104,13 +104,13 @@ namespace BELNEREN.ALVIVIA.Query
             switch (lsAccessMethod)
             {
                 case "N":
-                    msRcvQAccessMethod = meFileAccessMethod.Normal;
+                    meRcvQAccessMethod = eFileAccessMethod.Normal;
                     break;
                 case "I":
-                    msRcvQAccessMethod = meFileAccessMethod.Impersonate;
+                    meRcvQAccessMethod = eFileAccessMethod.Impersonate;
                     break;
                 case "C":
-                    msRcvQAccessMethod = meFileAccessMethod.NetUse;
+                    meRcvQAccessMethod = eFileAccessMethod.NetUse;
                     // The password is stored encrypted in the ini file and is decrypted only when
                     // used.
                     NetUse(msRcvQUserName, Decrypt(msRcvQPassword), msRcvQDomain, msRcvQPath);
@@ -131,13 +131,13 @@ namespace BELNEREN.ALVIVIA.Query
             switch (lsAccessMethod)
             {
                 case "N":
-                    msSndQAccessMethod = meFileAccessMethod.Normal;
+                    meSndQAccessMethod = eFileAccessMethod.Normal;
                     break;
                 case "I":
-                    msSndQAccessMethod = meFileAccessMethod.Impersonate;
+                    meSndQAccessMethod = eFileAccessMethod.Impersonate;
                     break;
                 case "C":
-                    msSndQAccessMethod = meFileAccessMethod.NetUse;
+                    meSndQAccessMethod = eFileAccessMethod.NetUse;
                     NetUse(msSndQUserName, Decrypt(msSndQPassword), msSndQDomain, msSndQPath);
                     break;
                 default:
@@ -164,7 +164,7 @@ namespace BELNEREN.ALVIVIA.Query
         /// </summary>
         public void WaitForOutstandingQueryRequests()
         {
-            if (msRcvQAccessMethod == meFileAccessMethod.Impersonate)
+            if (meRcvQAccessMethod == eFileAccessMethod.Impersonate)
             {
                 using (new LorreNix.ImpersonateUser(msRcvQUserName, Decrypt(msRcvQPassword), msRcvQDomain))
                 {
@@ -222,7 +222,7 @@ namespace BELNEREN.ALVIVIA.Query
         public void TransmitQueryRequest(CRecord toRequestData)
         {
             // Transmit our request for update
-            if (msSndQAccessMethod == meFileAccessMethod.Impersonate)
+            if (meSndQAccessMethod == eFileAccessMethod.Impersonate)
             {
                 using (new LorreNix.ImpersonateUser(msSndQUserName, Decrypt(msSndQPassword), msSndQDomain))
                 {
@@ -267,7 +267,7 @@ namespace BELNEREN.ALVIVIA.Query
         public CRecord RetrieveQueryResultRecord(DateTime toQueryStartTime, string tsRequestId)
         {
             CRecord loPriceMessage;
-            if (msRcvQAccessMethod == meFileAccessMethod.Impersonate)
+            if (meRcvQAccessMethod == eFileAccessMethod.Impersonate)
             {
                 using (new LorreNix.ImpersonateUser(msRcvQUserName, Decrypt(msRcvQPassword), msRcvQDomain))
                 {
@@ -358,7 +358,7 @@ namespace BELNEREN.ALVIVIA.Query
         public void Cleanup()
         {
             // Address the impersonations issues here
-            if (msRcvQAccessMethod == meFileAccessMethod.Impersonate)
+            if (meRcvQAccessMethod == eFileAccessMethod.Impersonate)
             {
                 using (new LorreNix.ImpersonateUser(msRcvQUserName, Decrypt(msRcvQPassword), msRcvQDomain))
                 {
