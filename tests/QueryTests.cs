@@ -10,7 +10,7 @@ namespace BELNEREN.Tests
 {
 	/// <summary>
 	/// Query look-ups (GetQueryData through OCQueryController, OCQuery, its communicators and
-	/// OCPolulateQueryResponse) and ScrubRecord, each run in a node folder of its own.
+	/// OCPopulateQueryResponse) and ScrubRecord, each run in a node folder of its own.
 	/// </summary>
 	public class QueryTests : IDisposable
 	{

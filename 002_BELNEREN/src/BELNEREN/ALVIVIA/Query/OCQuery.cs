@@ -53,7 +53,7 @@ namespace BELNEREN.ALVIVIA.Query
         /// <summary>
         /// Holds the table filler object
         /// </summary>
-        private OCPolulateQueryResponse moTableFiller;
+        private OCPopulateQueryResponse moTableFiller;
 
         /// <summary>
         /// Flags where the data is located
@@ -200,7 +200,7 @@ namespace BELNEREN.ALVIVIA.Query
 
             // Built after the switch because it needs moDataTable, which only the DataTable and
             // RowCountDriven branches create; for SQLTable it receives null.
-            moTableFiller = new OCPolulateQueryResponse(moDataTable, msTableName, msSQLDBConnectionString, msNodePath, moNodeIniFile, msQuerySectionName, moQueryCommunicator, mdKickWatchDogtimerDelegate);
+            moTableFiller = new OCPopulateQueryResponse(moDataTable, msTableName, msSQLDBConnectionString, msNodePath, moNodeIniFile, msQuerySectionName, moQueryCommunicator, mdKickWatchDogtimerDelegate);
 
             //define last run time because will cash it
             if (

@@ -18,7 +18,7 @@ namespace BELNEREN.ALVIVIA.Query
 	/// RequestId) ends the results; the test communicator gives such a record at the end of its
 	/// receive file.
 	/// </remarks>
-	internal class OCPolulateQueryResponse
+	internal class OCPopulateQueryResponse
 	{
 		#region Data Members
 
@@ -83,7 +83,7 @@ namespace BELNEREN.ALVIVIA.Query
 		/// <param name="tsQuerySectionName">Name of the query section.</param>
 		/// <param name="toQueryCommunicator">Sends the requests and receives the responses.</param>
 		/// <param name="tdKickWatchDogtimerDelegate">Watchdog delegate, called with no arguments.</param>
-		public OCPolulateQueryResponse(DataTable toDataTable, string tsTableName, string tsSQLDBConnectionString, string tsNodePath, CINIAccessor toNodeIniFile, string tsQuerySectionName, IOCQueryCommunicator toQueryCommunicator, Delegate tdKickWatchDogtimerDelegate)
+		public OCPopulateQueryResponse(DataTable toDataTable, string tsTableName, string tsSQLDBConnectionString, string tsNodePath, CINIAccessor toNodeIniFile, string tsQuerySectionName, IOCQueryCommunicator toQueryCommunicator, Delegate tdKickWatchDogtimerDelegate)
 		{
 			moDataTable = toDataTable;
 			msTableName = tsTableName;
