@@ -27,11 +27,11 @@ namespace BELNEREN.ALVIVIA.Query
         /// <summary>
         /// The receive file is always decoded as code page 1252.
         /// </summary>
-        private readonly Encoding msRcvQEncoding = Encoding.GetEncoding(1252);
+        private readonly Encoding moRcvQEncoding = Encoding.GetEncoding(1252);
 
         Delegate mdKickWatchDogtimerDelegate;
 
-        StreamReader msQueueFileStream;
+        StreamReader moQueueFileStream;
 
 
         #region Constructors
@@ -97,7 +97,7 @@ namespace BELNEREN.ALVIVIA.Query
             mdKickWatchDogtimerDelegate.DynamicInvoke();
             // Each request opens a new reader on the receive file, so its lines are read again
             // from the first line.
-            msQueueFileStream = new StreamReader(msNodePath + "\\" + this.msRcvQFileName, this.msRcvQEncoding);
+            moQueueFileStream = new StreamReader(msNodePath + "\\" + this.msRcvQFileName, this.moRcvQEncoding);
         }// end TransmitQueryRequest()
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace BELNEREN.ALVIVIA.Query
 
             // The record's data is the next raw line of the file. At end of file ReadLine returns
             // null, and that null becomes the data.
-            return new CRecord("0", "0", eDataProcessorType.CTokenProcessor, string.Empty, msQueueFileStream.ReadLine());
+            return new CRecord("0", "0", eDataProcessorType.CTokenProcessor, string.Empty, moQueueFileStream.ReadLine());
 
 
         }// end RetrieveQueryResultRecord()
@@ -124,7 +124,7 @@ namespace BELNEREN.ALVIVIA.Query
         public void Cleanup()
         {
             // Requires an earlier TransmitQueryRequest; until then the reader is null.
-            this.msQueueFileStream.Close();
+            this.moQueueFileStream.Close();
         }
 
         #endregion

@@ -24,9 +24,9 @@ namespace BELNEREN.ALVIVIA.Query
         /// Both encodings are fixed so that both sides read and write the same single-byte bytes,
         /// whatever the StreamReader and StreamWriter defaults are.
         /// </summary>
-        private readonly System.Text.Encoding msRcvQEncoding = System.Text.Encoding.GetEncoding("Windows-1252");      // needed since this is an ASCII info
+        private readonly System.Text.Encoding moRcvQEncoding = System.Text.Encoding.GetEncoding("Windows-1252");      // needed since this is an ASCII info
 
-        private readonly System.Text.Encoding msSndQEncoding = System.Text.Encoding.GetEncoding("Windows-1252");      // needed since this is an ASCII info
+        private readonly System.Text.Encoding moSndQEncoding = System.Text.Encoding.GetEncoding("Windows-1252");      // needed since this is an ASCII info
 
         /// <summary>
         /// This bounds the close and delete retry loops and the net use wait, in one-second steps.
@@ -62,7 +62,7 @@ namespace BELNEREN.ALVIVIA.Query
         private string msSndQDomain;
 
         // We will initialize this to null
-        StreamReader msQueueFileStream;
+        StreamReader moQueueFileStream;
 
         /// <summary>
         /// Replies are always read from this renamed copy, never from the receive file itself. The
@@ -243,7 +243,7 @@ namespace BELNEREN.ALVIVIA.Query
             mdKickWatchDogtimerDelegate.DynamicInvoke(new Object[] { });
 
             // we want to append, but we want the data in Windows-1252, not UFT8 or whatever else StreamWriter defaults to
-            using (StreamWriter sw = new StreamWriter(msSndQFilePath, true, msSndQEncoding))
+            using (StreamWriter sw = new StreamWriter(msSndQFilePath, true, moSndQEncoding))
             {
                 sw.Write(toRequestData.ToString());
                 sw.Flush();
@@ -298,30 +298,30 @@ namespace BELNEREN.ALVIVIA.Query
 
                 // The move is tried only when no reader is open. A failed move is ignored and
                 // retried on the next poll.
-                if (msQueueFileStream == null && File.Exists(msRcvQFilePath))
+                if (moQueueFileStream == null && File.Exists(msRcvQFilePath))
                 {
                     try { fileMove(); }
                     catch (Exception) { }
                 }
 
-                if (File.Exists(msRcvQTempFilePath) && msQueueFileStream == null)
+                if (File.Exists(msRcvQTempFilePath) && moQueueFileStream == null)
                 {
                     // we want the data in Windows-1252, not UFT8 or whatever else StreamReader defaults to
-                    msQueueFileStream = new StreamReader(msRcvQTempFilePath, msRcvQEncoding);
+                    moQueueFileStream = new StreamReader(msRcvQTempFilePath, moRcvQEncoding);
                 }
 
-                if (msQueueFileStream != null)
+                if (moQueueFileStream != null)
                 {
                     // Once the file is exhausted, it is closed and deleted so the next poll can
                     // take a new receive file.
-                    if (msQueueFileStream.Peek() == -1)
+                    if (moQueueFileStream.Peek() == -1)
                     {
                         closeQueueStreamDeleteQueueFile();
                         lsLine = String.Empty;
                     }
                     else
                     {
-                        lsLine = msQueueFileStream.ReadLine();
+                        lsLine = moQueueFileStream.ReadLine();
                         try
                         {
                             loPriceMessage = new CRecord("0", "0", eDataProcessorType.CTokenProcessor, String.Empty, lsLine);
@@ -383,10 +383,10 @@ namespace BELNEREN.ALVIVIA.Query
         {
             try
             {
-                if (msQueueFileStream != null)
+                if (moQueueFileStream != null)
                 {
-                    msQueueFileStream.Close();
-                    msQueueFileStream = null;
+                    moQueueFileStream.Close();
+                    moQueueFileStream = null;
                 }
             }
             catch (Exception)
@@ -400,8 +400,8 @@ namespace BELNEREN.ALVIVIA.Query
                 {
                     try
                     {
-                        msQueueFileStream.Close();
-                        msQueueFileStream = null;
+                        moQueueFileStream.Close();
+                        moQueueFileStream = null;
                         break;
                     }
                     catch (Exception exc)
