@@ -184,7 +184,7 @@ namespace BELNEREN.ALVIVIA.Query
             closeQueueStreamDeleteQueueFile();
 
             // If there are prior requests in the send queue, we wait until thay are done or the query times out
-            DateTime ld012CollectionStartTime = DateTime.Now;
+            DateTime loWaitStartTime = DateTime.Now;
             String lsSndQTempFilePath = "";
 
             // Unlike the receive side, the send temp name replaces the extension: "out\req.txt"
@@ -206,7 +206,7 @@ namespace BELNEREN.ALVIVIA.Query
                 {
                     // The timeout is read from the ini file on every poll, and a missing or
                     // non-numeric value throws here.
-                    if (DateTime.Now > ld012CollectionStartTime + new TimeSpan(0, 0, Int32.Parse(moIniFile.GetKeyValue(msQuerySectionName, "TimeToWaitForPriorQueriesToCompleteInSeconds"))))
+                    if (DateTime.Now > loWaitStartTime + new TimeSpan(0, 0, Int32.Parse(moIniFile.GetKeyValue(msQuerySectionName, "TimeToWaitForPriorQueriesToCompleteInSeconds"))))
                     {
                         throw new Exception(String.Format("The query for the ini section {0} timed out.", msQuerySectionName));
                     }
@@ -250,13 +250,13 @@ namespace BELNEREN.ALVIVIA.Query
             }
 
             // For compatibility reasons with a polling solution and to give the other side time to discover the data, we wait
-            DateTime lsSendTime = DateTime.Now;
+            DateTime loSendTime = DateTime.Now;
             // This waits the full configured time on every send, even if a reply is already
             // present.
             do
             {
                 mdKickWatchDogtimerDelegate.DynamicInvoke(new Object[] { });
-                if (DateTime.Now > lsSendTime + new TimeSpan(0, 0, Int32.Parse(moIniFile.GetKeyValue(msQuerySectionName, "TimeToWaitBeforeReadOfFirstResultInSeconds"))))
+                if (DateTime.Now > loSendTime + new TimeSpan(0, 0, Int32.Parse(moIniFile.GetKeyValue(msQuerySectionName, "TimeToWaitBeforeReadOfFirstResultInSeconds"))))
                 {
                     break;
                 }
@@ -392,7 +392,7 @@ namespace BELNEREN.ALVIVIA.Query
             catch (Exception)
             {
                 // we wait ten seconds to be able to delete and if not system error exception
-                int lsCounter = 0;
+                int lnCounter = 0;
 
                 // The first attempt is retried once a second, and the exception is thrown after
                 // twelve more failures, about eleven seconds.
@@ -406,14 +406,14 @@ namespace BELNEREN.ALVIVIA.Query
                     }
                     catch (Exception exc)
                     {
-                        if (lsCounter > mnRECEIVE_TIMEOUT_SECONDS)
+                        if (lnCounter > mnRECEIVE_TIMEOUT_SECONDS)
                         {
                             throw new Exception(String.Format("Failed to close the file stream for {0} use by query section {1}", msRcvQFilePath, msQuerySectionName), exc);
                         }
                     }
 
                     // Unfortunetly some systems are not implemented as isHanging
-                    lsCounter++;
+                    lnCounter++;
                     Thread.Sleep(1000);
                 } while (true);
             }
@@ -426,7 +426,7 @@ namespace BELNEREN.ALVIVIA.Query
             }
             catch (Exception)
             {
-                int lsCounter = 0;
+                int lnCounter = 0;
                 // The same bounded retry applies to the delete, since the other side may still
                 // hold the file.
                 do
@@ -438,14 +438,14 @@ namespace BELNEREN.ALVIVIA.Query
                     }
                     catch (Exception exc)
                     {
-                        if (lsCounter > mnRECEIVE_TIMEOUT_SECONDS)
+                        if (lnCounter > mnRECEIVE_TIMEOUT_SECONDS)
                         {
                             throw new Exception(String.Format("Failed to delete the file stream for {0} use by query section {1}", msRcvQFilePath, msQuerySectionName), exc);
                         }
                     }
 
                     // Unfortunetly some systems are not implemented as isHanging
-                    lsCounter++;
+                    lnCounter++;
                     Thread.Sleep(1000);
                 } while (true);
             }
