@@ -266,19 +266,19 @@ namespace BELNEREN.ALVIVIA.Query
 
         public CRecord RetrieveQueryResultRecord(DateTime toQueryStartTime, string tsRequestId)
         {
-            CRecord loPriceMessage;
+            CRecord loResultRecord;
             if (meRcvQAccessMethod == eFileAccessMethod.Impersonate)
             {
                 using (new LorreNix.ImpersonateUser(msRcvQUserName, Decrypt(msRcvQPassword), msRcvQDomain))
                 {
-                    loPriceMessage = baseRetrieveQueryResultRecord(toQueryStartTime, tsRequestId);
+                    loResultRecord = baseRetrieveQueryResultRecord(toQueryStartTime, tsRequestId);
                 }
             }
             else
             {
-                loPriceMessage = baseRetrieveQueryResultRecord(toQueryStartTime, tsRequestId);
+                loResultRecord = baseRetrieveQueryResultRecord(toQueryStartTime, tsRequestId);
             }
-            return loPriceMessage;
+            return loResultRecord;
         }
 
         /// <summary>
@@ -288,7 +288,7 @@ namespace BELNEREN.ALVIVIA.Query
         private CRecord baseRetrieveQueryResultRecord(DateTime toQueryStartTime, string tsRequestId)
         {
             String lsLine;
-            CRecord loPriceMessage;
+            CRecord loResultRecord;
 
             // We will loop until we retireve a match or the call times out
             do
@@ -324,7 +324,7 @@ namespace BELNEREN.ALVIVIA.Query
                         lsLine = moQueueFileStream.ReadLine();
                         try
                         {
-                            loPriceMessage = new CRecord("0", "0", eDataProcessorType.CTokenProcessor, String.Empty, lsLine);
+                            loResultRecord = new CRecord("0", "0", eDataProcessorType.CTokenProcessor, String.Empty, lsLine);
                         }
                         catch (Exception)
                         {
@@ -335,7 +335,7 @@ namespace BELNEREN.ALVIVIA.Query
                         }
                         // The field is trimmed but the given id is not, so the id must carry no
                         // padding.
-                        if (loPriceMessage.DataProcessor.Get("RequestId").Trim() == tsRequestId)
+                        if (loResultRecord.DataProcessor.Get("RequestId").Trim() == tsRequestId)
                         {
                             break;
                         }
@@ -352,7 +352,7 @@ namespace BELNEREN.ALVIVIA.Query
                 Thread.Sleep(mnFilePollTimeInMs);
             } while (true);
 
-            return loPriceMessage;
+            return loResultRecord;
         }
 
         public void Cleanup()
