@@ -58,7 +58,7 @@ namespace BELNEREN.ALVIVIA.Query
 		{
 			// The wait window starts here. TimeToWaitForPriorQueriesToCompleteInSeconds is read
 			// from the INI again on each pass.
-			DateTime timeoutDate = DateTime.Now;
+			DateTime loWaitStartTime = DateTime.Now;
 			do
 			{
 				//to help the watchdog figure out that the OC is still processing
@@ -82,7 +82,7 @@ namespace BELNEREN.ALVIVIA.Query
 					}
 				}
 			}
-			while (DateTime.Now <= (timeoutDate + new TimeSpan(0,0,int.Parse(moIniFile.GetKeyValue(msQuerySectionName , "TimeToWaitForPriorQueriesToCompleteInSeconds")) )));
+			while (DateTime.Now <= (loWaitStartTime + new TimeSpan(0,0,int.Parse(moIniFile.GetKeyValue(msQuerySectionName , "TimeToWaitForPriorQueriesToCompleteInSeconds")) )));
 
 			//if I get here, the query has timed out.
 			throw new Exception(string.Format("The query for the ini section {0} timed out." , msQuerySectionName));
