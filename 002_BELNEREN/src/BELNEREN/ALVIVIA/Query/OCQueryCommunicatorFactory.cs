@@ -9,32 +9,32 @@ namespace BELNEREN.ALVIVIA.Query
             string tsQuerySectionName,
             Delegate tdKickWatchDogtimerDelegate)
         {
-            IOCQueryCommunicator ioqcCommunicator = null;
+            IOCQueryCommunicator loCommunicator = null;
             // The value must match one of the case names below exactly, including case.
-            string tsCommunicatorName = toIniFile.GetKeyValue(tsQuerySectionName, "QueryCommunicatorType");
+            string lsCommunicatorName = toIniFile.GetKeyValue(tsQuerySectionName, "QueryCommunicatorType");
 
             // A null value matches no case and falls through to the default branch.
-            switch (tsCommunicatorName)
+            switch (lsCommunicatorName)
             {
                 case "OCQueryTokenMSMQCommunicator":
-                    ioqcCommunicator = new OCQueryTokenMSMQCommunicator(toIniFile, tsQuerySectionName, tdKickWatchDogtimerDelegate);
+                    loCommunicator = new OCQueryTokenMSMQCommunicator(toIniFile, tsQuerySectionName, tdKickWatchDogtimerDelegate);
                     break;
 
                 case "OCQueryTokenFileCommunicator":
-                    ioqcCommunicator = new OCQueryTokenFileCommunicator(toIniFile, tsQuerySectionName, tdKickWatchDogtimerDelegate);
+                    loCommunicator = new OCQueryTokenFileCommunicator(toIniFile, tsQuerySectionName, tdKickWatchDogtimerDelegate);
                     break;
 
                 case "OCQueryTestCommunicator":
-                    ioqcCommunicator = new OCQueryTestCommunicator(toIniFile, tsQuerySectionName, tdKickWatchDogtimerDelegate);
+                    loCommunicator = new OCQueryTestCommunicator(toIniFile, tsQuerySectionName, tdKickWatchDogtimerDelegate);
                     break;
 
                 default:
                     // An unknown name throws instead of returning null, and the message includes
                     // the file and section.
-                    throw new Exception(string.Format("The communicator name, {0}, in the ini file, {1}, in section {2} is not valid.", tsCommunicatorName, toIniFile.FilePath, tsQuerySectionName));
+                    throw new Exception(string.Format("The communicator name, {0}, in the ini file, {1}, in section {2} is not valid.", lsCommunicatorName, toIniFile.FilePath, tsQuerySectionName));
             }
 
-            return ioqcCommunicator;
+            return loCommunicator;
         }
         #endregion
     }
