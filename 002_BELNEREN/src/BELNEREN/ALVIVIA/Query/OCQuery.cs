@@ -70,7 +70,7 @@ namespace BELNEREN.ALVIVIA.Query
         /// StaleConfiguration compares against it so a caller can tell the settings changed after
         /// this object was built.
         /// </summary>
-        private DateTime msIniLastWriteTime;
+        private DateTime moIniLastWriteTime;
 
         /// <summary>
         /// A hash used to store que query objects of the data requests
@@ -101,9 +101,9 @@ namespace BELNEREN.ALVIVIA.Query
 
         private System.Delegate mdUpdateTimestampDelegate;
 
-        private int moThreadHashCode;
+        private int mnThreadHashCode;
 
-        public int ThreadHashCode { get { return moThreadHashCode; } }
+        public int ThreadHashCode { get { return mnThreadHashCode; } }
 
         /// <summary>
         /// True when the node ini on disk has a different last write time than when this object was
@@ -112,7 +112,7 @@ namespace BELNEREN.ALVIVIA.Query
         public bool StaleConfiguration()
         {
             bool lbLastWriteTimeChanged = false;
-            if (msIniLastWriteTime != File.GetLastWriteTime(moNodeIniFile.FilePath))
+            if (moIniLastWriteTime != File.GetLastWriteTime(moNodeIniFile.FilePath))
                 lbLastWriteTimeChanged = true;
             return lbLastWriteTimeChanged;
         }
@@ -145,7 +145,7 @@ namespace BELNEREN.ALVIVIA.Query
             mdKickWatchDogtimerDelegate = kickWatchDogTimer;
             moLastWatchDogKick = DateTime.MinValue;
             //For debugging
-            moThreadHashCode = System.Threading.Thread.CurrentThread.GetHashCode();
+            mnThreadHashCode = System.Threading.Thread.CurrentThread.GetHashCode();
 
             //The node file
             moNodeIniFile = new CINIAccessor(eINIAccessMode.ReadOnly, tsNodePathAndFileName);
@@ -222,7 +222,7 @@ namespace BELNEREN.ALVIVIA.Query
 
             // Taken last so StaleConfiguration reflects the ini the object was actually configured
             // from.
-            msIniLastWriteTime = System.IO.File.GetLastWriteTime(moNodeIniFile.FilePath);
+            moIniLastWriteTime = System.IO.File.GetLastWriteTime(moNodeIniFile.FilePath);
         }
 
         /// <summary>
