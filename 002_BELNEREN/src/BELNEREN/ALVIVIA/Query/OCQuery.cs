@@ -509,11 +509,11 @@ namespace BELNEREN.ALVIVIA.Query
         /// Each pass turns two spaces into one; it repeats until no double space is left, so "a
         /// b" becomes "a b" after two passes.
         /// </summary>
-        private void cleanWhiteSpace(ref StringBuilder tsBuffer)
+        private void cleanWhiteSpace(ref StringBuilder toBuffer)
         {
-            tsBuffer.Replace("  ", " ");
-            if (tsBuffer.ToString().Contains("  "))
-                cleanWhiteSpace(ref tsBuffer);
+            toBuffer.Replace("  ", " ");
+            if (toBuffer.ToString().Contains("  "))
+                cleanWhiteSpace(ref toBuffer);
         }
 
         /// <summary>
@@ -699,7 +699,7 @@ namespace BELNEREN.ALVIVIA.Query
         /// reused by later calls. The delegate and node path given at creation stay with the cached
         /// translator.
         /// </summary>
-        private CRecord GenerateXlator(string tsXmp, string tsNodePath, CRecord tsRecord, System.Delegate tdUpdateTimeStampDelegate)
+        private CRecord GenerateXlator(string tsXmp, string tsNodePath, CRecord toRecord, System.Delegate tdUpdateTimeStampDelegate)
         {
             CXMPTranslator loXlator;
             if (moXmpHash.ContainsKey(tsXmp))
@@ -709,7 +709,7 @@ namespace BELNEREN.ALVIVIA.Query
                 loXlator = new CXMPTranslator(tsXmp, tsNodePath, tdUpdateTimeStampDelegate);
                 moXmpHash[tsXmp] = loXlator;
             }
-            CRecord loResult = loXlator.Translate(tsRecord);
+            CRecord loResult = loXlator.Translate(toRecord);
             return loResult;
         }
     }
