@@ -709,8 +709,7 @@ namespace BELNEREN.ALVIVIA.Query
                 loXlator = new CXMPTranslator(tsXmp, tsNodePath, tdUpdateTimeStampDelegate);
                 moXmpHash[tsXmp] = loXlator;
             }
-            CRecord loResult = loXlator.Translate(toRecord);
-            return loResult;
+            return loXlator.Translate(toRecord);
         }
     }
 }
