@@ -32,7 +32,7 @@ namespace BELNEREN.ALVIVIA.DatabaseStore
 
         /// <returns>A valid SqlCeConnection object.  If the file doesn't exist yet, the database file is created.  
         /// The connection object is in an open state.</returns>
-        public SqlCeConnection GetOpenSqlCeConnection(string tsDBFilePath, DBObjectCreateStatements toCreateStatementDelgate)
+        public SqlCeConnection GetOpenSqlCeConnection(string tsDBFilePath, DBObjectCreateStatements tdCreateStatementDelegate)
         {
             // One lock serialises every caller, so file creation and the schema delegate cannot
             // run twice for the same file.
@@ -62,7 +62,7 @@ namespace BELNEREN.ALVIVIA.DatabaseStore
                                 loSqlCeConnection.Open();
                                 // The schema delegate runs only when this call created the file. An
                                 // existing file is opened as it is.
-                                if (toCreateStatementDelgate != null) toCreateStatementDelgate(loSqlCeConnection);
+                                if (tdCreateStatementDelegate != null) tdCreateStatementDelegate(loSqlCeConnection);
                             }
                             catch
                             {
