@@ -42,8 +42,7 @@ namespace BELNEREN.ALVIVIA.DatabaseStore
                 // connections it opened itself.
                 if (!moConnections.ContainsKey(System.Threading.Thread.CurrentThread.GetHashCode()))
                 {
-                    Dictionary<string, SqlCeConnection> loDBFilePathToSqlCeConnectionDictionary = new Dictionary<string, SqlCeConnection>();
-                    moConnections[System.Threading.Thread.CurrentThread.GetHashCode()] = loDBFilePathToSqlCeConnectionDictionary;
+                    moConnections[System.Threading.Thread.CurrentThread.GetHashCode()] = new Dictionary<string, SqlCeConnection>();
                 }
 
                 if (!moConnections[System.Threading.Thread.CurrentThread.GetHashCode()].ContainsKey(tsDBFilePath))
