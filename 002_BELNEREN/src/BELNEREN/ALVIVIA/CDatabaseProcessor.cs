@@ -203,9 +203,9 @@ namespace BELNEREN.ALVIVIA
                                 //record is ignored
                                 break;
                             default:
-                                string loEName = loReader.Name;
-                                string loValue = loReader.ReadString();
-                                this.maFields.Add(loEName, loValue);
+                                string lsElementName = loReader.Name;
+                                string lsValue = loReader.ReadString();
+                                this.maFields.Add(lsElementName, lsValue);
                                 break;
                         }
                         break;
