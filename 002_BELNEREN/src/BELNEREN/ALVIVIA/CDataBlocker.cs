@@ -173,31 +173,31 @@ namespace BELNEREN.ALVIVIA
             switch (mBlockingCase)
             {
                 case BlockingCase.both_sob_eob:
-                    int lsobLen = msSOB.Length;
-                    int leobLen = msEOB.Length;
+                    int lnSobLength = msSOB.Length;
+                    int lnEobLength = msEOB.Length;
                     // The parse alternates between finding an SOB and the first EOB after it. Data
                     // outside a pair is discarded.
-                    int lsindex = inputRecords.IndexOf(msSOB);
-                    int leindex;
+                    int lnSobIndex = inputRecords.IndexOf(msSOB);
+                    int lnEobIndex;
 
-                    while (lsindex > -1)
+                    while (lnSobIndex > -1)
                     {
                         //Cut-off the leftover string
-                        inputRecords = inputRecords.Substring(lsindex + lsobLen);
+                        inputRecords = inputRecords.Substring(lnSobIndex + lnSobLength);
 
                         //Parse single record
-                        leindex = inputRecords.IndexOf(msEOB);
-                        if (leindex > -1)
+                        lnEobIndex = inputRecords.IndexOf(msEOB);
+                        if (lnEobIndex > -1)
                         {
                             //Cut-off at the index of the EOB
                             //NOTE: This must find the last occurrence of SOB for nested records
-                            outs = inputRecords.Substring(0, leindex);
+                            outs = inputRecords.Substring(0, lnEobIndex);
                             // With nested or repeated SOBs such as "<a<b>", only the text after
                             // the last SOB before the EOB is kept, giving "b". The text between
                             // the SOBs is dropped.
                             if (outs.Length > 0 && outs.LastIndexOf(msSOB) > -1)
                             {
-                                outs = outs.Substring(outs.LastIndexOf(msSOB) + lsobLen);
+                                outs = outs.Substring(outs.LastIndexOf(msSOB) + lnSobLength);
                             }
 
                             //Check the Trim ReferenceData for BlockingCharacters
@@ -211,10 +211,10 @@ namespace BELNEREN.ALVIVIA
 
                             //Cut-off up to and including the first occurrence of EOB
                             //NOTE: This must cut-off at record-by-record until the loop ends
-                            inputRecords = inputRecords.Substring(leindex + leobLen);
+                            inputRecords = inputRecords.Substring(lnEobIndex + lnEobLength);
 
                             //Find next index
-                            lsindex = inputRecords.IndexOf(msSOB);
+                            lnSobIndex = inputRecords.IndexOf(msSOB);
 
                             //Set remaining
                             tsRemaining = inputRecords;
@@ -225,7 +225,7 @@ namespace BELNEREN.ALVIVIA
                             //before the loop
                             if (tsRemaining == string.Empty)
                             {
-                                if (lsindex > -1)
+                                if (lnSobIndex > -1)
                                 {
                                     // The SOB that the loop cut off is restored, so an incomplete
                                     // record can be completed by a later call with more data.
@@ -244,12 +244,12 @@ namespace BELNEREN.ALVIVIA
                     }
 
                     //Set remaining, if the last record was not complete
-                    leindex = inputRecords.IndexOf(msEOB);
+                    lnEobIndex = inputRecords.IndexOf(msEOB);
                     // This runs only when the loop produced no complete record. It keeps just what
                     // follows the first EOB in the leftover text.
-                    if (tsRemaining == string.Empty && leindex > -1)
+                    if (tsRemaining == string.Empty && lnEobIndex > -1)
                     {
-                        tsRemaining = inputRecords.Substring(leindex + leobLen);
+                        tsRemaining = inputRecords.Substring(lnEobIndex + lnEobLength);
                     }
 
                     break;
