@@ -193,7 +193,7 @@ namespace VelriVia.Security
 		static byte[] Decrypt(string Key, byte[] data)
 		{
 			byte[] input = (byte[])data.Clone();
-			byte[] decripted = null;
+			byte[] decrypted = null;
 
 			IntPtr hProv = IntPtr.Zero;
 			IntPtr hKey = IntPtr.Zero;
@@ -218,8 +218,8 @@ namespace VelriVia.Security
 						Failed("CryptDecrypt");
 					}
 
-					decripted = new byte[dataLen];
-					Buffer.BlockCopy(input, 0, decripted, 0, (int)dataLen);
+					decrypted = new byte[dataLen];
+					Buffer.BlockCopy(input, 0, decrypted, 0, (int)dataLen);
 				}
 			}
 			finally
@@ -230,7 +230,7 @@ namespace VelriVia.Security
 					WinApi.CryptReleaseContext(hProv, 0);
 			}
 
-			return decripted;
+			return decrypted;
 		}
 
 		static IntPtr GetCryptoKey(IntPtr hProv, string passphrase)
