@@ -107,8 +107,7 @@ namespace VelriVia.Security
 			int retval=0;
 			try
 			{	
-				Encoding encoding = Encoding.Unicode;
-				byte[] b = encoding.GetBytes(InData);
+				byte[] b = Encoding.Unicode.GetBytes(InData);
 
 				byte[] encrypted = Encrypt(msEncryptKey,b);
 
