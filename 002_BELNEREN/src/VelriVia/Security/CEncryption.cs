@@ -107,8 +107,7 @@ namespace VelriVia.Security
 			int retval=0;
 			try
 			{	
-				Encoding encoding = Encoding.Unicode;
-				byte[] b = encoding.GetBytes(InData);
+				byte[] b = Encoding.Unicode.GetBytes(InData);
 
 				byte[] encrypted = Encrypt(msEncryptKey,b);
 
@@ -193,7 +192,7 @@ namespace VelriVia.Security
 		static byte[] Decrypt(string Key, byte[] data)
 		{
 			byte[] input = (byte[])data.Clone();
-			byte[] decripted = null;
+			byte[] decrypted = null;
 
 			IntPtr hProv = IntPtr.Zero;
 			IntPtr hKey = IntPtr.Zero;
@@ -218,8 +217,8 @@ namespace VelriVia.Security
 						Failed("CryptDecrypt");
 					}
 
-					decripted = new byte[dataLen];
-					Buffer.BlockCopy(input, 0, decripted, 0, (int)dataLen);
+					decrypted = new byte[dataLen];
+					Buffer.BlockCopy(input, 0, decrypted, 0, (int)dataLen);
 				}
 			}
 			finally
@@ -230,7 +229,7 @@ namespace VelriVia.Security
 					WinApi.CryptReleaseContext(hProv, 0);
 			}
 
-			return decripted;
+			return decrypted;
 		}
 
 		static IntPtr GetCryptoKey(IntPtr hProv, string passphrase)

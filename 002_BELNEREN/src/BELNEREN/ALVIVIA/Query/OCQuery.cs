@@ -53,7 +53,7 @@ namespace BELNEREN.ALVIVIA.Query
         /// <summary>
         /// Holds the table filler object
         /// </summary>
-        private OCPolulateQueryResponse moTableFiller;
+        private OCPopulateQueryResponse moTableFiller;
 
         /// <summary>
         /// Flags where the data is located
@@ -70,7 +70,7 @@ namespace BELNEREN.ALVIVIA.Query
         /// StaleConfiguration compares against it so a caller can tell the settings changed after
         /// this object was built.
         /// </summary>
-        private DateTime msIniLastWriteTime;
+        private DateTime moIniLastWriteTime;
 
         /// <summary>
         /// A hash used to store que query objects of the data requests
@@ -101,9 +101,9 @@ namespace BELNEREN.ALVIVIA.Query
 
         private System.Delegate mdUpdateTimestampDelegate;
 
-        private int moThreadHashCode;
+        private int mnThreadHashCode;
 
-        public int ThreadHashCode { get { return moThreadHashCode; } }
+        public int ThreadHashCode { get { return mnThreadHashCode; } }
 
         /// <summary>
         /// True when the node ini on disk has a different last write time than when this object was
@@ -112,7 +112,7 @@ namespace BELNEREN.ALVIVIA.Query
         public bool StaleConfiguration()
         {
             bool lbLastWriteTimeChanged = false;
-            if (msIniLastWriteTime != File.GetLastWriteTime(moNodeIniFile.FilePath))
+            if (moIniLastWriteTime != File.GetLastWriteTime(moNodeIniFile.FilePath))
                 lbLastWriteTimeChanged = true;
             return lbLastWriteTimeChanged;
         }
@@ -145,7 +145,7 @@ namespace BELNEREN.ALVIVIA.Query
             mdKickWatchDogtimerDelegate = kickWatchDogTimer;
             moLastWatchDogKick = DateTime.MinValue;
             //For debugging
-            moThreadHashCode = System.Threading.Thread.CurrentThread.GetHashCode();
+            mnThreadHashCode = System.Threading.Thread.CurrentThread.GetHashCode();
 
             //The node file
             moNodeIniFile = new CINIAccessor(eINIAccessMode.ReadOnly, tsNodePathAndFileName);
@@ -200,7 +200,7 @@ namespace BELNEREN.ALVIVIA.Query
 
             // Built after the switch because it needs moDataTable, which only the DataTable and
             // RowCountDriven branches create; for SQLTable it receives null.
-            moTableFiller = new OCPolulateQueryResponse(moDataTable, msTableName, msSQLDBConnectionString, msNodePath, moNodeIniFile, msQuerySectionName, moQueryCommunicator, mdKickWatchDogtimerDelegate);
+            moTableFiller = new OCPopulateQueryResponse(moDataTable, msTableName, msSQLDBConnectionString, msNodePath, moNodeIniFile, msQuerySectionName, moQueryCommunicator, mdKickWatchDogtimerDelegate);
 
             //define last run time because will cash it
             if (
@@ -222,7 +222,7 @@ namespace BELNEREN.ALVIVIA.Query
 
             // Taken last so StaleConfiguration reflects the ini the object was actually configured
             // from.
-            msIniLastWriteTime = System.IO.File.GetLastWriteTime(moNodeIniFile.FilePath);
+            moIniLastWriteTime = System.IO.File.GetLastWriteTime(moNodeIniFile.FilePath);
         }
 
         /// <summary>
@@ -509,11 +509,11 @@ namespace BELNEREN.ALVIVIA.Query
         /// Each pass turns two spaces into one; it repeats until no double space is left, so "a
         /// b" becomes "a b" after two passes.
         /// </summary>
-        private void cleanWhiteSpace(ref StringBuilder tsBuffer)
+        private void cleanWhiteSpace(ref StringBuilder toBuffer)
         {
-            tsBuffer.Replace("  ", " ");
-            if (tsBuffer.ToString().Contains("  "))
-                cleanWhiteSpace(ref tsBuffer);
+            toBuffer.Replace("  ", " ");
+            if (toBuffer.ToString().Contains("  "))
+                cleanWhiteSpace(ref toBuffer);
         }
 
         /// <summary>
@@ -699,7 +699,7 @@ namespace BELNEREN.ALVIVIA.Query
         /// reused by later calls. The delegate and node path given at creation stay with the cached
         /// translator.
         /// </summary>
-        private CRecord GenerateXlator(string tsXmp, string tsNodePath, CRecord tsRecord, System.Delegate tdUpdateTimeStampDelegate)
+        private CRecord GenerateXlator(string tsXmp, string tsNodePath, CRecord toRecord, System.Delegate tdUpdateTimeStampDelegate)
         {
             CXMPTranslator loXlator;
             if (moXmpHash.ContainsKey(tsXmp))
@@ -709,8 +709,7 @@ namespace BELNEREN.ALVIVIA.Query
                 loXlator = new CXMPTranslator(tsXmp, tsNodePath, tdUpdateTimeStampDelegate);
                 moXmpHash[tsXmp] = loXlator;
             }
-            CRecord loResult = loXlator.Translate(tsRecord);
-            return loResult;
+            return loXlator.Translate(toRecord);
         }
     }
 }

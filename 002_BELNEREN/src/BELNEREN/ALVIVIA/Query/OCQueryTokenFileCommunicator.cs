@@ -24,9 +24,9 @@ namespace BELNEREN.ALVIVIA.Query
         /// Both encodings are fixed so that both sides read and write the same single-byte bytes,
         /// whatever the StreamReader and StreamWriter defaults are.
         /// </summary>
-        private readonly System.Text.Encoding msRcvQEncoding = System.Text.Encoding.GetEncoding("Windows-1252");      // needed since this is an ASCII info
+        private readonly System.Text.Encoding moRcvQEncoding = System.Text.Encoding.GetEncoding("Windows-1252");      // needed since this is an ASCII info
 
-        private readonly System.Text.Encoding msSndQEncoding = System.Text.Encoding.GetEncoding("Windows-1252");      // needed since this is an ASCII info
+        private readonly System.Text.Encoding moSndQEncoding = System.Text.Encoding.GetEncoding("Windows-1252");      // needed since this is an ASCII info
 
         /// <summary>
         /// This bounds the close and delete retry loops and the net use wait, in one-second steps.
@@ -37,7 +37,7 @@ namespace BELNEREN.ALVIVIA.Query
         private string msQuerySectionName;
         private Delegate mdKickWatchDogtimerDelegate;
 
-        enum meFileAccessMethod
+        enum eFileAccessMethod
         {
             Normal = 0,
             NetUse,
@@ -45,7 +45,7 @@ namespace BELNEREN.ALVIVIA.Query
 
         }
 
-        private meFileAccessMethod msRcvQAccessMethod;
+        private eFileAccessMethod meRcvQAccessMethod;
         private string msRcvQFileName;
         private string msRcvQPath;
         private string msRcvQFilePath;
@@ -53,7 +53,7 @@ namespace BELNEREN.ALVIVIA.Query
         private string msRcvQPassword;
         private string msRcvQDomain;
 
-        private meFileAccessMethod msSndQAccessMethod;
+        private eFileAccessMethod meSndQAccessMethod;
         private string msSndQFileName;
         private string msSndQPath;
         private string msSndQFilePath;
@@ -62,7 +62,7 @@ namespace BELNEREN.ALVIVIA.Query
         private string msSndQDomain;
 
         // We will initialize this to null
-        StreamReader msQueueFileStream;
+        StreamReader moQueueFileStream;
 
         /// <summary>
         /// Replies are always read from this renamed copy, never from the receive file itself. The
@@ -104,13 +104,13 @@ namespace BELNEREN.ALVIVIA.Query
             switch (lsAccessMethod)
             {
                 case "N":
-                    msRcvQAccessMethod = meFileAccessMethod.Normal;
+                    meRcvQAccessMethod = eFileAccessMethod.Normal;
                     break;
                 case "I":
-                    msRcvQAccessMethod = meFileAccessMethod.Impersonate;
+                    meRcvQAccessMethod = eFileAccessMethod.Impersonate;
                     break;
                 case "C":
-                    msRcvQAccessMethod = meFileAccessMethod.NetUse;
+                    meRcvQAccessMethod = eFileAccessMethod.NetUse;
                     // The password is stored encrypted in the ini file and is decrypted only when
                     // used.
                     NetUse(msRcvQUserName, Decrypt(msRcvQPassword), msRcvQDomain, msRcvQPath);
@@ -131,13 +131,13 @@ namespace BELNEREN.ALVIVIA.Query
             switch (lsAccessMethod)
             {
                 case "N":
-                    msSndQAccessMethod = meFileAccessMethod.Normal;
+                    meSndQAccessMethod = eFileAccessMethod.Normal;
                     break;
                 case "I":
-                    msSndQAccessMethod = meFileAccessMethod.Impersonate;
+                    meSndQAccessMethod = eFileAccessMethod.Impersonate;
                     break;
                 case "C":
-                    msSndQAccessMethod = meFileAccessMethod.NetUse;
+                    meSndQAccessMethod = eFileAccessMethod.NetUse;
                     NetUse(msSndQUserName, Decrypt(msSndQPassword), msSndQDomain, msSndQPath);
                     break;
                 default:
@@ -164,7 +164,7 @@ namespace BELNEREN.ALVIVIA.Query
         /// </summary>
         public void WaitForOutstandingQueryRequests()
         {
-            if (msRcvQAccessMethod == meFileAccessMethod.Impersonate)
+            if (meRcvQAccessMethod == eFileAccessMethod.Impersonate)
             {
                 using (new LorreNix.ImpersonateUser(msRcvQUserName, Decrypt(msRcvQPassword), msRcvQDomain))
                 {
@@ -184,7 +184,7 @@ namespace BELNEREN.ALVIVIA.Query
             closeQueueStreamDeleteQueueFile();
 
             // If there are prior requests in the send queue, we wait until thay are done or the query times out
-            DateTime ld012CollectionStartTime = DateTime.Now;
+            DateTime loWaitStartTime = DateTime.Now;
             String lsSndQTempFilePath = "";
 
             // Unlike the receive side, the send temp name replaces the extension: "out\req.txt"
@@ -206,7 +206,7 @@ namespace BELNEREN.ALVIVIA.Query
                 {
                     // The timeout is read from the ini file on every poll, and a missing or
                     // non-numeric value throws here.
-                    if (DateTime.Now > ld012CollectionStartTime + new TimeSpan(0, 0, Int32.Parse(moIniFile.GetKeyValue(msQuerySectionName, "TimeToWaitForPriorQueriesToCompleteInSeconds"))))
+                    if (DateTime.Now > loWaitStartTime + new TimeSpan(0, 0, Int32.Parse(moIniFile.GetKeyValue(msQuerySectionName, "TimeToWaitForPriorQueriesToCompleteInSeconds"))))
                     {
                         throw new Exception(String.Format("The query for the ini section {0} timed out.", msQuerySectionName));
                     }
@@ -222,7 +222,7 @@ namespace BELNEREN.ALVIVIA.Query
         public void TransmitQueryRequest(CRecord toRequestData)
         {
             // Transmit our request for update
-            if (msSndQAccessMethod == meFileAccessMethod.Impersonate)
+            if (meSndQAccessMethod == eFileAccessMethod.Impersonate)
             {
                 using (new LorreNix.ImpersonateUser(msSndQUserName, Decrypt(msSndQPassword), msSndQDomain))
                 {
@@ -243,20 +243,20 @@ namespace BELNEREN.ALVIVIA.Query
             mdKickWatchDogtimerDelegate.DynamicInvoke(new Object[] { });
 
             // we want to append, but we want the data in Windows-1252, not UFT8 or whatever else StreamWriter defaults to
-            using (StreamWriter sw = new StreamWriter(msSndQFilePath, true, msSndQEncoding))
+            using (StreamWriter sw = new StreamWriter(msSndQFilePath, true, moSndQEncoding))
             {
                 sw.Write(toRequestData.ToString());
                 sw.Flush();
             }
 
             // For compatibility reasons with a polling solution and to give the other side time to discover the data, we wait
-            DateTime lsSendTime = DateTime.Now;
+            DateTime loSendTime = DateTime.Now;
             // This waits the full configured time on every send, even if a reply is already
             // present.
             do
             {
                 mdKickWatchDogtimerDelegate.DynamicInvoke(new Object[] { });
-                if (DateTime.Now > lsSendTime + new TimeSpan(0, 0, Int32.Parse(moIniFile.GetKeyValue(msQuerySectionName, "TimeToWaitBeforeReadOfFirstResultInSeconds"))))
+                if (DateTime.Now > loSendTime + new TimeSpan(0, 0, Int32.Parse(moIniFile.GetKeyValue(msQuerySectionName, "TimeToWaitBeforeReadOfFirstResultInSeconds"))))
                 {
                     break;
                 }
@@ -266,19 +266,19 @@ namespace BELNEREN.ALVIVIA.Query
 
         public CRecord RetrieveQueryResultRecord(DateTime toQueryStartTime, string tsRequestId)
         {
-            CRecord loPriceMessage;
-            if (msRcvQAccessMethod == meFileAccessMethod.Impersonate)
+            CRecord loResultRecord;
+            if (meRcvQAccessMethod == eFileAccessMethod.Impersonate)
             {
                 using (new LorreNix.ImpersonateUser(msRcvQUserName, Decrypt(msRcvQPassword), msRcvQDomain))
                 {
-                    loPriceMessage = baseRetrieveQueryResultRecord(toQueryStartTime, tsRequestId);
+                    loResultRecord = baseRetrieveQueryResultRecord(toQueryStartTime, tsRequestId);
                 }
             }
             else
             {
-                loPriceMessage = baseRetrieveQueryResultRecord(toQueryStartTime, tsRequestId);
+                loResultRecord = baseRetrieveQueryResultRecord(toQueryStartTime, tsRequestId);
             }
-            return loPriceMessage;
+            return loResultRecord;
         }
 
         /// <summary>
@@ -288,7 +288,7 @@ namespace BELNEREN.ALVIVIA.Query
         private CRecord baseRetrieveQueryResultRecord(DateTime toQueryStartTime, string tsRequestId)
         {
             String lsLine;
-            CRecord loPriceMessage;
+            CRecord loResultRecord;
 
             // We will loop until we retireve a match or the call times out
             do
@@ -298,33 +298,33 @@ namespace BELNEREN.ALVIVIA.Query
 
                 // The move is tried only when no reader is open. A failed move is ignored and
                 // retried on the next poll.
-                if (msQueueFileStream == null && File.Exists(msRcvQFilePath))
+                if (moQueueFileStream == null && File.Exists(msRcvQFilePath))
                 {
                     try { fileMove(); }
                     catch (Exception) { }
                 }
 
-                if (File.Exists(msRcvQTempFilePath) && msQueueFileStream == null)
+                if (File.Exists(msRcvQTempFilePath) && moQueueFileStream == null)
                 {
                     // we want the data in Windows-1252, not UFT8 or whatever else StreamReader defaults to
-                    msQueueFileStream = new StreamReader(msRcvQTempFilePath, msRcvQEncoding);
+                    moQueueFileStream = new StreamReader(msRcvQTempFilePath, moRcvQEncoding);
                 }
 
-                if (msQueueFileStream != null)
+                if (moQueueFileStream != null)
                 {
                     // Once the file is exhausted, it is closed and deleted so the next poll can
                     // take a new receive file.
-                    if (msQueueFileStream.Peek() == -1)
+                    if (moQueueFileStream.Peek() == -1)
                     {
                         closeQueueStreamDeleteQueueFile();
                         lsLine = String.Empty;
                     }
                     else
                     {
-                        lsLine = msQueueFileStream.ReadLine();
+                        lsLine = moQueueFileStream.ReadLine();
                         try
                         {
-                            loPriceMessage = new CRecord("0", "0", eDataProcessorType.CTokenProcessor, String.Empty, lsLine);
+                            loResultRecord = new CRecord("0", "0", eDataProcessorType.CTokenProcessor, String.Empty, lsLine);
                         }
                         catch (Exception)
                         {
@@ -335,7 +335,7 @@ namespace BELNEREN.ALVIVIA.Query
                         }
                         // The field is trimmed but the given id is not, so the id must carry no
                         // padding.
-                        if (loPriceMessage.DataProcessor.Get("RequestId").Trim() == tsRequestId)
+                        if (loResultRecord.DataProcessor.Get("RequestId").Trim() == tsRequestId)
                         {
                             break;
                         }
@@ -352,13 +352,13 @@ namespace BELNEREN.ALVIVIA.Query
                 Thread.Sleep(mnFilePollTimeInMs);
             } while (true);
 
-            return loPriceMessage;
+            return loResultRecord;
         }
 
         public void Cleanup()
         {
             // Address the impersonations issues here
-            if (msRcvQAccessMethod == meFileAccessMethod.Impersonate)
+            if (meRcvQAccessMethod == eFileAccessMethod.Impersonate)
             {
                 using (new LorreNix.ImpersonateUser(msRcvQUserName, Decrypt(msRcvQPassword), msRcvQDomain))
                 {
@@ -383,16 +383,16 @@ namespace BELNEREN.ALVIVIA.Query
         {
             try
             {
-                if (msQueueFileStream != null)
+                if (moQueueFileStream != null)
                 {
-                    msQueueFileStream.Close();
-                    msQueueFileStream = null;
+                    moQueueFileStream.Close();
+                    moQueueFileStream = null;
                 }
             }
             catch (Exception)
             {
                 // we wait ten seconds to be able to delete and if not system error exception
-                int lsCounter = 0;
+                int lnCounter = 0;
 
                 // The first attempt is retried once a second, and the exception is thrown after
                 // twelve more failures, about eleven seconds.
@@ -400,20 +400,20 @@ namespace BELNEREN.ALVIVIA.Query
                 {
                     try
                     {
-                        msQueueFileStream.Close();
-                        msQueueFileStream = null;
+                        moQueueFileStream.Close();
+                        moQueueFileStream = null;
                         break;
                     }
                     catch (Exception exc)
                     {
-                        if (lsCounter > mnRECEIVE_TIMEOUT_SECONDS)
+                        if (lnCounter > mnRECEIVE_TIMEOUT_SECONDS)
                         {
                             throw new Exception(String.Format("Failed to close the file stream for {0} use by query section {1}", msRcvQFilePath, msQuerySectionName), exc);
                         }
                     }
 
                     // Unfortunetly some systems are not implemented as isHanging
-                    lsCounter++;
+                    lnCounter++;
                     Thread.Sleep(1000);
                 } while (true);
             }
@@ -426,7 +426,7 @@ namespace BELNEREN.ALVIVIA.Query
             }
             catch (Exception)
             {
-                int lsCounter = 0;
+                int lnCounter = 0;
                 // The same bounded retry applies to the delete, since the other side may still
                 // hold the file.
                 do
@@ -438,14 +438,14 @@ namespace BELNEREN.ALVIVIA.Query
                     }
                     catch (Exception exc)
                     {
-                        if (lsCounter > mnRECEIVE_TIMEOUT_SECONDS)
+                        if (lnCounter > mnRECEIVE_TIMEOUT_SECONDS)
                         {
                             throw new Exception(String.Format("Failed to delete the file stream for {0} use by query section {1}", msRcvQFilePath, msQuerySectionName), exc);
                         }
                     }
 
                     // Unfortunetly some systems are not implemented as isHanging
-                    lsCounter++;
+                    lnCounter++;
                     Thread.Sleep(1000);
                 } while (true);
             }
