@@ -26,10 +26,10 @@ namespace BELNEREN.ALVIVIA
 
             if (tsDataValue.Contains(msEncodingCharacters))
             {
-                string[] loFields = tsDataValue.Split(new string[] { msEncodingCharacters }, StringSplitOptions.None);
-                foreach (string tsField in loFields)
+                string[] laFields = tsDataValue.Split(new string[] { msEncodingCharacters }, StringSplitOptions.None);
+                foreach (string lsField in laFields)
                 {
-                    maFields.Add(tsField);
+                    maFields.Add(lsField);
                 }
             }
             else
@@ -115,7 +115,7 @@ namespace BELNEREN.ALVIVIA
         /// <exception cref="CIFLException">DataPathMustBeIntegerAndGreaterThan0</exception>
         public bool Exists(string tsDataPath)
         {
-            int loIndex;
+            int lnIndex;
 
             try
             {
@@ -123,19 +123,19 @@ namespace BELNEREN.ALVIVIA
                 {
                     tsDataPath = tsDataPath.Substring(2);
                 }
-                loIndex = int.Parse(tsDataPath);
+                lnIndex = int.Parse(tsDataPath);
             }
             catch (Exception)
             {
                 throw new CIFLException(eALVIVIAMessageCode.DataPathMustBeIntegerAndGreaterThan0, tsDataPath);
             }
 
-            if (loIndex < 0)
+            if (lnIndex < 0)
             {
                 throw new CIFLException(eALVIVIAMessageCode.DataPathMustBeIntegerAndGreaterThan0, tsDataPath);
             }
 
-            return loIndex < maFields.Count;
+            return lnIndex < maFields.Count;
         }
 
         /// <summary>
@@ -188,10 +188,10 @@ namespace BELNEREN.ALVIVIA
                 tsFromPath = tsFromPath.Substring(2);
             }
 
-            int loFromIndex;
+            int lnFromIndex;
             try
             {
-                loFromIndex = (tsFromPath == null) ? 0 : int.Parse(tsFromPath);
+                lnFromIndex = (tsFromPath == null) ? 0 : int.Parse(tsFromPath);
             }
             catch (Exception)
             {
@@ -203,33 +203,33 @@ namespace BELNEREN.ALVIVIA
                 tsToPath = tsToPath.Substring(2);
             }
 
-            int loToIndex;
+            int lnToIndex;
             try
             {
-                loToIndex = (tsToPath == null) ? maFields.Count - 1 : int.Parse(tsToPath);
+                lnToIndex = (tsToPath == null) ? maFields.Count - 1 : int.Parse(tsToPath);
             }
             catch (Exception)
             {
                 throw new CIFLException(eALVIVIAMessageCode.DataPathMustBeIntegerAndGreaterThan0, tsToPath);
             }
 
-            if (loFromIndex > loToIndex)
+            if (lnFromIndex > lnToIndex)
             {
                 return null;
             }
 
-            if (!Exists(loFromIndex.ToString()))
+            if (!Exists(lnFromIndex.ToString()))
             {
                 return null;
             }
 
-            if (!Exists(loToIndex.ToString()))
+            if (!Exists(lnToIndex.ToString()))
             {
-                loToIndex = maFields.Count - 1;
+                lnToIndex = maFields.Count - 1;
             }
 
             string loSforms = "";
-            for (int i = loFromIndex; i <= loToIndex; i++)
+            for (int i = lnFromIndex; i <= lnToIndex; i++)
             {
                 loSforms = loSforms + maFields[i] + msEncodingCharacters;
             }
@@ -263,10 +263,10 @@ namespace BELNEREN.ALVIVIA
 
             if (tsDataValue.Contains(msEncodingCharacters))
             {
-                string[] loFields = tsDataValue.Split(new string[] { msEncodingCharacters }, StringSplitOptions.None);
-                for (int i = loFields.Length - 1; i >= 0; i--)
+                string[] laFields = tsDataValue.Split(new string[] { msEncodingCharacters }, StringSplitOptions.None);
+                for (int i = laFields.Length - 1; i >= 0; i--)
                 {
-                    maFields.Insert(int.Parse(tsDataPath), loFields[i]);
+                    maFields.Insert(int.Parse(tsDataPath), laFields[i]);
                 }
             }
             else
