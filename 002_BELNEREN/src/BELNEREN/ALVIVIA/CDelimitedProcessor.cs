@@ -228,13 +228,13 @@ namespace BELNEREN.ALVIVIA
                 lnToIndex = maFields.Count - 1;
             }
 
-            string loSforms = "";
+            string lsRange = "";
             for (int i = lnFromIndex; i <= lnToIndex; i++)
             {
-                loSforms = loSforms + maFields[i] + msEncodingCharacters;
+                lsRange = lsRange + maFields[i] + msEncodingCharacters;
             }
 
-            return loSforms.Substring(0, loSforms.Length - msEncodingCharacters.Length);
+            return lsRange.Substring(0, lsRange.Length - msEncodingCharacters.Length);
         }
 
         /// <summary>
