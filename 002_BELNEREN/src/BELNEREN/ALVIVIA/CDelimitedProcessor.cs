@@ -295,10 +295,9 @@ namespace BELNEREN.ALVIVIA
             maFields.Clear();
             // Only the line break is cut off: trimming whitespace would change the first and last
             // fields, and with a tab delimiter drop empty first or last fields.
-            string tsMessageTrimmed = tsMessage.TrimEnd('\r', '\n');
+            string lsMessageTrimmed = tsMessage.TrimEnd('\r', '\n');
 
-            string[] loArray = tsMessageTrimmed.Split(new string[] { msEncodingCharacters }, StringSplitOptions.None);
-            maFields = new ArrayList(loArray);
+            maFields = new ArrayList(lsMessageTrimmed.Split(new string[] { msEncodingCharacters }, StringSplitOptions.None));
         }
 
         /// <summary>
