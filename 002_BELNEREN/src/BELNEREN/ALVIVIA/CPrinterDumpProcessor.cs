@@ -202,7 +202,7 @@ namespace BELNEREN.ALVIVIA
             if (csXp.StartsWith("'"))
             {
                 char[] csChars = csXp.ToCharArray();
-                StringBuilder oTartgetString = new StringBuilder();
+                StringBuilder loTargetString = new StringBuilder();
                 bool inQuote = false;
                 // i holds the position of the latest backslash, so a quote directly after it
                 // (ciIndex == i + 1) is kept as text rather than closing the quote. The backslash
@@ -228,7 +228,7 @@ namespace BELNEREN.ALVIVIA
                             inQuote = false;
                             break;
                         }
-                        oTartgetString.Append(item);
+                        loTargetString.Append(item);
                     }
                 }
 
@@ -237,7 +237,7 @@ namespace BELNEREN.ALVIVIA
                 // it stops at 3 and the rest "-'B'" gives the second text "B".
                 if (ciIndex == csXp.Length) // "text"
                 {
-                    return CFunctions.ParseString(csValue, oTartgetString.ToString().Replace("\\'", "'"));
+                    return CFunctions.ParseString(csValue, loTargetString.ToString().Replace("\\'", "'"));
                 }
                 else // "text"-"text"
                 {
@@ -245,9 +245,9 @@ namespace BELNEREN.ALVIVIA
                     loXpathcRegex = new Regex(@"-\s*'.+'");
                     if (loXpathcRegex.IsMatch(csXp))
                     {
-                        int indexQusto1 = cssString.IndexOf('\'');
-                        string s2 = cssString.Substring(indexQusto1 + 1, cssString.Length - indexQusto1 - 2).Replace("\\'", "'");
-                        return CFunctions.ParseString(csValue, oTartgetString.ToString().Replace("\\'", "'"), s2);
+                        int lnQuoteIndex = cssString.IndexOf('\'');
+                        string s2 = cssString.Substring(lnQuoteIndex + 1, cssString.Length - lnQuoteIndex - 2).Replace("\\'", "'");
+                        return CFunctions.ParseString(csValue, loTargetString.ToString().Replace("\\'", "'"), s2);
                     }
                 }
             }
