@@ -136,9 +136,9 @@ namespace BELNEREN.ALVIVIA
                 throw new CIFLException(eALVIVIAMessageCode.EmptyPrinterDumpProcessor);
             }
 
-            Regex loXpathcRegex = new Regex(@"^\d+\s*\[.+\]$");
+            Regex loXPathRegex = new Regex(@"^\d+\s*\[.+\]$");
 
-            if (!loXpathcRegex.IsMatch(tsDataPath.Trim()))
+            if (!loXPathRegex.IsMatch(tsDataPath.Trim()))
             {
                 throw new CIFLException(eALVIVIAMessageCode.XPathInvalid,
                     string.Format("{0} is not a valid format in CPrinterDumpProcessor:Get()", tsDataPath));
@@ -164,15 +164,15 @@ namespace BELNEREN.ALVIVIA
             }
 
             // Check for format start, length
-            loXpathcRegex = new Regex(@"^\d+\s*,\s*\d+$");
-            if (loXpathcRegex.IsMatch(csXp))
+            loXPathRegex = new Regex(@"^\d+\s*,\s*\d+$");
+            if (loXPathRegex.IsMatch(csXp))
             {
                 string[] values = csXp.Split(',');
                 return csValue.Substring(int.Parse(values[0]), int.Parse(values[1]));
             }
             // Check for format start-"text"
-            loXpathcRegex = new Regex(@"^\d+\s*-\s*'.+'");
-            if (loXpathcRegex.IsMatch(csXp))
+            loXPathRegex = new Regex(@"^\d+\s*-\s*'.+'");
+            if (loXPathRegex.IsMatch(csXp))
             {
                 string[] values = csXp.Split('-');
                 // The text between the first quote and the last character is used, with \' turned
@@ -183,14 +183,14 @@ namespace BELNEREN.ALVIVIA
             }
 
             // Check for start format
-            loXpathcRegex = new Regex(@"^\d+$");
-            if (loXpathcRegex.IsMatch(csXp))
+            loXPathRegex = new Regex(@"^\d+$");
+            if (loXPathRegex.IsMatch(csXp))
             {
                 return csValue.Substring(int.Parse(csXp));
             }
             // Check for "text", start format             
-            loXpathcRegex = new Regex(@"'.+'\s*,\s*\d+");
-            if (loXpathcRegex.IsMatch(csXp))
+            loXPathRegex = new Regex(@"'.+'\s*,\s*\d+");
+            if (loXPathRegex.IsMatch(csXp))
             {
                 // The text runs from after the leading quote to the last quote; the number after
                 // the last comma is the second argument.
@@ -242,8 +242,8 @@ namespace BELNEREN.ALVIVIA
                 else // "text"-"text"
                 {
                     string cssString = csXp.Substring(ciIndex).Trim();
-                    loXpathcRegex = new Regex(@"-\s*'.+'");
-                    if (loXpathcRegex.IsMatch(csXp))
+                    loXPathRegex = new Regex(@"-\s*'.+'");
+                    if (loXPathRegex.IsMatch(csXp))
                     {
                         int lnQuoteIndex = cssString.IndexOf('\'');
                         string s2 = cssString.Substring(lnQuoteIndex + 1, cssString.Length - lnQuoteIndex - 2).Replace("\\'", "'");
