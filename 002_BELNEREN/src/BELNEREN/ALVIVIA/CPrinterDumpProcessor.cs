@@ -321,14 +321,14 @@ namespace BELNEREN.ALVIVIA
 
             StringBuilder loSB = new StringBuilder();
 
-            for (int loIndex = 0; loIndex < maLines.Length; loIndex++)
+            for (int lnIndex = 0; lnIndex < maLines.Length; lnIndex++)
             {
 
-                if (loIndex != 0)
+                if (lnIndex != 0)
                 {
                     loSB.Append(msEncodingCharacters);
                 }
-                loSB.Append(maLines[loIndex]);
+                loSB.Append(maLines[lnIndex]);
             }
 
             return loSB.ToString();
