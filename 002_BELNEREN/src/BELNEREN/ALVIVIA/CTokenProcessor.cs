@@ -339,13 +339,13 @@ namespace BELNEREN.ALVIVIA
 		public string Get(string tsFromPath, string tsToPath)
 		{
 			GetTokenList();
-			int 	lnteiFromPath;
-			int 	lnteiToPath;
+			int 	lnFromIndex;
+			int 	lnToIndex;
 			string	lsReturn;
 
 			if(tsFromPath == null || tsFromPath == string.Empty)
 			{
-				lnteiFromPath = 0;
+				lnFromIndex = 0;
 			}
 			else
 			{
@@ -357,7 +357,7 @@ namespace BELNEREN.ALVIVIA
 				{
 					// Exists calls Get, which leaves mnCurrentToken on the matching token. The
 					// range bounds depend on that side effect.
-					lnteiFromPath = mnCurrentToken;
+					lnFromIndex = mnCurrentToken;
 				}
 				else
 				{
@@ -368,7 +368,7 @@ namespace BELNEREN.ALVIVIA
 			{
 				// With no end given, the range runs to the last token. An unknown start or end
 				// yields an empty string instead of an error.
-				lnteiToPath = (maTokens.Count - 1);
+				lnToIndex = (maTokens.Count - 1);
 			}
 			else
 			{
@@ -378,7 +378,7 @@ namespace BELNEREN.ALVIVIA
 				}
 				if(Exists(tsToPath))
 				{
-					lnteiToPath = mnCurrentToken;
+					lnToIndex = mnCurrentToken;
 				}
 				else
 				{
@@ -386,7 +386,7 @@ namespace BELNEREN.ALVIVIA
 				}
 			}
 
-			if(lnteiToPath < lnteiFromPath)
+			if(lnToIndex < lnFromIndex)
 			{
 				return string.Empty;
 			}
