@@ -502,9 +502,7 @@ namespace BELNEREN.ALVIVIA
             if (tsMessage.Length > 36)
 			{
 				
-				string lsMessage = tsMessage.Substring(36);
-
-				AppendHelper(lsMessage);
+				AppendHelper(tsMessage.Substring(36));
 			}
 		}
 
