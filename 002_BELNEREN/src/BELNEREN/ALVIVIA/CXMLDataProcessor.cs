@@ -31,30 +31,30 @@ namespace BELNEREN.ALVIVIA
         /// </summary>
         public void Append(string tXmlInput)
         {
-			XmlDocumentFragment mAppendXmlFragment = mXmlStore.CreateDocumentFragment();
+			XmlDocumentFragment loAppendXmlFragment = mXmlStore.CreateDocumentFragment();
 			// Parsing through a fragment allows several sibling top-level elements in one input
 			// string.
-			mAppendXmlFragment.InnerXml = tXmlInput;
+			loAppendXmlFragment.InnerXml = tXmlInput;
 
-			XmlElement mCurrentDocumentElement = mXmlStore.DocumentElement;
-			if (mCurrentDocumentElement == null)
+			XmlElement loCurrentDocumentElement = mXmlStore.DocumentElement;
+			if (loCurrentDocumentElement == null)
 			{
 				// An empty store gets an XML declaration, and the fragment becomes the document
 				// content. A document has one root, so the first element of the fragment becomes it
 				// and the nodes after it become its children, as later records would.
 				mXmlStore.AppendChild(mXmlStore.CreateXmlDeclaration("1.0", "UTF-8", null));
-				XmlNode loRootNode = mAppendXmlFragment.SelectSingleNode("*");
+				XmlNode loRootNode = loAppendXmlFragment.SelectSingleNode("*");
 				while (loRootNode != null && loRootNode.NextSibling != null)
 				{
 					loRootNode.AppendChild(loRootNode.NextSibling);
 				}
-				mXmlStore.AppendChild(mAppendXmlFragment);
+				mXmlStore.AppendChild(loAppendXmlFragment);
 			}
 			else
 			{
 				// Once a root element exists, later records are added as its children, not as its
 				// siblings.
-				mCurrentDocumentElement.AppendChild(mAppendXmlFragment);
+				loCurrentDocumentElement.AppendChild(loAppendXmlFragment);
 			}
         }
 		
@@ -188,7 +188,7 @@ namespace BELNEREN.ALVIVIA
 				// An absolute path splits with an empty first step: "/A/B" gives ["", "A", "B"]. A
 				// '/' inside a predicate would split it as well.
 				string[] laPathSteps = tsXPath.Split('/');
-				XmlNode mCurrentXmlNode = mXmlStore;
+				XmlNode loCurrentXmlNode = mXmlStore;
 				int lnLastSattisfiedPathStep = 0;
                 
 				// Counts the prefixes that already exist. For "/A/B" the tested paths are "/", "/"
@@ -199,12 +199,12 @@ namespace BELNEREN.ALVIVIA
 					string lsXPath = "/" + string.Join("/", laPathSteps, 0, i);
 					if (mXmlStore.SelectSingleNode(lsXPath) != null)
 					{
-						mCurrentXmlNode = mXmlStore.SelectSingleNode(lsXPath);
+						loCurrentXmlNode = mXmlStore.SelectSingleNode(lsXPath);
 						lnLastSattisfiedPathStep++;
 					}
 				}
                 
-				InsertNode(mCurrentXmlNode, lnLastSattisfiedPathStep - 1, laPathSteps, tsValue);
+				InsertNode(loCurrentXmlNode, lnLastSattisfiedPathStep - 1, laPathSteps, tsValue);
 			}
         }
 		
@@ -382,15 +382,15 @@ namespace BELNEREN.ALVIVIA
         public void Remove(string tsXPath)
         {
 			// Only the first match is removed, and a path with no match is ignored.
-			XmlNode mCurrentXmlNode = mXmlStore.SelectSingleNode(tsXPath);
-            if (mCurrentXmlNode is XmlAttribute)
+			XmlNode loCurrentXmlNode = mXmlStore.SelectSingleNode(tsXPath);
+            if (loCurrentXmlNode is XmlAttribute)
             {
                 // An attribute has no parent node; it is removed from its owner element.
-                ((XmlAttribute)mCurrentXmlNode).OwnerElement.Attributes.Remove((XmlAttribute)mCurrentXmlNode);
+                ((XmlAttribute)loCurrentXmlNode).OwnerElement.Attributes.Remove((XmlAttribute)loCurrentXmlNode);
             }
-            else if (mCurrentXmlNode != null)
+            else if (loCurrentXmlNode != null)
             {
-                mCurrentXmlNode.ParentNode.RemoveChild(mCurrentXmlNode);
+                loCurrentXmlNode.ParentNode.RemoveChild(loCurrentXmlNode);
             }
         }
 		
@@ -451,14 +451,14 @@ namespace BELNEREN.ALVIVIA
         public string GetSubTree(string tsXPath)
         {
             // Returns the node including its own tags, or null when nothing matches.
-            XmlNode mCurrentXmlNode = mXmlStore.SelectSingleNode(tsXPath);
-            if (mCurrentXmlNode == null)
+            XmlNode loCurrentXmlNode = mXmlStore.SelectSingleNode(tsXPath);
+            if (loCurrentXmlNode == null)
             {
                 return null;
             }
             else
             {
-                return mCurrentXmlNode.OuterXml;
+                return loCurrentXmlNode.OuterXml;
             }
         }
 		
@@ -471,15 +471,15 @@ namespace BELNEREN.ALVIVIA
 		/// <param name="tsDocFragment">XML document string to set the sub-tree.</param>
         public void SetSubTree(string tsXPath, string tsDocFragment)
         {
-            XmlNode mCurrentXmlNode = mXmlStore.SelectSingleNode(tsXPath);
-            if (mCurrentXmlNode == null)
+            XmlNode loCurrentXmlNode = mXmlStore.SelectSingleNode(tsXPath);
+            if (loCurrentXmlNode == null)
             {
                 throw new ArgumentException("XML Node specified in tsXpath arguement does not exist.");
             }
 
             // The node itself is kept and only its content is replaced. The fragment must be
             // well-formed content.
-            mCurrentXmlNode.InnerXml = tsDocFragment;
+            loCurrentXmlNode.InnerXml = tsDocFragment;
         }
 
         /// <summary>
