@@ -208,7 +208,7 @@ namespace BELNEREN.ALVIVIA
 			}
         }
 		
-		private void InsertNode(XmlNode toCurrent, int tnPosition, string[] taPathSteps, string taValue)
+		private void InsertNode(XmlNode toCurrent, int tnPosition, string[] taPathSteps, string tsValue)
 		{
 			string lsSplitRegex = @"[\[\]]";
 			// Splits a step on its brackets: "Item[2]" gives ["Item", "2", ""], and a plain "Item"
@@ -217,7 +217,7 @@ namespace BELNEREN.ALVIVIA
             
 			if (la.Length <= 1)
 			{
-				CreateSingleStep(toCurrent, tnPosition, taPathSteps, taValue, null);
+				CreateSingleStep(toCurrent, tnPosition, taPathSteps, tsValue, null);
 			}
             
 			if (la.Length > 1)
@@ -232,7 +232,7 @@ namespace BELNEREN.ALVIVIA
                 // element.
                 if (la[1].StartsWith("@"))
                 {
-                    CreateSingleStep(toCurrent, tnPosition, taPathSteps, taValue, la[1].Substring(1));
+                    CreateSingleStep(toCurrent, tnPosition, taPathSteps, tsValue, la[1].Substring(1));
                     lbCreateQualifiedElementStep = false;
                 }
                 
@@ -240,13 +240,13 @@ namespace BELNEREN.ALVIVIA
                 // A numeric predicate is treated as a position among same-named siblings.
                 if (int.TryParse(la[1], out ln))
                 {
-                    CreateOrdinalStep(toCurrent, tnPosition, taPathSteps, taValue, la[1]);
+                    CreateOrdinalStep(toCurrent, tnPosition, taPathSteps, tsValue, la[1]);
                     lbCreateQualifiedElementStep = false;
                 }
                 
                 if (lbCreateQualifiedElementStep == true)
 				{
-					CreateQualifiedElementStep(toCurrent, tnPosition, taPathSteps, taValue, la[1]);
+					CreateQualifiedElementStep(toCurrent, tnPosition, taPathSteps, tsValue, la[1]);
 				}
 			}
 		}
