@@ -189,7 +189,7 @@ namespace BELNEREN.ALVIVIA
 				// '/' inside a predicate would split it as well.
 				string[] laPathSteps = tsXPath.Split('/');
 				XmlNode loCurrentXmlNode = mXmlStore;
-				int lnLastSattisfiedPathStep = 0;
+				int lnLastSatisfiedPathStep = 0;
                 
 				// Counts the prefixes that already exist. For "/A/B" the tested paths are "/", "/"
 				// and "//A". On a document holding <A/> all three match, giving position 2, so "B"
@@ -200,11 +200,11 @@ namespace BELNEREN.ALVIVIA
 					if (mXmlStore.SelectSingleNode(lsXPath) != null)
 					{
 						loCurrentXmlNode = mXmlStore.SelectSingleNode(lsXPath);
-						lnLastSattisfiedPathStep++;
+						lnLastSatisfiedPathStep++;
 					}
 				}
                 
-				InsertNode(loCurrentXmlNode, lnLastSattisfiedPathStep - 1, laPathSteps, tsValue);
+				InsertNode(loCurrentXmlNode, lnLastSatisfiedPathStep - 1, laPathSteps, tsValue);
 			}
         }
 		
