@@ -166,12 +166,12 @@ namespace BELNEREN.ALVIVIA
 				// second root.
 				if (mXmlStore.DocumentElement != null)
 				{                
-					int lnNextBackSlashIndex = tsXPath.IndexOf('/', 1);
+					int lnNextSlashIndex = tsXPath.IndexOf('/', 1);
 					string lsRootOfPath;
 	                
-					if (lnNextBackSlashIndex > -1)
+					if (lnNextSlashIndex > -1)
 					{
-						lsRootOfPath = tsXPath.Substring(0, lnNextBackSlashIndex);
+						lsRootOfPath = tsXPath.Substring(0, lnNextSlashIndex);
 					}
 					else
 					{
