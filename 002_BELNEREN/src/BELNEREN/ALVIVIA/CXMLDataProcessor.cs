@@ -29,12 +29,12 @@ namespace BELNEREN.ALVIVIA
         /// Appends the XML record to the current list of sibling element trees.
 		/// 
         /// </summary>
-        public void Append(string tXmlInput)
+        public void Append(string tsXmlInput)
         {
 			XmlDocumentFragment loAppendXmlFragment = mXmlStore.CreateDocumentFragment();
 			// Parsing through a fragment allows several sibling top-level elements in one input
 			// string.
-			loAppendXmlFragment.InnerXml = tXmlInput;
+			loAppendXmlFragment.InnerXml = tsXmlInput;
 
 			XmlElement loCurrentDocumentElement = mXmlStore.DocumentElement;
 			if (loCurrentDocumentElement == null)
@@ -420,11 +420,11 @@ namespace BELNEREN.ALVIVIA
 		/// Inputs an XML record with the option of escaped characters.
 		/// 
 		/// </summary>
-		/// <param name="xmlInput">XML record to replace the current internal XML record.</param>
-        public void Parse(string xmlInput)
+		/// <param name="tsXmlInput">XML record to replace the current internal XML record.</param>
+        public void Parse(string tsXmlInput)
         {
 			// Replaces the whole document with the unescaped input.
-			mXmlStore.LoadXml(CFunctions.UnEscape(xmlInput));
+			mXmlStore.LoadXml(CFunctions.UnEscape(tsXmlInput));
         }
 		
 		/// <summary>
