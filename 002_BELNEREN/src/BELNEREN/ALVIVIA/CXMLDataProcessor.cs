@@ -74,9 +74,7 @@ namespace BELNEREN.ALVIVIA
         {
             // The copy is made by reparsing the serialized text, so it shares no nodes with this
             // instance. An empty store gives "" and therefore an empty copy.
-            CXMLDataProcessor loXmlData = new CXMLDataProcessor(this.mXmlStore.OuterXml);                                                
-           
-            return loXmlData;                                    
+            return new CXMLDataProcessor(this.mXmlStore.OuterXml);
         }
 
         /// <summary>
