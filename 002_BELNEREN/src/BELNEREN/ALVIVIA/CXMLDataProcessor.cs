@@ -535,7 +535,7 @@ namespace BELNEREN.ALVIVIA
             loXMLWriter.Formatting = Formatting.Indented;
 
             loTransform.Load(XmlReader.Create(new StringReader(tsXslt)));
-            loTransform.Transform((IXPathNavigable)mXmlStore, loXMLWriter);
+            loTransform.Transform(mXmlStore, loXMLWriter);
 
             return loWriter.ToString();
         }
