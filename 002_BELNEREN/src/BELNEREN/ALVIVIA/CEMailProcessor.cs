@@ -711,14 +711,14 @@ namespace BELNEREN.ALVIVIA
 
         #region Convert String to Email
 
-        private void mimeParse(string tsMessage, bool bIsFileName)
+        private void mimeParse(string tsMessage, bool tbIsFileName)
         {
             try
             {
                 // Set the Parent Email variables.
                 CMime loMime = new CMime();
 
-                if (bIsFileName)
+                if (tbIsFileName)
                     loMime = CMime.Parse(tsMessage);
                 else
                     loMime = CMime.Parse(Encoding.UTF8.GetBytes(tsMessage));
