@@ -252,11 +252,11 @@ namespace MIME
 		private static MediaType MediaTypeOf(string tsMediaType, string tsSubtype)
 		{
 			string lsName = (tsMediaType + "_" + tsSubtype).Replace('-', '_').ToLower();
-			foreach(MediaType teType in Enum.GetValues(typeof(MediaType))){
-				if(teType.ToString().ToLower() == lsName){ return teType; }
+			foreach(MediaType leType in Enum.GetValues(typeof(MediaType))){
+				if(leType.ToString().ToLower() == lsName){ return leType; }
 			}
-			foreach(MediaType teType in Enum.GetValues(typeof(MediaType))){
-				if(teType.ToString().ToLower() == tsMediaType.ToLower()){ return teType; }
+			foreach(MediaType leType in Enum.GetValues(typeof(MediaType))){
+				if(leType.ToString().ToLower() == tsMediaType.ToLower()){ return leType; }
 			}
 			return MediaType.Unknown;
 		}
