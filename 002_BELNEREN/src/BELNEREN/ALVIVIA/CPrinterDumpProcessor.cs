@@ -136,9 +136,9 @@ namespace BELNEREN.ALVIVIA
                 throw new CIFLException(eALVIVIAMessageCode.EmptyPrinterDumpProcessor);
             }
 
-            Regex loXpathcRegex = new Regex(@"^\d+\s*\[.+\]$");
+            Regex loXPathRegex = new Regex(@"^\d+\s*\[.+\]$");
 
-            if (!loXpathcRegex.IsMatch(tsDataPath.Trim()))
+            if (!loXPathRegex.IsMatch(tsDataPath.Trim()))
             {
                 throw new CIFLException(eALVIVIAMessageCode.XPathInvalid,
                     string.Format("{0} is not a valid format in CPrinterDumpProcessor:Get()", tsDataPath));
@@ -164,15 +164,15 @@ namespace BELNEREN.ALVIVIA
             }
 
             // Check for format start, length
-            loXpathcRegex = new Regex(@"^\d+\s*,\s*\d+$");
-            if (loXpathcRegex.IsMatch(csXp))
+            loXPathRegex = new Regex(@"^\d+\s*,\s*\d+$");
+            if (loXPathRegex.IsMatch(csXp))
             {
                 string[] values = csXp.Split(',');
                 return csValue.Substring(int.Parse(values[0]), int.Parse(values[1]));
             }
             // Check for format start-"text"
-            loXpathcRegex = new Regex(@"^\d+\s*-\s*'.+'");
-            if (loXpathcRegex.IsMatch(csXp))
+            loXPathRegex = new Regex(@"^\d+\s*-\s*'.+'");
+            if (loXPathRegex.IsMatch(csXp))
             {
                 string[] values = csXp.Split('-');
                 // The text between the first quote and the last character is used, with \' turned
@@ -183,14 +183,14 @@ namespace BELNEREN.ALVIVIA
             }
 
             // Check for start format
-            loXpathcRegex = new Regex(@"^\d+$");
-            if (loXpathcRegex.IsMatch(csXp))
+            loXPathRegex = new Regex(@"^\d+$");
+            if (loXPathRegex.IsMatch(csXp))
             {
                 return csValue.Substring(int.Parse(csXp));
             }
             // Check for "text", start format             
-            loXpathcRegex = new Regex(@"'.+'\s*,\s*\d+");
-            if (loXpathcRegex.IsMatch(csXp))
+            loXPathRegex = new Regex(@"'.+'\s*,\s*\d+");
+            if (loXPathRegex.IsMatch(csXp))
             {
                 // The text runs from after the leading quote to the last quote; the number after
                 // the last comma is the second argument.
@@ -202,7 +202,7 @@ namespace BELNEREN.ALVIVIA
             if (csXp.StartsWith("'"))
             {
                 char[] csChars = csXp.ToCharArray();
-                StringBuilder oTartgetString = new StringBuilder();
+                StringBuilder loTargetString = new StringBuilder();
                 bool inQuote = false;
                 // i holds the position of the latest backslash, so a quote directly after it
                 // (ciIndex == i + 1) is kept as text rather than closing the quote. The backslash
@@ -228,7 +228,7 @@ namespace BELNEREN.ALVIVIA
                             inQuote = false;
                             break;
                         }
-                        oTartgetString.Append(item);
+                        loTargetString.Append(item);
                     }
                 }
 
@@ -237,17 +237,17 @@ namespace BELNEREN.ALVIVIA
                 // it stops at 3 and the rest "-'B'" gives the second text "B".
                 if (ciIndex == csXp.Length) // "text"
                 {
-                    return CFunctions.ParseString(csValue, oTartgetString.ToString().Replace("\\'", "'"));
+                    return CFunctions.ParseString(csValue, loTargetString.ToString().Replace("\\'", "'"));
                 }
                 else // "text"-"text"
                 {
                     string cssString = csXp.Substring(ciIndex).Trim();
-                    loXpathcRegex = new Regex(@"-\s*'.+'");
-                    if (loXpathcRegex.IsMatch(csXp))
+                    loXPathRegex = new Regex(@"-\s*'.+'");
+                    if (loXPathRegex.IsMatch(csXp))
                     {
-                        int indexQusto1 = cssString.IndexOf('\'');
-                        string s2 = cssString.Substring(indexQusto1 + 1, cssString.Length - indexQusto1 - 2).Replace("\\'", "'");
-                        return CFunctions.ParseString(csValue, oTartgetString.ToString().Replace("\\'", "'"), s2);
+                        int lnQuoteIndex = cssString.IndexOf('\'');
+                        string s2 = cssString.Substring(lnQuoteIndex + 1, cssString.Length - lnQuoteIndex - 2).Replace("\\'", "'");
+                        return CFunctions.ParseString(csValue, loTargetString.ToString().Replace("\\'", "'"), s2);
                     }
                 }
             }
@@ -321,14 +321,14 @@ namespace BELNEREN.ALVIVIA
 
             StringBuilder loSB = new StringBuilder();
 
-            for (int loIndex = 0; loIndex < maLines.Length; loIndex++)
+            for (int lnIndex = 0; lnIndex < maLines.Length; lnIndex++)
             {
 
-                if (loIndex != 0)
+                if (lnIndex != 0)
                 {
                     loSB.Append(msEncodingCharacters);
                 }
-                loSB.Append(maLines[loIndex]);
+                loSB.Append(maLines[lnIndex]);
             }
 
             return loSB.ToString();

@@ -29,32 +29,32 @@ namespace BELNEREN.ALVIVIA
         /// Appends the XML record to the current list of sibling element trees.
 		/// 
         /// </summary>
-        public void Append(string tXmlInput)
+        public void Append(string tsXmlInput)
         {
-			XmlDocumentFragment mAppendXmlFragment = mXmlStore.CreateDocumentFragment();
+			XmlDocumentFragment loAppendXmlFragment = mXmlStore.CreateDocumentFragment();
 			// Parsing through a fragment allows several sibling top-level elements in one input
 			// string.
-			mAppendXmlFragment.InnerXml = tXmlInput;
+			loAppendXmlFragment.InnerXml = tsXmlInput;
 
-			XmlElement mCurrentDocumentElement = mXmlStore.DocumentElement;
-			if (mCurrentDocumentElement == null)
+			XmlElement loCurrentDocumentElement = mXmlStore.DocumentElement;
+			if (loCurrentDocumentElement == null)
 			{
 				// An empty store gets an XML declaration, and the fragment becomes the document
 				// content. A document has one root, so the first element of the fragment becomes it
 				// and the nodes after it become its children, as later records would.
 				mXmlStore.AppendChild(mXmlStore.CreateXmlDeclaration("1.0", "UTF-8", null));
-				XmlNode loRootNode = mAppendXmlFragment.SelectSingleNode("*");
+				XmlNode loRootNode = loAppendXmlFragment.SelectSingleNode("*");
 				while (loRootNode != null && loRootNode.NextSibling != null)
 				{
 					loRootNode.AppendChild(loRootNode.NextSibling);
 				}
-				mXmlStore.AppendChild(mAppendXmlFragment);
+				mXmlStore.AppendChild(loAppendXmlFragment);
 			}
 			else
 			{
 				// Once a root element exists, later records are added as its children, not as its
 				// siblings.
-				mCurrentDocumentElement.AppendChild(mAppendXmlFragment);
+				loCurrentDocumentElement.AppendChild(loAppendXmlFragment);
 			}
         }
 		
@@ -74,9 +74,7 @@ namespace BELNEREN.ALVIVIA
         {
             // The copy is made by reparsing the serialized text, so it shares no nodes with this
             // instance. An empty store gives "" and therefore an empty copy.
-            CXMLDataProcessor loXmlData = new CXMLDataProcessor(this.mXmlStore.OuterXml);                                                
-           
-            return loXmlData;                                    
+            return new CXMLDataProcessor(this.mXmlStore.OuterXml);
         }
 
         /// <summary>
@@ -166,12 +164,12 @@ namespace BELNEREN.ALVIVIA
 				// second root.
 				if (mXmlStore.DocumentElement != null)
 				{                
-					int lnNextBackSlashIndex = tsXPath.IndexOf('/', 1);
+					int lnNextSlashIndex = tsXPath.IndexOf('/', 1);
 					string lsRootOfPath;
 	                
-					if (lnNextBackSlashIndex > -1)
+					if (lnNextSlashIndex > -1)
 					{
-						lsRootOfPath = tsXPath.Substring(0, lnNextBackSlashIndex);
+						lsRootOfPath = tsXPath.Substring(0, lnNextSlashIndex);
 					}
 					else
 					{
@@ -188,8 +186,8 @@ namespace BELNEREN.ALVIVIA
 				// An absolute path splits with an empty first step: "/A/B" gives ["", "A", "B"]. A
 				// '/' inside a predicate would split it as well.
 				string[] laPathSteps = tsXPath.Split('/');
-				XmlNode mCurrentXmlNode = mXmlStore;
-				int lnLastSattisfiedPathStep = 0;
+				XmlNode loCurrentXmlNode = mXmlStore;
+				int lnLastSatisfiedPathStep = 0;
                 
 				// Counts the prefixes that already exist. For "/A/B" the tested paths are "/", "/"
 				// and "//A". On a document holding <A/> all three match, giving position 2, so "B"
@@ -199,16 +197,16 @@ namespace BELNEREN.ALVIVIA
 					string lsXPath = "/" + string.Join("/", laPathSteps, 0, i);
 					if (mXmlStore.SelectSingleNode(lsXPath) != null)
 					{
-						mCurrentXmlNode = mXmlStore.SelectSingleNode(lsXPath);
-						lnLastSattisfiedPathStep++;
+						loCurrentXmlNode = mXmlStore.SelectSingleNode(lsXPath);
+						lnLastSatisfiedPathStep++;
 					}
 				}
                 
-				InsertNode(mCurrentXmlNode, lnLastSattisfiedPathStep - 1, laPathSteps, tsValue);
+				InsertNode(loCurrentXmlNode, lnLastSatisfiedPathStep - 1, laPathSteps, tsValue);
 			}
         }
 		
-		private void InsertNode(XmlNode toCurrent, int tnPosition, string[] taPathSteps, string taValue)
+		private void InsertNode(XmlNode toCurrent, int tnPosition, string[] taPathSteps, string tsValue)
 		{
 			string lsSplitRegex = @"[\[\]]";
 			// Splits a step on its brackets: "Item[2]" gives ["Item", "2", ""], and a plain "Item"
@@ -217,7 +215,7 @@ namespace BELNEREN.ALVIVIA
             
 			if (la.Length <= 1)
 			{
-				CreateSingleStep(toCurrent, tnPosition, taPathSteps, taValue, null);
+				CreateSingleStep(toCurrent, tnPosition, taPathSteps, tsValue, null);
 			}
             
 			if (la.Length > 1)
@@ -232,7 +230,7 @@ namespace BELNEREN.ALVIVIA
                 // element.
                 if (la[1].StartsWith("@"))
                 {
-                    CreateSingleStep(toCurrent, tnPosition, taPathSteps, taValue, la[1].Substring(1));
+                    CreateSingleStep(toCurrent, tnPosition, taPathSteps, tsValue, la[1].Substring(1));
                     lbCreateQualifiedElementStep = false;
                 }
                 
@@ -240,13 +238,13 @@ namespace BELNEREN.ALVIVIA
                 // A numeric predicate is treated as a position among same-named siblings.
                 if (int.TryParse(la[1], out ln))
                 {
-                    CreateOrdinalStep(toCurrent, tnPosition, taPathSteps, taValue, la[1]);
+                    CreateOrdinalStep(toCurrent, tnPosition, taPathSteps, tsValue, la[1]);
                     lbCreateQualifiedElementStep = false;
                 }
                 
                 if (lbCreateQualifiedElementStep == true)
 				{
-					CreateQualifiedElementStep(toCurrent, tnPosition, taPathSteps, taValue, la[1]);
+					CreateQualifiedElementStep(toCurrent, tnPosition, taPathSteps, tsValue, la[1]);
 				}
 			}
 		}
@@ -382,15 +380,15 @@ namespace BELNEREN.ALVIVIA
         public void Remove(string tsXPath)
         {
 			// Only the first match is removed, and a path with no match is ignored.
-			XmlNode mCurrentXmlNode = mXmlStore.SelectSingleNode(tsXPath);
-            if (mCurrentXmlNode is XmlAttribute)
+			XmlNode loCurrentXmlNode = mXmlStore.SelectSingleNode(tsXPath);
+            if (loCurrentXmlNode is XmlAttribute)
             {
                 // An attribute has no parent node; it is removed from its owner element.
-                ((XmlAttribute)mCurrentXmlNode).OwnerElement.Attributes.Remove((XmlAttribute)mCurrentXmlNode);
+                ((XmlAttribute)loCurrentXmlNode).OwnerElement.Attributes.Remove((XmlAttribute)loCurrentXmlNode);
             }
-            else if (mCurrentXmlNode != null)
+            else if (loCurrentXmlNode != null)
             {
-                mCurrentXmlNode.ParentNode.RemoveChild(mCurrentXmlNode);
+                loCurrentXmlNode.ParentNode.RemoveChild(loCurrentXmlNode);
             }
         }
 		
@@ -420,11 +418,11 @@ namespace BELNEREN.ALVIVIA
 		/// Inputs an XML record with the option of escaped characters.
 		/// 
 		/// </summary>
-		/// <param name="xmlInput">XML record to replace the current internal XML record.</param>
-        public void Parse(string xmlInput)
+		/// <param name="tsXmlInput">XML record to replace the current internal XML record.</param>
+        public void Parse(string tsXmlInput)
         {
 			// Replaces the whole document with the unescaped input.
-			mXmlStore.LoadXml(CFunctions.UnEscape(xmlInput));
+			mXmlStore.LoadXml(CFunctions.UnEscape(tsXmlInput));
         }
 		
 		/// <summary>
@@ -451,14 +449,14 @@ namespace BELNEREN.ALVIVIA
         public string GetSubTree(string tsXPath)
         {
             // Returns the node including its own tags, or null when nothing matches.
-            XmlNode mCurrentXmlNode = mXmlStore.SelectSingleNode(tsXPath);
-            if (mCurrentXmlNode == null)
+            XmlNode loCurrentXmlNode = mXmlStore.SelectSingleNode(tsXPath);
+            if (loCurrentXmlNode == null)
             {
                 return null;
             }
             else
             {
-                return mCurrentXmlNode.OuterXml;
+                return loCurrentXmlNode.OuterXml;
             }
         }
 		
@@ -471,15 +469,15 @@ namespace BELNEREN.ALVIVIA
 		/// <param name="tsDocFragment">XML document string to set the sub-tree.</param>
         public void SetSubTree(string tsXPath, string tsDocFragment)
         {
-            XmlNode mCurrentXmlNode = mXmlStore.SelectSingleNode(tsXPath);
-            if (mCurrentXmlNode == null)
+            XmlNode loCurrentXmlNode = mXmlStore.SelectSingleNode(tsXPath);
+            if (loCurrentXmlNode == null)
             {
                 throw new ArgumentException("XML Node specified in tsXpath arguement does not exist.");
             }
 
             // The node itself is kept and only its content is replaced. The fragment must be
             // well-formed content.
-            mCurrentXmlNode.InnerXml = tsDocFragment;
+            loCurrentXmlNode.InnerXml = tsDocFragment;
         }
 
         /// <summary>
@@ -537,7 +535,7 @@ namespace BELNEREN.ALVIVIA
             loXMLWriter.Formatting = Formatting.Indented;
 
             loTransform.Load(XmlReader.Create(new StringReader(tsXslt)));
-            loTransform.Transform((IXPathNavigable)mXmlStore, loXMLWriter);
+            loTransform.Transform(mXmlStore, loXMLWriter);
 
             return loWriter.ToString();
         }
