@@ -36,7 +36,7 @@ public class CReport {
 
 	#region Paging settings
 	// settings governing the grouping and paging of records
-	private DateTime mtLastReportConfigurationLoadTime = DateTime.MinValue;
+	private DateTime mdLastReportConfigurationLoadTime = DateTime.MinValue;
 	private string msBatchId;
 	private bool mbLastTransactionTimeSet;
 	#endregion
@@ -109,14 +109,14 @@ public class CReport {
 		// The settings are reloaded when the file's write time is later than the last load.
 		// Reloading rebuilds the column objects, which drops any widths that were widened from
 		// data.
-		if ( moReportSettings == null || File.GetLastWriteTime(msReportConfigFile) > mtLastReportConfigurationLoadTime ) {
+		if ( moReportSettings == null || File.GetLastWriteTime(msReportConfigFile) > mdLastReportConfigurationLoadTime ) {
 			XmlSerializer oSerializer = new XmlSerializer(typeof(CReportConfiguration));
 			using ( FileStream fsReportConfigFile = new FileStream(msReportConfigFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite) )
 				moReportSettings = (CReportConfiguration) oSerializer.Deserialize(fsReportConfigFile);
 
 			// The time of loading is recorded, not the file's write time, so an edit made during
 			// the load itself may not be picked up.
-			mtLastReportConfigurationLoadTime = DateTime.Now;
+			mdLastReportConfigurationLoadTime = DateTime.Now;
 
 			// validate the report configuration file
 			if ( moReportSettings.ReportColumn == null || moReportSettings.ReportColumn.Length == 0 ) {
