@@ -70,7 +70,7 @@ namespace BELNEREN.ALVIVIA.Query
         /// StaleConfiguration compares against it so a caller can tell the settings changed after
         /// this object was built.
         /// </summary>
-        private DateTime moIniLastWriteTime;
+        private DateTime mdIniLastWriteTime;
 
         /// <summary>
         /// A hash used to store que query objects of the data requests
@@ -112,7 +112,7 @@ namespace BELNEREN.ALVIVIA.Query
         public bool StaleConfiguration()
         {
             bool lbLastWriteTimeChanged = false;
-            if (moIniLastWriteTime != File.GetLastWriteTime(moNodeIniFile.FilePath))
+            if (mdIniLastWriteTime != File.GetLastWriteTime(moNodeIniFile.FilePath))
                 lbLastWriteTimeChanged = true;
             return lbLastWriteTimeChanged;
         }
@@ -222,7 +222,7 @@ namespace BELNEREN.ALVIVIA.Query
 
             // Taken last so StaleConfiguration reflects the ini the object was actually configured
             // from.
-            moIniLastWriteTime = System.IO.File.GetLastWriteTime(moNodeIniFile.FilePath);
+            mdIniLastWriteTime = System.IO.File.GetLastWriteTime(moNodeIniFile.FilePath);
         }
 
         /// <summary>
