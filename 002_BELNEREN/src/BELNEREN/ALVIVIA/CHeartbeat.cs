@@ -32,7 +32,7 @@ namespace BELNEREN.ALVIVIA
 		private string msNodePath;
 		private Thread moWorkerThread;
 		private System.DateTime mdNextRunTime = System.DateTime.MaxValue ;
-		private System.DateTime mdHeartbeatStartingTime = System.DateTime.MinValue;//initial it to min time. 
+		private System.DateTime mdHeartbeatStartingTime = System.DateTime.MinValue;//fix 2404: initial it to min time. 
 		#endregion PRIVATE GLOBALS
 
 		#region PUBLIC METHODS
@@ -241,7 +241,7 @@ namespace BELNEREN.ALVIVIA
 				if (folderName.Length==5 && folderName.Substring(0,4)==msNodeId)
 				{
 					//Route the data to this output node
-					//Modify Internal queue send logic as route data. Heartbeat data loss issue
+					//Modify Internal queue send logic as route data. PBI 1448-T36 Heartbeat data loss issue
 					bool messageSentTo = false;
 					int sendRetryCounter = 0;
 					while(!messageSentTo && sendRetryCounter <= MaxInternalSendRetryCount)
