@@ -272,10 +272,10 @@ namespace BELNEREN.ALVIVIA
 		/// Used by the connections to filter raw records destined for this adapter.  Optional implementation for Output Adapters
 		/// </summary>
 		/// <param name="tsNodePath"></param>
-		/// <param name="tsRecord"></param>
+		/// <param name="toRecord"></param>
 		/// <param name="taLogMessages"></param>
 		/// <returns></returns>
-        private bool IsValidRecord(string tsNodePath, CRecord tsRecord, 
+        private bool IsValidRecord(string tsNodePath, CRecord toRecord, 
             ref ArrayList taLogMessages)
 		{
             bool lbIsValidRecord = true;
@@ -289,14 +289,14 @@ namespace BELNEREN.ALVIVIA
                    moRejectRecordValidator = new CValidateRecord(msNodePath, "RejectCriteria",
                      meInputDataProcessorType, msInputDataEncodingCharacters);
 
-                eRecordDispositionType leRecordDisposition = moRejectRecordValidator == null ? eRecordDispositionType.Valid : moRejectRecordValidator.ValidateRecord(tsRecord, out
+                eRecordDispositionType leRecordDisposition = moRejectRecordValidator == null ? eRecordDispositionType.Valid : moRejectRecordValidator.ValidateRecord(toRecord, out
                     lsInvalidRecordMsg);
                 if (leRecordDisposition == eRecordDispositionType.Valid)
                 {
                     if (moIgnoreRecordValidator == null && moNodeIni.HasSection("IgnoreCriteria"))
                         moIgnoreRecordValidator = new CValidateRecord(msNodePath, "IgnoreCriteria",meInputDataProcessorType, msInputDataEncodingCharacters);
 
-                    if (moIgnoreRecordValidator != null) leRecordDisposition = moIgnoreRecordValidator.ValidateRecord(tsRecord, out lsInvalidRecordMsg);
+                    if (moIgnoreRecordValidator != null) leRecordDisposition = moIgnoreRecordValidator.ValidateRecord(toRecord, out lsInvalidRecordMsg);
                 }
                 switch (leRecordDisposition)
                 {
@@ -380,13 +380,13 @@ namespace BELNEREN.ALVIVIA
         /// </summary>
         /// <param name="tsXmp"></param>
         /// <param name="tsNodePath"></param>
-        /// <param name="tsRecord"></param>
+        /// <param name="toRecord"></param>
         /// <param name="tdUpdateTimeStampDelegate"></param>
         /// <returns></returns>
-        public CRecord GenerateXlator(string tsXmp, string tsNodePath, CRecord tsRecord,
+        public CRecord GenerateXlator(string tsXmp, string tsNodePath, CRecord toRecord,
             Delegate tdUpdateTimeStampDelegate)
         {
-            return GenerateXlator(tsXmp, tsNodePath, tsRecord, tdUpdateTimeStampDelegate, null);
+            return GenerateXlator(tsXmp, tsNodePath, toRecord, tdUpdateTimeStampDelegate, null);
         }
         
         /// <summary>
@@ -394,12 +394,12 @@ namespace BELNEREN.ALVIVIA
         /// </summary>
         /// <param name="tsXmp"></param>
         /// <param name="tsNodePath"></param>
-        /// <param name="tsRecord"></param>
+        /// <param name="toRecord"></param>
         /// <param name="toXMPVariables">Key is the name of the XMP variable, value is pretty 
         /// much a simple object</param>
         /// <param name="tdUpdateTimeStampDelegate"></param>        
         /// <returns></returns>
-        public CRecord GenerateXlator(string tsXmp, string tsNodePath, CRecord tsRecord,
+        public CRecord GenerateXlator(string tsXmp, string tsNodePath, CRecord toRecord,
             Delegate tdUpdateTimeStampDelegate, Hashtable toXMPVariables)
         {
             #region Transform record to desired out format
@@ -421,11 +421,11 @@ namespace BELNEREN.ALVIVIA
             CRecord loTranslatedMsg;
             if (toXMPVariables == null)
             {
-                loTranslatedMsg = loXlator.Translate(tsRecord);
+                loTranslatedMsg = loXlator.Translate(toRecord);
             }
             else
             {
-                loTranslatedMsg = loXlator.Translate(tsRecord, toXMPVariables);
+                loTranslatedMsg = loXlator.Translate(toRecord, toXMPVariables);
             }
 
             #endregion
