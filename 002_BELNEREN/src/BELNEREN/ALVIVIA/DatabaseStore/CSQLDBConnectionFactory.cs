@@ -82,7 +82,7 @@ namespace BELNEREN.ALVIVIA.DatabaseStore
                     moConnections[System.Threading.Thread.CurrentThread.GetHashCode()][tsDBFilePath] = loSqlCeConnection;
                 }
 
-                return moConnections[System.Threading.Thread.CurrentThread.GetHashCode()][tsDBFilePath]; ;
+                return moConnections[System.Threading.Thread.CurrentThread.GetHashCode()][tsDBFilePath];
             }
         }
     }
