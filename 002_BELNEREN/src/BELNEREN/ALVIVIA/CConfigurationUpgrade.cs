@@ -23,7 +23,7 @@ namespace BELNEREN.ALVIVIA
 
         private string msAssemblyName;
         private string msAssemblyVersion;
-        private string msCOnfigUpgradeInfoPath;
+        private string msConfigUpgradeInfoPath;
         private string msConfigFilePath;
         private eNodeTypes meNodeType; 
         # endregion
@@ -65,7 +65,7 @@ namespace BELNEREN.ALVIVIA
             msAssemblyName = oAssembly.GetName().Name;
             // The upgrade description is expected beside the calling assembly, named after it with
             // an .upg extension.
-            msCOnfigUpgradeInfoPath = Path.Combine(Path.GetDirectoryName(oAssembly.Location),
+            msConfigUpgradeInfoPath = Path.Combine(Path.GetDirectoryName(oAssembly.Location),
            msAssemblyName + ".upg");
 
             // Either settings file may be absent. A missing file leaves its field null, and
@@ -347,28 +347,28 @@ namespace BELNEREN.ALVIVIA
         /// Appends a new section and copies over only those attributes the step provides.
         /// Attributes with a value type count only when their Specified flag is set.
         /// </summary>
-        private void AddSectionInConfig(CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail tsDetail)
+        private void AddSectionInConfig(CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail toDetail)
         {
             ArrayList oSectionsList = new ArrayList(moConfigFile.Sections.Section);
 
             ConfigurationDefinitionSectionsSection oSection = new ConfigurationDefinitionSectionsSection();
 
-            oSection.Name = tsDetail.SectionName;
-            if (tsDetail.SectionNodeTypeSpecified)
+            oSection.Name = toDetail.SectionName;
+            if (toDetail.SectionNodeTypeSpecified)
             {
-                oSection.NodeType = tsDetail.SectionNodeType;
+                oSection.NodeType = toDetail.SectionNodeType;
             }
-            if (tsDetail.SectionDisplayName != null)
+            if (toDetail.SectionDisplayName != null)
             {
-                oSection.DisplayName = tsDetail.SectionDisplayName;
+                oSection.DisplayName = toDetail.SectionDisplayName;
             }
-            if (tsDetail.SectionDependOn != null)
+            if (toDetail.SectionDependOn != null)
             {
-                oSection.DependOn = tsDetail.SectionDependOn;
+                oSection.DependOn = toDetail.SectionDependOn;
             }
-            if (tsDetail.SectionHelpText != null)
+            if (toDetail.SectionHelpText != null)
             {
-                oSection.HelpText = tsDetail.SectionHelpText;
+                oSection.HelpText = toDetail.SectionHelpText;
             }
 
             oSectionsList.Add(oSection);
@@ -380,14 +380,14 @@ namespace BELNEREN.ALVIVIA
         /// none. Numeric limits and sizes are stored as text. If the section is not found, nothing
         /// is added.
         /// </summary>
-        private void AddKeyInConfig(CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail tsDetail)
+        private void AddKeyInConfig(CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail toDetail)
         {
             ArrayList oSectionsList = new ArrayList(moConfigFile.Sections.Section);
 
 
             foreach (ConfigurationDefinitionSectionsSection oSection in oSectionsList)
             {
-                if (oSection.Name == tsDetail.SectionName)
+                if (oSection.Name == toDetail.SectionName)
                 {
                     ArrayList oKeysList = null;
 
@@ -402,58 +402,58 @@ namespace BELNEREN.ALVIVIA
 
                     ConfigurationDefinitionSectionsSectionKeysKey oKey = new ConfigurationDefinitionSectionsSectionKeysKey();
 
-                    oKey.Name = tsDetail.KeyName;
-                    if (tsDetail.KeyDataTypeSpecified)
+                    oKey.Name = toDetail.KeyName;
+                    if (toDetail.KeyDataTypeSpecified)
                     {
-                        oKey.DataType = tsDetail.KeyDataType.ToString();
+                        oKey.DataType = toDetail.KeyDataType.ToString();
                     }
-                    if (tsDetail.KeyDisplayName != null)
+                    if (toDetail.KeyDisplayName != null)
                     {
-                        oKey.DisplayName = tsDetail.KeyDisplayName;
+                        oKey.DisplayName = toDetail.KeyDisplayName;
                     }
-                    if (tsDetail.KeyDefaultValue != null)
+                    if (toDetail.KeyDefaultValue != null)
                     {
-                        oKey.Value = tsDetail.KeyDefaultValue;
+                        oKey.Value = toDetail.KeyDefaultValue;
                     }
-                    if (tsDetail.KeyMaximumSizeSpecified)
+                    if (toDetail.KeyMaximumSizeSpecified)
                     {
-                        oKey.Size = tsDetail.KeyMaximumSize.ToString();
+                        oKey.Size = toDetail.KeyMaximumSize.ToString();
                     }
-                    if (tsDetail.KeyIsRequiredSpecified)
+                    if (toDetail.KeyIsRequiredSpecified)
                     {
-                        oKey.IsRequired = tsDetail.KeyIsRequired;
+                        oKey.IsRequired = toDetail.KeyIsRequired;
                     }
-                    if (tsDetail.KeyRegularExpression != null)
+                    if (toDetail.KeyRegularExpression != null)
                     {
-                        oKey.RegularExpression = tsDetail.KeyRegularExpression;
+                        oKey.RegularExpression = toDetail.KeyRegularExpression;
                     }
-                    if (tsDetail.KeyLowerRangeSpecified)
+                    if (toDetail.KeyLowerRangeSpecified)
                     {
-                        oKey.MinValue = tsDetail.KeyLowerRange.ToString();
+                        oKey.MinValue = toDetail.KeyLowerRange.ToString();
                     }
-                    if (tsDetail.KeyUpperRangeSpecified)
+                    if (toDetail.KeyUpperRangeSpecified)
                     {
-                        oKey.MaxValue = tsDetail.KeyUpperRange.ToString();
+                        oKey.MaxValue = toDetail.KeyUpperRange.ToString();
                     }
-                    if (tsDetail.SelectionValues != null)
+                    if (toDetail.SelectionValues != null)
                     {
-                        oKey.SelectionValues = tsDetail.SelectionValues;
+                        oKey.SelectionValues = toDetail.SelectionValues;
                     }
-                    if (tsDetail.KeyIsSystemSpecified)
+                    if (toDetail.KeyIsSystemSpecified)
                     {
-                        oKey.IsSystem = tsDetail.KeyIsSystem;
+                        oKey.IsSystem = toDetail.KeyIsSystem;
                     }
-                    if (tsDetail.KeyEncryptedSpecified)
+                    if (toDetail.KeyEncryptedSpecified)
                     {
-                        oKey.Encrypted = tsDetail.KeyEncrypted;
+                        oKey.Encrypted = toDetail.KeyEncrypted;
                     }
-                    if (tsDetail.KeyRegularExpressionErrorMessage != null)
+                    if (toDetail.KeyRegularExpressionErrorMessage != null)
                     {
-                        oKey.RegularExpressionErrorMessage = tsDetail.KeyRegularExpressionErrorMessage;
+                        oKey.RegularExpressionErrorMessage = toDetail.KeyRegularExpressionErrorMessage;
                     }
-                    if (tsDetail.KeyHelpText != null)
+                    if (toDetail.KeyHelpText != null)
                     {
-                        oKey.HelpText = tsDetail.KeyHelpText;
+                        oKey.HelpText = toDetail.KeyHelpText;
                     }
 
                     oKeysList.Add(oKey);
@@ -478,28 +478,28 @@ namespace BELNEREN.ALVIVIA
         /// Updates the attributes the step provides on an existing section. Its keys are left
         /// untouched.
         /// </summary>
-        private void ModifySectionInConfig(CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail tsDetail)
+        private void ModifySectionInConfig(CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail toDetail)
         {
             ArrayList oSectionsList = new ArrayList(moConfigFile.Sections.Section);
             foreach (ConfigurationDefinitionSectionsSection oSection in oSectionsList)
             {
-                if (oSection.Name == tsDetail.SectionName)
+                if (oSection.Name == toDetail.SectionName)
                 {
-                    if (tsDetail.SectionNodeTypeSpecified)
+                    if (toDetail.SectionNodeTypeSpecified)
                     {
-                        oSection.NodeType = tsDetail.SectionNodeType;
+                        oSection.NodeType = toDetail.SectionNodeType;
                     }
-                    if (tsDetail.SectionDisplayName != null)
+                    if (toDetail.SectionDisplayName != null)
                     {
-                        oSection.DisplayName = tsDetail.SectionDisplayName;
+                        oSection.DisplayName = toDetail.SectionDisplayName;
                     }
-                    if (tsDetail.SectionDependOn != null)
+                    if (toDetail.SectionDependOn != null)
                     {
-                        oSection.DependOn = tsDetail.SectionDependOn;
+                        oSection.DependOn = toDetail.SectionDependOn;
                     }
-                    if (tsDetail.SectionHelpText != null)
+                    if (toDetail.SectionHelpText != null)
                     {
-                        oSection.HelpText = tsDetail.SectionHelpText;
+                        oSection.HelpText = toDetail.SectionHelpText;
                     }
                     
                     moConfigFile.Sections.Section = (ConfigurationDefinitionSectionsSection[])oSectionsList.ToArray(typeof(ConfigurationDefinitionSectionsSection));
@@ -512,71 +512,71 @@ namespace BELNEREN.ALVIVIA
         /// Updates the attributes the step provides on an existing key. Attributes the step leaves
         /// out keep their current values.
         /// </summary>
-        private void ModifyKeyInConfig(CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail tsDetail)
+        private void ModifyKeyInConfig(CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail toDetail)
         {
             ArrayList oSectionsList = new ArrayList(moConfigFile.Sections.Section);
 
             foreach (ConfigurationDefinitionSectionsSection oSection in oSectionsList)
             {
-                if (oSection.Name == tsDetail.SectionName)
+                if (oSection.Name == toDetail.SectionName)
                 {  
                     ArrayList oKeysList = new ArrayList(oSection.Keys.Key);
 
                     foreach (ConfigurationDefinitionSectionsSectionKeysKey oKey in oKeysList)
                     {
-                        if (oKey.Name == tsDetail.KeyName)
+                        if (oKey.Name == toDetail.KeyName)
                         {
-                            if (tsDetail.KeyDataTypeSpecified)
+                            if (toDetail.KeyDataTypeSpecified)
                             {
-                                oKey.DataType = tsDetail.KeyDataType.ToString();
+                                oKey.DataType = toDetail.KeyDataType.ToString();
                             }
-                            if (tsDetail.KeyDisplayName != null)
+                            if (toDetail.KeyDisplayName != null)
                             {
-                                oKey.DisplayName = tsDetail.KeyDisplayName;
+                                oKey.DisplayName = toDetail.KeyDisplayName;
                             }
-                            if (tsDetail.KeyDefaultValue != null)
+                            if (toDetail.KeyDefaultValue != null)
                             {
-                                oKey.Value = tsDetail.KeyDefaultValue;
+                                oKey.Value = toDetail.KeyDefaultValue;
                             }
-                            if (tsDetail.KeyMaximumSizeSpecified)
+                            if (toDetail.KeyMaximumSizeSpecified)
                             {
-                                oKey.Size = tsDetail.KeyMaximumSize.ToString();
+                                oKey.Size = toDetail.KeyMaximumSize.ToString();
                             }
-                            if (tsDetail.KeyIsRequiredSpecified)
+                            if (toDetail.KeyIsRequiredSpecified)
                             {
-                                oKey.IsRequired = tsDetail.KeyIsRequired;
+                                oKey.IsRequired = toDetail.KeyIsRequired;
                             }
-                            if (tsDetail.KeyRegularExpression != null)
+                            if (toDetail.KeyRegularExpression != null)
                             {
-                                oKey.RegularExpression = tsDetail.KeyRegularExpression;
+                                oKey.RegularExpression = toDetail.KeyRegularExpression;
                             }
-                            if (tsDetail.KeyLowerRangeSpecified)
+                            if (toDetail.KeyLowerRangeSpecified)
                             {
-                                oKey.MinValue = tsDetail.KeyLowerRange.ToString();
+                                oKey.MinValue = toDetail.KeyLowerRange.ToString();
                             }
-                            if (tsDetail.KeyUpperRangeSpecified)
+                            if (toDetail.KeyUpperRangeSpecified)
                             {
-                                oKey.MaxValue = tsDetail.KeyUpperRange.ToString();
+                                oKey.MaxValue = toDetail.KeyUpperRange.ToString();
                             }
-                            if (tsDetail.SelectionValues != null)
+                            if (toDetail.SelectionValues != null)
                             {
-                                oKey.SelectionValues = tsDetail.SelectionValues;
+                                oKey.SelectionValues = toDetail.SelectionValues;
                             }
-                            if (tsDetail.KeyIsSystemSpecified)
+                            if (toDetail.KeyIsSystemSpecified)
                             {
-                                oKey.IsSystem = tsDetail.KeyIsSystem;
+                                oKey.IsSystem = toDetail.KeyIsSystem;
                             }
-                            if (tsDetail.KeyEncryptedSpecified)
+                            if (toDetail.KeyEncryptedSpecified)
                             {
-                                oKey.Encrypted = tsDetail.KeyEncrypted;
+                                oKey.Encrypted = toDetail.KeyEncrypted;
                             }
-                            if (tsDetail.KeyRegularExpressionErrorMessage != null)
+                            if (toDetail.KeyRegularExpressionErrorMessage != null)
                             {
-                                oKey.RegularExpressionErrorMessage = tsDetail.KeyRegularExpressionErrorMessage;
+                                oKey.RegularExpressionErrorMessage = toDetail.KeyRegularExpressionErrorMessage;
                             }
-                            if (tsDetail.KeyHelpText != null)
+                            if (toDetail.KeyHelpText != null)
                             {
-                                oKey.HelpText = tsDetail.KeyHelpText;
+                                oKey.HelpText = toDetail.KeyHelpText;
                             }
 
                             oSection.Keys.Key = (ConfigurationDefinitionSectionsSectionKeysKey[])oKeysList.ToArray(typeof(ConfigurationDefinitionSectionsSectionKeysKey));
@@ -595,31 +595,31 @@ namespace BELNEREN.ALVIVIA
         /// step with a key name changes that key, and the section's own attributes are then updated
         /// from the same step.
         /// </summary>
-        private void AddModifyConfig(CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail tsDetail)
+        private void AddModifyConfig(CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail toDetail)
         {
-            if (SectionExistInConfig(tsDetail.SectionName))
+            if (SectionExistInConfig(toDetail.SectionName))
             {
-                if (tsDetail.KeyName != null && tsDetail.KeyName != string.Empty)
+                if (toDetail.KeyName != null && toDetail.KeyName != string.Empty)
                 {
-                    if (KeyExistInConfig(tsDetail.SectionName, tsDetail.KeyName))
+                    if (KeyExistInConfig(toDetail.SectionName, toDetail.KeyName))
                     {
-                        ModifyKeyInConfig(tsDetail);
+                        ModifyKeyInConfig(toDetail);
                     }
                     else
                     {
-                        AddKeyInConfig(tsDetail);
+                        AddKeyInConfig(toDetail);
                     }
                 }
-                ModifySectionInConfig(tsDetail);
+                ModifySectionInConfig(toDetail);
             }
             else
             {
                 // A new section is created before its key, because AddKeyInConfig only adds to an
                 // existing section.
-                AddSectionInConfig(tsDetail);
-                if (tsDetail.KeyName != null && tsDetail.KeyName != string.Empty)
+                AddSectionInConfig(toDetail);
+                if (toDetail.KeyName != null && toDetail.KeyName != string.Empty)
                 {
-                    AddKeyInConfig(tsDetail);
+                    AddKeyInConfig(toDetail);
                 }
             }
         }
@@ -630,12 +630,12 @@ namespace BELNEREN.ALVIVIA
         /// arguments receive the versions of the applied range and stay null when nothing was
         /// applied.
         /// </summary>
-        private void UpgradeINIConfig(CConfigurationUpgradeInfo toCOnfigUpgradeInfo, string tsType, ref string tsFromVer, ref string tsToVer)
+        private void UpgradeINIConfig(CConfigurationUpgradeInfo toConfigUpgradeInfo, string tsType, ref string tsFromVer, ref string tsToVer)
         {
             string lsAssemblyName;
             if (tsType == "node.ini")
             {
-                lsAssemblyName = moINIFile.GetKeyValue("VersionInfo", "AssemblyName", toCOnfigUpgradeInfo.AssemblyName);
+                lsAssemblyName = moINIFile.GetKeyValue("VersionInfo", "AssemblyName", toConfigUpgradeInfo.AssemblyName);
             }
             else
             {
@@ -643,7 +643,7 @@ namespace BELNEREN.ALVIVIA
                 // in the upgrade info. It then passes the check below.
                 if (moConfigFile.AssemblyName == null || moConfigFile.AssemblyName == string.Empty)
                 {
-                    moConfigFile.AssemblyName = toCOnfigUpgradeInfo.AssemblyName;
+                    moConfigFile.AssemblyName = toConfigUpgradeInfo.AssemblyName;
                 }
 
                 lsAssemblyName = moConfigFile.AssemblyName;
@@ -651,20 +651,20 @@ namespace BELNEREN.ALVIVIA
             
             // Settings files that name a different assembly than the upgrade description are
             // refused rather than upgraded.
-            if (lsAssemblyName != toCOnfigUpgradeInfo.AssemblyName)
+            if (lsAssemblyName != toConfigUpgradeInfo.AssemblyName)
             {
                 string lsFilePath = msConfigFilePath;
                 if (tsType == "node.ini")
                 {
                     lsFilePath = Path.Combine(msNodePath, "NODE.INI");
                 }
-                throw new CIFLException(eALVIVIAMessageCode.InvalidAssemblyInConfigFiles, lsAssemblyName, lsFilePath, toCOnfigUpgradeInfo.AssemblyName, msCOnfigUpgradeInfoPath);
+                throw new CIFLException(eALVIVIAMessageCode.InvalidAssemblyInConfigFiles, lsAssemblyName, lsFilePath, toConfigUpgradeInfo.AssemblyName, msConfigUpgradeInfoPath);
             }
 
             string lsCurrentFileVersion;
             if (tsType == "node.ini")
             {
-                lsCurrentFileVersion = moINIFile.GetKeyValue("VersionInfo", "AssemblyVersion", toCOnfigUpgradeInfo.FirstAssemblyVersion);
+                lsCurrentFileVersion = moINIFile.GetKeyValue("VersionInfo", "AssemblyVersion", toConfigUpgradeInfo.FirstAssemblyVersion);
             }
             else
             {
@@ -672,7 +672,7 @@ namespace BELNEREN.ALVIVIA
                 // version, so the chain starts from there.
                 if (moConfigFile.AssemblyVersion == null || moConfigFile.AssemblyVersion == string.Empty)
                 {
-                    moConfigFile.AssemblyVersion = toCOnfigUpgradeInfo.FirstAssemblyVersion;
+                    moConfigFile.AssemblyVersion = toConfigUpgradeInfo.FirstAssemblyVersion;
                 }
 
                 lsCurrentFileVersion = moConfigFile.AssemblyVersion;
@@ -681,7 +681,7 @@ namespace BELNEREN.ALVIVIA
             // compare the version
             if (CompareVersion(lsCurrentFileVersion, msAssemblyVersion) < 0)
             {
-                CConfigurationUpgradeInfoUpgradeProfile[] oUpgradeProfileArray = toCOnfigUpgradeInfo.UpgradeProfile;
+                CConfigurationUpgradeInfoUpgradeProfile[] oUpgradeProfileArray = toConfigUpgradeInfo.UpgradeProfile;
                 if (oUpgradeProfileArray.Length > 0)
                 {
                     ArrayList oRequiredKeysArray = new ArrayList();
@@ -689,23 +689,23 @@ namespace BELNEREN.ALVIVIA
                     do
                     {
                         lbStart = false;
-                        foreach (CConfigurationUpgradeInfoUpgradeProfile oCOnfigUpgradeInfoUpgradeProfile in oUpgradeProfileArray)
+                        foreach (CConfigurationUpgradeInfoUpgradeProfile oConfigUpgradeInfoUpgradeProfile in oUpgradeProfileArray)
                         {
 
-                            if (oCOnfigUpgradeInfoUpgradeProfile.BaseVersion == lsCurrentFileVersion &&
-                                CompareVersion(oCOnfigUpgradeInfoUpgradeProfile.TargetVersion, msAssemblyVersion) <= 0)
+                            if (oConfigUpgradeInfoUpgradeProfile.BaseVersion == lsCurrentFileVersion &&
+                                CompareVersion(oConfigUpgradeInfoUpgradeProfile.TargetVersion, msAssemblyVersion) <= 0)
                             {
                                 // Only the first applied profile sets the "from" version. The "to"
                                 // version follows each applied step, so the report covers the
                                 // whole chain.
                                 if (tsFromVer == null)
                                 {
-                                    tsFromVer = oCOnfigUpgradeInfoUpgradeProfile.BaseVersion;
+                                    tsFromVer = oConfigUpgradeInfoUpgradeProfile.BaseVersion;
                                 }
-                                tsToVer = oCOnfigUpgradeInfoUpgradeProfile.TargetVersion;
+                                tsToVer = oConfigUpgradeInfoUpgradeProfile.TargetVersion;
                                 lbStart = true;
 
-                                foreach (CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail oDetail in oCOnfigUpgradeInfoUpgradeProfile.UpgradeDetail)
+                                foreach (CConfigurationUpgradeInfoUpgradeProfileUpgradeDetail oDetail in oConfigUpgradeInfoUpgradeProfile.UpgradeDetail)
                                 {
                                     switch (oDetail.Action)
                                     {
@@ -819,7 +819,7 @@ namespace BELNEREN.ALVIVIA
                                 // The version is stamped after every profile, so each later pass
                                 // matches on the new base. If this were skipped, the same profile
                                 // would match again on every pass and the loop would never end.
-                                lsCurrentFileVersion = oCOnfigUpgradeInfoUpgradeProfile.TargetVersion;
+                                lsCurrentFileVersion = oConfigUpgradeInfoUpgradeProfile.TargetVersion;
 
                                 if (tsType == "node.ini.config")
                                 {
@@ -888,14 +888,14 @@ namespace BELNEREN.ALVIVIA
             string lsMessage = null;
 
             // read the upgrade config file from the App Directory
-            if (File.Exists(msCOnfigUpgradeInfoPath))
+            if (File.Exists(msConfigUpgradeInfoPath))
             {
                 // de-serialize the upgrade file
-                CConfigurationUpgradeInfo oCOnfigUpgradeInfo = null;
+                CConfigurationUpgradeInfo oConfigUpgradeInfo = null;
                 System.Xml.Serialization.XmlSerializer oXmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(CConfigurationUpgradeInfo));
-                using (FileStream oUpgradeFileStream = new FileStream(msCOnfigUpgradeInfoPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (FileStream oUpgradeFileStream = new FileStream(msConfigUpgradeInfoPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
-                    oCOnfigUpgradeInfo = (CConfigurationUpgradeInfo)oXmlSerializer.Deserialize(oUpgradeFileStream);
+                    oConfigUpgradeInfo = (CConfigurationUpgradeInfo)oXmlSerializer.Deserialize(oUpgradeFileStream);
                 }
 
                 //Upgrade INI
@@ -910,11 +910,11 @@ namespace BELNEREN.ALVIVIA
                     // The definition file is upgraded and saved before the INI file. A
                     // mandatory-key exception from the INI step therefore still leaves the
                     // definition file upgraded.
-                    UpgradeINIConfig(oCOnfigUpgradeInfo, "node.ini.config", ref lsConfigFromVer, ref lsConfigToVer);
+                    UpgradeINIConfig(oConfigUpgradeInfo, "node.ini.config", ref lsConfigFromVer, ref lsConfigToVer);
                 }
                 if (moINIFile != null)
                 {
-                    UpgradeINIConfig(oCOnfigUpgradeInfo, "node.ini", ref lsINIFromVer, ref lsINIToVer);
+                    UpgradeINIConfig(oConfigUpgradeInfo, "node.ini", ref lsINIFromVer, ref lsINIToVer);
                 }
 
                 if (lsINIFromVer == null &&
