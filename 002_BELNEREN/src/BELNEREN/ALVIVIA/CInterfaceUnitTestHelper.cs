@@ -57,13 +57,13 @@ namespace BELNEREN.ALVIVIA
                 // Blank parts are skipped and take no place in the result.
                 byte[] bValue = new Byte[Convert.ToString(value).Split(',').Length];
 
-                foreach (string i in Convert.ToString(value).Split(','))
+                foreach (string lsPart in Convert.ToString(value).Split(','))
                 {
-                    if (i.Trim() != "")
+                    if (lsPart.Trim() != "")
                     {
                         // Each part must be 0 to 255; Convert.ToByte throws on a value out of
                         // range or not a number.
-                        bValue[j] = Convert.ToByte(i);
+                        bValue[j] = Convert.ToByte(lsPart);
                         j++;
                     }
                 }
@@ -148,7 +148,7 @@ namespace BELNEREN.ALVIVIA
                 curCase = BlockingCase.only_sob;
             }
 
-            string abc = string.Empty;
+            string lsBlock = string.Empty;
             ArrayList laRtn = new ArrayList();
             // The carry buffer msTemp is static and is prepended here, then cleared; it holds an
             // unterminated block from the previous chunk so a block split across two 4 KB reads is
@@ -176,26 +176,26 @@ namespace BELNEREN.ALVIVIA
                         int idx_eob = temp.IndexOf(eob);
                         if (idx_eob > -1)
                         {
-                            abc = temp.Substring(0,idx_eob);
+                            lsBlock = temp.Substring(0,idx_eob);
 
-                            if (abc.Length > 0)
+                            if (lsBlock.Length > 0)
                             {
                                 // If a second start marker appears before the end marker, only the
                                 // text after the last start marker is kept, so a block with a
                                 // missing end marker is dropped rather than merged into the next
                                 // one.
-                                if (abc.LastIndexOf(sob) > -1)
+                                if (lsBlock.LastIndexOf(sob) > -1)
                                 {
-                                    abc = abc.Substring(abc.LastIndexOf(sob) + len_sob);
+                                    lsBlock = lsBlock.Substring(lsBlock.LastIndexOf(sob) + len_sob);
                                 }
                                 // msTrimBlockChar is "Y", so markers are stripped from returned
                                 // blocks; any other value keeps them, and the wildcard comparison
                                 // then includes the marker characters.
                                 if (lbTrimChar == false)
                                 {
-                                    abc = sob + abc + eob;
+                                    lsBlock = sob + lsBlock + eob;
                                 }
-                                laRtn.Add(abc);
+                                laRtn.Add(lsBlock);
                             }
 
                             temp = temp.Substring(idx_eob + len_eob);
@@ -205,19 +205,19 @@ namespace BELNEREN.ALVIVIA
                         {
                             if (eof_eom)
                             {
-                                abc = temp;
+                                lsBlock = temp;
                                 temp = string.Empty;
-                                if (abc.Length > 0)
+                                if (lsBlock.Length > 0)
                                 {
-                                    if (abc.LastIndexOf(sob) > -1)
+                                    if (lsBlock.LastIndexOf(sob) > -1)
                                     {
-                                        abc = abc.Substring(abc.LastIndexOf(sob) + len_sob);
+                                        lsBlock = lsBlock.Substring(lsBlock.LastIndexOf(sob) + len_sob);
                                     }
                                     if (lbTrimChar == false)
                                     {
-                                        abc = sob + abc;
+                                        lsBlock = sob + lsBlock;
                                     }
-                                    laRtn.Add(abc);
+                                    laRtn.Add(lsBlock);
                                 }
                                 break;
                             }
@@ -244,15 +244,15 @@ namespace BELNEREN.ALVIVIA
                         int idx_eob = temp.IndexOf(eob);
                         if (idx_eob > -1)
                         {
-                            abc = temp.Substring(0,idx_eob);
+                            lsBlock = temp.Substring(0,idx_eob);
 
-                            if (abc.Length > 0)
+                            if (lsBlock.Length > 0)
                             {
                                 if (lbTrimChar == false)
                                 {
-                                    abc = abc + eob;
+                                    lsBlock = lsBlock + eob;
                                 }
-                                laRtn.Add(abc);
+                                laRtn.Add(lsBlock);
                             }
                             
                             // Text after the last end marker stays in temp; without eof_eom it is
@@ -264,11 +264,11 @@ namespace BELNEREN.ALVIVIA
                         {
                             if (eof_eom)
                             {
-                                abc = temp;
+                                lsBlock = temp;
                                 temp = string.Empty;
-                                if (abc.Length > 0)
+                                if (lsBlock.Length > 0)
                                 {
-                                    laRtn.Add(abc);
+                                    laRtn.Add(lsBlock);
                                 }
                                 break;
                             }
@@ -290,18 +290,18 @@ namespace BELNEREN.ALVIVIA
                         temp = temp.Substring(idx_sob + len_sob);
                         if (eof_eom)
                         {
-                            abc = temp;
-                            if (abc.Length > 0)
+                            lsBlock = temp;
+                            if (lsBlock.Length > 0)
                             {
-                                if (abc.LastIndexOf(sob) > -1)
+                                if (lsBlock.LastIndexOf(sob) > -1)
                                 {
-                                    abc = abc.Substring(abc.LastIndexOf(sob) + len_sob);
+                                    lsBlock = lsBlock.Substring(lsBlock.LastIndexOf(sob) + len_sob);
                                 }
                                 if (lbTrimChar == false)
                                 {
-                                    abc = sob + abc;
+                                    lsBlock = sob + lsBlock;
                                 }
-                                laRtn.Add(abc);
+                                laRtn.Add(lsBlock);
                             }
                         }
                         else
@@ -319,11 +319,11 @@ namespace BELNEREN.ALVIVIA
                 default://Default means previous three cases all failed
                     if (eof_eom)
                     {
-                        abc = temp;
+                        lsBlock = temp;
                         temp = string.Empty;
-                        if (abc.Length > 0)
+                        if (lsBlock.Length > 0)
                         {
-                            laRtn.Add(abc);
+                            laRtn.Add(lsBlock);
                         }
                     }
                     else
@@ -333,7 +333,7 @@ namespace BELNEREN.ALVIVIA
                     break;
             }
 
-			abc = string.Empty;
+			lsBlock = string.Empty;
 
             return laRtn;
         }
@@ -343,10 +343,10 @@ namespace BELNEREN.ALVIVIA
 		/// <summary>
         /// Get current UnitTest's node path
         /// </summary>
-        /// <param name="testContest">Current test method's context</param>
+        /// <param name="testContext">Current test method's context</param>
         /// <param name="skipFrames">How may frames should be skip</param>
         /// <returns>Current UnitTest's node path</returns>
-        public static string GetNodePath(TestContext testContest, int skipFrames)
+        public static string GetNodePath(TestContext testContext, int skipFrames)
         {
             // skipFrames counts frames above this method; callers pass 2 so the frame is the test
             // method that called the public helper, which must carry a DeploymentItem attribute.
@@ -360,7 +360,7 @@ namespace BELNEREN.ALVIVIA
             // Only the first DeploymentItem attribute is used; its output directory is where
             // input, expected and result files are read and written.
             string ls_OutputFolder = ((DeploymentItemAttribute)attribs[0]).OutputDirectory;
-            string ls_return = Path.Combine(testContest.TestDeploymentDir, ls_OutputFolder);
+            string ls_return = Path.Combine(testContext.TestDeploymentDir, ls_OutputFolder);
 
             return ls_return;
         }
@@ -369,11 +369,11 @@ namespace BELNEREN.ALVIVIA
         /// Delete BC_*** folder, copy files and those kind of temp files 
         /// previous test generated under TestResults folder when new test starts.
         /// </summary>
-        public static void DeletePreviousTestResult(TestContext testContest)
+        public static void DeletePreviousTestResult(TestContext testContext)
         {
             try
             {
-                string FullPath = testContest.TestDir;
+                string FullPath = testContext.TestDir;
                 int Index = FullPath.IndexOf("TestResults");
                 if (Index > 0)
                 {
@@ -413,13 +413,13 @@ namespace BELNEREN.ALVIVIA
         /// <summary>
         /// Call ProcessRec function of ITranslation interface with a file pointer
         /// </summary>
-        public static void ProcessRecFilePointer(TestContext testContest, ITranslation testInterface, string tsInputFile, string tsExpectOutputFile,
+        public static void ProcessRecFilePointer(TestContext testContext, ITranslation testInterface, string tsInputFile, string tsExpectOutputFile,
                                                 string tsOutputSOB, string tsOutputEOB, string tsExpectLogMsgFile)
         {
-            testContest.WriteLine("{0}", "*******************ProcessRecFilePointer is testing*******************");
+            testContext.WriteLine("{0}", "*******************ProcessRecFilePointer is testing*******************");
 
             #region Input Parameter
-            string ls_NodePath = GetNodePath(testContest, 2);
+            string ls_NodePath = GetNodePath(testContext, 2);
             string ls_DestNode = "0000000100";
             string ls_SendTime = "00000000000020000";
 
@@ -501,7 +501,7 @@ namespace BELNEREN.ALVIVIA
             {
                 Assert.IsTrue(laExpectOutRecord.Count == 0, string.Format("We expect {0} out records, but we got 0 out records", laExpectOutRecord.Count));
             }
-            testContest.WriteLine("The actual output record result in {0} is equal to expected {1}",ls_OutputFile,tsExpectOutputFile);
+            testContext.WriteLine("The actual output record result in {0} is equal to expected {1}",ls_OutputFile,tsExpectOutputFile);
 
             string ls_ExpectLogMsgFile = "";
             ArrayList laExpectLogMsg = new ArrayList();
@@ -526,23 +526,23 @@ namespace BELNEREN.ALVIVIA
             {
                 Assert.IsTrue(laExpectLogMsg.Count == 0, string.Format("We expect {0} log message, but we didn't get any log message", laExpectLogMsg.Count));
             }
-            testContest.WriteLine("The actual log messages in {0} is equal to expected {1}", ls_OutputMsgFile, tsExpectLogMsgFile);
+            testContext.WriteLine("The actual log messages in {0} is equal to expected {1}", ls_OutputMsgFile, tsExpectLogMsgFile);
             #endregion
 
-            testContest.WriteLine("{0}", "*******************ProcessRecRawRecord tested successfully*******************");
+            testContext.WriteLine("{0}", "*******************ProcessRecRawRecord tested successfully*******************");
 
         }
 
         /// <summary>
         /// Call ProcessRec function of ITranslation interface
         /// </summary>
-        public static void ProcessRecRawRecord(TestContext testContest, ITranslation testInterface, string tsInputFile, string tsInputSOB, 
+        public static void ProcessRecRawRecord(TestContext testContext, ITranslation testInterface, string tsInputFile, string tsInputSOB, 
                                                 string tsInputEOB, string tsExpectOutputFile)
         {
-            testContest.WriteLine("{0}", "*******************ProcessRecRawRecord is testing*******************");
+            testContext.WriteLine("{0}", "*******************ProcessRecRawRecord is testing*******************");
 
             #region Input Parameter
-            string ls_NodePath = GetNodePath(testContest, 2);
+            string ls_NodePath = GetNodePath(testContext, 2);
             string ls_DestNode = "0000000100";
             string ls_SendTime = "00000000000020000";
 
@@ -666,22 +666,22 @@ namespace BELNEREN.ALVIVIA
                     }
                 }
             }
-            testContest.WriteLine("The actual result in {0} is equal to expected {1}", ls_OutputFile, tsExpectOutputFile);
+            testContext.WriteLine("The actual result in {0} is equal to expected {1}", ls_OutputFile, tsExpectOutputFile);
             #endregion
 
-            testContest.WriteLine("{0}", "*******************ProcessRecRawRecord tested successfully*******************");
+            testContext.WriteLine("{0}", "*******************ProcessRecRawRecord tested successfully*******************");
         }
 
         /// <summary>
         /// Call ProcessRec function of ITranslation interface
         /// </summary>
-        public static void ProcessRecBatch(TestContext testContest, ITranslation testInterface, string tsInputFile, string tsInputSOB, string tsInputEOB, 
+        public static void ProcessRecBatch(TestContext testContext, ITranslation testInterface, string tsInputFile, string tsInputSOB, string tsInputEOB, 
                                                 string tsExpectOutputFile, string tsOutputSOB, string tsOutputEOB, string tsExpectLogMsgFile, bool tbSendBPipe)
         {
-            testContest.WriteLine("{0}", "*******************ProcessRecBatch is testing*******************");
+            testContext.WriteLine("{0}", "*******************ProcessRecBatch is testing*******************");
             
             #region Input Parameter
-            string ls_NodePath = GetNodePath(testContest, 2);
+            string ls_NodePath = GetNodePath(testContext, 2);
             string ls_DestNode = "0000000100";
             string ls_SendTime = "00000000000020000";
 
@@ -797,7 +797,7 @@ namespace BELNEREN.ALVIVIA
             {
                 Assert.IsTrue(laExpectOutRecord.Count == 0, string.Format("We expect {0} out records, but we got 0 out records", laExpectOutRecord.Count));
             }
-            testContest.WriteLine("The actual output record result in {0} is equal to expected {1}", ls_OutputFile, tsExpectOutputFile);
+            testContext.WriteLine("The actual output record result in {0} is equal to expected {1}", ls_OutputFile, tsExpectOutputFile);
 
             string ls_ExpectLogMsgFile = "";
             ArrayList laExpectLogMsg = new ArrayList();
@@ -821,10 +821,10 @@ namespace BELNEREN.ALVIVIA
             {
                 Assert.IsTrue(laExpectLogMsg.Count == 0, string.Format("We expect {0} log message, but we didn't get any log message", laExpectLogMsg.Count));
             }
-            testContest.WriteLine("The actual log messages in {0} is equal to expected {1}", ls_OutputMsgFile, tsExpectLogMsgFile);
+            testContext.WriteLine("The actual log messages in {0} is equal to expected {1}", ls_OutputMsgFile, tsExpectLogMsgFile);
             #endregion
 
-            testContest.WriteLine("{0}", "*******************ProcessRecBatch tested successfully*******************");
+            testContext.WriteLine("{0}", "*******************ProcessRecBatch tested successfully*******************");
         }
 		#endregion
 		#region member variables
