@@ -316,7 +316,7 @@ namespace BELNEREN.ORD
 			ArrayList loOutputRecords						= new ArrayList();
 			ArrayList loLogMessages							= new ArrayList();
 			ArrayList loBatchLogs							= new ArrayList();
-			CRecord loX12HeaderRecord = null;
+			CRecord loInputRecord = null;
 			CRecord loIFSLineItemGenericRecord	= null;
 			CRecord loSubHeaderRecord = null;
 			CRecord loLineItemTopRecord = null;
@@ -455,13 +455,13 @@ namespace BELNEREN.ORD
 									// One CRecord is created and then re-parsed for every line, so
 									// its DataProcessor always holds the current line. The report
 									// entries that follow depend on that.
-									if(loX12HeaderRecord == null)
+									if(loInputRecord == null)
 									{
-										loX12HeaderRecord = new CRecord(tsRecordId, tsBatchId, leInputDataProcessorType, lsInputDataEncodingCharacters, lsUnescapedRecord);
+										loInputRecord = new CRecord(tsRecordId, tsBatchId, leInputDataProcessorType, lsInputDataEncodingCharacters, lsUnescapedRecord);
 									}
 									else
 									{
-										loX12HeaderRecord.DataProcessor.Parse(lsUnescapedRecord);
+										loInputRecord.DataProcessor.Parse(lsUnescapedRecord);
 									}
 		
 									if(leResult == eRecordDispositionType.Valid)
@@ -469,12 +469,12 @@ namespace BELNEREN.ORD
 										// Only "RA" and "RI" commands are translated. Other valid
 										// records are skipped before reaching the report and the
 										// 100-record timestamp check.
-										if(loX12HeaderRecord.DataProcessor.Get("Command").Trim() != "RA" && loX12HeaderRecord.DataProcessor.Get("Command").Trim() != "RI") 
+										if(loInputRecord.DataProcessor.Get("Command").Trim() != "RA" && loInputRecord.DataProcessor.Get("Command").Trim() != "RI") 
 										{
 											continue;
 										}
 										// Ignore add '*' line
-										if(loX12HeaderRecord.DataProcessor.Get("osi").Trim() == "*" || loX12HeaderRecord.DataProcessor.Get("item").Trim() == "*END*" )
+										if(loInputRecord.DataProcessor.Get("osi").Trim() == "*" || loInputRecord.DataProcessor.Get("item").Trim() == "*END*" )
 										{
 											continue;
 										}
@@ -487,17 +487,17 @@ namespace BELNEREN.ORD
 									{
 										if(leResult == eRecordDispositionType.Reject)
 										{
-											moReport.AddEntry(loX12HeaderRecord.DataProcessor, null, lsMessages, null, null);
+											moReport.AddEntry(loInputRecord.DataProcessor, null, lsMessages, null, null);
 											lbReportValid		= true;
 										}
 										else if(leResult == eRecordDispositionType.Ignore)
 										{
-											moReport.AddEntry(loX12HeaderRecord.DataProcessor, null, null, lsMessages, null);
+											moReport.AddEntry(loInputRecord.DataProcessor, null, null, lsMessages, null);
 											lbReportValid		= true;
 										}
 										else if(leResult == eRecordDispositionType.Valid)
 										{
-											moReport.AddEntry(loX12HeaderRecord.DataProcessor, loIFSLineItemGenericRecord.DataProcessor);
+											moReport.AddEntry(loInputRecord.DataProcessor, loIFSLineItemGenericRecord.DataProcessor);
 											lbReportValid		= true;
 										}
 										
@@ -1164,18 +1164,18 @@ namespace BELNEREN.ORD
 
 		private void generateHeaderAndFooter(CRecord toTopRecord, CRecord toLastRecord, ref ArrayList taOutRecords)
 		{
-			CRecord loX12FooterRecord		= null;
+			CRecord loHeaderFooterRecord		= null;
 			if(moHeaderTranslator != null)
 			{
 				//-------------------------------------------
 				// 1. Header
 				//-------------------------------------------
-				loX12FooterRecord = moHeaderTranslator.Translate(toTopRecord);
-				if(loX12FooterRecord.ToString() != "")
+				loHeaderFooterRecord = moHeaderTranslator.Translate(toTopRecord);
+				if(loHeaderFooterRecord.ToString() != "")
 				{
 					// The header goes at index 0, ahead of everything gathered so far, including
 					// any sub-headers.
-					taOutRecords.Insert(0, loX12FooterRecord.ToString());
+					taOutRecords.Insert(0, loHeaderFooterRecord.ToString());
 				}
 			}
 
@@ -1185,10 +1185,10 @@ namespace BELNEREN.ORD
 				// 2. Inserts ruleset to this.moFooterTranslator and then translate
 				//-------------------------------------------
 				Hashtable loRuleSetHash			= new Hashtable(5);
-				loX12FooterRecord = moFooterTranslator.Translate(toLastRecord, loRuleSetHash);
-				if(loX12FooterRecord.ToString() != "")
+				loHeaderFooterRecord = moFooterTranslator.Translate(toLastRecord, loRuleSetHash);
+				if(loHeaderFooterRecord.ToString() != "")
 				{
-					taOutRecords.Add(loX12FooterRecord.ToString());
+					taOutRecords.Add(loHeaderFooterRecord.ToString());
 				}
 			}
 
