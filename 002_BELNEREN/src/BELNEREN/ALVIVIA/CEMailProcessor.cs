@@ -464,7 +464,7 @@ namespace BELNEREN.ALVIVIA
 
         private static ContentTransferEncoding setEncoding(string tsValue)
         {
-            ContentTransferEncoding loRet = ContentTransferEncoding.Unknown;
+            ContentTransferEncoding leRet = ContentTransferEncoding.Unknown;
 
             // Matching ignores case, and any other text maps to Unknown. A null value, an encoding
             // never set, is NotSpecified.
@@ -473,152 +473,152 @@ namespace BELNEREN.ALVIVIA
             switch (tsValue)
             {
                 case "7bit":
-                    loRet = ContentTransferEncoding._7bit;
+                    leRet = ContentTransferEncoding._7bit;
                     break;
                 case "8bit":
-                    loRet = ContentTransferEncoding._8bit;
+                    leRet = ContentTransferEncoding._8bit;
                     break;
                 case "binary":
-                    loRet = ContentTransferEncoding.Binary;
+                    leRet = ContentTransferEncoding.Binary;
                     break;
                 case "base64":
-                    loRet = ContentTransferEncoding.Base64;
+                    leRet = ContentTransferEncoding.Base64;
                     break;
                 case "quotedprintable":
-                    loRet = ContentTransferEncoding.QuotedPrintable;
+                    leRet = ContentTransferEncoding.QuotedPrintable;
                     break;
                 case "notspecified":
-                    loRet = ContentTransferEncoding.NotSpecified;
+                    leRet = ContentTransferEncoding.NotSpecified;
                     break;
                 default:
-                    loRet = ContentTransferEncoding.Unknown;
+                    leRet = ContentTransferEncoding.Unknown;
                     break;
             }
-            return loRet;
+            return leRet;
         }
 
         private string getEncoding(ContentTransferEncoding teValue)
         {
-            string loRet = "Unknown";
+            string lsRet = "Unknown";
 
             switch (teValue)
             {
                 case ContentTransferEncoding._7bit:
-                    loRet = "7bit";
+                    lsRet = "7bit";
                     break;
                 case ContentTransferEncoding._8bit:
-                    loRet = "8bit";
+                    lsRet = "8bit";
                     break;
                 case ContentTransferEncoding.Binary:
-                    loRet = "Binary";
+                    lsRet = "Binary";
                     break;
                 case ContentTransferEncoding.Base64:
-                    loRet = "Base64";
+                    lsRet = "Base64";
                     break;
                 case ContentTransferEncoding.QuotedPrintable:
-                    loRet = "QuotedPrintable";
+                    lsRet = "QuotedPrintable";
                     break;
                 case ContentTransferEncoding.NotSpecified:
-                    loRet = "NotSpecified";
+                    lsRet = "NotSpecified";
                     break;
                 default:
-                    loRet = "Unknown";
+                    lsRet = "Unknown";
                     break;
             }
             // Lower-cased so the value read back after parsing matches the spellings setEncoding
             // accepts.
-            return loRet.ToLower();
+            return lsRet.ToLower();
         }
 
         private string getMediaType(MediaType teMediaType)
         {
-            string loRet = "Unknown";
+            string lsRet = "Unknown";
 
             switch (teMediaType)
             {
                 case MediaType.Text:
-                    loRet = "Text";
+                    lsRet = "Text";
                     break;
                 case MediaType.Text_plain:
-                    loRet = "text/plain";
+                    lsRet = "text/plain";
                     break;
                 case MediaType.Text_html:
-                    loRet = "text/html";
+                    lsRet = "text/html";
                     break;
                 case MediaType.Audio:
-                    loRet = "Audio";
+                    lsRet = "Audio";
                     break;
                 case MediaType.Application:
-                    loRet = "Application";
+                    lsRet = "Application";
                     break;
                 case MediaType.Image:
-                    loRet = "Image";
+                    lsRet = "Image";
                     break;
                 case MediaType.Image_gif:
-                    loRet = "Image/gif";
+                    lsRet = "Image/gif";
                     break;
                 case MediaType.Image_jpeg:
-                    loRet = "Image/jpeg";
+                    lsRet = "Image/jpeg";
                     break;
                 case MediaType.Image_tiff:
-                    loRet = "Image/tiff";
+                    lsRet = "Image/tiff";
                     break;
                 case MediaType.NotSpecified:
-                    loRet = "NotSpecified";
+                    lsRet = "NotSpecified";
                     break;
                 default:
-                    loRet = "Unknown";
+                    lsRet = "Unknown";
                     break;
             }
 
             // Lower-cased so the value read back after parsing matches the case-folded spellings
             // setMediaType accepts.
-            return loRet.ToLower();
+            return lsRet.ToLower();
         }
 
         private MediaType setMediaType(string tsMediaType)
         {
-            MediaType loRet = MediaType.Unknown;
+            MediaType leRet = MediaType.Unknown;
 
             tsMediaType = tsMediaType.ToLower();
 
             switch (tsMediaType)
             {
                 case "text":
-                    loRet = MediaType.Text;
+                    leRet = MediaType.Text;
                     break;
                 case "text/plain":
-                    loRet = MediaType.Text_plain;
+                    leRet = MediaType.Text_plain;
                     break;
                 case "text/html":
-                    loRet = MediaType.Text_html;
+                    leRet = MediaType.Text_html;
                     break;
                 case "audio":
-                    loRet = MediaType.Audio;
+                    leRet = MediaType.Audio;
                     break;
                 case "application":
-                    loRet = MediaType.Application;
+                    leRet = MediaType.Application;
                     break;
                 case "image":
-                    loRet = MediaType.Image;
+                    leRet = MediaType.Image;
                     break;
                 case "image/gif":
-                    loRet = MediaType.Image_gif;
+                    leRet = MediaType.Image_gif;
                     break;
                 case "image/jpeg":
-                    loRet = MediaType.Image_jpeg;
+                    leRet = MediaType.Image_jpeg;
                     break;
                 case "image/tiff":
-                    loRet = MediaType.Image_tiff;
+                    leRet = MediaType.Image_tiff;
                     break;
                 case "notspecified":
-                    loRet = MediaType.NotSpecified;
+                    leRet = MediaType.NotSpecified;
                     break;
                 default:
-                    loRet = MediaType.Unknown;
+                    leRet = MediaType.Unknown;
                     break;
             }
-            return loRet;
+            return leRet;
         }
 
         private string mimeToString()
