@@ -115,7 +115,7 @@ namespace BELNEREN.ALVIVIA
                 string lsDataNameKey = "DataName" + lnCount.ToString();
                 string validateValueMapKey = "Map" + lnCount.ToString();
                 string validateIgnoreValueKey = "IgnoreString" + lnCount.ToString();
-                string validateExactMatchKey = "MapOption" + lnCount.ToString();
+                string lsMapOptionKey = "MapOption" + lnCount.ToString();
                 // 'Regular Expression'
                 string validateRegExKey = "RegExpression" + lnCount.ToString();
 
@@ -128,10 +128,10 @@ namespace BELNEREN.ALVIVIA
                 {
                     validateIgnoreValue = "IGNORE";
                 }
-                string validateExactMatch = moINIAccessor.GetKeyValue(msSectionName, validateExactMatchKey);
-                if (validateExactMatch == null || validateExactMatch == string.Empty)
+                string lsMapOption = moINIAccessor.GetKeyValue(msSectionName, lsMapOptionKey);
+                if (lsMapOption == null || lsMapOption == string.Empty)
                 {
-                    validateExactMatch = "ExactMatch";
+                    lsMapOption = "ExactMatch";
                 }
                 string validateRegEx = moINIAccessor.GetKeyValue(msSectionName, validateRegExKey);
                 if (lsDataPathValue == null || lsDataPathValue == string.Empty)
@@ -159,12 +159,12 @@ namespace BELNEREN.ALVIVIA
                 // if Mapfile and validateValueMap is valid then do follwing              
                 if (validateValueMap != null && validateValueMap.Trim() != string.Empty
                     && validateIgnoreValue != null && validateIgnoreValue != string.Empty &&
-                    validateExactMatch != null && validateExactMatch != string.Empty)
+                    lsMapOption != null && lsMapOption != string.Empty)
                 {
                     validateValueMap = validateValueMap.Trim();
 
                     // MapOptionN must name an eMapOptions member, otherwise Enum.Parse throws.
-                    eMapOptions myMapOpt = (eMapOptions)Enum.Parse(typeof(eMapOptions), validateExactMatch);
+                    eMapOptions myMapOpt = (eMapOptions)Enum.Parse(typeof(eMapOptions), lsMapOption);
 
                     // get the Value Mapping instance to work with
                     string tmpFileName = CValueMapper.GetMapFileName(msNodePath, validateValueMap);
