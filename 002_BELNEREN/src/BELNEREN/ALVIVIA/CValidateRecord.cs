@@ -115,7 +115,7 @@ namespace BELNEREN.ALVIVIA
                 string lsDataNameKey = "DataName" + lnCount.ToString();
                 string validateValueMapKey = "Map" + lnCount.ToString();
                 string validateIgnoreValueKey = "IgnoreString" + lnCount.ToString();
-                string lsMapOptionKey = "MapOption" + lnCount.ToString();
+                string validateMapOptionKey = "MapOption" + lnCount.ToString();
                 // 'Regular Expression'
                 string validateRegExKey = "RegExpression" + lnCount.ToString();
 
@@ -128,10 +128,10 @@ namespace BELNEREN.ALVIVIA
                 {
                     validateIgnoreValue = "IGNORE";
                 }
-                string lsMapOption = moINIAccessor.GetKeyValue(msSectionName, lsMapOptionKey);
-                if (lsMapOption == null || lsMapOption == string.Empty)
+                string validateMapOption = moINIAccessor.GetKeyValue(msSectionName, validateMapOptionKey);
+                if (validateMapOption == null || validateMapOption == string.Empty)
                 {
-                    lsMapOption = "ExactMatch";
+                    validateMapOption = "ExactMatch";
                 }
                 string validateRegEx = moINIAccessor.GetKeyValue(msSectionName, validateRegExKey);
                 if (lsDataPathValue == null || lsDataPathValue == string.Empty)
@@ -159,12 +159,12 @@ namespace BELNEREN.ALVIVIA
                 // if Mapfile and validateValueMap is valid then do follwing              
                 if (validateValueMap != null && validateValueMap.Trim() != string.Empty
                     && validateIgnoreValue != null && validateIgnoreValue != string.Empty &&
-                    lsMapOption != null && lsMapOption != string.Empty)
+                    validateMapOption != null && validateMapOption != string.Empty)
                 {
                     validateValueMap = validateValueMap.Trim();
 
                     // MapOptionN must name an eMapOptions member, otherwise Enum.Parse throws.
-                    eMapOptions myMapOpt = (eMapOptions)Enum.Parse(typeof(eMapOptions), lsMapOption);
+                    eMapOptions myMapOpt = (eMapOptions)Enum.Parse(typeof(eMapOptions), validateMapOption);
 
                     // get the Value Mapping instance to work with
                     string tmpFileName = CValueMapper.GetMapFileName(msNodePath, validateValueMap);
