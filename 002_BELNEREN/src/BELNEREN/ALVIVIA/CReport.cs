@@ -125,7 +125,7 @@ public class CReport {
 
 			/* figures out a max level bound on the grouping needed to generate the report
 			*/
-			int mnMaxGroupLevel = 0;
+			int lnMaxGroupLevel = 0;
 			for ( int i = 0; i < moReportSettings.ReportColumn.Length; i ++ ) {
 				CReportConfigurationReportColumn oReportColumn = moReportSettings.ReportColumn[i];
 				// validate the group indexes
@@ -133,8 +133,8 @@ public class CReport {
 					throw new CIFLException(eALVIVIAMessageCode.ReportConfigurationFileIsInvalid, msReportConfigFile, 
 						String.Format("column {0} has group index of {1}, group index cannot be less than 0", oReportColumn.Name, oReportColumn.GroupingIndex));
 				
-				if ( oReportColumn.GroupingIndex > mnMaxGroupLevel )
-					mnMaxGroupLevel = oReportColumn.GroupingIndex;
+				if ( oReportColumn.GroupingIndex > lnMaxGroupLevel )
+					lnMaxGroupLevel = oReportColumn.GroupingIndex;
 
 				// fill in the default column max widths
 				if ( oReportColumn.MaxWidthSpecified == false && oReportColumn.IsReported && oReportColumn.GroupingIndex == 0 ) {
@@ -146,37 +146,37 @@ public class CReport {
 			}
 
 			// load the grouping keys and columns
-			if ( mnMaxGroupLevel > 0 ) {
+			if ( lnMaxGroupLevel > 0 ) {
 				// Arrays are sized by the highest grouping index, and level n is stored at n-1.
 				// For example, indexes 1 and 2 give arrays of length 2.
-				maGroupKeyColumns = new CReportConfigurationReportColumn [mnMaxGroupLevel];
-				maGroupColumns = new ArrayList[mnMaxGroupLevel];
-				maGroupKeyValues = new String [mnMaxGroupLevel];
-				maSubFooterCounters = new CRecordCounter[mnMaxGroupLevel];
+				maGroupKeyColumns = new CReportConfigurationReportColumn [lnMaxGroupLevel];
+				maGroupColumns = new ArrayList[lnMaxGroupLevel];
+				maGroupKeyValues = new String [lnMaxGroupLevel];
+				maSubFooterCounters = new CRecordCounter[lnMaxGroupLevel];
 				for ( int i = 0; i < moReportSettings.ReportColumn.Length; i ++ ) {
 					CReportConfigurationReportColumn oReportColumn = moReportSettings.ReportColumn[i];
-					int mnReportColumnGroupLevel = oReportColumn.GroupingIndex;
+					int lnReportColumnGroupLevel = oReportColumn.GroupingIndex;
 					// Each group level allows only one key column. The other columns at that level
 					// are shown only in the sub-header and footer.
-					if ( mnReportColumnGroupLevel > 0 && oReportColumn.IsGroupKey ) {
+					if ( lnReportColumnGroupLevel > 0 && oReportColumn.IsGroupKey ) {
 						// need to set the major group key at this group level
-						if ( maGroupKeyColumns[mnReportColumnGroupLevel-1] == null )
-							maGroupKeyColumns[mnReportColumnGroupLevel-1] = oReportColumn;
+						if ( maGroupKeyColumns[lnReportColumnGroupLevel-1] == null )
+							maGroupKeyColumns[lnReportColumnGroupLevel-1] = oReportColumn;
 						else
 							throw new CIFLException(eALVIVIAMessageCode.ReportConfigurationFileIsInvalid, msReportConfigFile,
 								String.Format("multiple group keys at one group index level, both '{0}' and '{1}' are group keys at index level of {2}", 
-									maGroupKeyColumns[mnReportColumnGroupLevel-1].Name, oReportColumn.Name, mnReportColumnGroupLevel));
+									maGroupKeyColumns[lnReportColumnGroupLevel-1].Name, oReportColumn.Name, lnReportColumnGroupLevel));
 					} 
-					if ( mnReportColumnGroupLevel > 0 && ! oReportColumn.IsGroupKey ) {
+					if ( lnReportColumnGroupLevel > 0 && ! oReportColumn.IsGroupKey ) {
 						// need to set a non major group key column for display purposes at the sub header
-						if ( maGroupColumns[mnReportColumnGroupLevel-1] == null )
-							maGroupColumns[mnReportColumnGroupLevel-1] = new ArrayList();
+						if ( maGroupColumns[lnReportColumnGroupLevel-1] == null )
+							maGroupColumns[lnReportColumnGroupLevel-1] = new ArrayList();
 
 						// add the column to the grouping collection
-						maGroupColumns[mnReportColumnGroupLevel-1].Add(oReportColumn);
+						maGroupColumns[lnReportColumnGroupLevel-1].Add(oReportColumn);
 					} 
 				}
-				for ( int i = 0; i < mnMaxGroupLevel; i ++ ) {
+				for ( int i = 0; i < lnMaxGroupLevel; i ++ ) {
 					if ( maGroupKeyColumns[i] == null )
 						throw new CIFLException(eALVIVIAMessageCode.ReportConfigurationFileIsInvalid, msReportConfigFile,
 							String.Format("no group key at group index level of {0}", i+1));
@@ -225,21 +225,21 @@ public class CReport {
 		if ( maRejectMessages == null )
 			maRejectMessages =  new ArrayList();
 		
-		int mnInsertionIndex = 0;
+		int lnInsertionIndex = 0;
 		if ( mbPerformGrouping ) {
 			// With grouping, records are inserted so that rows with equal group keys stay next to
 			// each other. Without it, records are simply appended.
-			mnInsertionIndex = GetInsertionIndex(toEntry, 0, 0, maEntries.Count);
+			lnInsertionIndex = GetInsertionIndex(toEntry, 0, 0, maEntries.Count);
 		} else {
-			mnInsertionIndex = maEntries.Count;
+			lnInsertionIndex = maEntries.Count;
 		}
 
 		// The four lists are indexed in parallel. Every insert and clear must affect all of them,
 		// or messages end up against the wrong rows.
-		maEntries.Insert(mnInsertionIndex, toEntry);
-		maIgnoreMessages.Insert(mnInsertionIndex, tsIgnoreMessage);
-		maWarningMessages.Insert(mnInsertionIndex, taWarningMessages);
-		maRejectMessages.Insert(mnInsertionIndex, tsRejectMessage);
+		maEntries.Insert(lnInsertionIndex, toEntry);
+		maIgnoreMessages.Insert(lnInsertionIndex, tsIgnoreMessage);
+		maWarningMessages.Insert(lnInsertionIndex, taWarningMessages);
+		maRejectMessages.Insert(lnInsertionIndex, tsRejectMessage);
 
 		// Update the max widths of each column if we have a value in the record that is greater than the previous length
 		for ( int i = 0; i < moReportSettings.ReportColumn.Length; i++ ) {
@@ -263,7 +263,7 @@ public class CReport {
 	/// <param name="tnEntryEnd"></param>
 	/// <returns></returns>
 	int GetInsertionIndex(Hashtable toEntry, int tnGroupKeyColumnIndexStart, int tnEntryStart, int tnEntryEnd) {
-		int mnEntryEnd = tnEntryEnd;
+		int lnEntryEnd = tnEntryEnd;
 		// base case, if you run out of group levels to look at
 		if ( maGroupKeyColumns != null && tnGroupKeyColumnIndexStart < maGroupKeyColumns.Length ) {
 			// find the relevant group that has changed and return the grouper index to break at
@@ -272,13 +272,13 @@ public class CReport {
 				int i;
 				// find the relevant index
 				for ( i= tnEntryStart; i < tnEntryEnd; i++ ) {
-					// mnEntryEnd ends up one past the last row examined. It is returned only when
+					// lnEntryEnd ends up one past the last row examined. It is returned only when
 					// there are no more levels, so the record is inserted after its matching run.
-					mnEntryEnd = i+1;
+					lnEntryEnd = i+1;
 					// check if the value at that key has changed
-					String msPrevRowValue = (String) ((Hashtable) maEntries[i])[oGrouper.Name];
-					String msNewRowValue = (String) toEntry[oGrouper.Name];
-					if ( msNewRowValue == msPrevRowValue ) {
+					String lsPrevRowValue = (String) ((Hashtable) maEntries[i])[oGrouper.Name];
+					String lsNewRowValue = (String) toEntry[oGrouper.Name];
+					if ( lsNewRowValue == lsPrevRowValue ) {
 						// no more seeking required because we have found the spot to insert the record
 						break;
 					}
@@ -288,10 +288,10 @@ public class CReport {
 				// The second loop extends from that match to the end of the run of equal keys, and
 				// the next level's search is limited to that run.
 				for ( j=i; j < tnEntryEnd; j++) {
-					mnEntryEnd = j+1;
-					String msPrevRowValue = (String) ((Hashtable) maEntries[j])[oGrouper.Name];
-					String msNewRowValue = (String) toEntry[oGrouper.Name];
-					if ( msNewRowValue != msPrevRowValue) {
+					lnEntryEnd = j+1;
+					String lsPrevRowValue = (String) ((Hashtable) maEntries[j])[oGrouper.Name];
+					String lsNewRowValue = (String) toEntry[oGrouper.Name];
+					if ( lsNewRowValue != lsPrevRowValue) {
 						// keep seeking until there is a change
 						break;
 					}
@@ -300,7 +300,7 @@ public class CReport {
 				return GetInsertionIndex(toEntry, tnGroupKeyColumnIndexStart + 1, i, j);
 			}
 		}
-		return mnEntryEnd;
+		return lnEntryEnd;
 	}
 
 	/// <summary>
@@ -559,18 +559,18 @@ public class CReport {
 	/// <returns>returns true is the sub-header has printed out some values and false if it has not</returns>
 	protected bool GenerateSubHeader (Hashtable toEntry, StringBuilder toStringStream, out int tnMinGroupIndex) {
 		LoadReportSettings();
-		bool mbMassChange = false;
+		bool lbMassChange = false;
 		tnMinGroupIndex = Int32.MaxValue;
 		if ( maGroupKeyColumns != null ) {
 			// Generate one sub header entry for each of the items in the group key columns
 			for ( int i = 0; i < maGroupKeyColumns.Length; i++ ) {
 				// Every level from 1 up to the highest grouping index has a group key column; the
 				// settings are refused without one.
-				String msGroupKeyColumnName = maGroupKeyColumns[i].Name;
+				String lsGroupKeyColumnName = maGroupKeyColumns[i].Name;
 				// Keys are compared with string ==, which compares by value. A null key on the new
 				// row therefore counts as a change when the stored value is not null.
-				if ( maGroupKeyValues[i] == null || maGroupKeyValues[i] != (string) toEntry[msGroupKeyColumnName] ) {
-					maGroupKeyValues[i] = toEntry[msGroupKeyColumnName] as String;
+				if ( maGroupKeyValues[i] == null || maGroupKeyValues[i] != (string) toEntry[lsGroupKeyColumnName] ) {
+					maGroupKeyValues[i] = toEntry[lsGroupKeyColumnName] as String;
 					// Only the first, outermost level that changed is reported back, and that
 					// level sets how far the sub-footers unwind.
 					if ( tnMinGroupIndex == Int32.MaxValue ) {
@@ -580,14 +580,14 @@ public class CReport {
 					// sub-header prints again under the new outer group.
 					for (int j = i+1; j < maGroupKeyColumns.Length; j++)
 						maGroupKeyValues[j] = null;
-					mbMassChange = true;
+					lbMassChange = true;
 					if ( maGroupKeyColumns[i].IsReported ) {
 						if ( maGroupKeyColumns[i].Caption != null && maGroupKeyColumns[i].Caption != String.Empty ) {
 							toStringStream.Append(maGroupKeyColumns[i].Caption);
 						} else {
-							toStringStream.Append(msGroupKeyColumnName);
+							toStringStream.Append(lsGroupKeyColumnName);
 						}
-						toStringStream.AppendFormat(":  {0}", fitString(toEntry[msGroupKeyColumnName] as String, maGroupKeyColumns[i].MaxWidth));
+						toStringStream.AppendFormat(":  {0}", fitString(toEntry[lsGroupKeyColumnName] as String, maGroupKeyColumns[i].MaxWidth));
 					}
 					if ( maGroupColumns[i] != null ) {
 						ArrayList oGroupColumns = maGroupColumns[i];
@@ -606,7 +606,7 @@ public class CReport {
 				} // end - different column
 			} // end - column iteration loop
 		} // end - if the grouping was configured
-		return mbMassChange;
+		return lbMassChange;
 	} // generate sub headers
 
 	/// <summary>
@@ -705,8 +705,8 @@ public class CReport {
 		moReportRecordCounter.ResetCounters();
 		// Every report starts its groups afresh, so its first group gets its sub-header.
 		if ( maGroupKeyValues != null ) Array.Clear(maGroupKeyValues, 0, maGroupKeyValues.Length);
-		int mnLoopCount = 0;
-		int mnLastPrintedRow = -1;
+		int lnLoopCount = 0;
+		int lnLastPrintedRow = -1;
 		
 		// Generate the report of all of the rows in our entry collection
 		for ( int i = 0; i < maEntries.Count; i++ ) {
@@ -727,21 +727,21 @@ public class CReport {
 			// create a sub header/footer
 			Hashtable oEntry = maEntries[i] as Hashtable;
 
-			int mnMinGroupBreakLevel = Int32.MaxValue;
+			int lnMinGroupBreakLevel = Int32.MaxValue;
 
 			// print a new header each time you see a new group break since we maintain a sorted order
-			bool mbMassChange = GenerateSubHeader(maEntries[i] as Hashtable, oReportBodyStringStream, out mnMinGroupBreakLevel);
+			bool lbMassChange = GenerateSubHeader(maEntries[i] as Hashtable, oReportBodyStringStream, out lnMinGroupBreakLevel);
 
 			// only insert the footer if we are currently printing something and we run into a major group break
-			if ( mnMinGroupBreakLevel != Int32.MaxValue && moReportRecordCounter.PrintedRecordCount(tnRecordType) != 0) {
+			if ( lnMinGroupBreakLevel != Int32.MaxValue && moReportRecordCounter.PrintedRecordCount(tnRecordType) != 0) {
 				// The last printed row supplies the values of the group that just ended, not a
 				// row between them that was filtered out of this section.
-				GenerateSubFooter(tnRecordType, oReportBodyStringStream, maEntries[mnLastPrintedRow] as Hashtable, mnMinGroupBreakLevel);
+				GenerateSubFooter(tnRecordType, oReportBodyStringStream, maEntries[lnLastPrintedRow] as Hashtable, lnMinGroupBreakLevel);
 			}
-			mnLastPrintedRow = i;
+			lnLastPrintedRow = i;
 
 			// always regenerate the column header after you put out a footer
-			if ( mbMassChange  || moReportRecordCounter.PrintedRecordCount(tnRecordType) == 0 ) {
+			if ( lbMassChange  || moReportRecordCounter.PrintedRecordCount(tnRecordType) == 0 ) {
 				// The column header is written again after every group change and before the first
 				// printed row.
 				GenerateColumnHeader(oReportBodyStringStream);
@@ -751,50 +751,50 @@ public class CReport {
 			for ( int j = 0; j < moReportSettings.ReportColumn.Length; j++ ) {
 				CReportConfigurationReportColumn oColumn= moReportSettings.ReportColumn[j];
 				if ( oColumn.IsReported == true && oColumn.GroupingIndex == 0 ) {
-					string msOutputValue;
+					string lsOutputValue;
 					// Do not include group key column because we will print it at a group footer level
 					if ( oEntry[oColumn.Name] == null || oEntry[oColumn.Name].ToString() == String.Empty ) {
-						msOutputValue = String.Empty;
+						lsOutputValue = String.Empty;
 					} else {
 						switch ( oColumn.DataType ) {
 							case eReportDataType.DateTime : 
 								// DateTime columns take a boxed DateTime or, as values built
 								// from data paths are, a string that converts to one.
 								DateTime oDateTime = Convert.ToDateTime(oEntry[oColumn.Name]);
-								msOutputValue = oDateTime.ToString(oColumn.FormatString);
+								lsOutputValue = oDateTime.ToString(oColumn.FormatString);
 								break;
 							case eReportDataType.Float :
 								float fSingle = Convert.ToSingle(oEntry[oColumn.Name]);
-								msOutputValue = fSingle.ToString(oColumn.FormatString);
+								lsOutputValue = fSingle.ToString(oColumn.FormatString);
 								break;
 							case eReportDataType.Boolean :
-								msOutputValue = Convert.ToBoolean(oEntry[oColumn.Name]) ? "Yes" : "No";
+								lsOutputValue = Convert.ToBoolean(oEntry[oColumn.Name]) ? "Yes" : "No";
 								break;
 							case eReportDataType.Int : 
-								int mnValue = Convert.ToInt32(oEntry[oColumn.Name]);
-								msOutputValue = mnValue.ToString(oColumn.FormatString);
+								int lnValue = Convert.ToInt32(oEntry[oColumn.Name]);
+								lsOutputValue = lnValue.ToString(oColumn.FormatString);
 								break;
 							default:
-								msOutputValue = oEntry[oColumn.Name].ToString();
+								lsOutputValue = oEntry[oColumn.Name].ToString();
 								break;
 						}
 					}
-					oReportBodyStringStream.Append(fitString(msOutputValue, oColumn.MaxWidth));
+					oReportBodyStringStream.Append(fitString(lsOutputValue, oColumn.MaxWidth));
 				} // end - if
 			} // end - loop
 
 			oReportBodyStringStream.AppendLine();
 
 			// Add update timestamp call back so that the calling program can keep it's lock info up to date
-			if ( mdUpdateTimestampDelegate != null && mnLoopCount == 100 ) {
+			if ( mdUpdateTimestampDelegate != null && lnLoopCount == 100 ) {
 				// The result of DynamicInvoke is converted with Convert.ToBoolean, so a null
 				// return reads as false and generation carries on.
 				if ( Convert.ToBoolean(mdUpdateTimestampDelegate.DynamicInvoke(null)) ) {
 					throw new CIFLException(eALVIVIAMessageCode.ProcessingStatusLevelUpdateFailed, "Report Generation");
 				}
-				mnLoopCount = 0;
+				lnLoopCount = 0;
 			} else {
-				mnLoopCount ++;
+				lnLoopCount ++;
 			}
 
 			// If we have an ignore message append that to the end of the report - it is better to append this message so that it is
@@ -993,18 +993,18 @@ public class CReport {
 	/// <param name="tnWidth">Width of field</param>
 	/// <returns>Trimmed or padded string that fits in width </returns>
 	private string fitString(string tsString, int tnWidth ) {
-		int mnColumnPadding = 2;
+		int lnColumnPadding = 2;
 		if ( moReportSettings != null ) {
-			mnColumnPadding = moReportSettings.ColumnPadding;
+			lnColumnPadding = moReportSettings.ColumnPadding;
 		}
 		// A null value gives a blank field of width plus padding. A value that is too long is cut
 		// to exactly the width with no padding, so it runs straight into the next column.
 		if ( tsString == null ) {
-			return String.Empty.PadRight(tnWidth + mnColumnPadding);
+			return String.Empty.PadRight(tnWidth + lnColumnPadding);
 		} else if ( tsString.Length > tnWidth ) {
 			return tsString.Substring(0, tnWidth);
 		} else {
-			return tsString.PadRight(tnWidth + mnColumnPadding);
+			return tsString.PadRight(tnWidth + lnColumnPadding);
 		}
 	}
 	#endregion
@@ -1082,18 +1082,18 @@ public class CReport {
 		/// <param name="tnFlags"></param>
 		/// <returns></returns>
 		internal int PrintedRecordCount(int tnRecordType) {
-			int mnPrintedRecordCount = 0;
+			int lnPrintedRecordCount = 0;
 			if ( ( tnRecordType & (int)eReportSection.ValidRecords ) == (int)eReportSection.ValidRecords ) {
-				mnPrintedRecordCount += mnGoodRecordCount;
+				lnPrintedRecordCount += mnGoodRecordCount;
 			}
 			if ( ( tnRecordType & (int)eReportSection.RejectedRecords ) == (int)eReportSection.RejectedRecords ) {
-				mnPrintedRecordCount += mnRejectedRecordCount;
+				lnPrintedRecordCount += mnRejectedRecordCount;
 			}
 			if ( ( tnRecordType & (int)eReportSection.IgnoredRecords ) == (int)eReportSection.IgnoredRecords ) {
-				mnPrintedRecordCount += mnIgnoredRecordCount;
+				lnPrintedRecordCount += mnIgnoredRecordCount;
 			}
 
-			return mnPrintedRecordCount;
+			return lnPrintedRecordCount;
 		}
 
 		/// <summary>
