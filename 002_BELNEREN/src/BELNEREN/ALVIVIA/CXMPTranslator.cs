@@ -33,11 +33,11 @@ namespace BELNEREN.ALVIVIA
         /// <summary>
         /// Trace lines for the current field, written to the file after each field.
         /// </summary>
-        private StringBuilder loDebugMessage = new StringBuilder();
+        private StringBuilder moDebugMessage = new StringBuilder();
         /// <summary>
         /// Non-null only while a traced Translate is running.
         /// </summary>
-        private StreamWriter loStreamWriter = null;
+        private StreamWriter moStreamWriter = null;
         private int mnNestLevel = 0;
         
         public CXMPTranslator(String tsXMPFilePath)
@@ -293,29 +293,29 @@ namespace BELNEREN.ALVIVIA
                 {
                     lsDebugLogFileName = Path.Combine(Path.GetDirectoryName(this.msXMPFileName), lsDebugLogFileName);
                 }
-                this.loStreamWriter = new StreamWriter(lsDebugLogFileName, true);
-                this.loStreamWriter.AutoFlush = true;
-                this.loStreamWriter.WriteLine(String.Format("XMP File Name: '{0}'.", this.msXMPFileName));
+                this.moStreamWriter = new StreamWriter(lsDebugLogFileName, true);
+                this.moStreamWriter.AutoFlush = true;
+                this.moStreamWriter.WriteLine(String.Format("XMP File Name: '{0}'.", this.msXMPFileName));
 
                 if (this.inSimulationMode)
                 {
-                    this.loStreamWriter.WriteLine("SIMULATION MODE IS ON.");
+                    this.moStreamWriter.WriteLine("SIMULATION MODE IS ON.");
                 }
                 else
                 {
-                    this.loStreamWriter.WriteLine("Input message is as follows:");
-                    this.loStreamWriter.WriteLine(toInputRecord.DataProcessor.ToString());
-                    this.loStreamWriter.WriteLine("End of input message.");
+                    this.moStreamWriter.WriteLine("Input message is as follows:");
+                    this.moStreamWriter.WriteLine(toInputRecord.DataProcessor.ToString());
+                    this.moStreamWriter.WriteLine("End of input message.");
                 }
 
                 if (toXMPVariables != null)
                 {
-                    this.loStreamWriter.WriteLine("XMP variables:");
+                    this.moStreamWriter.WriteLine("XMP variables:");
                     foreach (DictionaryEntry loVariableEntry in toXMPVariables)
                     {
-                        this.loStreamWriter.WriteLine("Variable Name: {0}; Variable Value: {1}", loVariableEntry.Key, loVariableEntry.Value);
+                        this.moStreamWriter.WriteLine("Variable Name: {0}; Variable Value: {1}", loVariableEntry.Key, loVariableEntry.Value);
                     }
-                    this.loStreamWriter.WriteLine("End of XMP variables.");
+                    this.moStreamWriter.WriteLine("End of XMP variables.");
                 }
             }
 
@@ -366,15 +366,15 @@ namespace BELNEREN.ALVIVIA
                                 }
                             }
 
-                            if (this.loStreamWriter != null)
+                            if (this.moStreamWriter != null)
                             {
-                                this.loStreamWriter.WriteLine("Path {0} is set to {1}.", loXMPConfigurationField.Path, lsValue);
-                                this.loStreamWriter.WriteLine("\tInput data expression is {0}", loXMPConfigurationField.Value);
+                                this.moStreamWriter.WriteLine("Path {0} is set to {1}.", loXMPConfigurationField.Path, lsValue);
+                                this.moStreamWriter.WriteLine("\tInput data expression is {0}", loXMPConfigurationField.Value);
                                 // The buffer holds the nested-call trace for this field. It is
                                 // written after the field line and replaced so the next field
                                 // starts empty.
-                                this.loStreamWriter.Write(this.loDebugMessage.ToString());
-                                this.loDebugMessage = new StringBuilder();
+                                this.moStreamWriter.Write(this.moDebugMessage.ToString());
+                                this.moDebugMessage = new StringBuilder();
                             }
 
                             // The delegate runs after the 10th field and then after every 9th
@@ -407,14 +407,14 @@ namespace BELNEREN.ALVIVIA
                                     this.moOutputRecord.DataProcessor.Set(loXMPConfigurationField.Path, String.Empty);
                                 }
 
-                                if (this.loStreamWriter != null)
+                                if (this.moStreamWriter != null)
                                 {
-                                    this.loStreamWriter.WriteLine("Exception Muted! Path {0} is set to String.Empty.", loXMPConfigurationField.Path);
-                                    this.loStreamWriter.WriteLine("Exception message: {0}.", ex.Message);
-                                    this.loStreamWriter.WriteLine("Exception stack trace: {0}", ex.StackTrace);
-                                    this.loStreamWriter.WriteLine("\tInput data expression is {0}", loXMPConfigurationField.Value);
-                                    this.loStreamWriter.Write(this.loDebugMessage.ToString());
-                                    this.loDebugMessage = new StringBuilder();
+                                    this.moStreamWriter.WriteLine("Exception Muted! Path {0} is set to String.Empty.", loXMPConfigurationField.Path);
+                                    this.moStreamWriter.WriteLine("Exception message: {0}.", ex.Message);
+                                    this.moStreamWriter.WriteLine("Exception stack trace: {0}", ex.StackTrace);
+                                    this.moStreamWriter.WriteLine("\tInput data expression is {0}", loXMPConfigurationField.Value);
+                                    this.moStreamWriter.Write(this.moDebugMessage.ToString());
+                                    this.moDebugMessage = new StringBuilder();
                                 }
                             }
                             else
@@ -427,21 +427,21 @@ namespace BELNEREN.ALVIVIA
                         }
                     }
 
-                    if (this.loStreamWriter != null)
+                    if (this.moStreamWriter != null)
                     {
-                        this.loStreamWriter.WriteLine("Output message is as follows:");
-                        this.loStreamWriter.WriteLine(this.moOutputRecord.DataProcessor.ToString());
-                        this.loStreamWriter.WriteLine("End of output message.");
-                        this.loStreamWriter.WriteLine("XMP translate completed.");
-                        this.loStreamWriter.WriteLine("*****************************************************");
+                        this.moStreamWriter.WriteLine("Output message is as follows:");
+                        this.moStreamWriter.WriteLine(this.moOutputRecord.DataProcessor.ToString());
+                        this.moStreamWriter.WriteLine("End of output message.");
+                        this.moStreamWriter.WriteLine("XMP translate completed.");
+                        this.moStreamWriter.WriteLine("*****************************************************");
                     }
                 }
                 catch (Exception ex)
                 {
-                    if (this.loStreamWriter != null)
+                    if (this.moStreamWriter != null)
                     {
-                        this.loStreamWriter.WriteLine(String.Format("XMP translate failed due to exception: '{0}'.", ex.Message));
-                        this.loStreamWriter.WriteLine("*****************************************************");
+                        this.moStreamWriter.WriteLine(String.Format("XMP translate failed due to exception: '{0}'.", ex.Message));
+                        this.moStreamWriter.WriteLine("*****************************************************");
                     }
                     throw;
                 }
@@ -450,11 +450,11 @@ namespace BELNEREN.ALVIVIA
             {
                 // Every trace write checks for a non-null writer, so nulling it ends tracing; a
                 // later direct call to parseDataExpression writes nothing.
-                if (this.loStreamWriter != null)
+                if (this.moStreamWriter != null)
                 {
-                    this.loStreamWriter.Flush();
-                    this.loStreamWriter.Close();
-                    this.loStreamWriter = null;
+                    this.moStreamWriter.Flush();
+                    this.moStreamWriter.Close();
+                    this.moStreamWriter = null;
                 }
                 this.mnNestLevel = 0;
             }
@@ -608,7 +608,7 @@ namespace BELNEREN.ALVIVIA
                                                                         tsDataExpression.Length - tsDataExpression.IndexOf("(") - 2).Trim();
 
 
-                        StringCollection lsArgs = new StringCollection();
+                        StringCollection loArgs = new StringCollection();
                         // Commas split only at the top level. Quoted constants keep their quotes,
                         // and commas and parentheses inside them are skipped. [...] is skipped
                         // whole, including quotes inside it. A nested call becomes one argument
@@ -616,7 +616,7 @@ namespace BELNEREN.ALVIVIA
                         // so F(a,,b) has two arguments.
                         if (lsArguments != String.Empty)
                         {
-                            lsArgs.Clear();
+                            loArgs.Clear();
 
                             bool lbInsideFunction = false;
                             int lnCommaStart = 0;
@@ -638,7 +638,7 @@ namespace BELNEREN.ALVIVIA
                                                     lsArg = lsArg.Trim();
                                                     if (lsArg != string.Empty)
                                                     {
-                                                        lsArgs.Add(lsArg);
+                                                        loArgs.Add(lsArg);
                                                     }
                                                 }
                                                 lnCommaStart = n + 1;
@@ -668,7 +668,7 @@ namespace BELNEREN.ALVIVIA
                                                 if (!lbInsideFunction)
                                                 {
                                                     String lsArg = lsArguments.Substring(n, lnEndQuoteIndex - n + 1);
-                                                    lsArgs.Add(lsArg.Replace("\\\"", "\""));
+                                                    loArgs.Add(lsArg.Replace("\\\"", "\""));
                                                     lnCommaStart = lnEndQuoteIndex + 1;
                                                 }
                                                 n = lnEndQuoteIndex;
@@ -717,7 +717,7 @@ namespace BELNEREN.ALVIVIA
                                             {
                                                 if (lnOpenParanthesisCount == 1)
                                                 {
-                                                    lsArgs.Add(lsArguments.Substring(lnCommaStart,
+                                                    loArgs.Add(lsArguments.Substring(lnCommaStart,
                                                                                       n - lnCommaStart + 1)
                                                                            .Trim());
                                                     // Restarting after the ")" means the comma that
@@ -743,7 +743,7 @@ namespace BELNEREN.ALVIVIA
                             // parseDataExpression trims it later.
                             if (lnCommaStart < lsArguments.Length)
                             {
-                                lsArgs.Add(lsArguments.Substring(lnCommaStart));
+                                loArgs.Add(lsArguments.Substring(lnCommaStart));
                             }
                         }
 
@@ -756,12 +756,12 @@ namespace BELNEREN.ALVIVIA
                         {
                             loParameters.Clear();
                             loMethodParameters = aoMethodInfo[l].GetParameters();
-                            if (lsArgs.Count == 0 && loMethodParameters.Length == 0)
+                            if (loArgs.Count == 0 && loMethodParameters.Length == 0)
                             {
                                 loMethod = aoMethodInfo[l];
                                 break;
                             }
-                            else if (lsArgs.Count == 0 && loMethodParameters.Length > 0)
+                            else if (loArgs.Count == 0 && loMethodParameters.Length > 0)
                             {
                                 continue;
                             }
@@ -771,8 +771,8 @@ namespace BELNEREN.ALVIVIA
                             // A method fits only if it has no more parameters than arguments, or
                             // exactly one more when its last parameter is String[], which may then
                             // be empty. F(x, String[]) accepts F(a), F(a,b) and F(a,b,c).
-                            if (loMethodParameters.Length <= lsArgs.Count + 1 &&
-                                (loMethodParameters.Length <= lsArgs.Count || 
+                            if (loMethodParameters.Length <= loArgs.Count + 1 &&
+                                (loMethodParameters.Length <= loArgs.Count || 
                                  loMethodParameters[loMethodParameters.Length - 1].ParameterType.Name == "String[]"))
                             {
                                 for (int n = 0; n < loMethodParameters.Length; n++)
@@ -794,19 +794,19 @@ namespace BELNEREN.ALVIVIA
                                         case "String[]":
                                             {
                                                 ArrayList loArgumentList = new ArrayList();
-                                                for (int k = m; k < lsArgs.Count; k++)
+                                                for (int k = m; k < loArgs.Count; k++)
                                                 {
-                                                    loArgumentList.Add(this.parseDataExpression(lsArgs[k],
+                                                    loArgumentList.Add(this.parseDataExpression(loArgs[k],
                                                                                                 toXMPVariables,
                                                                                                 tbMuteException));
                                                 }
                                                 loParameters.Add((String[])loArgumentList.ToArray(typeof(String)));
-                                                m = lsArgs.Count;
+                                                m = loArgs.Count;
                                                 break;
                                             }
                                         case "String":
                                             {
-                                                loParameters.Add(this.parseDataExpression(lsArgs[m], 
+                                                loParameters.Add(this.parseDataExpression(loArgs[m], 
                                                                                           toXMPVariables, 
                                                                                           tbMuteException));
                                                 m++;
@@ -824,7 +824,7 @@ namespace BELNEREN.ALVIVIA
                                             {
                                                 try
                                                 {
-                                                    String lsNumber = lsArgs[m];
+                                                    String lsNumber = loArgs[m];
                                                     this.GetArgument(loParameterType.Name,
                                                                      lsNumber, 
                                                                      toXMPVariables, 
@@ -843,7 +843,7 @@ namespace BELNEREN.ALVIVIA
                                         // the next overload.
                                         case "IDataProcessor":
                                             {
-                                                String lsNumber = this.parseDataExpression(lsArgs[m],
+                                                String lsNumber = this.parseDataExpression(loArgs[m],
                                                                                         toXMPVariables,
                                                                                         tbMuteException);
                                                 if (lsNumber == "Input")
@@ -863,7 +863,7 @@ namespace BELNEREN.ALVIVIA
                                             }
                                         case "CRecord":
                                             {
-                                                String lsNumber = this.parseDataExpression(lsArgs[m],
+                                                String lsNumber = this.parseDataExpression(loArgs[m],
                                                                                         toXMPVariables,
                                                                                         tbMuteException);
                                                 if (lsNumber == "Input")
@@ -885,7 +885,7 @@ namespace BELNEREN.ALVIVIA
                                         // value becomes '\0'.
                                         case "Char":
                                             {
-                                                String lsNumber = this.parseDataExpression(lsArgs[m],
+                                                String lsNumber = this.parseDataExpression(loArgs[m],
                                                                                            toXMPVariables,
                                                                                            tbMuteException);
                                                 if (lsNumber == null || lsNumber.Length < 1)
@@ -910,14 +910,14 @@ namespace BELNEREN.ALVIVIA
                                     // Stops once every argument is used. The count check above
                                     // means the only parameter that can be left unfilled is a
                                     // trailing String[].
-                                    if (m == lsArgs.Count)
+                                    if (m == loArgs.Count)
                                     {
                                         break;
                                     }
                                 }
 
                                 // Leftover arguments make the overload unfit.
-                                if (m < lsArgs.Count)
+                                if (m < loArgs.Count)
                                 {
                                     lbCandidateFunction = false;
                                 }
@@ -1018,14 +1018,14 @@ namespace BELNEREN.ALVIVIA
 
                     }
 
-                    if (this.loStreamWriter != null)
+                    if (this.moStreamWriter != null)
                     {
                         String lsPrefix = String.Format("\t\tNesting Level {0}:", 
                                                         lnCurrentNestLevel);
 
                         if (loParameters.Count == 0)
                         {
-                            this.loDebugMessage.AppendLine(String.Format("{0}Function '{1}' is called with 0 arguments.", 
+                            this.moDebugMessage.AppendLine(String.Format("{0}Function '{1}' is called with 0 arguments.", 
                                                                          lsPrefix, 
                                                                          lsFunctionName));
                         }
@@ -1063,12 +1063,12 @@ namespace BELNEREN.ALVIVIA
                                     }
                                 }
                             }
-                            this.loDebugMessage.AppendLine(String.Format("{0}Function {1} is called with the following arguments: {2}.",
+                            this.moDebugMessage.AppendLine(String.Format("{0}Function {1} is called with the following arguments: {2}.",
                                                                          lsPrefix,
                                                                          lsFunctionName,
                                                                          lsArgs));
                         }
-                        this.loDebugMessage.AppendLine(String.Format("{0}Result is {1}.",
+                        this.moDebugMessage.AppendLine(String.Format("{0}Result is {1}.",
                                                                      lsPrefix,
                                                                      (lsResult == null ? "NULL" : lsResult)));
                     }
@@ -1078,13 +1078,13 @@ namespace BELNEREN.ALVIVIA
                 else
                 {
                     String input = getInputValue(tsDataExpression, toXMPVariables);
-                    if (this.loStreamWriter != null)
+                    if (this.moStreamWriter != null)
                     {
                         String lsPrefix = String.Format("\t\tNesting Level {0}:", lnCurrentNestLevel);
 
-                        this.loDebugMessage.AppendLine(String.Format("{0}Expression {1} is a data path or constant.",
+                        this.moDebugMessage.AppendLine(String.Format("{0}Expression {1} is a data path or constant.",
                                                                      lsPrefix, tsDataExpression));
-                        this.loDebugMessage.AppendLine(String.Format("{0}Result is {1}.",
+                        this.moDebugMessage.AppendLine(String.Format("{0}Result is {1}.",
                                                                      lsPrefix,
                                                                      (input == null ? "NULL" : input)));
                     }
@@ -1098,9 +1098,9 @@ namespace BELNEREN.ALVIVIA
                 // sub-expression becomes String.Empty and the enclosing call continues with it.
                 if (tbMuteException)
                 {
-                    this.loDebugMessage.AppendLine(String.Format("Exception was caught for the above XMP expression.  Exception message is: {0}.",
+                    this.moDebugMessage.AppendLine(String.Format("Exception was caught for the above XMP expression.  Exception message is: {0}.",
                                                                   ex.Message));
-                    this.loDebugMessage.AppendLine(String.Format("Exception stacktrace is: {0}.", ex.StackTrace));
+                    this.moDebugMessage.AppendLine(String.Format("Exception stacktrace is: {0}.", ex.StackTrace));
                     return string.Empty;
                 }
                 else
