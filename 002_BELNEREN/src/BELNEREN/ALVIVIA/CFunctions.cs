@@ -1302,77 +1302,77 @@ namespace BELNEREN.ALVIVIA
         /// <summary>
         /// Convert centimeters to feet
         /// </summary>
-        /// <param name="lnCentimeters">Centimeter quantity</param>
+        /// <param name="tnCentimeters">Centimeter quantity</param>
         /// <param name="tsFormat"></param>
         /// <returns>Feet quantity</returns>
-        public static string UnitCMtoFT(float lnCentimeters, string tsFormat)
+        public static string UnitCMtoFT(float tnCentimeters, string tsFormat)
         {
             if (tsFormat == null || tsFormat.Trim() == "")
             {
                 // There are 30.48 centimetres in a foot. For example, 180 cm gives about 5.9055
                 // ft.
-                return (lnCentimeters / 30.48).ToString();
+                return (tnCentimeters / 30.48).ToString();
             }
             else
             {
-                return (lnCentimeters / 30.48).ToString(tsFormat);
+                return (tnCentimeters / 30.48).ToString(tsFormat);
             }
         }
 
         /// <summary>
         /// Convert feet to centimeters
         /// </summary>
-        /// <param name="lnFeet">Feet quantity</param>
+        /// <param name="tnFeet">Feet quantity</param>
         /// <param name="tsFormat"></param>
         /// <returns>Centimeter quantity</returns>
-        public static string UnitFTtoCM(float lnFeet, string tsFormat)
+        public static string UnitFTtoCM(float tnFeet, string tsFormat)
         {
             if (tsFormat == null || tsFormat.Trim() == "")
             {
-                return (lnFeet * 30.48).ToString();
+                return (tnFeet * 30.48).ToString();
             }
             else
             {
-                return (lnFeet * 30.48).ToString(tsFormat);
+                return (tnFeet * 30.48).ToString(tsFormat);
             }
         }
 
         /// <summary>
         /// Convert kilograms to pounds
         /// </summary>
-        /// <param name="lnKilograms">Kilogram quantity</param>
+        /// <param name="tnKilograms">Kilogram quantity</param>
         /// <param name="tsFormat"></param>
         /// <returns>Pounds quantity</returns>
-        public static string UnitKGtoLB(float lnKilograms, string tsFormat)
+        public static string UnitKGtoLB(float tnKilograms, string tsFormat)
         {
             if (tsFormat == null || tsFormat.Trim() == "")
             {
                 // 2.2 is used as the pound-per-kilogram factor. For example, 70 kg gives 154 lb,
                 // and UnitLBtoKG divides by the same factor, so the two conversions undo each
                 // other.
-                return (lnKilograms * 2.2).ToString();
+                return (tnKilograms * 2.2).ToString();
             }
             else
             {
-                return (lnKilograms * 2.2).ToString(tsFormat);
+                return (tnKilograms * 2.2).ToString(tsFormat);
             }
         }
 
         /// <summary>		
         /// Convert pounds to kilograms
         /// </summary>
-        /// <param name="lnPounds">Pounds quantity</param>
+        /// <param name="tnPounds">Pounds quantity</param>
         /// <param name="tsFormat"></param>
         /// <returns>Kilogram quantity</returns>
-        public static string UnitLBtoKG(float lnPounds, string tsFormat)
+        public static string UnitLBtoKG(float tnPounds, string tsFormat)
         {
             if (tsFormat == null || tsFormat.Trim() == "")
             {
-                return (lnPounds / 2.2).ToString();
+                return (tnPounds / 2.2).ToString();
             }
             else
             {
-                return (lnPounds / 2.2).ToString(tsFormat);
+                return (tnPounds / 2.2).ToString(tsFormat);
             }
         }
         /// <summary>
@@ -1656,26 +1656,26 @@ namespace BELNEREN.ALVIVIA
         /// if Float compare it as float
         /// else compare it as a string
         /// </summary>
-        /// <param name="lsLeftValue">The left value to be compared</param>
-        /// <param name="lsRightValue">The right value to be compared</param>
-        /// <returns>Return "1" when lsLeftValue > lsRightValue. Return "0" otherwise.</returns>
-        public static string GreaterThan(string lsLeftValue, string lsRightValue)
+        /// <param name="tsLeftValue">The left value to be compared</param>
+        /// <param name="tsRightValue">The right value to be compared</param>
+        /// <returns>Return "1" when tsLeftValue > tsRightValue. Return "0" otherwise.</returns>
+        public static string GreaterThan(string tsLeftValue, string tsRightValue)
         {
 
-            if (lsLeftValue == null && lsRightValue == null)
+            if (tsLeftValue == null && tsRightValue == null)
                 return "1";
-            if (lsLeftValue != null && lsRightValue == null)
+            if (tsLeftValue != null && tsRightValue == null)
                 return "0";
-            if (lsLeftValue == null && lsRightValue != null)
+            if (tsLeftValue == null && tsRightValue != null)
                 return "0";
 
 
-            double oleftVal, oRightVal;
+            double lnLeftValue, lnRightValue;
             // Numeric comparison is used only when both values parse as numbers. For example, "10"
             // is greater than "9" numerically, but a string comparison would put it first.
-            if (double.TryParse(lsLeftValue, out oleftVal) && double.TryParse(lsRightValue, out oRightVal))
+            if (double.TryParse(tsLeftValue, out lnLeftValue) && double.TryParse(tsRightValue, out lnRightValue))
             {
-                if (oleftVal > oRightVal)
+                if (lnLeftValue > lnRightValue)
                     return "1";
                 else
                     return "0";
@@ -1683,7 +1683,7 @@ namespace BELNEREN.ALVIVIA
 
             // When either side is not numeric, the culture-aware string comparison of
             // String.CompareTo decides.
-            if (lsLeftValue.CompareTo(lsRightValue) <= 0) return "0";
+            if (tsLeftValue.CompareTo(tsRightValue) <= 0) return "0";
             return "1";
         }
 
@@ -1692,28 +1692,28 @@ namespace BELNEREN.ALVIVIA
         /// if Float compare it as float
         /// else compare it as a string
         /// </summary>
-        /// <param name="lsLeftValue">The left value to be compared</param>
-        /// <param name="lsRightValue">The right value to be compared</param>
-        /// <returns>Return "1" when lsLeftValue >= lsRightValue. Return "0" otherwise.</returns>
-        public static string GreaterThanOrEqual(string lsLeftValue, string lsRightValue)
+        /// <param name="tsLeftValue">The left value to be compared</param>
+        /// <param name="tsRightValue">The right value to be compared</param>
+        /// <returns>Return "1" when tsLeftValue >= tsRightValue. Return "0" otherwise.</returns>
+        public static string GreaterThanOrEqual(string tsLeftValue, string tsRightValue)
         {
-            if (lsLeftValue == null && lsRightValue == null)
+            if (tsLeftValue == null && tsRightValue == null)
                 return "1";
-            if (lsLeftValue != null && lsRightValue == null)
+            if (tsLeftValue != null && tsRightValue == null)
                 return "0";
-            if (lsLeftValue == null && lsRightValue != null)
+            if (tsLeftValue == null && tsRightValue != null)
                 return "0";
 
-            double oleftVal, oRightVal;
-            if (double.TryParse(lsLeftValue, out oleftVal) && double.TryParse(lsRightValue, out oRightVal))
+            double lnLeftValue, lnRightValue;
+            if (double.TryParse(tsLeftValue, out lnLeftValue) && double.TryParse(tsRightValue, out lnRightValue))
             {
-                if (oleftVal >= oRightVal)
+                if (lnLeftValue >= lnRightValue)
                     return "1";
                 else
                     return "0";
             }
 
-            if (lsLeftValue.CompareTo(lsRightValue) < 0) return "0";
+            if (tsLeftValue.CompareTo(tsRightValue) < 0) return "0";
             return "1";
         }
 
@@ -1722,28 +1722,28 @@ namespace BELNEREN.ALVIVIA
         /// if Float compare it as float
         /// else compare it as a string
         /// </summary>
-        /// <param name="lsLeftValue">The left value to be compared</param>
-        /// <param name="lsRightValue">The right value to be compared</param>
-        /// <returns>Return "1" when lsLeftValue < lsRightValue. Return "0" otherwise.</returns>
-        public static string LessThan(string lsLeftValue, string lsRightValue)
+        /// <param name="tsLeftValue">The left value to be compared</param>
+        /// <param name="tsRightValue">The right value to be compared</param>
+        /// <returns>Return "1" when tsLeftValue < tsRightValue. Return "0" otherwise.</returns>
+        public static string LessThan(string tsLeftValue, string tsRightValue)
         {
-            if (lsLeftValue == null && lsRightValue == null)
+            if (tsLeftValue == null && tsRightValue == null)
                 return "1";
-            if (lsLeftValue != null && lsRightValue == null)
+            if (tsLeftValue != null && tsRightValue == null)
                 return "0";
-            if (lsLeftValue == null && lsRightValue != null)
+            if (tsLeftValue == null && tsRightValue != null)
                 return "0";
 
-            double oleftVal, oRightVal;
-            if (double.TryParse(lsLeftValue, out oleftVal) && double.TryParse(lsRightValue, out oRightVal))
+            double lnLeftValue, lnRightValue;
+            if (double.TryParse(tsLeftValue, out lnLeftValue) && double.TryParse(tsRightValue, out lnRightValue))
             {
-                if (oleftVal < oRightVal)
+                if (lnLeftValue < lnRightValue)
                     return "1";
                 else
                     return "0";
             }
 
-            if (lsLeftValue.CompareTo(lsRightValue) >= 0) return "0";
+            if (tsLeftValue.CompareTo(tsRightValue) >= 0) return "0";
             return "1";
         }
 
@@ -1752,27 +1752,27 @@ namespace BELNEREN.ALVIVIA
         /// if Float compare it as float
         /// else compare it as a string
         /// </summary>
-        /// <param name="lsLeftValue">The left value to be compared</param>
-        /// <param name="lsRightValue">The right value to be compared</param>
-        /// <returns>Return "1" when lsLeftValue <= lsRightValue. Return "0" otherwise.</returns>
-        public static string LessThanOrEqual(string lsLeftValue, string lsRightValue)
+        /// <param name="tsLeftValue">The left value to be compared</param>
+        /// <param name="tsRightValue">The right value to be compared</param>
+        /// <returns>Return "1" when tsLeftValue <= tsRightValue. Return "0" otherwise.</returns>
+        public static string LessThanOrEqual(string tsLeftValue, string tsRightValue)
         {
-            if (lsLeftValue == null && lsRightValue == null)
+            if (tsLeftValue == null && tsRightValue == null)
                 return "1";
-            if (lsLeftValue != null && lsRightValue == null)
+            if (tsLeftValue != null && tsRightValue == null)
                 return "0";
-            if (lsLeftValue == null && lsRightValue != null)
+            if (tsLeftValue == null && tsRightValue != null)
                 return "0";
 
-            double oleftVal, oRightVal;
-            if (double.TryParse(lsLeftValue, out oleftVal) && double.TryParse(lsRightValue, out oRightVal))
+            double lnLeftValue, lnRightValue;
+            if (double.TryParse(tsLeftValue, out lnLeftValue) && double.TryParse(tsRightValue, out lnRightValue))
             {
-                if (oleftVal <= oRightVal)
+                if (lnLeftValue <= lnRightValue)
                     return "1";
                 else
                     return "0";
             }
-            if (lsLeftValue.CompareTo(lsRightValue) > 0) return "0";
+            if (tsLeftValue.CompareTo(tsRightValue) > 0) return "0";
             return "1";
         }
 
@@ -1781,27 +1781,27 @@ namespace BELNEREN.ALVIVIA
         /// if Float compare it as float
         /// else compare it as a string
         /// </summary>
-        /// <param name="lsLeftValue">The left value to be compared</param>
-        /// <param name="lsRightValue">The right value to be compared</param>
-        /// <returns>Return "1" when lsLeftValue = lsRightValue. Return "0" otherwise.</returns>
-        public static string IsEqual(string lsLeftValue, string lsRightValue)
+        /// <param name="tsLeftValue">The left value to be compared</param>
+        /// <param name="tsRightValue">The right value to be compared</param>
+        /// <returns>Return "1" when tsLeftValue = tsRightValue. Return "0" otherwise.</returns>
+        public static string IsEqual(string tsLeftValue, string tsRightValue)
         {
-            if (lsLeftValue == null && lsRightValue == null)
+            if (tsLeftValue == null && tsRightValue == null)
                 return "1";
-            if (lsLeftValue != null && lsRightValue == null)
+            if (tsLeftValue != null && tsRightValue == null)
                 return "0";
-            if (lsLeftValue == null && lsRightValue != null)
+            if (tsLeftValue == null && tsRightValue != null)
                 return "0";
 
-            double oleftVal, oRightVal;
-            if (double.TryParse(lsLeftValue, out oleftVal) && double.TryParse(lsRightValue, out oRightVal))
+            double lnLeftValue, lnRightValue;
+            if (double.TryParse(tsLeftValue, out lnLeftValue) && double.TryParse(tsRightValue, out lnRightValue))
             {
-                if (oleftVal != oRightVal)
+                if (lnLeftValue != lnRightValue)
                     return "0";
                 else
                     return "1";
             }
-            if (lsLeftValue.CompareTo(lsRightValue) != 0) return "0";
+            if (tsLeftValue.CompareTo(tsRightValue) != 0) return "0";
             return "1";
         }
 
@@ -2435,7 +2435,7 @@ namespace BELNEREN.ALVIVIA
             SqlCeCommand loCommand = null;
             SqlCeDataReader loReader = null;
 
-            string tsConnString = string.Format(@"Data Source = ""{0} """, lookupDBPath);
+            string lsConnString = string.Format(@"Data Source = ""{0} """, lookupDBPath);
             string lsDBTable = Path.GetFileNameWithoutExtension(lookupDBPath);
             // A null lookup table name becomes empty, which then fails the existence check below.
             string lsLookupTable = lookupTable ?? string.Empty;
@@ -2446,18 +2446,18 @@ namespace BELNEREN.ALVIVIA
             string lsLookupTableName = "[" + lsLookupTable.Replace("]", "]]") + "]";
             // The table name is passed as a parameter for the existence checks. Only the
             // identifiers in the later statements have to be spliced into the SQL text.
-            string tsCheckTableExistsCmd = @"Select * From INFORMATION_SCHEMA.TABLES Where TABLE_NAME = @TableName";
+            string lsCheckTableExistsCmd = @"Select * From INFORMATION_SCHEMA.TABLES Where TABLE_NAME = @TableName";
 
-            string tsSQLSelectStmt = string.Format(@"Select MapValue From {0} Where DataName=@DataName and OriginValue=@OriginValue", lsDBTableName);
+            string lsSQLSelectStmt = string.Format(@"Select MapValue From {0} Where DataName=@DataName and OriginValue=@OriginValue", lsDBTableName);
             try
             {
-                loConnection = new SqlCeConnection(tsConnString);
+                loConnection = new SqlCeConnection(lsConnString);
                 loConnection.Open();
                 loCommand = loConnection.CreateCommand();
 
 
                 //check if the db table exist
-                loCommand.CommandText = tsCheckTableExistsCmd;
+                loCommand.CommandText = lsCheckTableExistsCmd;
                 loCommand.Parameters.AddWithValue("@TableName", lsDBTable);
                 loReader = loCommand.ExecuteReader();
                 bool lbExists = false;
@@ -2478,7 +2478,7 @@ namespace BELNEREN.ALVIVIA
 
                 //check exists of lookup table
                 loCommand = loConnection.CreateCommand();
-                loCommand.CommandText = tsCheckTableExistsCmd;
+                loCommand.CommandText = lsCheckTableExistsCmd;
                 loCommand.Parameters.AddWithValue("@TableName", lsLookupTable);
                 loReader = loCommand.ExecuteReader();
                 lbExists = false;
@@ -2495,7 +2495,7 @@ namespace BELNEREN.ALVIVIA
 
                 //lookup the corresponding value
                 loCommand = loConnection.CreateCommand();
-                loCommand.CommandText = tsSQLSelectStmt;
+                loCommand.CommandText = lsSQLSelectStmt;
                 // A null data name is stored and searched as an empty string, so null and "" share
                 // the same mappings.
                 loCommand.Parameters.AddWithValue("@DataName", dataName ?? string.Empty);
