@@ -859,7 +859,7 @@ public class CReport {
 				isLastRowInSetOfPrintedRows = true;
 			} else {
 				isLastRowInSetOfPrintedRows = false;
-				bool mbMorePrintedRows = false;
+				bool lbMorePrintedRows = false;
 				for ( int j = i+1; j < maEntries.Count; j ++ ) {
 					// See if the next set of rows will also be printed - if so it is not the last
 					// line of the group
@@ -872,10 +872,10 @@ public class CReport {
 					if ( maRejectMessages[j] == null && maIgnoreMessages[j] == null && ( tnRecordType & (int)eReportSection.ValidRecords ) != (int)eReportSection.ValidRecords ) {
 						continue;
 					}
-					mbMorePrintedRows = true;
+					lbMorePrintedRows = true;
 					break;
 				}
-				if ( ! mbMorePrintedRows )
+				if ( ! lbMorePrintedRows )
 					isLastRowInSetOfPrintedRows = true;
 			}
 
